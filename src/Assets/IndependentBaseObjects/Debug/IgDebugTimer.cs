@@ -1,0 +1,4 @@
+public class IgDebugTimer {
+	public void Checkpoint(string name) {}
+	public void Reset(string name) {}
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public enum IgSkirmishState
+{
+	None,
+	GameWin,
+	GameDefeat
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+
+public class IgEditorMarket : IgIMarket
+{
+    public const string itemsListFileName = "editor.txt";
+}

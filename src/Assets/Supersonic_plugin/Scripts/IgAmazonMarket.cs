@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class IgAmazonMarket : IgOpenIABMarket
+{
+    public const string itemsListFileName = "amazon.txt";
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class IgYandexMarket : IgOpenIABMarket
+{
+    public const string itemsListFileName = "yandex.txt";
+}

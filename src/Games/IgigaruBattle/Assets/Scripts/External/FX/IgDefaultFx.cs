@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class IgDefaultSkillFx : IgSkillFx
+{
+    public override void OnActivate(IgUnit unit)
+    {
+        
+    }
+}

@@ -1,0 +1,5 @@
+using UnityEngine;
+
+[AddComponentMenu("IG/IgAudioSourceStarter")]
+public class IgAudioSourceStarter : MonoBehaviour {
+}

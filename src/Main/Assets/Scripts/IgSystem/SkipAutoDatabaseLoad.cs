@@ -1,0 +1,7 @@
+using System;
+
+// AutoDatabaseLoad skips load for field marked with this attribute
+[AttributeUsage(AttributeTargets.Field)]
+public class SkipAutoDatabaseLoad : Attribute
+{
+}

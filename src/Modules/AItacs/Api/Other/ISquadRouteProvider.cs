@@ -1,0 +1,8 @@
+namespace LORROTEC.FendeTia.Ai
+{
+	public interface ISquadRouteProvider
+	{
+		IgPatrolRoute FindRouteForSquad(string squadName);
+	}
+
+}

@@ -1,0 +1,7 @@
+namespace LORROTEC.FendeTia.Ai.Services
+{
+    public interface IInitializableService
+    {
+        void Init(IServiceLocator locator);
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace UI4
+{
+    public interface IExtensionInputModule
+    {
+        GameObject RaycastedGameObject();
+    }
+}

@@ -1,0 +1,7 @@
+namespace UI4 {
+	public class NavigationElement : NavigationData {
+		public NavigationElement() {
+		}
+		public bool show;
+	}
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class IgIngameMenuButtonUI : MonoBehaviour
+{
+	public IgGUIInputHelper button;
+}
