@@ -1,0 +1,9 @@
+// Stand-in for UnityEngine.Behaviour (Unity engine).
+using System;
+
+namespace UnityEngine
+{
+	public class Behaviour : Component
+	{
+	}
+}

@@ -1,0 +1,9 @@
+// Stand-in for UnityEngine.ScriptableObject (Unity engine).
+using System;
+
+namespace UnityEngine
+{
+	public class ScriptableObject : Object
+	{
+	}
+}
