@@ -1,0 +1,9 @@
+// Stand-in for UnityEngine.RectTransform (Unity engine): the Transform of a uGUI element.
+using System;
+
+namespace UnityEngine
+{
+	public sealed class RectTransform : Transform
+	{
+	}
+}
