@@ -22,6 +22,51 @@ namespace UnityEngine
 		public float m23;
 		public float m33;
 
+		// The inverse by cofactors; zero when the matrix is singular
+		public Matrix4x4 inverse
+		{
+			get
+			{
+				float[] a = { m00, m01, m02, m03, m10, m11, m12, m13, m20, m21, m22, m23, m30, m31, m32, m33 };
+				float[] r = new float[16];
+				for(int row = 0; row < 4; row++)
+				{
+					for(int col = 0; col < 4; col++)
+						r[col * 4 + row] = ((row + col) % 2 == 0 ? 1f : -1f) * Minor(a, row, col);
+				}
+				float det = a[0] * r[0] + a[1] * r[4] + a[2] * r[8] + a[3] * r[12];
+				Matrix4x4 m = new Matrix4x4();
+				if(det == 0f)
+					return m;
+				float k = 1f / det;
+				m.m00 = r[0] * k; m.m01 = r[1] * k; m.m02 = r[2] * k; m.m03 = r[3] * k;
+				m.m10 = r[4] * k; m.m11 = r[5] * k; m.m12 = r[6] * k; m.m13 = r[7] * k;
+				m.m20 = r[8] * k; m.m21 = r[9] * k; m.m22 = r[10] * k; m.m23 = r[11] * k;
+				m.m30 = r[12] * k; m.m31 = r[13] * k; m.m32 = r[14] * k; m.m33 = r[15] * k;
+				return m;
+			}
+		}
+
+		static float Minor(float[] a, int row, int col)
+		{
+			float[] s = new float[9];
+			int n = 0;
+			for(int i = 0; i < 4; i++)
+			{
+				for(int j = 0; j < 4; j++)
+				{
+					if(i != row && j != col)
+						s[n++] = a[i * 4 + j];
+				}
+			}
+			return s[0] * (s[4] * s[8] - s[5] * s[7]) - s[1] * (s[3] * s[8] - s[5] * s[6]) + s[2] * (s[3] * s[7] - s[4] * s[6]);
+		}
+
+		public Vector3 MultiplyVector(Vector3 v)
+		{
+			return new Vector3(m00 * v.x + m01 * v.y + m02 * v.z, m10 * v.x + m11 * v.y + m12 * v.z, m20 * v.x + m21 * v.y + m22 * v.z);
+		}
+
 		// Translation, rotation and scale: scales first, then rotates, then moves.
 		public static Matrix4x4 TRS(Vector3 pos, Quaternion q, Vector3 s)
 		{

@@ -145,6 +145,19 @@ namespace UnityEngine
 		}
 
 		// The rotation whose z axis looks along forward and whose y axis is as close to upwards as possible.
+		public static Quaternion LookRotation(Vector3 forward)
+		{
+			return LookRotation(forward, Vector3.up);
+		}
+
+		public static Quaternion AngleAxis(float angle, Vector3 axis)
+		{
+			Vector3 n = axis.normalized;
+			float half = angle * Mathf.Deg2Rad * 0.5f;
+			float sin = Mathf.Sin(half);
+			return new Quaternion(n.x * sin, n.y * sin, n.z * sin, Mathf.Cos(half));
+		}
+
 		public static Quaternion LookRotation(Vector3 forward, Vector3 upwards)
 		{
 			Vector3 f = forward.normalized;

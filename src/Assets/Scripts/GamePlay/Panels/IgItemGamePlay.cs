@@ -410,7 +410,7 @@ public class IgItemGamePlay : MonoBehaviour
 			id = elements.FindIndex(obj => !string.IsNullOrEmpty(obj.Id));
 			if (id != -1)
 			{
-				id = Mathf.Clamp<int>(id, 2, scroll.Count - 3);
+				id = Mathf.Clamp(id, 2, scroll.Count - 3);
 				storedItem = elements[id].Id;
 
 				scroll.ScrollToItem(id, 0.3f);
@@ -421,7 +421,7 @@ public class IgItemGamePlay : MonoBehaviour
 		id = elements.FindIndex(obj => obj.Id == storedItem);
 		if (id != -1)
 		{
-			id = Mathf.Clamp<int>(id, 2, scroll.Count - 3);
+			id = Mathf.Clamp(id, 2, scroll.Count - 3);
 			storedItem = elements[id].Id;
 
 			scroll.ScrollToItem(id, 0.3f);
@@ -600,7 +600,7 @@ public class IgItemGamePlay : MonoBehaviour
 		if (id == -1)
 			id = scroll.SnappedItem.Index;
 
-		id = Mathf.Clamp<int>(id + delta, 2, scroll.Count - 3);
+		id = Mathf.Clamp(id + delta, 2, scroll.Count - 3);
 
 		if (id != scroll.SnappedItem.Index)
 		{
