@@ -55,4 +55,33 @@ namespace UnityEngine
 	public sealed class ExecuteInEditMode : Attribute
 	{
 	}
+
+	[AttributeUsage(AttributeTargets.Field)]
+	public sealed class RangeAttribute : Attribute
+	{
+		public readonly float min;
+		public readonly float max;
+
+		public RangeAttribute(float min, float max)
+		{
+			this.min = min;
+			this.max = max;
+		}
+	}
+
+	[AttributeUsage(AttributeTargets.Field)]
+	public sealed class TextAreaAttribute : Attribute
+	{
+		public TextAreaAttribute(int minLines, int maxLines)
+		{
+		}
+	}
+
+	[AttributeUsage(AttributeTargets.Field)]
+	public sealed class HeaderAttribute : Attribute
+	{
+		public HeaderAttribute(string header)
+		{
+		}
+	}
 }

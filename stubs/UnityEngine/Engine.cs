@@ -317,9 +317,26 @@ namespace UnityEngine
 				{
 					coroutine.lastStepFrame = Time.frameCount;
 					coroutine.Step();
+					ResumeWaiters(coroutine);
 				}
 			}
 			coroutines.RemoveAll(c => c.done);
+		}
+
+		// A coroutine waiting on one that has just finished goes on in the same frame
+		static void ResumeWaiters(Coroutine finished)
+		{
+			if(!finished.done)
+				return;
+			foreach(Coroutine waiter in coroutines.ToArray())
+			{
+				if(!waiter.done && ReferenceEquals(waiter.waitingOn, finished))
+				{
+					waiter.lastStepFrame = Time.frameCount;
+					waiter.Step();
+					ResumeWaiters(waiter);
+				}
+			}
 		}
 
 		static void RunInvokes()
