@@ -18,6 +18,41 @@ namespace UnityEngine
 			get { return (object)go != null ? go.transform : null; }
 		}
 
+		public Animation animation
+		{
+			get { return GetComponent<Animation>(); }
+		}
+
+		public Renderer renderer
+		{
+			get { return GetComponent<Renderer>(); }
+		}
+
+		public Collider collider
+		{
+			get { return GetComponent<Collider>(); }
+		}
+
+		public Camera camera
+		{
+			get { return GetComponent<Camera>(); }
+		}
+
+		public Light light
+		{
+			get { return GetComponent<Light>(); }
+		}
+
+		public ParticleSystem particleSystem
+		{
+			get { return GetComponent<ParticleSystem>(); }
+		}
+
+		public GUIText guiText
+		{
+			get { return GetComponent<GUIText>(); }
+		}
+
 		public string tag
 		{
 			get { return go.tag; }

@@ -49,6 +49,10 @@ namespace UnityEngine
 			Time.Reset();
 			PlayerPrefs.Reset();
 			Resources.Reset();
+			Screen.Reset();
+			QualitySettings.Reset();
+			AudioListener.Reset();
+			Shader.Reset();
 			hasQuit = false;
 		}
 	}

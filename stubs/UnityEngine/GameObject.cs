@@ -68,6 +68,41 @@ namespace UnityEngine
 			get { return this; }
 		}
 
+		public Animation animation
+		{
+			get { return GetComponent<Animation>(); }
+		}
+
+		public Renderer renderer
+		{
+			get { return GetComponent<Renderer>(); }
+		}
+
+		public Collider collider
+		{
+			get { return GetComponent<Collider>(); }
+		}
+
+		public Camera camera
+		{
+			get { return GetComponent<Camera>(); }
+		}
+
+		public Light light
+		{
+			get { return GetComponent<Light>(); }
+		}
+
+		public ParticleSystem particleSystem
+		{
+			get { return GetComponent<ParticleSystem>(); }
+		}
+
+		public GUIText guiText
+		{
+			get { return GetComponent<GUIText>(); }
+		}
+
 		public string tag
 		{
 			get { return tagName; }
@@ -128,6 +163,17 @@ namespace UnityEngine
 		public T AddComponent<T>() where T : Component
 		{
 			return (T)AddComponent(typeof(T));
+		}
+
+		public Component AddComponent(string className)
+		{
+			Type type = typeof(GameObject).Assembly.GetType("UnityEngine." + className);
+			foreach(System.Reflection.Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
+			{
+				if(type == null)
+					type = assembly.GetType(className);
+			}
+			return AddComponent(type);
 		}
 
 		public Component GetComponent(Type type)

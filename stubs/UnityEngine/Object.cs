@@ -176,7 +176,11 @@ namespace UnityEngine
 						found.Add(component);
 				}
 			}
-			return found.ToArray();
+			if(!typeof(Object).IsAssignableFrom(type))
+				return found.ToArray();
+			Array typed = Array.CreateInstance(type, found.Count);
+			Array.Copy(found.ToArray(), typed, found.Count);
+			return (Object[])typed;
 		}
 
 		public static T[] FindObjectsOfType<T>() where T : Object

@@ -184,7 +184,7 @@ namespace UI4
             Image imageImage = image as Image;
             if (imageImage == null)
                 return;
-            Sprite sprite = UICustomizer.i.Sprite(Tap ? sprite_tap : sprite_default);
+            UnityEngine.Sprite sprite = UICustomizer.i.Sprite(Tap ? sprite_tap : sprite_default);
 
             if (sprite == null)
                 return;
