@@ -3,15 +3,9 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 
-using AI;
-using IG;
 using LORROTEC.FendeTia.AI.Units;
 using LORROTEC.FendeTia.Ai;
 using LORROTEC.FendeTia.Ai.Units;
-using LORROTEC.FendeTia.Behaviours;
-using LORROTEC.FendeTia.Behaviours.States;
-using LORROTEC.FendeTia.Spaceships;
-using LORROTEC.FendeTia.Spaceships.Jobs;
 
 using UnityEngine;
 

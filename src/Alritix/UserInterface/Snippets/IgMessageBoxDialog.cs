@@ -19,7 +19,6 @@ guidelines have to be followed:
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using UI;
 using UnityEngine;
 
 

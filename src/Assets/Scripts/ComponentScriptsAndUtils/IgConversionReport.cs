@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 
-using IG.Base;
-using IG.Extensions;
 
 public static class IgConversionReport
 {

@@ -1,6 +1,5 @@
 using System;
 
-using IG.Objectives;
 
 using UnityEngine;
 

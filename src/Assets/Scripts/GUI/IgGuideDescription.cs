@@ -1,7 +1,5 @@
 using UnityEngine;
 using System.Collections;
-using GUI;
-using ElementSkill;
 
 public class IgGuideDescription  : MonoBehaviour {
 	public UIPanel panelText;

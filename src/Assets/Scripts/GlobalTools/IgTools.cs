@@ -1,6 +1,5 @@
 using UnityEngine;
 using System;
-using LORROTEC.Helpers;
 
 public static class IgTools {
 	#region --INTERFACES--

@@ -1,4 +1,3 @@
-using IG;
 using UnityEngine;
 using System.Collections;
 using System.Linq;

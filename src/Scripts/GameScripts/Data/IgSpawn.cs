@@ -3,7 +3,6 @@ using LORROTEC.FendeTia.Ai.Units.Behaviours;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using XD.SaveGame;
 
 /// <summary>
 /// Spawn a Unit.

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using Ig.Data;
 using LORROTEC.FendeTia.Ai.Units;
 
 [SaveGameCoroutineSerialize]

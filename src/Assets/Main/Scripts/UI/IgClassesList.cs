@@ -1,7 +1,6 @@
 using UnityEngine;
 using QuataNor.Multiplayer;
 using QuataNor.UI;
-using ObjectCommander;
 
 namespace QuataNor.UI
 {

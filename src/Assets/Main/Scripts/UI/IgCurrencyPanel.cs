@@ -3,7 +3,6 @@ using QuataNor.UI;
 using UI4;
 using UnityEngine;
 using UnityEngine.UI;
-using ObjectCommander;
 
 namespace QuataNor.UI
 {

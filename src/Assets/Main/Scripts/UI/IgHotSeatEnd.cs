@@ -1,6 +1,5 @@
 using System.Collections;
 using QuataNor.Multiplayer;
-using ObjectCommander;
 using UI4;
 using UnityEngine;
 

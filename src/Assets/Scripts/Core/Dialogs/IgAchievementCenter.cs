@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
-using IgCore.Utils;
 using UnityEngine;
 using Debug = UnityEngine.Debug;
 

@@ -1,5 +1,4 @@
 using UnityEngine;
-using InspectorGadgets;
 
 public class IgDatabaseUpdater
 {

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using IG;
 using LORROTEC.FendeTia.Ai.Units.Behaviours;
 using UnityEngine;
 using System.Collections;

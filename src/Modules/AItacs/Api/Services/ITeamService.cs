@@ -1,4 +1,3 @@
-using LORROTEC.FendeTia.Ai.Serialization;
 using LORROTEC.FendeTia.AI;
 
 namespace LORROTEC.FendeTia.Ai.Services

@@ -4,7 +4,6 @@ using LORROTEC.FendeTia.Ai.Units.Behaviours;
 using LORROTEC.FendeTia.Ai.Units.Roles;
 using LORROTEC.FendeTia.Ai.Squad;
 using LORROTEC.FendeTia.AI.Units;
-using LORROTEC.FendeTia.Ai.Units.Pollers;
 
 namespace LORROTEC.FendeTia.Ai.Units
 {

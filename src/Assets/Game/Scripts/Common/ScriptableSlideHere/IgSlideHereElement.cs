@@ -1,4 +1,3 @@
-using EZGUI;
 using UnityEngine;
 
 public class IgSlideHereElement

@@ -1,5 +1,3 @@
-using FluentBehaviourTree;
-using IG;
 using UnityEngine;
 
 namespace LORROTEC.FendeTia.AI

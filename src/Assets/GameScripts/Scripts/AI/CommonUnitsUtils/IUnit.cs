@@ -1,5 +1,4 @@
 using System;
-using FluentBehaviourTree;
 using UnityEngine;
 
 using LORROTEC.FendeTia.Ai.Units;
@@ -15,8 +14,6 @@ public enum ChangeStateReason
 
 namespace LORROTEC.FendeTia.AI.Units 
 {
-	using Movement;
-	using Squad;
 
 	/// <summary>
 	/// Interface for units

@@ -8,7 +8,6 @@ using System.Text;
 using UnityEngine;
 using QuataNor;
 using QuataNor.Multiplayer;
-using IG;
 using LORROTEC.Core;
 using LORROTEC.FendeTia.Ai.Units;
 using LORROTEC.FendeTia.Ai.Units.Behaviours;

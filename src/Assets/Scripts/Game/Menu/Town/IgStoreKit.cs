@@ -1,5 +1,4 @@
 using UnityEngine;
-using IGG;
 
 public class IgStoreKit : IgSingletonClassic<IgStoreKit>
 {

@@ -1,5 +1,4 @@
 using LORROTEC.FendeTia.AI.Units;
-using LORROTEC.FendeTia.Ai.Serialization;
 using System.Collections.Generic;
 using UnityEngine;
 

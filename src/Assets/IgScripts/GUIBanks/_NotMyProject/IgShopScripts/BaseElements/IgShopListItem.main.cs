@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Gui;
 using UnityEngine;
 
 public partial class IgShopListItem : IgDragableScrollList<IgShopListItem.ItemScroll>
