@@ -1,14 +1,12 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using UnityEngine;
 using Random = UnityEngine.Random;
 
 // The texts of the localization tags in the current language.
 // A language is a text resource of "TAG=text" lines ("\n" in a text is a line break; '#' starts a comment line);
 // a tag given on several lines has several variants. A tag missing in the current language falls back to English.
-// The game's own languages are in Resources/Data/Localization; other (external) ones may be put as <ID>.txt,
-// with an optional <ID>.png icon, into the Localization folder of the persistent data path.
+// The game's own languages are in Resources/Data/Localization.
 public class IgLocalization : IgSingletonClassic<IgLocalization>
 {
 	public class LangDesc
@@ -17,7 +15,6 @@ public class IgLocalization : IgSingletonClassic<IgLocalization>
 		public bool internalLanguage;
 		public string iconId;
 		public Texture2D iconTexture;
-		public string file;
 	}
 
 	public static readonly string dataPath = "Data/Localization/";
@@ -63,7 +60,6 @@ public class IgLocalization : IgSingletonClassic<IgLocalization>
 		{
 			availableLanguages.Add(new LangDesc() { id = id, internalLanguage = true, iconId = id.ToLower() });
 		}
-		AddExternalLanguages();
 
 		IgGameOptions options = IgSingletonClassic<IgGameOptions>.i;
 		LangDesc lang = FindLanguage(options.language);
@@ -175,39 +171,9 @@ public class IgLocalization : IgSingletonClassic<IgLocalization>
 		strings = lang.id == defaultLanguage ? defaultStrings : LoadStrings(lang);
 	}
 
-	void AddExternalLanguages()
-	{
-		string folder = Path.Combine(Application.persistentDataPath, "Localization");
-		if (!Directory.Exists(folder))
-		{
-			return;
-		}
-		string[] files = Directory.GetFiles(folder, "*.txt");
-		Array.Sort(files, StringComparer.Ordinal);
-		foreach (string file in files)
-		{
-			string id = Path.GetFileNameWithoutExtension(file).ToUpper();
-			if (FindLanguage(id) != null)
-			{
-				continue;
-			}
-			LangDesc lang = new LangDesc() { id = id, internalLanguage = false, file = file };
-			string icon = Path.ChangeExtension(file, ".png");
-			if (File.Exists(icon))
-			{
-				lang.iconTexture = new Texture2D(2, 2, TextureFormat.ARGB32, false);
-				lang.iconTexture.LoadImage(File.ReadAllBytes(icon));
-			}
-			availableLanguages.Add(lang);
-		}
-	}
-
 	static Dictionary<string, string[]> LoadStrings(LangDesc lang)
 	{
-		string text = lang.internalLanguage
-			? IgSingletonClassic<IgUpdater>.i.LoadTextResource(dataPath + lang.id, "localization_" + lang.id.ToLower())
-			: File.ReadAllText(lang.file);
-		return Parse(text);
+		return Parse(IgSingletonClassic<IgUpdater>.i.LoadTextResource(dataPath + lang.id, "localization_" + lang.id.ToLower()));
 	}
 
 	static Dictionary<string, string[]> Parse(string text)
