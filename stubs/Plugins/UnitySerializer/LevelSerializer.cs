@@ -1,0 +1,24 @@
+// Stand-in for LevelSerializer (whydoidoit's Unity Serializer, with the game's additions): the flags a level restore sets and the hooks that turn a stored level into text and back. Saving and restoring a whole battle is not built here.
+using System;
+
+public static class LevelSerializer
+{
+	// The level's stored state, as a StateWriter's bytes, into the text kept under "_SAVE_GAME_" (the game encrypts it); and back
+	public static Func<byte[], string> storeLevel = Convert.ToBase64String;
+	public static Func<string, byte[]> restoreLevel = Convert.FromBase64String;
+
+	// Whether objects are being brought back from a saved level (their Awake and Start then skip fresh setup)
+	public static bool IsDeserializing { get; internal set; }
+
+	// Cleared by the game when a restored object fails its checks: the restore is then given up
+	public static bool successDeserializing = true;
+
+	// Raised once a restored level is complete
+	public static event Action Deserialized;
+
+	public class LevelData
+	{
+		// The save format the running game writes and accepts
+		public static int saveGameVersion;
+	}
+}

@@ -1,0 +1,154 @@
+// Part of the stand-in for whydoidoit's Unity Serializer: the members of a type that make up its stored state, by the plugin's rules.
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using UnityEngine;
+
+namespace Serialization
+{
+	// Stored: public fields, public properties with a public getter and setter, and fields or properties of any access
+	// marked [Serialize] or [SerializeField]; never static members, indexers, members marked [DoNotSerialize], scene
+	// objects or delegates. Engine values (Vector3, Color, ...) and core structs (KeyValuePair, ...) keep all their fields. A name hidden by a derived class
+	// is stored as "name@DeclaringType".
+	internal sealed class StoredMember
+	{
+		const BindingFlags Declared = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+
+		static readonly Dictionary<Type, StoredMember[]> byType = new Dictionary<Type, StoredMember[]>();
+
+		internal string Key;
+		internal Type Type;
+		internal Type Specialist;
+		FieldInfo field;
+		PropertyInfo property;
+
+		internal object Get(object target)
+		{
+			return field != null ? field.GetValue(target) : property.GetValue(target, null);
+		}
+
+		internal void Set(object target, object value)
+		{
+			if(field != null)
+				field.SetValue(target, value);
+			else
+				property.SetValue(target, value, null);
+		}
+
+		internal static StoredMember[] For(Type type)
+		{
+			StoredMember[] members;
+			if(byType.TryGetValue(type, out members))
+				return members;
+			List<StoredMember> found = new List<StoredMember>();
+			HashSet<string> names = new HashSet<string>();
+			for(Type t = type; t != null && t != typeof(object) && t != typeof(ValueType); t = t.BaseType)
+			{
+				if(t.Assembly == ValueKinds.EngineAssembly)
+				{
+					if(typeof(UnityEngine.Object).IsAssignableFrom(t))
+						break;
+					AddAllFields(t, found, names);
+				}
+				else if(t.IsValueType && t.Assembly == typeof(object).Assembly)
+					AddAllFields(t, found, names);
+				else
+				{
+					AddProperties(t, found, names);
+					AddFields(t, found, names);
+				}
+			}
+			// gathered from the most derived type back, each type's members last to first: turned round, base fields come first, as declared
+			found.Reverse();
+			members = found.ToArray();
+			byType[type] = members;
+			return members;
+		}
+
+		static void AddFields(Type t, List<StoredMember> found, HashSet<string> names)
+		{
+			FieldInfo[] fields = t.GetFields(Declared);
+			for(int i = fields.Length - 1; i >= 0; i--)
+			{
+				FieldInfo f = fields[i];
+				if(f.IsLiteral || f.IsDefined(typeof(DoNotSerializeAttribute), true) || ValueKinds.IsSkipped(f.FieldType))
+					continue;
+				if(!f.IsPublic && !f.IsDefined(typeof(SerializeAttribute), true) && !f.IsDefined(typeof(SerializeField), true))
+					continue;
+				StoredMember member = new StoredMember();
+				member.field = f;
+				member.Type = f.FieldType;
+				member.Key = KeyFor(f.Name, t, names);
+				SpecialistAttribute specialist = (SpecialistAttribute)Attribute.GetCustomAttribute(f, typeof(SpecialistAttribute));
+				if(specialist != null)
+					member.Specialist = specialist.Type;
+				found.Add(member);
+			}
+		}
+
+		static void AddProperties(Type t, List<StoredMember> found, HashSet<string> names)
+		{
+			PropertyInfo[] properties = t.GetProperties(Declared);
+			for(int i = properties.Length - 1; i >= 0; i--)
+			{
+				PropertyInfo p = properties[i];
+				if(p.GetIndexParameters().Length > 0 || !p.CanRead || !p.CanWrite)
+					continue;
+				if(p.IsDefined(typeof(DoNotSerializeAttribute), true) || ValueKinds.IsSkipped(p.PropertyType))
+					continue;
+				MethodInfo getter = p.GetGetMethod(true);
+				MethodInfo setter = p.GetSetMethod(true);
+				bool marked = p.IsDefined(typeof(SerializeAttribute), true) || p.IsDefined(typeof(SerializeField), true);
+				if(!marked && !(getter.IsPublic && setter.IsPublic))
+					continue;
+				// an override or a property hidden by a derived class is stored once, by the derived one
+				if(names.Contains(p.Name) && IsPropertyOf(found, p.Name))
+					continue;
+				StoredMember member = new StoredMember();
+				member.property = p;
+				member.Type = p.PropertyType;
+				member.Key = KeyFor(p.Name, t, names);
+				SpecialistAttribute specialist = (SpecialistAttribute)Attribute.GetCustomAttribute(p, typeof(SpecialistAttribute));
+				if(specialist != null)
+					member.Specialist = specialist.Type;
+				found.Add(member);
+			}
+		}
+
+		// Vector3, Color, Rect, ... and the engine's other plain classes, KeyValuePair and the other structs of the core library: all their fields
+		static void AddAllFields(Type t, List<StoredMember> found, HashSet<string> names)
+		{
+			FieldInfo[] fields = t.GetFields(Declared);
+			for(int i = fields.Length - 1; i >= 0; i--)
+			{
+				FieldInfo f = fields[i];
+				if(f.IsLiteral || f.IsDefined(typeof(NonSerializedAttribute), false) || ValueKinds.IsSkipped(f.FieldType))
+					continue;
+				StoredMember member = new StoredMember();
+				member.field = f;
+				member.Type = f.FieldType;
+				member.Key = KeyFor(f.Name, t, names);
+				found.Add(member);
+			}
+		}
+
+		static bool IsPropertyOf(List<StoredMember> found, string name)
+		{
+			foreach(StoredMember member in found)
+			{
+				if(member.property != null && member.property.Name == name)
+					return true;
+			}
+			return false;
+		}
+
+		static string KeyFor(string name, Type declaring, HashSet<string> names)
+		{
+			if(names.Add(name))
+				return name;
+			string key = name + "@" + declaring.Name;
+			names.Add(key);
+			return key;
+		}
+	}
+}
