@@ -38,7 +38,7 @@ public partial class IgMissionScript {
 			!IgGame.i.pauseByMission &&
 			IgCombat.i.turnTeam.isPlayerControlled &&
 			IgGame.i.IsIdle()) {
-			StartExtendedCoroutine(TaskTapActionWrapper());
+			this.StartExtendedCoroutine(TaskTapActionWrapper());
 			return true;
 		}
 		return false;
@@ -46,7 +46,7 @@ public partial class IgMissionScript {
 
 	private IEnumerator TaskTapActionWrapper() {
 		using(new Cutscene(false)) {
-			yield return StartExtendedCoroutine(currentTaskTapAction);
+			yield return this.StartExtendedCoroutine(currentTaskTapAction);
 		}
 	}
 }
