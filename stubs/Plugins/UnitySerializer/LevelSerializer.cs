@@ -3,9 +3,9 @@ using System;
 
 public static class LevelSerializer
 {
-	// The level's stored state, as a StateWriter's bytes, into the text kept under "_SAVE_GAME_" (the game encrypts it); and back
-	public static Func<byte[], string> storeLevel = Convert.ToBase64String;
-	public static Func<string, byte[]> restoreLevel = Convert.FromBase64String;
+	// The level's stored state as text, into the text kept under "_SAVE_GAME_" (the game encrypts it); and back
+	public static Func<string, string> storeLevel = level => level;
+	public static Func<string, string> restoreLevel = level => level;
 
 	// Whether objects are being brought back from a saved level (their Awake and Start then skip fresh setup)
 	public static bool IsDeserializing { get; internal set; }

@@ -10,11 +10,5 @@ namespace DynamicDataDesigner
 		public DDD_DECLS DECLS = DDD_DECLS.All;
 		public EDynamicDataKind DICTIONARY = EDynamicDataKind.DICTIONARY;
 		public EDynamicDataKind VECTOR = EDynamicDataKind.VECTOR;
-
-		// A member that is not part of the state of the data
-		[AttributeUsage(AttributeTargets.Property | AttributeTargets.Field | AttributeTargets.Method)]
-		public class NotState : Attribute
-		{
-		}
 	}
 }
