@@ -1,0 +1,4 @@
+// Признак одиночки-компонента (IgSingletonMonoBehaviour<T>)
+public interface IIgSingletonMonoBehaviour
+{
+}

@@ -1,0 +1,4 @@
+// Признак автоматически создаваемого одиночки-компонента (IgSingletonMonoBehaviourAuto<T>)
+public interface IIgSingletonMonoBehaviourAuto
+{
+}

@@ -1,0 +1,4 @@
+// Признак классического одиночки (IgSingletonClassic<T>)
+public interface ISingletonClassic
+{
+}
