@@ -11,6 +11,12 @@ namespace UnityEngine
 		StopAll = 4
 	}
 
+	public enum QueueMode
+	{
+		CompleteOthers = 0,
+		PlayNow = 5
+	}
+
 	public enum AnimationCullingType
 	{
 		AlwaysAnimate = 0,
@@ -125,6 +131,23 @@ namespace UnityEngine
 		public bool Play(string animation, PlayMode mode)
 		{
 			return Start(FindState(animation), mode);
+		}
+
+		// Queued after the others: it starts when the longest of them has run out
+		public AnimationState PlayQueued(string animation, QueueMode queue)
+		{
+			AnimationState state = FindState(animation);
+			if(state == null)
+				return null;
+			float wait = 0f;
+			foreach(AnimationState other in states)
+			{
+				if(queue == QueueMode.CompleteOthers && other != state && other.isPlaying && other.effectiveWrapMode == WrapMode.Once)
+					wait = Mathf.Max(wait, (other.length - other.time) / Mathf.Max(other.speed, 0.0001f));
+			}
+			state.StartPlaying();
+			state.baseTime = -wait * state.speed;
+			return state;
 		}
 
 		public void CrossFade(string animation, float fadeLength)
