@@ -399,6 +399,14 @@ public class IgGame : IgSingletonMonoBehaviour<IgGame>
 		MissionScript = FindObjectOfType(typeof(IgMissionScript)) as IgMissionScript;
 		bool fromMenu = IgMissionLoader.FetchMissionParameters(this, MissionScript != null ? MissionScript.GetMissionVariant() : null);
 
+		// a scene several missions share keeps only the objects (and the script) of this one
+		if (missionParams.mission != null)
+		{
+			IgGameObjectInMission.OnStartMission(missionParams.mission.ident);
+			yield return null;
+			MissionScript = FindObjectOfType(typeof(IgMissionScript)) as IgMissionScript;
+		}
+
 		graph = null;
 		visibility = null;
 		EnsureGraphs();
@@ -719,10 +727,12 @@ public class IgGame : IgSingletonMonoBehaviour<IgGame>
 		}
 
 		if (!IsMultiPlayer)
-			GiveReward(result);
-
-		if (IsMultiPlayer)
 		{
+			GiveReward(result);
+		}
+		else
+		{
+			// hot seat: the teams keep the experience their units won
 			teamProgress = IgMultiplayerHelper.CalculateMissionResults(missionParams.teams, IgStats.i.mission.deaths, IgStats.i.mission.clones);
 			if (teamProgress != null)
 			{
