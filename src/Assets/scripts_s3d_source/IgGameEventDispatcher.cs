@@ -2,8 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 
-// Шина игровых событий: обработчики подписываются на все события,
-// а Dispatch раздаёт событие перегрузкам OnGameEvent объекта по типу события
+// The bus of the game events: handlers hear every event fired, and Dispatch hands an event
+// to the OnGameEvent overload of an object that takes the event's type
 public class IgGameEventDispatcher
 {
 	public class GameEvent
@@ -17,7 +17,7 @@ public class IgGameEventDispatcher
 		handlers += handler;
 	}
 
-	// Удаление по равенству делегатов: подписчики удаляют новым делегатом на тот же метод
+	// Removed by delegate equality: the handlers remove themselves with a new delegate to the same method
 	public static void RmHandler(Action<GameEvent> handler)
 	{
 		handlers -= handler;
@@ -28,12 +28,13 @@ public class IgGameEventDispatcher
 		if (e == null || handlers == null)
 			return;
 
-		// Обработчики могут подписываться и отписываться во время рассылки
+		// handlers may come and go while the event goes round
 		foreach (Action<GameEvent> handler in handlers.GetInvocationList())
 			handler(e);
 	}
 
-	// Вызывает у target перегрузку OnGameEvent(<тип события>), самую точную по типу события
+	// Calls the target's OnGameEvent overload for the event's runtime type, the most derived one;
+	// nothing if the target has none
 	public static void Dispatch(object target, GameEvent e)
 	{
 		Invoke(target, e);
@@ -63,14 +64,12 @@ public class IgGameEventDispatcher
 	{
 		var key = new KeyValuePair<Type, Type>(targetType, eventType);
 		MethodInfo method;
-		lock (cache)
-		{
-			if (cache.TryGetValue(key, out method))
-				return method;
-		}
+		if (cache.TryGetValue(key, out method))
+			return method;
 
-		// Перегрузки ищем по всей цепочке наследования, включая закрытые методы базовых классов.
-		// Лучшая - с самым производным типом параметра; при равенстве - объявленная ниже в иерархии.
+		// The overloads are looked for up the whole class chain, private ones of the base classes too
+		// (a subclass may declare its own, non-virtual ones). The best takes the most derived event type;
+		// between equals the one declared lowest in the chain wins.
 		int bestDepth = int.MaxValue;
 		for (Type t = targetType; t != null; t = t.BaseType)
 		{
@@ -96,8 +95,7 @@ public class IgGameEventDispatcher
 			}
 		}
 
-		lock (cache)
-			cache[key] = method;
+		cache[key] = method;
 		return method;
 	}
 }
