@@ -1,0 +1,93 @@
+// Stand-in for UIStateToggleBtn (AnBSoft EZ GUI, with the game's additions): a button cycling through named states; a press moves it to the next state (unless changeStateOnInvoke is off) and fires its delegates and method-to-invoke.
+using UnityEngine;
+
+public class UIStateToggleBtn : UIButton
+{
+	public int defaultState;
+	public bool changeStateOnInvoke = true;
+	[SerializeField] protected int curStateIndex;
+
+	public UIStateToggleBtn()
+	{
+		states = new TextureAnim[] { new TextureAnim("untap"), new TextureAnim("tap") };
+	}
+
+	// A new toggle starts in its default state, shown at Start
+	protected override void Awake()
+	{
+		base.Awake();
+		curStateIndex = defaultState;
+	}
+
+	public override void Start()
+	{
+		bool first = !m_started;
+		base.Start();
+		if(first)
+			SetToggleState(curStateIndex);
+	}
+
+	public int StateNum
+	{
+		get { return curStateIndex; }
+	}
+
+	public string StateName
+	{
+		get { return GetStateLabel(curStateIndex); }
+	}
+
+	public string GetStateLabel(int index)
+	{
+		if(states == null || index < 0 || index >= states.Length || states[index] == null)
+			return null;
+		return states[index].name;
+	}
+
+	public void SetToggleState(int index)
+	{
+		if(states == null || states.Length == 0)
+			return;
+		curStateIndex = Mathf.Clamp(index, 0, states.Length - 1);
+		SetState(curStateIndex);
+	}
+
+	public void SetToggleState(string name)
+	{
+		int index = GetStateIndex(name);
+		if(index >= 0)
+			SetToggleState(index);
+	}
+
+	public int ToggleState()
+	{
+		if(states != null && states.Length > 0)
+			SetToggleState((curStateIndex + 1) % states.Length);
+		return curStateIndex;
+	}
+
+	// The toggle's state keeps its look whatever the control state is
+	public override void SetControlState(CONTROL_STATE s)
+	{
+		m_ctrlState = s;
+		m_controlIsEnabled = s != CONTROL_STATE.DISABLED;
+	}
+
+	// The game's additions: run or stop the current state's animation
+	public void PlayToggleAnimation()
+	{
+		PlayAnim(curStateIndex);
+	}
+
+	public void StopToggleAnimation()
+	{
+		StopAnim();
+	}
+
+	protected override void Invoked()
+	{
+		if(changeStateOnInvoke)
+			ToggleState();
+		base.Invoked();
+	}
+}
