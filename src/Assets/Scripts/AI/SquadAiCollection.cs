@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using LORROTEC.FendeTia.Ai.Squad;
 using LORROTEC.FendeTia.Ai.Units;
+using LORROTEC.FendeTia.AI.Units;
 using UnityEngine;
 
 namespace LORROTEC.FendeTia.Ai

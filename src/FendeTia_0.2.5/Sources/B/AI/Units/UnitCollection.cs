@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using LORROTEC.FendeTia.AI.Units;
+using LORROTEC.FendeTia.Ai.Services;
 
 namespace LORROTEC.FendeTia.Ai.Units
 {

@@ -7,6 +7,7 @@ using ProtoBuf;
 
 using LORROTEC.FendeTia.Ai.Actions;
 using LORROTEC.FendeTia.Ai.Services;
+using LORROTEC.FendeTia.AI.Units;
 
 namespace LORROTEC.FendeTia.Ai.Units.Behaviours
 {

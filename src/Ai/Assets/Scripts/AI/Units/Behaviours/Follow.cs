@@ -2,6 +2,7 @@ using ProtoBuf;
 
 using LORROTEC.FendeTia.Ai.Actions;
 using LORROTEC.FendeTia.Ai.Units.Roles;
+using LORROTEC.FendeTia.AI.Units;
 
 namespace LORROTEC.FendeTia.Ai.Units.Behaviours
 {

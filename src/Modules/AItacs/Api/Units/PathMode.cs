@@ -1,0 +1,7 @@
+namespace LORROTEC.FendeTia.Ai.Units
+{
+	public enum PathMode
+	{
+		GROUND,
+	}
+}
