@@ -16,6 +16,18 @@ public static class LevelSerializer
 	// Raised once a restored level is complete
 	public static event Action Deserialized;
 
+	// The whole level as text; saving a whole battle is not built in this stand-in, so there is nothing to store
+	public static string SerializeLevel()
+	{
+		return null;
+	}
+
+	// Restoring a whole battle is not built in this stand-in
+	public static void LoadSavedLevel(string data)
+	{
+		UnityEngine.Debug.LogError("LevelSerializer: restoring a saved level is not built in this stand-in");
+	}
+
 	public class LevelData
 	{
 		// The save format the running game writes and accepts
