@@ -210,6 +210,21 @@ public class IgApp : IgSingletonMonoBehaviourAuto<IgApp>
 		_act(_dt);
 	}
 
+	public void AddPulse(Action<float> action, float period)
+	{
+		var pulse = new Pulse { action = action, period = period, nextTime = gameTime + UnityEngine.Random.Range(0.0f, period), staticTarget = action.Target == null };
+		pulses.AddLast(pulse);
+		if (updateTime > pulse.nextTime)
+			updateTime = pulse.nextTime;
+	}
+
+	public void RemovePulse(Action<float> action)
+	{
+		foreach (var pulse in pulses)
+			if (pulse.action == action)
+				pulse.action = null; // Update уберёт его из списка
+	}
+
     void OnApplicationPause(bool p)
     {
         if (onPause != null)

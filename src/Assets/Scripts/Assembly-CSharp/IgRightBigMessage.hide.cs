@@ -1,0 +1,10 @@
+public partial class IgRightBigMessage
+{
+	void Hide()
+	{
+		isShow = false;
+
+		blockPanel.DismissImmediate();
+		parentPanel.Dismiss();
+	}
+}
