@@ -1,0 +1,6 @@
+using UnityEngine;
+
+// Base of the game's scripted scene objects
+public class IgScript : MonoBehaviour
+{
+}
