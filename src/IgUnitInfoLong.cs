@@ -137,7 +137,7 @@ public class IgUnitInfoLong : IgSingletonMonoBehaviour<IgUnitInfoLong> {
 		for (int i = elements.Count - 1; i >= 0; --i) {
 			IgUnitInfo.InfoSkillButtonState element = elements[i];
 
-            if (element.type == IgUnitInfo.InfoButtonSkill.EFFECT)
+            if (element.type == IgUnitInfo.InfoButtonSkill.S_CHILDSKILL)
             {
                 IgSkill chs = IgUnitInfo.FindChildSkillById(skill.owner, element.id);
 
@@ -146,7 +146,7 @@ public class IgUnitInfoLong : IgSingletonMonoBehaviour<IgUnitInfoLong> {
                     AddElement(prDescSmall, IgSkillDescription.GetSkillDescString(chs), string.Empty);
                 }
             }
-			if(element.type != IgUnitInfo.InfoButtonSkill.EFFECT && !element.count.HasValue)
+			if(element.type != IgUnitInfo.InfoButtonSkill.S_CHILDSKILL && !element.count.HasValue)
 				AddElement(prDescSmall, IgLocalization.instance.GetString(IgUnitInfo.GetButtonDescTag(element.id)), string.Empty);
 
 			switch (element.type) {
@@ -253,12 +253,12 @@ public class IgUnitInfoLong : IgSingletonMonoBehaviour<IgUnitInfoLong> {
 		string[] skillsDesc = skill.raw.skills_desc;
 		if (skillsDesc != null) {
 			foreach (string str in skillsDesc)
-				yield return new IgLocalizationTagInfo(str,fields.prDescSmall);
+				yield return new IgLocalizationTagInfo(new IgLocalizationTag(str),fields.prDescSmall);
 		}
 
 		IgDatabase.Stat	weapon = skill.raw.stat_weapon;
 		if (weapon != null && !string.IsNullOrEmpty(weapon.desc))
-			yield return new IgLocalizationTagInfo(weapon.desc, fields.prDescSmall);
+			yield return new IgLocalizationTagInfo(new IgLocalizationTag(weapon.desc), fields.prDescSmall);
 
 		IgUnit channel = IgGame.instance.objectsBuilder.ownerUnit;
 		if (channel != null) {
@@ -268,11 +268,11 @@ public class IgUnitInfoLong : IgSingletonMonoBehaviour<IgUnitInfoLong> {
 					IgDatabase.ShopItem shopItem = IgDatabase.instance.FindShopItemById (ammunitionId);
 					IgDatabase.Ammunition ammo = IgDatabase.instance.FindAmmunitionById(ammunitionId);
 					if (shopItem != null && !string.IsNullOrEmpty(shopItem.desc))
-						yield return new IgLocalizationTagInfo(shopItem.desc, fields.prDescSmall);
+						yield return new IgLocalizationTagInfo(new IgLocalizationTag(shopItem.desc), fields.prDescSmall);
 					if (ammo != null && ammo.type == IgDatabase.Ammunition.AmmunitionType.BONUS) {
 						IgDatabase.Stat stat = channel.GetStatInformationByASpecialAbility(ammo.bonus_stat_type);
 						if (stat != null && IgSwitchTypeBonusStatType.BonusStatUsedByMission (ammo.bonus_stat_type) && !string.IsNullOrEmpty(stat.desc))
-							yield return new IgLocalizationTagInfo(stat.desc, fields.prDescSmall);
+							yield return new IgLocalizationTagInfo(new IgLocalizationTag(stat.desc), fields.prDescSmall);
 					}
 				}
 			}
@@ -285,7 +285,7 @@ public class IgUnitInfoLong : IgSingletonMonoBehaviour<IgUnitInfoLong> {
 	}
 
 	static bool NeedSkillInfo(IgSkill	sk) {
-		return sk.type ==  IgSkill.Type.Main || sk.type == IgSkill.Type.SecondaryA || 
+		return sk.type ==  IgSkill.Type.Primary || sk.type == IgSkill.Type.SecondaryA || 
 			 sk.type == IgSkill.Type.SecondaryB || sk.type == IgSkill.Type.Mortal || sk.isResurrect;
 	}
 
@@ -322,13 +322,13 @@ public class IgUnitInfoLong : IgSingletonMonoBehaviour<IgUnitInfoLong> {
 				for (int i = elements.Count -1; i>=0; --i) {
 					IgUnitInfo.InfoSkillButtonState element = elements[i];
 
-	                if (element.type == IgUnitInfo.InfoButtonSkill.EFFECT)
+	                if (element.type == IgUnitInfo.InfoButtonSkill.S_CHILDSKILL)
 	                {
 	                    IgSkill chs = IgUnitInfo.FindChildSkillById(skill.owner, element.id);
 	                    yield return IgSkillDescription.GetSkillLocalizationTag(chs, fields.prDescSmall);
 	                }
 
-					if(element.type != IgUnitInfo.InfoButtonSkill.EFFECT && !element.count.HasValue)
+					if(element.type != IgUnitInfo.InfoButtonSkill.S_CHILDSKILL && !element.count.HasValue)
 						yield return new IgLocalizationTagInfo(IgUnitInfo.GetButtonDescTag(element.id), fields.prDescSmall);
 					yield return new IgLocalizationTagInfo(element.tag, fields.prButton);
 				}

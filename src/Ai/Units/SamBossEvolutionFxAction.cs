@@ -52,7 +52,7 @@ namespace LORROTEC.FendeTia.Ai.Units
 
         public bool Finished
         {
-            get { return State != AiActionState.NotExecuted && State != AiActionState.InProgress; }
+            get { return State != AiActionState.NotStarted && State != AiActionState.InProgress; }
         }
 
         #endregion

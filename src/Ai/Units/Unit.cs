@@ -433,7 +433,7 @@ namespace LORROTEC.FendeTia.AI.Units
             if (target == null) return false;
             if (_unit.parms.primary == null) return false;
             if (IgCombat.instance.CanUseSkill(_unit.parms.primary, target.IgUnit, IgCoord.invalid) !=
-                IgSkill.UsageFailureReason.Ok) return false;
+                IgCombat.CantUseSkill.Ok) return false;
             if (!_unit.CheckSkillZone(_unit.realAttackSkill, target.Coord)) return false;
 
             return true;

@@ -84,6 +84,11 @@ public static class IgParticleUtils
 		GameObject.Destroy(go);
 	}
 	
+	public static IEnumerator DestroyWhenParticlesAndAnimationsEnds(GameObject go, bool stopEmit = false)
+	{
+		return DestroyWhenParticlesAndAnimationsEnds(go, stopEmit, false);
+	}
+
 	public static IEnumerator DestroyWhenParticlesAndAnimationsEnds(GameObject go, bool stopEmit, bool toPool)
 	{
 		ParticleSystem[] particles = new ParticleSystem[0];

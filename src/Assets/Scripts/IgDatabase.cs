@@ -492,6 +492,8 @@ public class IgDatabase : IgSingletonClassic<IgDatabase>
 		public int							rank			= 0;
 
 		public float[]						visibility_range= new float[IgMissionDifficultyIndex.Count];
+
+		public string						desc;
 	}
 
 	public Stat[] Stats()
@@ -583,6 +585,8 @@ public class IgDatabase : IgSingletonClassic<IgDatabase>
 			Neutral			= 1 << 3,
 			Cell			= 1 << 4,
 			CellResurrect	= 1 << 5,
+			Area			= 1 << 6,
+			Back			= 1 << 7,
 		};
 
 		public enum AffectUnits
@@ -700,6 +704,9 @@ public class IgDatabase : IgSingletonClassic<IgDatabase>
 		public Dictionary<string, SkillsCoexistenceMode>	coexistence;
 
 		public bool								suspiciousForAI;
+
+		public string[]							skills_desc;
+		public Stat								stat_weapon;
 
 		public string GetName()
 		{
@@ -1629,7 +1636,8 @@ public class IgDatabase : IgSingletonClassic<IgDatabase>
 			WEAPON,
 			WEAPON_SA,
 			WEAPON_SB,
-			BODY
+			BODY,
+			BONUS
 		}
 
 		public enum AmmunitionTypeMask
@@ -1664,6 +1672,7 @@ public class IgDatabase : IgSingletonClassic<IgDatabase>
 		public int								monetization		= 0;
 		public string							bonus_text;
 		public string							bonus_icon;
+		public Skill.BonusType					bonus_stat_type		= Skill.BonusType.NONE;
 		public bool								isnew				= false;
 		public bool								internal_use		= false;
 		public bool								locked_steam		= false;
@@ -1849,6 +1858,7 @@ public class IgDatabase : IgSingletonClassic<IgDatabase>
 		public int						item_level;
 		public bool						useOnDead;
 		public string					keys;
+		public string					desc;
 
 		public bool IsCupon()
 		{

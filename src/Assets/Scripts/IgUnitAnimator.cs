@@ -470,6 +470,11 @@ public class IgUnitAnimator : MonoBehaviour
         return duration;
     }
 
+    public void ForceState( State _state, AimSide _side )
+    {
+        ForceState(_state, _side, false);
+    }
+
     public void ForceState( State _state, AimSide _side, bool sample )
     {
 	    Log("Queue clear");

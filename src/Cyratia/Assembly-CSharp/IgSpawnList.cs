@@ -613,8 +613,8 @@ public class IgSpawnList
 			if (readyToSpawn.Count == 0) yield break;
 
 			readyToSpawn.Sort((a, b) => {
-				return a.info.prepared.endPoint.ManhattanDistance(IgSingletonMonoBehaviour<IgCamera>.i.centerCoord) -
-							b.info.prepared.endPoint.ManhattanDistance(IgSingletonMonoBehaviour<IgCamera>.i.centerCoord);
+				return a.info.prepared.endPoint.ManhattanDistance(IgSingletonMonoBehaviour<IgGrid>.i.RemapToCoord(IgSingletonMonoBehaviour<IgCamera>.i.state.target)) -
+							b.info.prepared.endPoint.ManhattanDistance(IgSingletonMonoBehaviour<IgGrid>.i.RemapToCoord(IgSingletonMonoBehaviour<IgCamera>.i.state.target));
 			});
 			ReadyToSpawn rts = readyToSpawn[0];
 			readyToSpawn.RemoveAt(0);
@@ -974,10 +974,20 @@ public class IgSpawnList
 		return r;
 	}
 
+	public static int BreakThroughRoundNumber(int distanceAtStart, IgZone destination)
+	{
+		return BreakThroughRoundNumber(distanceAtStart, destination, null);
+	}
+
 	public static int BreakThroughRoundNumber(int distanceAtStart, IgZone destination, IgDoorControl[] doors)
 	{
 		int amount = BreakThroughDistance(destination, doors);
 		return Mathf.Clamp(4 - (amount * 4) / distanceAtStart, 1, 4);
+	}
+
+	public static int BreakThroughDistance(IgZone destination)
+	{
+		return BreakThroughDistance(destination, null);
 	}
 
 	public static int BreakThroughDistance(IgZone destination, IgDoorControl[] doors)

@@ -99,7 +99,7 @@ public class IgStats
 		public MissionEntry(IgGameEvent.MissionEnd e)
 		{
 			mission = (e.mission == null) ? 0 : IgStats.i.AddId(e.mission.ident);
-			pack = (int)((e.mission == null || e.mission.pack == null) ? IgDatabase.MissionPack.Ident.Undefined : e.mission.pack.ident);
+			pack = (int)((e.mission == null || e.mission.pack == null) ? IgDatabase.MissionPack.Ident.NONE : e.mission.pack.ident);
 			difficulty = (int)e.difficulty;
 			team = (e.team == null) ? 0 : e.team.Length;
 			womenTeam = false;
@@ -884,7 +884,7 @@ public class IgStats
 	{
 		onMission = false;
 
-		IgStatistics.MissionStartEnd(e.mission, e.difficulty, e.surrender ? IgStatistics.MissionEvent.Surrender : (e.victory ? IgStatistics.MissionEvent.Victory : IgStatistics.MissionEvent.Defeat));
+		IgStatistics.MissionStartEnd(e.mission, e.difficulty, e.surrender ? IgStatistics.MissionEvent.Surrender : (e.victory ? IgStatistics.MissionEvent.Win : IgStatistics.MissionEvent.Lost));
 		IgStatistics.MissionUsedItems(e.mission);
 
 		Add<MissionEntry>(ref data.stats.missions, new MissionEntry(e));

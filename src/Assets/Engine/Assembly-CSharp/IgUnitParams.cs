@@ -118,6 +118,11 @@ public class IgUnitParams
         return parms;
     }
 
+    public static void SetReturnFireSkill(string skillId, IgUnit owner, IgSkill.Type skt)
+    {
+        SetReturnFireSkill(skillId, owner, skt, 0);
+    }
+
     public static void SetReturnFireSkill(string skillId, IgUnit owner, IgSkill.Type skt, int index)
     {
         IgSkill skill = IgSkill.CreateSkill(IgDatabase.instance.FindSkill(skillId), skt, null, owner, false);
@@ -307,6 +312,11 @@ public class IgUnitParams
                     UpdateSkill(bonus, upgrades, parms.specialUpgrades);
             }
         }
+    }
+
+    public static void UpdateSkill(IgSkill skill, IgUnitUpgrades upgrades = null)
+    {
+        UpdateSkill(skill, upgrades, null);
     }
 
     public static void UpdateSkill(IgSkill skill, IgUnitUpgrades upgrades, IgUnitUpgrades.Skill[] specialUpgrades)

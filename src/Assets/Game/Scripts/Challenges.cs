@@ -1043,7 +1043,7 @@ public static class IgChallenges
 
 		public int OnGameEvent(IgGameEvent.ReturnFire evnt)
 		{
-			return evnt.mode == IgCombat.ReturnFireMode.Disabled && IsPlayerUnit(evnt.unit) ? Fail : 0;
+			return evnt.mode == IgGameEvent.ReturnFire.Mode.Cant && IsPlayerUnit(evnt.unit) ? Fail : 0;
 		}
 
 		public int OnGameEvent(IgGameEvent.MissionEnd evnt)

@@ -97,7 +97,7 @@ public class IgUnitActionsUI : MonoBehaviour
 			return;
 
 		var game = IgSingletonMonoBehaviour<IgGame>.i;
-		if (!game || game.gameState < IgGame.GameState.Gameplay)
+		if (!game || game.gameState < IgGameState.COMBAT)
 			return;
 
 		if (!show) {
@@ -470,7 +470,7 @@ public class IgUnitActionsUI : MonoBehaviour
 
 			btn.Show(true);
 			string icon;
-			if (ssp.skill.type == IgDatabase.SkillData.Type.Attack) {
+			if (ssp.skill.type == IgSkill.Type.Primary) {
 				bool bonusDamage = ssp.skill.owner.CheckAdditionalTargetDamageWithoutAmmo() || ssp.skill.owner.CheckAdditionalSplashDamageWithoutAmmo();
 				bool returnFireInfo = false;
 				bool returnFire = ssp.skill.owner.CheckAdditionalReturnFire(out returnFireInfo);

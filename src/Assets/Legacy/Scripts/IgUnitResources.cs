@@ -112,13 +112,13 @@ public class IgUnitResources : MonoBehaviour
         
         // setup secondary weapon
         var weaponA_asrc = GetDescAmmunition(ammunitions, IgDatabase.Ammunition.AmmunitionType.WEAPON_SA);
-        InstantiateSkillResources(weaponA_asrc, parentObject.transform, "skill2", ref resources.skillsResources[(int)IgSkill.Type.A]);
-        resources.ShowSkillModels((int)IgSkill.Type.A, false, 0UL);
+        InstantiateSkillResources(weaponA_asrc, parentObject.transform, "skill2", ref resources.skillsResources[(int)IgSkill.Type.SecondaryA]);
+        resources.ShowSkillModels((int)IgSkill.Type.SecondaryA, false, 0UL);
 
         // setup third weapon
         var weaponB_asrc = GetDescAmmunition(ammunitions, IgDatabase.Ammunition.AmmunitionType.WEAPON_SB);
-        InstantiateSkillResources(weaponB_asrc, parentObject.transform, "skill3", ref resources.skillsResources[(int)IgSkill.Type.B]);
-        resources.ShowSkillModels((int)IgSkill.Type.B, false, 0UL);
+        InstantiateSkillResources(weaponB_asrc, parentObject.transform, "skill3", ref resources.skillsResources[(int)IgSkill.Type.SecondaryB]);
+        resources.ShowSkillModels((int)IgSkill.Type.SecondaryB, false, 0UL);
 
         IgUtils.Enumerate(body, delegate (GameObject obj)
         {
@@ -966,7 +966,7 @@ public class IgUnitResources : MonoBehaviour
             return;
 
         float duration = animEvent.floatParameter;
-        StartCoroutine(ShowSkillModelImpl((int)IgSkill.Type.A, animEvent.animationState, duration));
+        StartCoroutine(ShowSkillModelImpl((int)IgSkill.Type.SecondaryA, animEvent.animationState, duration));
     }
 
     void ShowThirdSkillModel(AnimationEvent animEvent)
@@ -975,7 +975,7 @@ public class IgUnitResources : MonoBehaviour
             return;
 
         float duration = animEvent.floatParameter;
-        StartCoroutine(ShowSkillModelImpl((int)IgSkill.Type.B, animEvent.animationState, duration));
+        StartCoroutine(ShowSkillModelImpl((int)IgSkill.Type.SecondaryB, animEvent.animationState, duration));
     }
     
     IEnumerator ShowSkillModelImpl(int n, AnimationState state, float duration)
@@ -1253,6 +1253,11 @@ public class IgUnitResources : MonoBehaviour
 
         var particles = PlayParticlesImpl(fxName, animEvent.intParameter);
         StartCoroutine(StopParticlesLoop(particles, animEvent.animationState, fxName));
+    }
+
+    public ParticleSystem[] PlayParticlesImpl(string stringParameter)
+    {
+        return PlayParticlesImpl(stringParameter, 1);
     }
 
     // animation event: PlayParticles

@@ -4,6 +4,7 @@ public partial class IgCombat
 {
     public enum CantUseSkill
     {
+        Ok              = 0,
         WrongTarget     = 0x00000001,
         NotEnoughAP     = 0x00000002,
         Cooldown        = 0x00000004,

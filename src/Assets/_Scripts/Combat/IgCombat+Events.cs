@@ -282,6 +282,11 @@ public partial class IgCombat
         return Mathf.Max(0, Mathf.Min(unit.ap / stepCost, stepsMax));
     }
 
+    public bool UseSkill(IgSkill skill, IgUnit targetUnit)
+    {
+        return UseSkill(skill, targetUnit, false);
+    }
+
     public bool UseSkill(IgSkill skill, IgUnit targetUnit, bool thisIsReturnFire)
     {
         return UseSkill(skill, targetUnit, targetUnit.coord, thisIsReturnFire);
@@ -335,9 +340,15 @@ public partial class IgCombat
             return false;
 
         if (affectorSkill == null)
-            return obj.desc.raw.affected_by_skills != IgDatabase.Skill.AffectObjects.None;
+            return obj.desc.raw.affected_by_skills != 0;
 
         return (obj.desc.raw.affected_by_skills & affectorSkill.raw.affect_objects) != 0;
+    }
+
+    // Without a skill the world affects every object in the cells, as the containers and doors do.
+    public void AffectObjects(IgUnit affector, IgCoord[] cells, int wave)
+    {
+        AffectObjects(affector, cells, wave, true, null);
     }
 
     public void AffectObjects(IgUnit affector, IgCoord[] cells, int wave, bool affectAll, IgSkill affectorSkill)
@@ -366,7 +377,7 @@ public partial class IgCombat
                 IgUtils.ArraySwap(affectedObjects, i, --affectedCount);
             }
             else
-                if (obj.skill.dropObject.onActivate.raw.affect_objects == IgDatabase.Skill.AffectObjects.None)
+                if (obj.skill.dropObject.onActivate.raw.affect_objects == 0)
             {
                 // Don't call the object's skill, use it directly.
                 ProcessDropObjectOnCells(obj, obj.coords, 0);

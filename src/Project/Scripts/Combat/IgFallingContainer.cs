@@ -43,6 +43,10 @@ public class IgFallingContainer {
 			new IgCameraLookAt(info.container.transform.position, 1) & new IgCameraZoom(0, 1));
 	}
 
+	public IEnumerator FallingContainerScene(IgFallingContainerInfo info) {
+		return FallingContainerScene(info, null);
+	}
+
 	public IEnumerator FallingContainerScene(IgFallingContainerInfo info, System.Action onKilledEnemies) {
 		killedAnyoneByContainer = HaveVictims(info);
 		var animName = killedAnyoneByContainer ? fallName : fallNoBloodName;
@@ -53,11 +57,11 @@ public class IgFallingContainer {
 			endTime = Time.time + fall.length;
 		}
 		var boom = false;
-		IgAnimationEventHandler.Subscribe(info.container, e => {
-			if (e.stringParameter == "kill") {
+		IgAnimationEventHandler.Subscribe(info.container, ae => {
+			if (ae.stringParameter == "kill") {
 				boom = true;
 			} else
-			if (e.stringParameter == "effect" && info.containerFallEffect != null) {
+			if (ae.stringParameter == "effect" && info.containerFallEffect != null) {
 				info.containerFallEffect.transform.particleSystem.Play(true);
 			}
 		});

@@ -641,7 +641,7 @@ namespace LORROTEC.FendeTia.Ai.Units {
             IUnit[] enemies = _units.GetAliveEnemies(Unit.Team).ToArray();
             for (int i = 0; i < enemies.Length; i++) {
                 IgCoord pos = skill.zone == IgSkill.Zone.Custom_Single ? enemies[i].IgUnit.coord : IgCoord.invalid;
-                if (IgCombat.instance.CanUseSkill(skill, enemies[i].IgUnit, pos) == IgUnit.UseSkill.Ok)
+                if (IgCombat.instance.CanUseSkill(skill, enemies[i].IgUnit, pos) == IgCombat.CantUseSkill.Ok)
                     IgUtils.ArrayAppend(ref res, enemies[i]);
             }
             return res;

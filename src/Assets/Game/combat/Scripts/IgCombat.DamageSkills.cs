@@ -346,6 +346,11 @@ public partial class IgCombat
         return false;
     }
 
+    public static bool FollowPath(IgUnit unit, PathDetails pathDetails, bool dontSpendAP)
+    {
+        return FollowPath(unit, pathDetails, dontSpendAP, false);
+    }
+
     public static bool FollowPath(IgUnit unit, PathDetails pathDetails, bool dontSpendAP, bool dontInterrupt)
     {
         return FollowPath(unit, pathDetails, dontSpendAP, dontInterrupt, false);
@@ -368,6 +373,16 @@ public partial class IgCombat
         }
 
         return unit.FollowPath(path,  dontSpendAP, dontInterrupt, skipDropObjects);
+    }
+
+    // Movement graph nodes of the shortest walk between two cells, both included; empty when there is none.
+    public static List<int> BuildManualPath(IgCoord from, IgCoord to)
+    {
+        IgGraph graph = IgSingletonMonoBehaviour<IgGame>.instance.graph;
+        int[] path;
+        if (!graph.FindPath(graph.FindNodeIndexAt(from), graph.FindNodeIndexAt(to), out path))
+            return new List<int>();
+        return new List<int>(path);
     }
 
     public void OnPathStart(IgUnit unit, bool skipDropObjects)

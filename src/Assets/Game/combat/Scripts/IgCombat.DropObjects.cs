@@ -84,6 +84,11 @@ public partial class IgCombat
         skillEffect.dropObject = null;
     }
 
+    public void RemoveDropObject(IgCombat.DropObject obj)
+    {
+        RemoveDropObject(obj, false);
+    }
+
     public void RemoveDropObject(IgCombat.DropObject obj, bool used)
     {
         if (obj != null)

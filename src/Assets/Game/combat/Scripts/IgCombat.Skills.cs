@@ -45,7 +45,7 @@ public partial class IgCombat
                 if (!skill.owner.CheckAdditionalReturnFire(out free))
                     return false;
 
-                returnFireMode = !free ? IgGameEvent.ReturnFire.Mode.AdditionalPaid : IgGameEvent.ReturnFire.Mode.AdditionalFree;
+                returnFireMode = !free ? IgGameEvent.ReturnFire.Mode.Additional : IgGameEvent.ReturnFire.Mode.AdditionalByItem;
 
                 // Use skill, spend AP.
                 skill.owner.SpendAdditionalReturnFire();
@@ -135,6 +135,12 @@ public partial class IgCombat
 
         IgUnit.Attack(skill.owner, null, targetCells, skill, skill.parent == null, false, true, wave, needUpdateCooldown);
         return true;
+    }
+
+    // Called directly, not from the damage task (ammunition on the unit).
+    public void UseSkillAffect(IgSkill skill, IgUnit[] affectedUnits, bool thisIsReturnFire, IgCoord[] targetCells)
+    {
+        UseSkillAffect(skill, affectedUnits, thisIsReturnFire, targetCells, true);
     }
 
     public void UseSkillAffect(IgSkill skill, IgUnit[] affectedUnits, bool thisIsReturnFire, IgCoord[] targetCells, bool directCall)

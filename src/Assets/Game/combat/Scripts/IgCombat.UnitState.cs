@@ -11,7 +11,7 @@ public partial class IgCombat
         if (IgTutorialHacks.IsSkillBlocked(_skill))
             return CantUseSkill.Blocked;
 
-        if (_skill.owner != null && _skill.owner.IsGunlayer() && _skill.type == IgSkill.Type.Passive)
+        if (_skill.owner != null && _skill.owner.IsGunlayer() && _skill.type == IgSkill.Type.Primary)
             return CantUseSkill.Other;
 
         if (_skill.isPhoenix)
@@ -52,7 +52,7 @@ public partial class IgCombat
         {
             if (_target == null)
             {
-                if (!_skill.useOnCell && !(_skill.type == IgSkill.Type.Passive && IgSingletonMonoBehaviour<IgCombat>.i.CanAttackObjectInCell(_cell)))
+                if (!_skill.useOnCell && !(_skill.type == IgSkill.Type.Primary && IgSingletonMonoBehaviour<IgCombat>.i.CanAttackObjectInCell(_cell)))
                 {
                     retVal |= CantUseSkill.WrongTarget;
                 }

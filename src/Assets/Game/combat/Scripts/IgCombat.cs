@@ -58,7 +58,7 @@ public partial class IgCombat
             isNegative = skill.raw.major_hp;
         }
         if (skill == null || !skill.IsAmmunitionEffect())
-            SendChangeUnitPointsEvent(unit, amount, isNegative ? IgUnit.ChangePoints.HealthMinus : IgUnit.ChangePoints.HealthPlus);
+            SendChangeUnitPointsEvent(unit, amount, isNegative ? IgUnit.ChangePoints.HealthMajor : IgUnit.ChangePoints.Health);
 
         if (skill != null && skill.IsAmmunitionEffect())
             return;
@@ -92,7 +92,7 @@ public partial class IgCombat
                 delay,
                 () =>
                 {
-                    SendChangeUnitPointsEvent(unit, addAp, major ? IgUnit.ChangePoints.ApMajor : IgUnit.ChangePoints.ApMinor);
+                    SendChangeUnitPointsEvent(unit, addAp, major ? IgUnit.ChangePoints.ActionMajor : IgUnit.ChangePoints.Action);
                 });
         }
     }

@@ -384,7 +384,7 @@ public class IgAiTaskDoDamage : IgAiTask
 		target.visualHealth = val;
 		if (!target.visualAlive)
 		{
-			target.OnDie(this.skill, (!thisIsReturnFire) ? IgUnit.DieReason.Damage : IgUnit.DieReason.ReturnFire, false);
+			target.OnDie(this.skill, (!thisIsReturnFire) ? IgUnit.DieReason.Attack : IgUnit.DieReason.ReturnFire, false);
 			if (this.skill.onKill != null)
 			{
 				IgSkill[] onKill = this.skill.onKill;

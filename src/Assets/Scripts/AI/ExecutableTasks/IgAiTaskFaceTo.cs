@@ -8,6 +8,10 @@ public class IgAiTaskFaceTo : IgAiTask
 
 	private bool switchToRun;
 
+	public IgAiTaskFaceTo(IgUnit u, float t) : this(u, t, false)
+	{
+	}
+
 	public IgAiTaskFaceTo(IgUnit u, float t, bool r) : base(u)
 	{
 		this.initAngle = IgMath.AngleNormalize(u.angle);

@@ -651,7 +651,7 @@ public class IgTeam_Logic : MonoBehaviour
             IgSlideHereElement.State state = IgSlideHereElement.State.HIDE_ACTIVE;
             if( isTeam && !unitModels[id].isActive )
             {
-                state = (! IsFixedTeamMode()) ? IgSlideHereElement.State.ENABLED : IgSlideHereElement.State.DISABLED;
+                state = (! IsFixedTeamMode()) ? IgSlideHereElement.State.SHOW_ACTIVE : IgSlideHereElement.State.DISABLED;
             }
             if( ! isTeam && id == cur )
             {

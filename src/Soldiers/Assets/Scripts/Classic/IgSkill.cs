@@ -216,9 +216,9 @@ public class IgSkill
 	public string id { get { return raw.id; } }
 	public string name { get { return raw.id; } }
 
-    public bool useOnCell { get { return (raw.target & IgDatabase.Skill.Target.Cell) != 0 || (raw.target & IgDatabase.Skill.Target.Area) != 0; } }
-	public bool useOnSelf { get { return raw.target == IgDatabase.Skill.Target.Self && !isResurrect; } }
-	public bool canReturnFire { get { return parent == null && (raw.target & IgDatabase.Skill.Target.Back) != 0; } }
+    public bool useOnCell { get { return (raw.target & (int)IgDatabase.Skill.Target.Cell) != 0 || (raw.target & (int)IgDatabase.Skill.Target.Area) != 0; } }
+	public bool useOnSelf { get { return raw.target == (int)IgDatabase.Skill.Target.Self && !isResurrect; } }
+	public bool canReturnFire { get { return parent == null && (raw.target & (int)IgDatabase.Skill.Target.Back) != 0; } }
 	public bool isSuicide { get { return useOnSelf && type == Type.Primary; } }
 	public Zone zone { get { return raw.zone; } }
 	public Weapon weapon { get { return raw.weapon; } }
@@ -253,7 +253,7 @@ public class IgSkill
 
 	public bool IsAffectSelf()
 	{
-		int r = (int)IgDatabase.Skill.AffectUnits.Self;
+		int r = (int)IgDatabase.Skill.AffectUnits.Owner;
 		return (raw.affectUnits & r) != 0;
 	}
 
@@ -263,7 +263,7 @@ public class IgSkill
 		if (owner != null)
 		{
 			if (u == owner)
-				return (int)IgDatabase.Skill.AffectUnits.Self;
+				return (int)IgDatabase.Skill.AffectUnits.Owner;
 
 			IgTeam.Relation r = owner.team.RelationTo(u.team);
 			return (int)RelationToAffect(r);
@@ -552,6 +552,11 @@ public class IgSkill
 		return skill;
 	}
 
+	public static IgSkill CreateSkill(IgDatabase.Skill raw, Type type)
+	{
+		return CreateSkill(raw, type, null, null);
+	}
+
 	public static IgSkill CreateSkill(IgDatabase.Skill raw, Type type, IgSkill parent, IgUnit owner, bool changeTypes = false)
 	{
 		if (raw == null)
@@ -706,7 +711,7 @@ public class IgSkill
 		public bool noPlace { get { return raw.no_place; } }
 		public bool notHideCorpse { get { return raw.not_hide_corpse; } }
 		public bool isTarget { get { return raw.is_target; } }
-		public bool neverAffected { get { return (raw.affected_by_skills & IgDatabase.DropObject.Affection.Pass) != 0; } }
+		public bool neverAffected { get { return (raw.affected_by_skills & (int)IgDatabase.Skill.AffectObjects.Never) != 0; } }
 		
 		public Zone zone { get { return raw.zone; } }
 		public string[] prefabs { get { return raw.prefabs; } }

@@ -743,7 +743,7 @@ public class IgCombatUI : IgSingletonMonoBehaviour<IgCombatUI>
                         && combat.activeAlly.parms.primary != null)
                     {
                         var cus = combat.CanUseSkill(combat.activeAlly.parms.primary, unit, IgCoord.invalid);
-                        if (cus == IgCombat.CantUseSkill.None)
+                        if (cus == IgCombat.CantUseSkill.Ok)
                         {
                             combat.TryUseSkill(combat.activeAlly.parms.primary, unit);
                         }

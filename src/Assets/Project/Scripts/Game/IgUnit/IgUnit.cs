@@ -1222,8 +1222,8 @@ public class IgUnit : MonoBehaviour, IgModTagged
 	public void SetDescAmmunition(string id, IgDatabase.Ammunition.AmmunitionType at)
 	{
 		IgUtils.ArraySetAt(ref desc.ammunitions, id, (int)at);
-		IgSingletonClassic<IgPlayerProfile>.instance.SeeEquipShopItem(id);
-		IgSingletonClassic<IgPlayerProfile>.instance.SeeViewShopItem(id);
+		IgSingletonClassic<IgPlayerProfile>.instance.SeeEquipShopItem(id, true);
+		IgSingletonClassic<IgPlayerProfile>.instance.SeeViewShopItem(id, true);
 	}
 
 	public string[] GetDescAmmunitions()
@@ -1242,6 +1242,16 @@ public class IgUnit : MonoBehaviour, IgModTagged
 			return null;
 
 		return desc.ammunitions[(int)at];
+	}
+
+	// The unit's stat when one of its special abilities (the stat's bonus skills) gives this bonus.
+	public IgDatabase.Stat GetStatInformationByASpecialAbility(IgDatabase.Skill.BonusType bonusType)
+	{
+		IgDatabase.Stat stat = parms != null ? parms.raw : null;
+		if (stat == null || stat.bonuses == null)
+			return null;
+
+		return Array.Exists(stat.bonuses, s => s != null && s.bonus == bonusType) ? stat : null;
 	}
 
 	public void SetDefaultAmmunition()
@@ -1373,7 +1383,7 @@ public class IgUnit : MonoBehaviour, IgModTagged
 
         if (!AnticheatUnitHashCheck())
         {
-			IgPlayerProfile.i.ReportCheat();
+			IgPlayerProfile.i.ReportCheat(true);
 			LevelSerializer.successDeserializing = false;
         }
 
@@ -1839,6 +1849,11 @@ public class IgUnit : MonoBehaviour, IgModTagged
 
 		taskQueue.AddTask(new IgAiTaskDoDamage(attackOwner, targetUnit, targetCells, skill, playAttack, thisIsReturnFire, applyEffects, wave, mustChangeAP, executeImmediately));		
 		return taskQueue;
+	}
+
+	public static IgTaskQueue Attack(IgUnit attackOwner, IgUnit targetUnit, IgCoord[] targetCells, IgSkill skill, bool playAttack, bool thisIsReturnFire, bool applyEffects, int wave, bool mustChangeAP, bool useCombatQueue = false)
+	{
+		return Attack(attackOwner, targetUnit, targetCells, skill, playAttack, thisIsReturnFire, applyEffects, wave, mustChangeAP, useCombatQueue, false);
 	}
 
 
@@ -2325,6 +2340,11 @@ public class IgUnit : MonoBehaviour, IgModTagged
 		return state;
 	}
 
+	public void CreateBloodSpot()
+	{
+		CreateBloodSpot(false);
+	}
+
 	public void CreateBloodSpot(bool noAnimaition)
 	{
 		if (bloodSpot)
@@ -2354,6 +2374,11 @@ public class IgUnit : MonoBehaviour, IgModTagged
 			else if (noAnimaition && go.animation)
 				IgUtils.SetEndOfAnimation(go);
 		}
+	}
+
+	public bool BuryDeadBody()
+	{
+		return BuryDeadBody(null);
 	}
 
 	public bool BuryDeadBody(IgUnit gravedigger)
@@ -2714,6 +2739,11 @@ public class IgUnit : MonoBehaviour, IgModTagged
 		}
 
 		return val + change;
+	}
+
+	public static int CalculateExpressionChangeByEffects(int val, string name, IgExpression expression)
+	{
+		return CalculateExpressionChangeByEffects(val, name, new IgExpression[] { expression });
 	}
 
 	public bool CheckAdditionalTargetDamageWithoutAmmo()
@@ -3198,7 +3228,7 @@ public class IgUnit : MonoBehaviour, IgModTagged
 	public IgTooltip.AnchorType TooltipAnchor(out Vector3 pt)
 	{
 		pt = GetAnchorPosition(IgUnitResources.Anchor.Balloon);
-		return completelyDead ? IgTooltip.AnchorType.Right : IgTooltip.AnchorType.Left;
+		return IgTooltip.AnchorType.WORLD;
 	}
 
 	public class AnticheatUnitHashChecker : IDisposable

@@ -102,7 +102,7 @@ namespace LORROTEC.FendeTia.Ai.Units.Behaviours
 						var coord = graph[node].coord;
 						var res = IgSingletonMonoBehaviour<IgCombat>.i.CanUseSkillFrom(skill, target.IgUnit, coord, IgCoord.invalid);
 						
-						if (res != IgCombat.UseSkillResult.Success)
+						if (res != IgCombat.CantUseSkill.Ok)
 						{
 							continue;
 						}

@@ -1340,7 +1340,7 @@ public static class IgGuideDialog
 	{
 		if (unit == null || !unit.alive) return;
 		
-		if (IgCombat.instance.turn != IgCombat.Turn.Game) return;
+		if (IgSingletonMonoBehaviour<IgGame>.i.gameState != IgGameState.COMBAT) return;
 		if (!IgCombat.instance.turnTeam.isPlayerTeam) return;
 
 		if (CheckHint(IgPlayerProfile.TutorialHint.UNIT_INFO_SIGN))
@@ -1804,7 +1804,7 @@ public static class IgGuideDialog
 	static IEnumerator LocalizationTags()
 	{
 		foreach (IgDatabase.Skill skill in IgDatabase.i.Skills())
-			if (skill.bonus != IgDatabase.Skill.BonusType.none)
+			if (skill.bonus != IgDatabase.Skill.BonusType.NONE)
 				yield return GetBonusTipTag(skill.bonus);
 	}
 	

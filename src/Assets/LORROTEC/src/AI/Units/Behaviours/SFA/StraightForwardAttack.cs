@@ -113,7 +113,7 @@ namespace LORROTEC.FendeTia.Ai.Units.Behaviours
             {
                 return null;
             }
-            IgCoord targetCoord = path.path[path.stepsAvailable].coord;
+            IgCoord targetCoord = IgSingletonMonoBehaviour<IgGame>.instance.graph[path.path[path.stepsAvailable]].coord;
 
             if (AiSettings.Instance.Difficulty > AiSettings.DifficultyLevel.Easy && knownTargets != null)
             {

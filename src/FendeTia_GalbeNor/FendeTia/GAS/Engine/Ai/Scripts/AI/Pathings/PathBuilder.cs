@@ -267,7 +267,7 @@ namespace LORROTEC.FendeTia.Ai
                 if (allUnits == null || allUnits.Length == 0)
                     return false;
 
-                var u = GetUnitNearPosition(allUnits, grid[index].position);
+                var u = GetUnitNearPosition(allUnits, graph[index].position);
 
                 return u != null && irule(u);
             });
@@ -288,7 +288,7 @@ namespace LORROTEC.FendeTia.Ai
                 {
                     if (!blockFound)
                     {
-                        IUnit u = GetUnitNearPosition(allUnits, grid[path.path[i]].position);
+                        IUnit u = GetUnitNearPosition(allUnits, graph[path.path[i]].position);
                         int so = i - srule(u);
                         if (so < path.stepsAvailable)
                         {
