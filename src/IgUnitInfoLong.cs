@@ -260,7 +260,7 @@ public class IgUnitInfoLong : IgSingletonMonoBehaviour<IgUnitInfoLong> {
 		if (weapon != null && !string.IsNullOrEmpty(weapon.desc))
 			yield return new IgLocalizationTagInfo(new IgLocalizationTag(weapon.desc), fields.prDescSmall);
 
-		IgUnit channel = IgGame.instance.objectsBuilder.ownerUnit;
+		IgUnit channel = skill.owner;
 		if (channel != null) {
 			var ammunitions = channel.GetDescAmmunitions ();
 			if (ammunitions != null) {

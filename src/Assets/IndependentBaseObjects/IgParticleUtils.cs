@@ -49,6 +49,11 @@ public static class IgParticleUtils
 		return skillObj;
 	}
 	
+	public static IEnumerator DestroyWhenParticlesEnds(GameObject go)
+	{
+		return DestroyWhenParticlesEnds(go, false);
+	}
+
 	public static IEnumerator DestroyWhenParticlesEnds(GameObject go, bool stopEmit)
 	{
 		ParticleSystem[] particles = new ParticleSystem[0];

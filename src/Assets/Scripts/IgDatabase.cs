@@ -1672,7 +1672,7 @@ public class IgDatabase : IgSingletonClassic<IgDatabase>
 		public int								monetization		= 0;
 		public string							bonus_text;
 		public string							bonus_icon;
-		public Skill.BonusType					bonus_stat_type		= Skill.BonusType.NONE;
+		public string							bonus_stat_type;
 		public bool								isnew				= false;
 		public bool								internal_use		= false;
 		public bool								locked_steam		= false;

@@ -1244,14 +1244,13 @@ public class IgUnit : MonoBehaviour, IgModTagged
 		return desc.ammunitions[(int)at];
 	}
 
-	// The unit's stat when one of its special abilities (the stat's bonus skills) gives this bonus.
-	public IgDatabase.Stat GetStatInformationByASpecialAbility(IgDatabase.Skill.BonusType bonusType)
+	// The unit's own stat when a special ability (a bonus ammunition) is meant for the unit's stat type.
+	public IgDatabase.Stat GetStatInformationByASpecialAbility(string statType)
 	{
-		IgDatabase.Stat stat = parms != null ? parms.raw : null;
-		if (stat == null || stat.bonuses == null)
+		if (parms == null || parms.raw == null || string.IsNullOrEmpty(statType) || parms.raw.id != statType)
 			return null;
 
-		return Array.Exists(stat.bonuses, s => s != null && s.bonus == bonusType) ? stat : null;
+		return parms.raw;
 	}
 
 	public void SetDefaultAmmunition()
