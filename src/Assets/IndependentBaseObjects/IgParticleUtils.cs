@@ -49,6 +49,11 @@ public static class IgParticleUtils
 		return skillObj;
 	}
 	
+	public static IEnumerator DestroyWhenParticlesEnds(GameObject go)
+	{
+		return DestroyWhenParticlesEnds(go, false);
+	}
+
 	public static IEnumerator DestroyWhenParticlesEnds(GameObject go, bool stopEmit)
 	{
 		ParticleSystem[] particles = new ParticleSystem[0];
@@ -84,6 +89,11 @@ public static class IgParticleUtils
 		GameObject.Destroy(go);
 	}
 	
+	public static IEnumerator DestroyWhenParticlesAndAnimationsEnds(GameObject go, bool stopEmit = false)
+	{
+		return DestroyWhenParticlesAndAnimationsEnds(go, stopEmit, false);
+	}
+
 	public static IEnumerator DestroyWhenParticlesAndAnimationsEnds(GameObject go, bool stopEmit, bool toPool)
 	{
 		ParticleSystem[] particles = new ParticleSystem[0];

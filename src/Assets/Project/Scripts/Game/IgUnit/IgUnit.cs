@@ -1222,8 +1222,8 @@ public class IgUnit : MonoBehaviour, IgModTagged
 	public void SetDescAmmunition(string id, IgDatabase.Ammunition.AmmunitionType at)
 	{
 		IgUtils.ArraySetAt(ref desc.ammunitions, id, (int)at);
-		IgSingletonClassic<IgPlayerProfile>.instance.SeeEquipShopItem(id);
-		IgSingletonClassic<IgPlayerProfile>.instance.SeeViewShopItem(id);
+		IgSingletonClassic<IgPlayerProfile>.instance.SeeEquipShopItem(id, true);
+		IgSingletonClassic<IgPlayerProfile>.instance.SeeViewShopItem(id, true);
 	}
 
 	public string[] GetDescAmmunitions()
@@ -1242,6 +1242,15 @@ public class IgUnit : MonoBehaviour, IgModTagged
 			return null;
 
 		return desc.ammunitions[(int)at];
+	}
+
+	// The unit's own stat when a special ability (a bonus ammunition) is meant for the unit's stat type.
+	public IgDatabase.Stat GetStatInformationByASpecialAbility(string statType)
+	{
+		if (parms == null || parms.raw == null || string.IsNullOrEmpty(statType) || parms.raw.id != statType)
+			return null;
+
+		return parms.raw;
 	}
 
 	public void SetDefaultAmmunition()
@@ -1373,7 +1382,7 @@ public class IgUnit : MonoBehaviour, IgModTagged
 
         if (!AnticheatUnitHashCheck())
         {
-			IgPlayerProfile.i.ReportCheat();
+			IgPlayerProfile.i.ReportCheat(true);
 			LevelSerializer.successDeserializing = false;
         }
 
@@ -1839,6 +1848,11 @@ public class IgUnit : MonoBehaviour, IgModTagged
 
 		taskQueue.AddTask(new IgAiTaskDoDamage(attackOwner, targetUnit, targetCells, skill, playAttack, thisIsReturnFire, applyEffects, wave, mustChangeAP, executeImmediately));		
 		return taskQueue;
+	}
+
+	public static IgTaskQueue Attack(IgUnit attackOwner, IgUnit targetUnit, IgCoord[] targetCells, IgSkill skill, bool playAttack, bool thisIsReturnFire, bool applyEffects, int wave, bool mustChangeAP, bool useCombatQueue = false)
+	{
+		return Attack(attackOwner, targetUnit, targetCells, skill, playAttack, thisIsReturnFire, applyEffects, wave, mustChangeAP, useCombatQueue, false);
 	}
 
 
@@ -2325,6 +2339,11 @@ public class IgUnit : MonoBehaviour, IgModTagged
 		return state;
 	}
 
+	public void CreateBloodSpot()
+	{
+		CreateBloodSpot(false);
+	}
+
 	public void CreateBloodSpot(bool noAnimaition)
 	{
 		if (bloodSpot)
@@ -2354,6 +2373,11 @@ public class IgUnit : MonoBehaviour, IgModTagged
 			else if (noAnimaition && go.animation)
 				IgUtils.SetEndOfAnimation(go);
 		}
+	}
+
+	public bool BuryDeadBody()
+	{
+		return BuryDeadBody(null);
 	}
 
 	public bool BuryDeadBody(IgUnit gravedigger)
@@ -2714,6 +2738,11 @@ public class IgUnit : MonoBehaviour, IgModTagged
 		}
 
 		return val + change;
+	}
+
+	public static int CalculateExpressionChangeByEffects(int val, string name, IgExpression expression)
+	{
+		return CalculateExpressionChangeByEffects(val, name, new IgExpression[] { expression });
 	}
 
 	public bool CheckAdditionalTargetDamageWithoutAmmo()
@@ -3198,7 +3227,7 @@ public class IgUnit : MonoBehaviour, IgModTagged
 	public IgTooltip.AnchorType TooltipAnchor(out Vector3 pt)
 	{
 		pt = GetAnchorPosition(IgUnitResources.Anchor.Balloon);
-		return completelyDead ? IgTooltip.AnchorType.Right : IgTooltip.AnchorType.Left;
+		return IgTooltip.AnchorType.WORLD;
 	}
 
 	public class AnticheatUnitHashChecker : IDisposable
