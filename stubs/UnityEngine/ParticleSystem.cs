@@ -11,10 +11,17 @@ namespace UnityEngine
 		bool playing;
 		float playStart;
 		float aliveUntil = float.NegativeInfinity;
+		bool looping;
 
 		public float duration
 		{
 			get { return systemDuration; }
+		}
+
+		public bool loop
+		{
+			get { return looping; }
+			set { looping = value; }
 		}
 
 		public float startDelay
@@ -25,7 +32,7 @@ namespace UnityEngine
 
 		void Refresh()
 		{
-			if(playing && Time.time - playStart >= delay + systemDuration)
+			if(playing && !looping && Time.time - playStart >= delay + systemDuration)
 				playing = false;
 		}
 
