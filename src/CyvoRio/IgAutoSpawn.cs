@@ -560,6 +560,11 @@ public class IgAutoSpawn : MonoBehaviour
 		return true;
 	}
 
+	public static IEnumerator SpawnCoroutine(IgAutoSpawn.PreparedSpawn[] ps, System.Func<IgAutoSpawn, IgUnit, IgCoord, IEnumerator> spawnerAnimation, int[] arrayIndicies = null)
+	{
+		return SpawnCoroutine(ps, spawnerAnimation, true, arrayIndicies);
+	}
+
 	public static IEnumerator SpawnCoroutine(IgAutoSpawn.PreparedSpawn[] ps, System.Func<IgAutoSpawn, IgUnit, IgCoord, IEnumerator> spawnerAnimation, bool setIndication, int[] indexes = null)
 	{
 		if (ps == null || ps.Length == 0)

@@ -46,10 +46,10 @@ public class SOMA_Mission_G3 : IgTutorialScript
 	{
 		get
 		{
-			if (IgSingletonMonoBehaviour<IgGame>.i.missionParams.difficulty == IgDifficulty.EASY) {
+			if (IgSingletonMonoBehaviour<IgGame>.i.missionParams.difficulty == IgMissionDifficulty.EASY) {
 				return maxLoseCountEasy;
 			}
-			if (IgSingletonMonoBehaviour<IgGame>.i.missionParams.difficulty == IgDifficulty.HARD) {
+			if (IgSingletonMonoBehaviour<IgGame>.i.missionParams.difficulty == IgMissionDifficulty.HARD) {
 				return maxLoseCountHard;
 			}
 			return maxLoseCountNormal;

@@ -234,7 +234,7 @@ public static class IgGameCloud
                         if (IgGame.CheckCanContinueGame())
                             IgGame.ContinueGameLoadWithUI();
                         else
-                            IgMissionLoader.LoadMainMenu();
+                            IgMissionLoader.LoadMainMenu(null, IgGameState.AWAKE);
 
                         IgCloudManager.FinishShowSyncCloudDialog();
                     }

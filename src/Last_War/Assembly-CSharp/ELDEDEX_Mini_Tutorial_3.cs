@@ -79,7 +79,7 @@ public class ELDEDEX_Mini_Tutorial_3 : IgTutorialScript
 			}
 			yield return IgMissionScript.Wait(0.5f);
 			DestroyTutorialPrefab(pref);
-			yield return IgTutorialScript.ShowSkillInfo(has_harm: false, IgSkill.Type.SecondaryA);
+			yield return IgTutorialScript.ShowSkillInfo(false, IgSkill.Type.SecondaryA);
 			yield return TutorialDialog(IgMissionScript.cactusDlg, IgLocTag.GUI_TUTORIAL_TEXT_NEUTRALIZATION_1);
 			kaktus.SetupActionPoints(kaktus.maxAp);
 		}

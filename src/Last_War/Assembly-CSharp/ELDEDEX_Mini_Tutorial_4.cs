@@ -131,7 +131,7 @@ public class ELDEDEX_Mini_Tutorial_4 : IgTutorialScript
 		}
 		if (psps != null && team.isAITeam)
 		{
-			yield return SpawnWithDoors(psps, has_messages: true);
+			yield return SpawnWithDoors(psps, true);
 			CleanSpawnPlaces(ref psps);
 			if (IgSingletonMonoBehaviour<IgGame>.isInstantiated && IgMissionScript.AllEnemiesIsDead(IgSingletonMonoBehaviour<IgGame>.i.GetPlayerTeam()))
 			{

@@ -54,7 +54,7 @@ public class ELDEDEX_Mini_Tutorial_5 : IgTutorialScript
 			skip = num - 1;
 			yield return Stage2(skip2 = num > 0);
 		}
-		PrepareSpawns(spawnEnemy1);
+		PrepareSpawns(new IgSpawn[] { spawnEnemy1 });
 	}
 
 	private IEnumerator Stage1(bool _skip)
@@ -65,8 +65,8 @@ public class ELDEDEX_Mini_Tutorial_5 : IgTutorialScript
 			yield return RandomSkipableDialog("eldedex_mini_tutorial_5_dialog1");
 			if (isTutorialEnabled)
 			{
-				IgTutorialScript.IntantiatedPrefab pref = TutorialPrefab("Tutorial_Arrow_Left", IgTutorialScript.IntantiatedPrefab.Parent.MainUI, "Tutorial_arrow_blinks", MakeSkillButtonPointerPosition(is_right_skill: true, IgSkill.Type.SecondaryB));
-				yield return IgTutorialScript.ShowSkillInfo(has_harm: true, IgSkill.Type.SecondaryB, 0f);
+				IgTutorialScript.IntantiatedPrefab pref = TutorialPrefab("Tutorial_Arrow_Left", IgTutorialScript.IntantiatedPrefab.Parent.MainUI, "Tutorial_arrow_blinks", MakeSkillButtonPointerPosition(true, IgSkill.Type.SecondaryB));
+				yield return IgTutorialScript.ShowSkillInfo(true, IgSkill.Type.SecondaryB, 0f);
 				DestroyTutorialPrefab(pref);
 			}
 		}

@@ -51,12 +51,12 @@ public class SOMA_Mission_G8 : IgMissionScript {
 	{
 		get
 		{
-			if (IgSingletonMonoBehaviour<IgGame>.i.missionParams.difficulty < IgMissionParams.Difficulty.NORMAL)
+			if (IgSingletonMonoBehaviour<IgGame>.i.missionParams.difficulty < IgMissionDifficulty.NORMAL)
 			{
 				return consolesLimitEasy;
 			}
 
-			if (IgSingletonMonoBehaviour<IgGame>.i.missionParams.difficulty > IgMissionParams.Difficulty.NORMAL)
+			if (IgSingletonMonoBehaviour<IgGame>.i.missionParams.difficulty > IgMissionDifficulty.NORMAL)
 			{
 				return consolesLimitHard;
 			}

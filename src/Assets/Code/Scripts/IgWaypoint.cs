@@ -5,6 +5,11 @@ public class IgWaypoint : IgCellTrigger
 {
 	[Serialize]
 	bool animState;
+
+	public IgCoord Coord
+	{
+		get { return IgSingletonMonoBehaviour<IgGrid>.i.RemapToCoord(transform.position); }
+	}
 	
 	protected override void Awake()
 	{

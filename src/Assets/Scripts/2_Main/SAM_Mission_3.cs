@@ -46,9 +46,9 @@ public class SAM_Mission_3 : IgMissionScript
   {
     get
     {
-      if (IgSingletonMonoBehaviour<IgGame>.i.missionParams.difficulty < IgMissionParams.Difficulty.Normal)
+      if (IgSingletonMonoBehaviour<IgGame>.i.missionParams.difficulty < IgMissionDifficulty.NORMAL)
         return consolesLimitEasy;
-      else if (IgSingletonMonoBehaviour<IgGame>.i.missionParams.difficulty > IgMissionParams.Difficulty.Normal)
+      else if (IgSingletonMonoBehaviour<IgGame>.i.missionParams.difficulty > IgMissionDifficulty.NORMAL)
         return consolesLimitHard;
       else
         return consolesLimitNormal;

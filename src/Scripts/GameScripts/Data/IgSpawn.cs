@@ -172,7 +172,7 @@ public class IgSpawn : MonoBehaviour
         param._auto = this.auto;
         param._statId = this.statId;
         param._statIdVariants = this.statIdVariants;
-        param._difficulty = this.difficulty == IgMissionDifficulty.none ? IgMissionDifficultyLim.min : this.difficulty;
+        param._difficulty = this.difficulty == IgMissionDifficulty.CASUAL ? IgMissionDifficultyLim.min : this.difficulty;
         param._dropChest = this.dropChest;
         param._canIgnoreDropObjects = this.canIgnoreDropObjects;
         param._behaviourType = this.behaviourType;

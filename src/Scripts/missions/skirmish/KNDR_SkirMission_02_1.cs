@@ -118,7 +118,7 @@ public class KNDR_SkirMission_02_1 : IgMissionScript
 					if (d.door.isOpen)
 						continue;
 					d.DisableSwitches();
-					yield return d.OpenDoor(true);
+					yield return d.OpenDoor(true, null);
 				}
 			}
 		}

@@ -401,10 +401,10 @@ namespace LORROTEC.FendeTia.Ai.Units {
             int movePointCount = 0;
             int maxMovePointCount = 0;
             IgMissionDifficulty diff = AiSettings.Instance.Difficulty;
-            if (diff == IgMissionDifficulty.Easy) {
+            if (diff == IgMissionDifficulty.EASY) {
                 maxMovePointCount = 1;
             }
-            else if (diff == IgMissionDifficulty.Normal) {
+            else if (diff == IgMissionDifficulty.NORMAL) {
                 maxMovePointCount = 2;
             }
             else {

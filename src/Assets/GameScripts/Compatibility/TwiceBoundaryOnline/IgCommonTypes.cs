@@ -2,8 +2,10 @@ using UnityEngine;
 
 public enum IgCurrency
 {
+	None = -1,
 	Money,
 	Gems,
+	Coins = Money,
 }
 
 public enum IgGameState
@@ -11,6 +13,7 @@ public enum IgGameState
 	AWAKE,
 	INIT,
 	COMBAT,
+	EXPLORING,
 	VICTORY,
 	DEFEAT,
 	SURRENDER,
@@ -68,6 +71,8 @@ public enum IgSide
 	East,
 	South,
 	West,
+	End,
+	First = North,
 }
 
 public enum TypeSound

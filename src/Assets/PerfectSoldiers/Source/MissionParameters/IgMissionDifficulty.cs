@@ -1,11 +1,3 @@
-public enum IgMissionDifficulty
-{
-	CASUAL	= 0,
-	NORMAL,
-	SERIOUS,
-	HARD
-}
-
 public class IgMissionDifficultyLim
 {
 	public static readonly IgMissionDifficulty min = IgMissionDifficulty.CASUAL;

@@ -78,7 +78,7 @@ public class IgHostageSkirMission : IgMissionScript {
 	protected void DoTurn(int turn, IgTeam team) {
 		if (team.isAITeam) {
 			LockSpawn();
-			Exec(spawnList.SpawnFromListInfinity(spawnPlaces, maxEnemyUnits, this, () => stage));
+			Exec(spawnList.SpawnFromListInfinity(spawnPlaces, maxEnemyUnits, this, () => stage, null, null));
 		}
 		else {
 			PrepareSpawns();

@@ -1215,7 +1215,7 @@ public class IgItemGamePlay : MonoBehaviour
 
 		if (!IgGame.isInstantiated || IgGame.i.isPaused || IgGame.i.gameState != IgGameState.COMBAT)
 			yield break;
-		if (IgGame.i.missionParams == null || IgGame.i.missionParams.difficulty >= IgMissionParams.Difficulty.CRYSTAL)
+		if (IgGame.i.missionParams == null || IgGame.i.missionParams.difficulty >= IgMissionDifficulty.NORMAL)
 			yield break;
 
 		if (unit == null || unit.dead || !IgDatabase.IsUnitAlly(unit.statId))

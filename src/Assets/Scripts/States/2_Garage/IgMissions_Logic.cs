@@ -935,7 +935,7 @@ public class IgMissions_Logic : MonoBehaviour {
     IgMissionDifficulty di = IgSingletonClassic<IgPlayerProfile>.instance.GetMissionDifficulty(mp.missions_single[0].ident);
     int min_dif_i = 0;
     int max = 0;
-    for(i = 1; i < mp.missions_single.Length && di > IgMissionDifficulty.LITTLE; i++) {
+    for(i = 1; i < mp.missions_single.Length && di > IgMissionDifficulty.CASUAL; i++) {
       if(IgSingletonClassic<IgPlayerProfile>.instance.GetMissionDifficulty(mp.missions_single[i].ident) < di && mp.missions_single[i].pack_progress > 0) { di = IgSingletonClassic<IgPlayerProfile>.instance.GetMissionDifficulty(mp.missions_single[i].ident); min_dif_i = i; }
       if(mp.missions_single[i].pack_progress > 0) max = i;
     }

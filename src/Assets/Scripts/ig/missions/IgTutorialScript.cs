@@ -282,8 +282,8 @@ public abstract class IgTutorialScript : IgMissionScript, IgLocalize {
 	/// <returns>
 	/// Инстанцированный объект
 	/// </returns>
-	protected GameObject CreateTutorialPrefab(string name, IntantiatedPrefab.Parent parent, string animationName, Vector3? position, float? angle,
-	                                       Vector3? worldPosition, Vector3? moveFromPosition) {
+	protected GameObject CreateTutorialPrefab(string name, IntantiatedPrefab.Parent parent, string animationName, Vector3? position, float? angle = null,
+	                                       Vector3? worldPosition = null, Vector3? moveFromPosition = null) {
 		
 		GameObject go = IgUtils.InstantiatePrefab("Prefabs/Tutorial/" + name, name);
 		
@@ -513,7 +513,7 @@ public abstract class IgTutorialScript : IgMissionScript, IgLocalize {
 	/// <returns>
 	/// Инстанцированный объект
 	/// </returns>
-	protected IntantiatedPrefab TutorialPrefab(string name, IntantiatedPrefab.Parent parent, string animationName, Vector3? position, float? angle, Vector3? worldPosition, Vector3? moveFromPosition) {
+	protected IntantiatedPrefab TutorialPrefab(string name, IntantiatedPrefab.Parent parent, string animationName, Vector3? position = null, float? angle = null, Vector3? worldPosition = null, Vector3? moveFromPosition = null) {
 		IntantiatedPrefab prefab = new IntantiatedPrefab();
 		prefab.name = name;
 		prefab.parent = parent;
@@ -622,7 +622,7 @@ public abstract class IgTutorialScript : IgMissionScript, IgLocalize {
 	/// <param name="cells">
 	/// Клетки, доступные для выбора кнопками; null - строится путь до точки
 	/// </param>
-	protected IEnumerator WaitUserMoveToPoint(IgUnit _unit, IgWaypoint point, bool finger, bool activatePoint, bool showButtons, IgCoord[] cells) {
+	protected IEnumerator WaitUserMoveToPoint(IgUnit _unit, IgWaypoint point, bool finger, bool activatePoint, bool showButtons, IgCoord[] cells = null) {
 		IntantiatedPrefab pref = null;
 		if (finger) {
 			pref = TutorialPrefab("GuideFinger", IntantiatedPrefab.Parent.MainUI, "Tutorial_Finger_Tap_double", new Vector3(0, 0, 11), null, point.transform.position, null);
@@ -793,6 +793,19 @@ public abstract class IgTutorialScript : IgMissionScript, IgLocalize {
 	/// <summary>
 	/// Показывает ожидание конца хода игроком
 	/// </summary>
+	/// <param name='skipAiRoundTrip'>
+	/// Не ждать, пока ход противника закончится и вернётся к игроку
+	/// </param>
+	protected IEnumerator WaitUserEndTurn(bool skipAiRoundTrip) {
+		yield return WaitUserEndTurn();
+		while (!skipAiRoundTrip && !IgSingletonMonoBehaviour<IgCombat>.i.turnTeam.isPlayerTeam) {
+			yield return null;
+		}
+	}
+
+	/// <summary>
+	/// Показывает ожидание конца хода игроком
+	/// </summary>
 	protected IEnumerator WaitUserEndTurn() {
 		yield return WaitUserEndTurn(true, true, false);
 	}
@@ -856,6 +869,32 @@ public abstract class IgTutorialScript : IgMissionScript, IgLocalize {
 		return this.TutorialPrefab("GuideFinger", !_ally ? IntantiatedPrefab.Parent.RightUI : IntantiatedPrefab.Parent.LeftUI, !_ally ? "Tutorial_Finger_Tap_double_45ccw" : "Tutorial_Finger_Tap_double_45", button.transform.localPosition + 
 		                           new Vector3(0, 0, -0.5f), null, null,
 		                           button.transform.localPosition + (!_ally ? new Vector3(-435f, -205f, -0.5f) : new Vector3(435f, -205, -0.5f)) );
+	}
+
+	/// <summary>
+	/// Ожидание перехода в инфо союзника через кнопку выбора юнита
+	/// </summary>
+	/// <param name='hideButtonShop'>
+	/// Магазин закрыт, пока игрок не войдет в инфо юнита
+	/// </param>
+	/// <param name='debugLogClick'>
+	/// Писать в лог нажатия мимо кнопки
+	/// </param>
+	/// <param name='otherClickAction'>
+	/// Диалог, появляющийся при нажатии другого места, не кнопки
+	/// </param>
+	protected IEnumerator WaitUserEnterUnitInfo(bool hideButtonShop, bool debugLogClick, Func<IEnumerator> otherClickAction) {
+		bool blockShop = IgTutorialHacks.blockShop;
+		IgTutorialHacks.blockShop = blockShop || hideButtonShop;
+		Func<IEnumerator> otherClickDialog = otherClickAction;
+		if (debugLogClick && otherClickAction != null) {
+			otherClickDialog = () => {
+				Debug.Log("IgTutorialScript: click outside the unit button");
+				return otherClickAction();
+			};
+		}
+		yield return WaitUserEnterUnitInfo(true, true, otherClickDialog, false);
+		IgTutorialHacks.blockShop = blockShop;
 	}
 
 	/// <summary>
@@ -925,6 +964,10 @@ public abstract class IgTutorialScript : IgMissionScript, IgLocalize {
 		yield return Wait(1f);
 	}
 	
+	protected IEnumerator WaitUserExitFromUnitInfo() {
+		return WaitUserExitFromUnitInfo(false, false, false, false);
+	}
+
 	/// <summary>
 	/// Ожидание перехода из инфо юнита, переход к игре через кнопку закрытия панели юнита
 	/// </summary>
@@ -1257,7 +1300,7 @@ public abstract class IgTutorialScript : IgMissionScript, IgLocalize {
 	/// <param name="delay">
 	/// пауза
 	/// </param>
-	public static IEnumerator ShowSkillInfo(bool left, IgSkill.Type type, float delay) {
+	public static IEnumerator ShowSkillInfo(bool left, IgSkill.Type type, float delay = 0f) {
 		int id = FindSkillButton(left, type);
 		IgUtils.Assert(id >= 0);
 		if (id < 0) {
@@ -1278,7 +1321,7 @@ public abstract class IgTutorialScript : IgMissionScript, IgLocalize {
 	/// <param name="delay">
 	/// пауза
 	/// </param>	
-	public static IEnumerator ShowSkillInfo(bool left, int id, float delay) {
+	public static IEnumerator ShowSkillInfo(bool left, int id, float delay = 0f) {
 		yield return null;
 		if (!IgSingletonMonoBehaviour<IgUnitInfoLong>.isInstantiated) {
 			yield break;
@@ -1394,7 +1437,7 @@ public abstract class IgTutorialScript : IgMissionScript, IgLocalize {
 	/// <returns>
 	/// позиция
 	/// </returns>
-	protected Vector3 MakeSkillButtonPointerPosition(bool left, IgSkill.Type type, Vector3 offset) {
+	protected Vector3 MakeSkillButtonPointerPosition(bool left, IgSkill.Type type, Vector3 offset = default(Vector3)) {
 		int id = FindSkillButton(left, type);
 		IgUtils.Assert(id >= 0);
 		if (id < 0) {
@@ -1418,7 +1461,7 @@ public abstract class IgTutorialScript : IgMissionScript, IgLocalize {
 	/// <returns>
 	/// позиция
 	/// </returns>
-	protected Vector3 MakeSkillButtonPointerPosition(bool left, int id, Vector3 offset) {
+	protected Vector3 MakeSkillButtonPointerPosition(bool left, int id, Vector3 offset = default(Vector3)) {
 		IgUnitActionButton[] buttons = left ? IgSingletonMonoBehaviour<IgCombatUI>.i.UnitActions.leftSkillButtons : IgSingletonMonoBehaviour<IgCombatUI>.i.UnitActions.rightSkillButtons;
 		Vector3 pos = buttons[id].transform.position + offset;
 		pos.z = actionButtonPointerZOffset;
@@ -1443,6 +1486,10 @@ public abstract class IgTutorialScript : IgMissionScript, IgLocalize {
 		IgSingletonMonoBehaviour<IgGame>.i.StopCombat(IgGameState.SURRENDER);
 	}
 	
+	protected IEnumerator MoveUnit(IgUnit unit, int cellId) {
+		return MoveUnit(unit, cellId, false);
+	}
+
 	/// <summary>
 	/// Двигает юнита по клетке
 	/// </summary>
@@ -1506,6 +1553,10 @@ public abstract class IgTutorialScript : IgMissionScript, IgLocalize {
 		StartCombat();
 		yield return null;
 		yield return null;
+	}
+
+	protected IEnumerator MiniTutorialVictoryFinal() {
+		return MiniTutorialVictoryFinal(null, null);
 	}
 
 	/// <summary>

@@ -62,7 +62,7 @@ public class IgMissionParameters
 	{
 		if (IsMultiPlayer)
 		{
-			IgDatabase.MissionPack.Ident pack = mission != null && mission.pack != null ? mission.pack.ident : IgDatabase.MissionPack.Ident.TUTORIAL;
+			IgDatabase.MissionPack.Ident pack = mission != null && mission.pack != null ? mission.pack.ident : IgDatabase.MissionPack.Ident.TUTOR;
 			if (IgSingletonMonoBehaviour<IgGame>.isInstantiated)
 			{
 				var ts = IgSingletonMonoBehaviour<IgGame>.i.teamsList;
@@ -84,7 +84,7 @@ public class IgMissionParameters
 		}
 		else
 		{
-			team = IgSingletonClassic<IgPlayerProfile>.i.MakeTeamDesc("CHA_Assault_1", "CHA_Sniper_1", "CHA_Grenade_1");
+			team = IgSingletonClassic<IgPlayerProfile>.i.MakeTeamDesc(new string[] { "CHA_Assault_1", "CHA_Sniper_1", "CHA_Grenade_1" });
 		}
 	}
 

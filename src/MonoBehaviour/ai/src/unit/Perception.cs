@@ -60,7 +60,7 @@ namespace LORROTEC.FendeTia.Ai.Units
         {
             get
             {
-                return AiSettings.Instance.Difficulty >= IgMissionDifficulty.Hard ? 3 : 2;
+                return AiSettings.Instance.Difficulty >= IgMissionDifficulty.HARD ? 3 : 2;
             }
         }
 
@@ -338,14 +338,14 @@ namespace LORROTEC.FendeTia.Ai.Units
         {
             IgMissionDifficulty df = AiSettings.Instance.Difficulty;
 
-            if (df <= IgMissionDifficulty.Easy)
+            if (df <= IgMissionDifficulty.EASY)
             {
                 int[] idxs = attackPriority.ArrayMinIndexes(easyComparison);
                 int idx = idxs[UnityEngine.Random.Range(0, idxs.Length)];
                 firepos = attackPriority[idx].coord;
                 return _units.GetUnitByIgUnit(attackPriority[idx].target);
             }
-            else if (df <= IgMissionDifficulty.Normal)
+            else if (df <= IgMissionDifficulty.NORMAL)
             {
                 int[] idxs = attackPriority.ArrayMinIndexes(normalComparison);
                 int idx = idxs[UnityEngine.Random.Range(0, idxs.Length)];
@@ -554,7 +554,7 @@ namespace LORROTEC.FendeTia.Ai.Units
                     continue;
                 }
 
-                if (AiSettings.Instance.Difficulty > IgMissionDifficulty.Easy && this._unit.InSameSquad(attack.Target))
+                if (AiSettings.Instance.Difficulty > IgMissionDifficulty.EASY && this._unit.InSameSquad(attack.Target))
                 {
                     EscalateState(PerceptionState.ReadyToFight);
                 }
@@ -582,7 +582,7 @@ namespace LORROTEC.FendeTia.Ai.Units
                     continue;
                 }
 
-                if (AiSettings.Instance.Difficulty > IgMissionDifficulty.Easy)
+                if (AiSettings.Instance.Difficulty > IgMissionDifficulty.EASY)
                 {
                     if (this._unit.InSameSquad(attack.Target) && this._unit.CheckInAudibilityRange(attack.Attacker))
                     {

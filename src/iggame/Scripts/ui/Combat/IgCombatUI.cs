@@ -2663,7 +2663,7 @@ public class IgCombatUI : IgSingletonMonoBehaviour<IgCombatUI>
         SetNewCounterText(txt, null);
     }
 
-    public void SetNewCounterText(string txt, Action onTap)
+    public void SetNewCounterText(string txt, Action onTap = null)
     {
         CounterPanel.BringInText(txt, null);
     }

@@ -16,13 +16,13 @@ namespace LORROTEC.FendeTia.Ai
 
 			var difficulty = AiSettings.Instance.Difficulty;
 
-            if (difficulty >= IgMissionDifficulty.Veteran)
+            if (difficulty >= IgMissionDifficulty.HARD)
 			{
 				var classPriority = GetPriorityByClass(unit);
 				return classPriority + unit.Hp;
 			}
 			
-			if (difficulty >= IgMissionDifficulty.Warmaster)
+			if (difficulty >= IgMissionDifficulty.NORMAL)
 			{
 				return GetPriorityByClass(unit);
 			}

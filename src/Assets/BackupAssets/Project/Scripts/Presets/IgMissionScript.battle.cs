@@ -70,6 +70,10 @@ public partial class IgMissionScript {
 		StopMission();
 	}
 
+	protected IEnumerator SimpleVictoryFinal(string dialog) {
+		return SimpleVictoryFinal(dialog, null);
+	}
+
 	protected IEnumerator SimpleVictoryFinal(string dialog, string art) {
 		using(new Cutscene(true)) {
 			yield return StopCombat(IgGameState.VICTORY);

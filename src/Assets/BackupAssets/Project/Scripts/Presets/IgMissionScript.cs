@@ -233,14 +233,14 @@ public abstract partial class IgMissionScript : MonoBehaviour {
 		yield return null;
 	}
 
-	public static void UpgradeBoss(IgUnit unit, string[] difficultySkills) {
+	public static void UpgradeBoss(IgUnit unit, params string[] difficultySkills) {
 		if(difficultySkills == null) {
 			return;
 		}
-		if((int)IgGame.i.missionParams.difficulty >= difficultySkills.Length) {
+		if((IgMissionDifficultyIndex)IgGame.i.missionParams.difficulty >= difficultySkills.Length) {
 			return;
 		}
-		var skillId = difficultySkills[(int)IgGame.i.missionParams.difficulty];
+		var skillId = difficultySkills[(IgMissionDifficultyIndex)IgGame.i.missionParams.difficulty];
 		if(string.IsNullOrEmpty(skillId)) {
 			return;
 		}

@@ -595,6 +595,10 @@ public partial class IgMissionScript {
 		}
 	}
 
+	protected static IEnumerator SpawnUnitsAtPoint(IgAutoSpawn.PreparedSpawn[] ps, Vector3 spawnPoint) {
+		return SpawnUnitsAtPoint(ps, spawnPoint, false, null);
+	}
+
 	protected static IEnumerator SpawnUnitsAtPoint(IgAutoSpawn.PreparedSpawn[] ps, Vector3 spawnPoint, bool clearAP, List<IgUnit> units) {
 		var graph = IgGame.i.graph;
 		IgGrid.i.AlignPoint(ref spawnPoint);

@@ -49,6 +49,10 @@ public partial class IgMissionScript {
 		}
 	}
 
+	protected IEnumerator PrisonersRunaway(IgUnit[] prisoners, IgZone runawayZone, IgZone prisonZone) {
+		return PrisonersRunaway(prisoners, runawayZone, prisonZone, null);
+	}
+
 	protected IEnumerator PrisonersRunaway(IgUnit[] prisoners, IgZone runawayZone, IgZone prisonZone, Func<bool> skipFunc) {
 		var cells = runawayZone.cells;
 		var start = prisonZone.NearestToCenterCell();

@@ -193,6 +193,10 @@ public partial class IgMissionScript {
 		}
 	}
 
+	protected IEnumerator ShowTargetUnits(IgUnit[] units, GameObject prefab) {
+		return ShowTargetUnits(units, prefab, 6, 1, 0);
+	}
+
 	protected IEnumerator ShowTargetUnits(IgUnit[] units, GameObject prefab, float maxRadius, float waitTime, float zoom) {
 		List<Vector3> list = new List<Vector3>();
 		foreach(var u in units) {
@@ -251,6 +255,10 @@ public partial class IgMissionScript {
 		}
 		IgGame.i.graph.SetNodeLockDelegate(locker);
 		return result;
+	}
+
+	public static bool UnitWalkSeriously(IgUnit unit, IgCoord dst) {
+		return UnitWalkSeriously(unit, dst, 7);
 	}
 
 	public static bool UnitWalkSeriously(IgUnit unit, IgCoord dst, int checkLen) {

@@ -259,7 +259,7 @@ public class IgTaskPanelUI : MonoBehaviour, IgLocalize
 		}
 	}
 
-	public void PullOut(bool updateText)
+	public void PullOut(bool updateText = false)
 	{
 		if( pos == Pos.Out && (state == State.Idle || state == State.Pull) ) {
 			if( !updateText ) {

@@ -35,8 +35,8 @@ public class SAM_Mission_1 : IgMissionScript
     int maxLoseCount
     {
         get{
-            if(IgSingletonMonoBehaviour<IgGame>.i.missionParams.difficulty < IgGame.Difficulty.Normal) return maxLoseCountEasy;
-            if(IgSingletonMonoBehaviour<IgGame>.i.missionParams.difficulty > IgGame.Difficulty.Normal) return maxLoseCountHard;
+            if(IgSingletonMonoBehaviour<IgGame>.i.missionParams.difficulty < IgMissionDifficulty.NORMAL) return maxLoseCountEasy;
+            if(IgSingletonMonoBehaviour<IgGame>.i.missionParams.difficulty > IgMissionDifficulty.NORMAL) return maxLoseCountHard;
             return maxLoseCountNormal;
         }
     }

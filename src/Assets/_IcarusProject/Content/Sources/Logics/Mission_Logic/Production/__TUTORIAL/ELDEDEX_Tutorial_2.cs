@@ -1054,7 +1054,7 @@ public class ELDEDEX_Tutorial_2 : IgTutorialScript
 
             UIManager.instance.SetInputFilter((POINTER_INFO p) => CheckUIRayGUIDialog(p));
 
-            yield return IgGuideDialog.ShowShopImpl(IgCombatUI.i.Shop, displayBackButton: true);
+            yield return IgGuideDialog.ShowShopImpl(IgCombatUI.i.Shop, needOpenShop: true);
             IgCombatUI.i.Shop.StandartHide(false, true);
             yield return Wait(0.75f);
 
@@ -1215,7 +1215,7 @@ public class ELDEDEX_Tutorial_2 : IgTutorialScript
                     var enemies = IgUnit.FindAliveUnitsAITeam();
                     foreach (var i in enemies)
                     {
-                        if (i != null && i.perceptionState != IgUnit.PerceptionState.NONE)
+                        if (i != null && i.perceptionState != LORROTEC.FendeTia.Ai.Units.PerceptionState.Calm)
                         {
                             DestroyTutorialPrefab(pref1);
                             i.activeAIMode = true;
