@@ -306,7 +306,7 @@ public class IgListText : MonoBehaviour
 	{
 		if(!gameObject.IsActiveSafe() || stopSound) return;
 		
-		if(soundScroll != IgGUIManager.CLICKS.Clear)
+		if(soundScroll != IgGUIManager.CLICKS.NONE)
 			IgSingletonMonoBehaviour<IgGUIManager>.instance.PlaySoundClick(soundScroll, false);
 	}
 	

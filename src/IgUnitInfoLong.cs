@@ -137,7 +137,7 @@ public class IgUnitInfoLong : IgSingletonMonoBehaviour<IgUnitInfoLong> {
 		for (int i = elements.Count - 1; i >= 0; --i) {
 			IgUnitInfo.InfoSkillButtonState element = elements[i];
 
-            if (element.type == IgUnitInfo.InfoButtonSkill.EFFECT)
+            if (element.type == IgUnitInfo.InfoButtonSkill.S_CHILDSKILL)
             {
                 IgSkill chs = IgUnitInfo.FindChildSkillById(skill.owner, element.id);
 
@@ -146,7 +146,7 @@ public class IgUnitInfoLong : IgSingletonMonoBehaviour<IgUnitInfoLong> {
                     AddElement(prDescSmall, IgSkillDescription.GetSkillDescString(chs), string.Empty);
                 }
             }
-			if(element.type != IgUnitInfo.InfoButtonSkill.EFFECT && !element.count.HasValue)
+			if(element.type != IgUnitInfo.InfoButtonSkill.S_CHILDSKILL && !element.count.HasValue)
 				AddElement(prDescSmall, IgLocalization.instance.GetString(IgUnitInfo.GetButtonDescTag(element.id)), string.Empty);
 
 			switch (element.type) {
@@ -253,7 +253,7 @@ public class IgUnitInfoLong : IgSingletonMonoBehaviour<IgUnitInfoLong> {
 		string[] skillsDesc = skill.raw.skills_desc;
 		if (skillsDesc != null) {
 			foreach (string str in skillsDesc)
-				yield return new IgLocalizationTagInfo(str,fields.prDescSmall);
+				yield return new IgLocalizationTagInfo(new IgLocalizationTag(str),fields.prDescSmall);
 		}
 
 		IgDatabase.Stat	weapon = skill.raw.stat_weapon;
@@ -322,13 +322,13 @@ public class IgUnitInfoLong : IgSingletonMonoBehaviour<IgUnitInfoLong> {
 				for (int i = elements.Count -1; i>=0; --i) {
 					IgUnitInfo.InfoSkillButtonState element = elements[i];
 
-	                if (element.type == IgUnitInfo.InfoButtonSkill.EFFECT)
+	                if (element.type == IgUnitInfo.InfoButtonSkill.S_CHILDSKILL)
 	                {
 	                    IgSkill chs = IgUnitInfo.FindChildSkillById(skill.owner, element.id);
 	                    yield return IgSkillDescription.GetSkillLocalizationTag(chs, fields.prDescSmall);
 	                }
 
-					if(element.type != IgUnitInfo.InfoButtonSkill.EFFECT && !element.count.HasValue)
+					if(element.type != IgUnitInfo.InfoButtonSkill.S_CHILDSKILL && !element.count.HasValue)
 						yield return new IgLocalizationTagInfo(IgUnitInfo.GetButtonDescTag(element.id), fields.prDescSmall);
 					yield return new IgLocalizationTagInfo(element.tag, fields.prButton);
 				}

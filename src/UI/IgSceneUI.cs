@@ -42,8 +42,8 @@ public class IgSceneUI : IgSingletonMonoBehaviour<IgSceneUI>
 	public GameObject[] spawnTargets { get; private set; }
 
 	private IgUnit unitInFocus = null;
-	private IgModTag allyTag = null;
-	private IgModTag enemyTag = null;
+	private IgModTag allyTag = IgModTag.zero;
+	private IgModTag enemyTag = IgModTag.zero;
 
 	private readonly HashSet<EnemySeenAlly> enemiesThatSeenAlly = new HashSet<EnemySeenAlly>();
 	private readonly List<MeshObject> affectedBySkill = new List<MeshObject>();
@@ -234,7 +234,7 @@ public class IgSceneUI : IgSingletonMonoBehaviour<IgSceneUI>
 	private void BuildAttackRange(IgCoord center, IgSkill skill, bool enemy, out DrawCommand[] commands)
 	{
 		commands = new DrawCommand[0];
-		if (skill == null || skill.owner == null || (skill.owner.isMaxiBoss && skill.raw.zone == IgSkillRawData.Zone.Single) || skill.isBlocked)
+		if (skill == null || skill.owner == null || (skill.owner.isMaxiBoss && skill.raw.zone == IgSkill.Zone.Single) || skill.isBlocked)
 			return;
 
 		MeshId lineId = MeshId.EnemyAttackRange_Line;

@@ -349,7 +349,7 @@ public class IgCamera : IgSingletonMonoBehaviour <IgCamera>
 	
 	void ProcessThread (IgCameraThread th, float dt)
 	{
-		if (th.state == IgCameraTask.State.Standby) {
+		if (th.state == IgCameraTask.State.Invalid) {
 			th.Start ();
 		}
 		if (th.state == IgCameraTask.State.Executing) {

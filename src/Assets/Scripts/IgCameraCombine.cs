@@ -32,14 +32,14 @@ public class IgCameraCombine : IgCameraTask
 			bFinish = true;
 			foreach(var t in tasks) {
 				t.Execute(dt);
-				if(t.state == State.Standby || t.state == State.Executing) bFinish = false;
+				if(t.state == State.Invalid || t.state == State.Executing) bFinish = false;
 			}
 			break;
 		case FinishCondition.FINISH_ANY :
 			bFinish = false;
 			foreach(var t in tasks) {
 				t.Execute(dt);
-				if(t.state != State.Standby && t.state != State.Executing) bFinish = true;
+				if(t.state != State.Invalid && t.state != State.Executing) bFinish = true;
 			}
 			break;
 		}

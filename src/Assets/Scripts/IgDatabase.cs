@@ -1297,12 +1297,12 @@ public class IgDatabase : IgSingletonClassic<IgDatabase>
 
 		public IgCurrencyConverter.Price priceFrom
 		{
-			get { return IgCurrencyConverter.ConvertPrice(new IgCurrencyConverter.Price(currency_from, value_from)); }
+			get { return IgCurrencyConverter.ConvertPrice(new IgCurrencyConverter.Price(currency_from, value_from), 0); }
 		}
 
 		public IgCurrencyConverter.Price priceTo
 		{
-			get { return IgCurrencyConverter.ConvertPrice(new IgCurrencyConverter.Price(currency_to, value_to)); }
+			get { return IgCurrencyConverter.ConvertPrice(new IgCurrencyConverter.Price(currency_to, value_to), 0); }
 		}
 
 		public int CompareTo(object obj)

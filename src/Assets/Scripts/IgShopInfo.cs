@@ -532,7 +532,7 @@ public partial class IgShopInfo : MonoBehaviour
 
 		foreach (int i in Enum.GetValues(typeof(IgAmmunitionListPanel.ShopListState)))
 		{
-			yield return IgAmmunitionListPanel.GetListNameTegByState((IgAmmunitionListPanel.ShopListState)i);
+			yield return GetEmptyItemName((IgAmmunitionListPanel.ShopListState)i, isFreeList);
 		}
 	}
 
@@ -763,7 +763,7 @@ public partial class IgShopInfo : MonoBehaviour
 		else 
 		{
 			var nip = p as IgDatabase.Recipe.ItemRecipe;
-			convertIcon.contourRegim = !IgSingletonClassic<IgPlayerProfile>.i.IsViewShopItem(nip.id);
+			convertIcon.contourRegim = !IgSingletonClassic<IgPlayerProfile>.i.IsViewShopItem(nip.id, false);
 
 			IgGUIManager.SetEnableEZGUI(convertUnknown, convertIcon.contourRegim);
 

@@ -234,7 +234,7 @@ public static class IgGameCloud
                         if (IgGame.CheckCanContinueGame())
                             IgGame.ContinueGameLoadWithUI();
                         else
-                            IgMissionLoader.LoadMainMenu();
+                            IgMissionLoader.LoadMainMenu(null, IgGameState.AWAKE);
 
                         IgCloudManager.FinishShowSyncCloudDialog();
                     }
@@ -255,7 +255,7 @@ public static class IgGameCloud
                         IgCombatUI.i.ResumeGame();
 
                     IgCloudManager.FinishShowSyncCloudDialog();
-                });
+                }, IgLocalizationTag.empty, null);
             }
             else
                 IgApp.i.InvokeAction(IgCloudManager.FinishShowSyncCloudDialog);
@@ -292,7 +292,7 @@ public static class IgGameCloud
             {
                 IgCloudManager.SetErrorProfileLoad(true);
                 ResetProfileData();
-            }, IgLocTag.GUI_CLOUD_EXIT, OnExitGame);
+            }, IgLocalizationTag.empty, null, IgLocTag.GUI_CLOUD_EXIT, OnExitGame);
         }
 
         while (!IgCloudRestoreDialog.isAvailable)

@@ -234,7 +234,7 @@ public class IgGrindZone : MonoBehaviour
 					while (itemspanel.scroll.IsScrolling)
 						yield return null;
 
-					yield return StartCoroutine (itemspanel.ShowAdviceItem (grindCopy.key_items [ind]));
+					yield return StartCoroutine (itemspanel.ShowAdviceItem (grindCopy.key_items [ind], true, false));
 				}
 			}
 		}

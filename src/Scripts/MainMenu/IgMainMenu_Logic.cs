@@ -206,7 +206,7 @@ public class IgMainMenu_Logic : IgSingletonMonoBehaviour<IgMainMenu_Logic> {
 
     private void HideloadingUI()
     {
-        IgLoadingUI.i.onDismissed += () => IgLoadingUI.i.SwitchArtMode(false);
+        IgLoadingUI.i.onDismissed += () => IgLoadingUI.i.SwitchArtMode(false, true);
         IgLoadingUI.i.Dismiss();
         IgLoadingUI.i.SetupScreenParameters();
     }
@@ -447,7 +447,7 @@ public class IgMainMenu_Logic : IgSingletonMonoBehaviour<IgMainMenu_Logic> {
 
     private void HideNoMainGeneralElements(bool hidemoneypanel = true, bool hideChest = true)
     {
-        IgGUIManager.SetStatePanels(noMainPanels, false);
+        IgGUIManager.SetStatePanels(noMainPanels, false, false);
 
         if (IgMainMenu_Logic_MoneyGemsPanel.isInstantiated)
         {
@@ -478,7 +478,7 @@ public class IgMainMenu_Logic : IgSingletonMonoBehaviour<IgMainMenu_Logic> {
 
     private void ShowNoMainGeneralElements()
     {
-        IgGUIManager.SetStatePanels(noMainPanels, true);
+        IgGUIManager.SetStatePanels(noMainPanels, true, false);
 
         if (IgMainMenu_Logic_MoneyGemsPanel.isInstantiated)
         {

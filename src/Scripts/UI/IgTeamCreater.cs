@@ -195,7 +195,7 @@ namespace QuataNor.UI
 				bool hire = true;
 				if (Message != null)
 				{
-					var tag = p2.curr == IgCurrencyConverter.CurrencyType.Credits ? IgLocTag.GUI_WARN_UNIT_CH : IgLocTag.GUI_WARN_UNIT_RH;
+					var tag = p2.curr == IgCurrency.Money ? IgLocTag.GUI_WARN_UNIT_CH : IgLocTag.GUI_WARN_UNIT_RH;
 					string text = IgLocalization.i.GetString(tag);
 					text = string.Format(text, p2.price);
 					yield return Message.ShowMessage(text, () => hire = true, () => hire = false);
@@ -250,7 +250,7 @@ namespace QuataNor.UI
 				IgCurrencyConverter.Price p = IgCurrencyConverter.GetUnitBuyPrice(storedTeam.team[ind].statId);
 				if (p.price > 0)
 				{
-					var tag = p.curr == IgCurrencyConverter.CurrencyType.Credits ? IgLocTag.GUI_WARN_UNIT_CR : IgLocTag.GUI_WARN_UNIT_RR;
+					var tag = p.curr == IgCurrency.Money ? IgLocTag.GUI_WARN_UNIT_CR : IgLocTag.GUI_WARN_UNIT_RR;
 					text += string.Format(IgLocalization.i.GetString(tag), p.price) + "\n";
 				}
 

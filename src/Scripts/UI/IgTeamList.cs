@@ -1,4 +1,5 @@
 using System;
+using QuataNor.Multiplayer;
 using UI4;
 using UnityEngine;
 using UnityEngine.UI;

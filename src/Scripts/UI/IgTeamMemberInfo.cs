@@ -258,7 +258,7 @@ namespace QuataNor.UI
 		{
 			switch (zone)
 			{
-				case IgSkill.Zone.None:
+				case IgSkill.Zone.Single:
 				case IgSkill.Zone.Custom_Single:
 					return null;
 				case IgSkill.Zone.Line:

@@ -58,7 +58,7 @@ namespace UI4 {
 		}
 
 		public void SetColor(Color c) {
-			bool colorCompare = !QuataNor.IgColorExtensions.CompareColor(defaultColor, c);
+			bool colorCompare = !IgColorExtensions.CompareColor(defaultColor, c);
 			defaultColor = c;
 			if(slider != null)
 				slider.value = c[(int)colorType];

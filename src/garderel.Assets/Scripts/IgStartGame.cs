@@ -206,7 +206,7 @@ public class IgStartGame : MonoBehaviour
 
         if (IgResources.i.useBundles)
         {
-            IgLoadingUI.i.SetProgressVisible(true);
+            IgLoadingUI.i.SetProgressVisible(true, true);
         }
 
 		var showBundleLoading = false;
@@ -457,7 +457,7 @@ public class IgStartGame : MonoBehaviour
             () =>
             {
                 cont = true;
-            }, null, true);
+            }, null, true, 1);
         while (!cont)
         {
             yield return null;

@@ -14,7 +14,7 @@ public class IgGameTips
         None
     };
 
-    public IgLocalizationTag id = null;
+    public IgLocalizationTag id = IgLocalizationTag.empty;
     public Func<bool> isAvailable = () => { return true; };
     public Type type = Type.Small;
     public string icon = null;

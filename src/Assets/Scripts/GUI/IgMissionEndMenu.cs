@@ -237,18 +237,19 @@ public class IgMissionEndMenu : MonoBehaviour
 	IEnumerator LocalizationTags()
 	{
 		foreach (ProgressState s in Enum.GetValues(typeof(ProgressState)))
-			yield return new IgLocalizationTag(GetStateTag(s));
+			yield return new IgLocalizationTag(GetStateTag(s).tag);
 
-		foreach (IgDatabase.Mission m in IgSingletonClassic<IgDatabase>.i.missions)
+		for (int n = 0; n < IgSingletonClassic<IgDatabase>.i.GetMissionsCount(); n++)
 		{
-			yield return m.GetNameTag();
+			yield return IgSingletonClassic<IgDatabase>.i.GetMissionByIndex(n).GetNameTag();
 		}
 
-		var challenges = IgSingletonClassic<IgDatabase>.i.GetGeneralVariables().challenges;
-		foreach (IgDatabase.Challenge c in challenges)
+		var challenges = new List<IgChallengeInfo>();
+		IgSingletonClassic<IgChallengesManager>.i.ForeachChallenge(challenges.Add);
+		foreach (IgChallengeInfo c in challenges)
 		{
-			yield return c.GetNameTag();
-			yield return c.GetDescTag();
+			yield return c.name;
+			yield return c.desc;
 		}
 
 		yield return IgLocTag.GUI_MENU_PLAY;
@@ -1211,7 +1212,7 @@ public class IgMissionEndMenu : MonoBehaviour
 			return;
 		}
 
-		IgLocalizationTag locTag = (price.curr == Currency.Money)
+		IgLocalizationTag locTag = (price.curr == IgCurrency.Money)
 			? IgLocTag.GUI_HELP_VIDEO_MONEY : IgLocTag.GUI_HELP_VIDEO_GEMS;
 		string s = IgSingletonClassic<IgLocalization>.i.GetString(locTag);
 		string msg = string.Format(s, price.price);

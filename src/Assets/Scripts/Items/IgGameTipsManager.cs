@@ -578,7 +578,7 @@ class IgGameTipsManager : IgSingletonClassic<IgGameTipsManager>
 			if( !shopItem.IsItem() || !shopItem.IsAvailable() )
 				continue;
 
-			if( IgSingletonClassic <IgPlayerProfile>.i.IsViewShopItem( shopItem.id ) )
+			if( IgSingletonClassic <IgPlayerProfile>.i.IsViewShopItem( shopItem.id, false ) )
 			{
 				if( !iconsForViewAndBought.Contains( shopItem.id ) )
 					iconsForViewAndBought.Add( shopItem.id );

@@ -77,6 +77,11 @@ internal class IgGoogleAnalytics : IgSingletonClassic<IgGoogleAnalytics>
         return form;
     }
 
+    public void Event( string category, string action, string label )
+    {
+        Event( category, action, label, 0 );
+    }
+
     public void Event( string category, string action, string label, int value )
     {
         Event( category, action, label, value, null );

@@ -1,3 +1,4 @@
+using System;
 using UnityEngine;
 
 public class IgCurrencyConverter
@@ -347,7 +348,7 @@ public class IgCurrencyConverter
 
     public static void ConvertLootVariants(IgDatabase.Loot loot, ActionR<IgDatabase.LootChestType, string> lct)
     {
-        if (loot == null || loot.type == IgDatabase.LootType.OnProfile || loot.items == null || loot.items.Count == 0)
+        if (loot == null || loot.type == IgDatabase.LootType.Money || loot.items == null || loot.items.Count == 0)
         {
             return;
         }

@@ -53,11 +53,11 @@ public class IgFallingContainer {
 			endTime = Time.time + fall.length;
 		}
 		var boom = false;
-		IgAnimationEventHandler.Subscribe(info.container, e => {
-			if (e.stringParameter == "kill") {
+		IgAnimationEventHandler.Subscribe(info.container, a => {
+			if (a.stringParameter == "kill") {
 				boom = true;
 			} else
-			if (e.stringParameter == "effect" && info.containerFallEffect != null) {
+			if (a.stringParameter == "effect" && info.containerFallEffect != null) {
 				info.containerFallEffect.transform.particleSystem.Play(true);
 			}
 		});

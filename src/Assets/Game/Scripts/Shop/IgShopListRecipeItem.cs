@@ -274,7 +274,7 @@ public class IgShopListRecipeItem
 
             for (int i = 0; i < validRecipe.RecipeTo.Length; i++)
             {
-                IgDatabase.Recipe.Recep recip = validRecipe.RecipeTo[i];
+                IgDatabase.Recipe.AbstractRecipe recip = validRecipe.RecipeTo[i];
                 if (recip
                     is IgDatabase.Recipe.CurrencyRecipe
                     && recip.count > 0)

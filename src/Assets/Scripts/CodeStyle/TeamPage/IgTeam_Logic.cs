@@ -260,7 +260,7 @@ public class IgTeam_Logic : MonoBehaviour
 
         SetIconTeamList(hide);
 
-        infoArc.SetupAdditionalPanels(unitInfo, backButton, leftPanel, rightPanel);
+        infoArc.SetupAdditionalPanels(unitInfo, backButton, leftPanel, rightPanel, false);
         infoArc.ChangeState += ChangeMenuState;
 
         infoArc.updateTeamList = UpdateTeamModificators;
@@ -366,7 +366,7 @@ public class IgTeam_Logic : MonoBehaviour
     {
         if (unitModels[currentCharModel].isActive && unitModels[currentCharModel].unit != null)
         {
-            infoArc.Show(unitModels[currentCharModel].unit);
+            infoArc.Show(unitModels[currentCharModel].unit, false, IgInfoArc.GUImenu.NONE);
         }
     }
 
@@ -481,7 +481,7 @@ public class IgTeam_Logic : MonoBehaviour
         if (need_entrance_shop_page)
         {
             unitModels[currentCharModel].SetUnit(id, this);
-            infoArc.Show(unitModels[currentCharModel].unit);
+            infoArc.Show(unitModels[currentCharModel].unit, false, IgInfoArc.GUImenu.NONE);
             if (infoArc.CurrentState == IgInfoArc.GUImenu.NONE || (infoArc.CurrentState != IgInfoArc.GUImenu.INFO && !isbuy))
                 infoArc.OnUnitButtonClick();
             SetSlideHere(currentCharModel);

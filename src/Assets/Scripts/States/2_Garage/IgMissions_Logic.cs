@@ -346,7 +346,7 @@ public class IgMissions_Logic : MonoBehaviour {
 
     infoPanel.BringIn();
     goPanel.BringIn();
-    IgGUIManager.SetStatePanels(labelPanels, true);
+    IgGUIManager.SetStatePanels(labelPanels, true, false);
 
     IgStatistics.EventBgn("GUI Missions");
 
@@ -368,8 +368,8 @@ public class IgMissions_Logic : MonoBehaviour {
     if(isShow) IgStatistics.EventEnd("GUI Missions");
     isShow = false;
 
-    IgGUIManager.SetStatePanels(new UIPanel[] {allpackspanel, listpanel, updateInfoPanel, infoPanel, updateBigPackPanel, buyPanel}, false);
-    IgGUIManager.SetStatePanels(labelPanels, false);
+    IgGUIManager.SetStatePanels(new UIPanel[] {allpackspanel, listpanel, updateInfoPanel, infoPanel, updateBigPackPanel, buyPanel}, false, false);
+    IgGUIManager.SetStatePanels(labelPanels, false, false);
   }
 
   // mission button click

@@ -668,7 +668,7 @@ public class IgUnitInfo : MonoBehaviour
 				}
 				else
 					next_level_local = null;
-				InfoButtonSkill infoSkill = skill.type == IgSkill.Type.Active ? InfoButtonSkill.S_USECOST : InfoButtonSkill.S_USECOST_PRIMARY;
+				InfoButtonSkill infoSkill = skill.type != IgSkill.Type.Primary ? InfoButtonSkill.S_USECOST : InfoButtonSkill.S_USECOST_PRIMARY;
 				states.Add(new InfoSkillButtonState(infoSkill, damage, next_level_local, parent));
 			}
 			
@@ -2187,7 +2187,7 @@ public class IgUnitInfo : MonoBehaviour
 			IgLocalizationTag tag = state.tag;
 			yield return new IgLocalizationTagInfo(tag);
 			if (btnType == InfoButtonSkill.S_SPLASHDAMAGE)
-				yield return new IgLocalizationTagInfo(tag, IgLocalizationTagMode.Default0, IgSkillDescription.GetSkillNameTag(skill));
+				yield return new IgLocalizationTagInfo(tag, IgLocalizationTagMode.FormatTable, new System.Collections.Hashtable { { "0", IgSkillDescription.GetSkillNameTag(skill).tag } });
 			else
 				yield return new IgLocalizationTagInfo(tag, smallButton.text);
 			if (btnType == InfoButtonSkill.S_CHILDSKILL)

@@ -167,6 +167,13 @@ public class IgCameraUtils {
 		return rect;
 	}
 
+	// unit screen bounds projected on the ground: along the screen's vertical (major) and across it at the unit's middle (minor)
+	public static void UnitScreenBoundsProjection(Camera cam, IgUnit unit, out IgLine major, out IgLine minor) {
+		Rect bounds = UnitScreenBounds(cam, unit);
+		major = RectProjectionLng(cam, bounds);
+		minor = RectProjectionLat(cam, bounds, 0f, 0.5f);
+	}
+
 	public static bool IsUnitInFocus(IgCamera camera, IgUnit unit) {
 		Rect scrnBounds = camera.focus.area;
 		Rect unitScrnBounds = UnitScreenBounds(camera.camera, unit);
@@ -189,6 +196,10 @@ public class IgCameraUtils {
 		Vector3 a = ProjectScreenPointOnPlane(cam, new Vector2(area.center.x, area.yMin), planeHgh);
 		Vector3 b = ProjectScreenPointOnPlane(cam, new Vector2(area.center.x, area.yMax), planeHgh);
 		return new IgLine(a, b);
+	}
+	
+	public static IgLine RectProjectionLng(Camera cam, Rect area) {
+		return RectProjectionLng(cam, area, 0f);
 	}
 	
 	public static IgLine RectProjectionLat(Camera cam, Rect area, float planeHgh, float t) {

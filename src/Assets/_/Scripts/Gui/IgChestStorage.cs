@@ -857,15 +857,15 @@ public class IgChestStorage : MonoBehaviour
     [LocalizationTag]
     IEnumerator LocalizationTags()
     {
-        foreach (var v in IgSingletonClassic<IgDatabase>.i.shopItems)
+        foreach (var v in IgSingletonClassic<IgDatabase>.i.AllShopItems)
         {
-            yield return IgDatabase.GetItemNameTag(v.item_id);
+            yield return IgDatabase.GetItemNameTag(v.id);
 
-            if(!string.IsNullOrEmpty(v.description))
-                yield return IgDatabase.GetItemDescTag(v.item_id);
+            if(!string.IsNullOrEmpty(v.id))
+                yield return IgDatabase.GetAmmunitionDescTag(v.id);
         }
 
-        foreach (var v in IgSingletonClassic<IgDatabase>.i.lootList)
+        foreach (var v in IgSingletonClassic<IgDatabase>.i.GetLootByType(IgDatabase.LootType.Chest))
         {
             yield return IgDatabase.GetChestNameTag(v.id);
         }

@@ -151,7 +151,7 @@ public class IgPhoneSpawn : IgSwitch
 		{
 			parms._position = spawnDoor.transform.position;
 		}
-		IgUnit unit = IgCombat.i.SpawnUnitCopy(u, parms, u.team);
+		IgUnit unit = IgCombat.i.SpawnUnitCopy(u, parms, u.team, false);
 
 		if (unit != null)
 		{

@@ -33,6 +33,10 @@ namespace UI4 {
 			this.state = UIMessage.State.YES;
 		}
 
+		public IEnumerator ShowMessage(string _text) {
+			return this.ShowMessage(_text, null);
+		}
+
 		public IEnumerator ShowMessage(string _text, System.Action onOk) {
 			return this.ShowMessage(_text, null, onOk);
 		}

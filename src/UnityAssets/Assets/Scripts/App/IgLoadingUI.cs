@@ -579,7 +579,7 @@ public class IgLoadingUI : IgSingletonMonoBehaviour<IgLoadingUI> {
             missionId = missionParams.mission.ident;
             
             for (int i = 0; i < avlblDiffs.Length; ++i) {
-                avlblDiffs[i] = IgSingletonClassic<IgPlayerProfile>.i.IsDifficultyAvailable(missionParams.mission, new IgMissionDifficultyIndex(i));
+                avlblDiffs[i] = IgSingletonClassic<IgPlayerProfile>.i.IsDifficultyAvailable(missionParams.mission, (IgMissionDifficulty)new IgMissionDifficultyIndex(i));
             }
         }  else {
             for (int i = 0; i < avlblDiffs.Length; ++i) {
@@ -603,7 +603,7 @@ public class IgLoadingUI : IgSingletonMonoBehaviour<IgLoadingUI> {
             }
 
             if (completeIcons[i] != null) {
-                completeIcons[i].SetupIcon(IgSingletonClassic<IgPlayerProfile>.i.IsMissionDifficultyVictoried(missionId, new IgMissionDifficultyIndex(i)) ? "CHALLENGE_COMPLETE" : "CHALLENGE_UNCOMPLETE");
+                completeIcons[i].SetupIcon(IgSingletonClassic<IgPlayerProfile>.i.IsMissionDifficultyVictoried(missionId, (IgMissionDifficulty)new IgMissionDifficultyIndex(i)) ? "CHALLENGE_COMPLETE" : "CHALLENGE_UNCOMPLETE");
             }
         }
 

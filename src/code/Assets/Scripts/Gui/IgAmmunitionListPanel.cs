@@ -592,7 +592,7 @@ public class IgAmmunitionListPanel : MonoBehaviour
 		var buyEvt = evt as IgGameEvent.ItemPurchase;
 		if (buyEvt != null)
 		{
-			if (buyEvt.from != IgGameEvent.ItemPurchase.RequestFrom.Gui)
+			if (buyEvt.from != IgGameEvent.ItemPurchase.From.Shop)
 				return;
 			effects.Enqueue(new EffectParameters(buyEvt.item));
 			return;
@@ -674,7 +674,7 @@ public class IgAmmunitionListPanel : MonoBehaviour
 				continue;
 			if (amm.internal_use)
 				continue;
-			string tag = IgDatabase.GetAmmunitionNameTag(amm.id);
+			IgLocalizationTag tag = IgDatabase.GetAmmunitionNameTag(amm.id);
 			if (amm.type == IgDatabase.Ammunition.AmmunitionType.BODY)
 			{
 				yield return new IgLocalizationTagInfo(tag, new Component[] { standartBodyName });

@@ -792,7 +792,7 @@ public class IgCombatUI : IgSingletonMonoBehaviour<IgCombatUI>
                     }
                 }
 
-                if (grid[cellIndex].type != IgGrid.EType.Normal
+                if (grid[cellIndex].type != IgGrid.Cell.Type.Walkable
                     || combat.IsDisabledWalkableNode(
                         IgSingletonMonoBehaviour<IgGame>.i.graph.FindNodeIndexAt(coord)))
                 {
@@ -1879,7 +1879,7 @@ public class IgCombatUI : IgSingletonMonoBehaviour<IgCombatUI>
             cell = IgSingletonMonoBehaviour<IgGrid>.i.getCell(newCoord);
             if (cell == null)
                 continue;
-            if (cell.type != IgGrid.EType.Normal)
+            if (cell.type != IgGrid.Cell.Type.Walkable)
                 continue;
             if (IgSingletonMonoBehaviour<IgCombat>.i.IsDisabledWalkableNode(
                         IgSingletonMonoBehaviour<IgGame>.i.graph.FindNodeIndexAt(newCoord)))
@@ -2948,6 +2948,11 @@ public class IgCombatUI : IgSingletonMonoBehaviour<IgCombatUI>
     }
 
     private int rewardCounter = 0;
+
+    public void ShowSpecialReward(string type, int count, Action onShow = null)
+    {
+        ShowSpecialReward(type, count, onShow, null);
+    }
 
     public void ShowSpecialReward(string type, int count, Action onShow, bool? addImmediate)
     {

@@ -238,7 +238,7 @@ public class IgUnitInfoScene : IgSingletonMonoBehaviour<IgUnitInfoScene>
             IgSingletonMonoBehaviour<IgMainMenu_Logic_MoneyGemsPanel>.instance.StandartHide();
         }
 
-		infoArc.ChangeState += delegate(IgInfoArc.GUImenu state, bool curr) { IgGUIManager.SetStatePanel(changeTeamPanel, true); };
+		infoArc.ChangeState += delegate(IgInfoArc.GUImenu state, bool curr) { IgGUIManager.SetStatePanel(changeTeamPanel, true, false); };
 	}
 
     void CreateTutorialParent()
@@ -843,7 +843,7 @@ public class IgUnitInfoScene : IgSingletonMonoBehaviour<IgUnitInfoScene>
 		ChangeActiveUnit(currentUnit, currentTeamList.units[index]);
 
 		if (currentTeamList.team.isPlayerTeam)
-			infoArc.Show(currentUnit, true);
+			infoArc.Show(currentUnit, true, IgInfoArc.GUImenu.NONE);
 		else
 			infoArc.Show(currentUnit, true, IgInfoArc.GUImenu.INFO, IgUnitInfo.InfoButtonType.UNIT);
 	}
@@ -1007,7 +1007,7 @@ public class IgUnitInfoScene : IgSingletonMonoBehaviour<IgUnitInfoScene>
 	void MoneyShopBack()
 	{
 		IgSingletonMonoBehaviour<IgNotificationUI>.instance.Enable(this);
-		infoArc.Show(currentUnit, true);
+		infoArc.Show(currentUnit, true, IgInfoArc.GUImenu.NONE);
         Util.SetActiveRecursivelySafe(centerDropElement.gameObject, true);
 		arcPanel.BringIn();
 		backButtonPanel.BringIn();

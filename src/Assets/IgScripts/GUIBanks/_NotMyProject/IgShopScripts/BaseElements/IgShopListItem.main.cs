@@ -848,8 +848,8 @@ public partial class IgShopListItem : IgDragableScrollList<IgShopListItem.ItemSc
 	IEnumerator	LocalizationTags()
 	{
 		foreach ( IgDatabase.ShopItem skill in IgDatabase.i.AllShopItems ) {
-			yield return skill.tagName;
-			yield return skill.tagInfo;
+			yield return IgDatabase.GetItemNameTag(skill.id);
+			yield return IgDatabase.GetAmmunitionDescTag(skill.id);
 		}
 	}
 

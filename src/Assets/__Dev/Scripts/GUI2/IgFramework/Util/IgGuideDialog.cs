@@ -1107,7 +1107,7 @@ public static class IgGuideDialog
 			
 			IgUtils.SafeDestroy(ref arrow);
 
-			IgShopItemButton.ToShop();
+			IgShopItemButton.ToShop(null);
 			yield return new WaitForSeconds(1.5f);
 		}
 		// -------------------------
@@ -1804,7 +1804,7 @@ public static class IgGuideDialog
 	static IEnumerator LocalizationTags()
 	{
 		foreach (IgDatabase.Skill skill in IgDatabase.i.Skills())
-			if (skill.bonus != IgDatabase.Skill.BonusType.none)
+			if (skill.bonus != IgDatabase.Skill.BonusType.NONE)
 				yield return GetBonusTipTag(skill.bonus);
 	}
 	

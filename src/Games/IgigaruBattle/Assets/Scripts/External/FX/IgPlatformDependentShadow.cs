@@ -13,7 +13,7 @@ public class IgPlatformDependentShadow : MonoBehaviour
 		if (renderer == null || !Application.isPlaying)
 			return;
 			
-		bool enableShadows = IgSingletonClassic<IgGameOptions>.i.shadowsMode != IgGameOptions.ShadowsMode.Disable;
+		bool enableShadows = IgSingletonClassic<IgGameOptions>.i.shadowsMode != IgGameOptions.shadowsModeFake;
 		renderer.castShadows = false;
 		renderer.receiveShadows = false;
 	}
