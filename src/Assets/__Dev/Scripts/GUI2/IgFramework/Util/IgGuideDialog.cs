@@ -1107,7 +1107,7 @@ public static class IgGuideDialog
 			
 			IgUtils.SafeDestroy(ref arrow);
 
-			IgShopItemButton.ToShop();
+			IgShopItemButton.ToShop(null);
 			yield return new WaitForSeconds(1.5f);
 		}
 		// -------------------------
