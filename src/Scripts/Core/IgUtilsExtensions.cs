@@ -153,6 +153,16 @@ public static class IgUtilsExtensions
 			anim.Play(name);
 	}
 
+	public static void SetEndOfAnimation(this GameObject obj)
+	{
+		IgUtils.SetEndOfAnimation(obj);
+	}
+
+	public static void ForeachRecursively(this Component c, IgUtils.ForeachAction action)
+	{
+		IgUtils.ForeachRecursively(c.gameObject, action);
+	}
+
 	// Ставит анимацию в ее конечный кадр
 	public static void SetEndOfAnimation(this Animation anim, string clipName)
 	{

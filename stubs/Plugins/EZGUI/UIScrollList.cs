@@ -414,6 +414,11 @@ public class UIScrollList : MonoBehaviour, IUIObject
 			ScrollToItem(item, scrollTime);
 	}
 
+	public void ScrollToItem(IUIListObject item)
+	{
+		ScrollToItem(item, 0f);
+	}
+
 	public void ScrollToItem(IUIListObject item, float scrollTime)
 	{
 		int index = items.IndexOf(item);

@@ -998,7 +998,7 @@ public class IgItemGamePlay : MonoBehaviour
 		{
 			count.Text = _count.ToString();
 			count_bg.PlayAnim((_count <= 0 || gray) ? "off" : "on");
-			count_bg.SetColor(_count != 0 && !gray ? new Color32(255, 255, 76, 255) : Color.white);
+			count_bg.SetColor(_count != 0 && !gray ? (Color)new Color32(255, 255, 76, 255) : Color.white);
 		}
 
 		public bool BlockForUnit(IgUnit unit)
