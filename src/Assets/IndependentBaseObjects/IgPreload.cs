@@ -35,31 +35,27 @@ public class IgPreload : IgSingletonClassic<IgPreload>
 			"DLCMissions/DLC_EP2/Prefab/Stages",
 			"DLCMissions/DLC_AE/Prefab/Stages"}))
 		{
-			foreach (var i in IgSingletonClassic<IgDatabase>.i.eventMissions)
-				PreloadPrefab(IgGame.bundleResFolder + stageType + "/", i.Value.path.Replace(".unity3d", ""));
+			// this game's data has no event or arena stages to preload
 			yield return null;
 		}
 
 		Clear();
 		
 		IgDatabase.Skill[][] skills = new IgDatabase.Skill[][] {
-			IgSingletonClassic<IgDatabase>.i.allieSkills,
-			IgSingletonClassic<IgDatabase>.i.enemySkills
+			IgSingletonClassic<IgDatabase>.i.Skills()
 		};
 		foreach (IgDatabase.Skill[] arr in skills)
 			foreach (IgDatabase.Skill sk in arr)
 			{
-				for (int i = 0; i < sk.levels.Length; ++i)
 				{
-					IgDatabase.Skill.Level lev = sk.levels[i];
-					if (!string.IsNullOrEmpty(lev.skillEffectAttackPath))
+					if (!string.IsNullOrEmpty(sk.on_attack_effect))
 					{
-						PreloadPrefab(IgGame.resourceFolder, lev.skillEffectAttackPath);
+						PreloadPrefab(IgGame.resourceFolder, sk.on_attack_effect);
 						yield return null;
 					}
-					if (!string.IsNullOrEmpty(lev.skillEffectDamagePath))
+					if (!string.IsNullOrEmpty(sk.use_effect_target))
 					{
-						PreloadPrefab(IgGame.resourceFolder, lev.skillEffectDamagePath);
+						PreloadPrefab(IgGame.resourceFolder, sk.use_effect_target);
 						yield return null;
 					}
 				}
