@@ -162,6 +162,12 @@ namespace UnityEngine
 		{
 		}
 
+		public RenderTexture targetTexture;
+
+		public void Render()
+		{
+		}
+
 		// Half the height and half the width of the view at distance one (perspective) or in world units (orthographic)
 		Vector2 HalfExtents()
 		{

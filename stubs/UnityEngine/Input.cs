@@ -20,6 +20,21 @@ namespace UnityEngine
 			throw new ArgumentException("Index out of bounds.");
 		}
 
+		public static bool GetKey(KeyCode key)
+		{
+			return false;
+		}
+
+		public static bool GetKeyDown(KeyCode key)
+		{
+			return false;
+		}
+
+		public static bool GetMouseButton(int button)
+		{
+			return false;
+		}
+
 		public static float GetAxis(string axisName)
 		{
 			return 0f;

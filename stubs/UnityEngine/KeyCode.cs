@@ -1,11 +1,55 @@
-// Stand-in for UnityEngine.KeyCode (Unity engine): keys and mouse buttons, with Unity's values; none is ever pressed.
+// Stand-in for UnityEngine.KeyCode (Unity engine): the keys the game names, with Unity's numbers.
 namespace UnityEngine
 {
 	public enum KeyCode
 	{
 		None = 0,
+		Backspace = 8,
+		Tab = 9,
+		Return = 13,
 		Escape = 27,
+		Space = 32,
+		Comma = 44,
+		Period = 46,
+		Alpha1 = 49,
+		Alpha2 = 50,
+		Alpha3 = 51,
+		A = 97,
+		B = 98,
+		C = 99,
+		D = 100,
+		E = 101,
+		F = 102,
+		G = 103,
+		I = 105,
+		O = 111,
+		Q = 113,
+		R = 114,
+		S = 115,
+		T = 116,
+		V = 118,
+		W = 119,
+		X = 120,
+		Y = 121,
+		Z = 122,
+		UpArrow = 273,
+		DownArrow = 274,
+		RightArrow = 275,
+		LeftArrow = 276,
+		F1 = 282,
+		F2 = 283,
+		F3 = 284,
+		F4 = 285,
 		Mouse0 = 323,
-		Mouse1 = 324
+		Mouse1 = 324,
+		Mouse2 = 325,
+		JoystickButton0 = 330,
+		JoystickButton1 = 331,
+		JoystickButton2 = 332,
+		JoystickButton3 = 333,
+		JoystickButton4 = 334,
+		JoystickButton5 = 335,
+		JoystickButton6 = 336,
+		JoystickButton7 = 337
 	}
 }

@@ -4,6 +4,7 @@ namespace UnityEngine.EventSystems
 	public class PointerEventData : BaseEventData
 	{
 		public Vector2 delta;
+		public Vector2 scrollDelta;
 
 		public PointerEventData(EventSystem eventSystem) : base(eventSystem)
 		{

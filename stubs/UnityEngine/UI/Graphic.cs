@@ -8,6 +8,13 @@ namespace UnityEngine.UI
 	public abstract class Graphic : UIBehaviour
 	{
 		[SerializeField] Color m_Color = Color.white;
+		[SerializeField] Material m_Material;
+
+		public virtual Material material
+		{
+			get { return m_Material; }
+			set { m_Material = value; }
+		}
 
 		public Color color
 		{

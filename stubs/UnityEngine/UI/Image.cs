@@ -3,7 +3,14 @@ namespace UnityEngine.UI
 {
 	public class Image : MaskableGraphic
 	{
+		[SerializeField] Sprite m_Sprite;
 		[SerializeField] Sprite m_OverrideSprite;
+
+		public Sprite sprite
+		{
+			get { return m_Sprite; }
+			set { m_Sprite = value; }
+		}
 
 		public Sprite overrideSprite
 		{

@@ -13,6 +13,14 @@ namespace UnityEngine.UI
 			set { m_Interactable = value; }
 		}
 
+		public virtual void OnPointerDown(PointerEventData eventData)
+		{
+		}
+
+		public virtual void OnPointerUp(PointerEventData eventData)
+		{
+		}
+
 		// Called by EventSystem.SetSelectedGameObject when another object is selected
 		public virtual void OnDeselect(BaseEventData eventData)
 		{
