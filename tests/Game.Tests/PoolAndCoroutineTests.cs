@@ -2,7 +2,7 @@ using System.Collections;
 using UnityEngine;
 using Xunit;
 
-public class PoolAndCoroutineTests
+public class PoolAndCoroutineTests : GameTest
 {
 	class Waiter : MonoBehaviour
 	{
@@ -13,11 +13,6 @@ public class PoolAndCoroutineTests
 			yield return StartCoroutine(IgCoroutineHelper.Wait(period));
 			done = true;
 		}
-	}
-
-	public PoolAndCoroutineTests()
-	{
-		EngineHost.Reset();
 	}
 
 	[Fact]

@@ -1,0 +1,48 @@
+using System;
+using System.IO;
+using System.Reflection;
+using UnityEngine;
+
+// Base of the tests: each test starts with a fresh engine, its own persistent data folder and no game singletons
+public abstract class GameTest : IDisposable
+{
+	protected readonly string dataPath = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
+
+	protected GameTest()
+	{
+		EngineHost.Reset();
+		EngineHost.persistentDataPath = dataPath;
+		ResetSingletons();
+	}
+
+	public virtual void Dispose()
+	{
+		EngineHost.Reset();
+		ResetSingletons();
+		if(Directory.Exists(dataPath))
+			Directory.Delete(dataPath, true);
+	}
+
+	// Clears the static instances that the singleton bases keep, as a new run of the game starts without them
+	static void ResetSingletons()
+	{
+		foreach(Type type in typeof(IgSingletonBase).Assembly.GetTypes())
+		{
+			for(Type t = type.BaseType; t != null; t = t.BaseType)
+			{
+				if(!t.IsGenericType || t.ContainsGenericParameters)
+					continue;
+				Type definition = t.GetGenericTypeDefinition();
+				if(definition != typeof(IgSingletonClassic<>) && definition != typeof(IgSingletonMonoBehaviour<>) && definition != typeof(IgSingletonMonoBehaviourAuto<>))
+					continue;
+				foreach(FieldInfo field in t.GetFields(BindingFlags.Static | BindingFlags.NonPublic))
+				{
+					if(!field.IsInitOnly && !field.IsLiteral)
+						field.SetValue(null, field.FieldType.IsValueType ? Activator.CreateInstance(field.FieldType) : null);
+				}
+			}
+		}
+		FieldInfo instances = typeof(IgSingletonBase).GetField("instances", BindingFlags.Static | BindingFlags.NonPublic);
+		((System.Collections.IDictionary)instances.GetValue(null)).Clear();
+	}
+}
