@@ -23,6 +23,14 @@ public abstract class GameTest : IDisposable
 			Directory.Delete(dataPath, true);
 	}
 
+	// A new run of the game: the engine anew (PlayerPrefs read again from the file in the same data folder), no singletons
+	protected void NextRun()
+	{
+		EngineHost.Reset();
+		EngineHost.persistentDataPath = dataPath;
+		ResetSingletons();
+	}
+
 	// Clears the static instances that the singleton bases keep, as a new run of the game starts without them
 	static void ResetSingletons()
 	{
