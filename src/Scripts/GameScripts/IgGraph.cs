@@ -358,40 +358,25 @@ public class IgGraph
 		return current == goal;
 	}
 
-	// Points for a unit to walk a path along: the node centres, with the turns cut short by a point
-	// before and after the corner node. nodeIds holds the node of each point.
+	// Points for a unit to walk a path along: the centre of the start node, the middle of each border the path
+	// crosses and the centre of the goal node, so a turn cuts across its corner node. nodeIds holds for each point
+	// the node the walker is in up to that point: passing a border it enters the node of the next point
+	// (IgAiTaskFollowPath charges a step and calls OnNodeEnter there).
 	public void OptimizeMovePath( int[] path, out Vector3[] nodePositions, out int[] nodeIds ) {
-		List<Vector3> positions = new List<Vector3>();
-		List<int> ids = new List<int>();
+		nodePositions = new Vector3[path.Length + 1];
+		nodeIds = new int[path.Length + 1];
 
-		for ( int i = 0; i < path.Length; ++i ) {
-			Vector3 position = nodes[path[i]].position;
-			if ( i > 0 && i < path.Length - 1 ) {
-				Vector3 prev = nodes[path[i - 1]].position;
-				Vector3 next = nodes[path[i + 1]].position;
-				Vector3 dirIn = new Vector3( position.x - prev.x, 0, position.z - prev.z );
-				Vector3 dirOut = new Vector3( next.x - position.x, 0, next.z - position.z );
-				if ( Vector3.Cross( dirIn, dirOut ).sqrMagnitude > 0.0001f ) {
-					float cut = Mathf.Min( dirIn.magnitude, dirOut.magnitude ) * cornerCut;
-					positions.Add( position - dirIn.normalized * cut );
-					ids.Add( path[i] );
-					positions.Add( position + dirOut.normalized * cut );
-					ids.Add( path[i] );
-					continue;
-				}
-			}
-			positions.Add( position );
-			ids.Add( path[i] );
+		nodePositions[0] = nodes[path[0]].position;
+		nodeIds[0] = path[0];
+		for ( int i = 1; i < path.Length; ++i ) {
+			nodePositions[i] = ( nodes[path[i - 1]].position + nodes[path[i]].position ) * 0.5f;
+			nodeIds[i] = path[i - 1];
 		}
-
-		nodePositions = positions.ToArray();
-		nodeIds = ids.ToArray();
+		nodePositions[path.Length] = nodes[path[path.Length - 1]].position;
+		nodeIds[path.Length] = path[path.Length - 1];
 	}
 
 	//--- private:
-
-	// part of a step between two node centres cut off on each side of a turn
-	const float cornerCut = 0.25f;
 
 	readonly IgGrid grid;
 
