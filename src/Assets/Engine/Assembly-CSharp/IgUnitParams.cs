@@ -238,7 +238,7 @@ public class IgUnitParams
             difficulty = IgMissionDifficultyLim.max;
         }
 
-        visibilityRange = raw.visibility_range[(int)difficulty];
+        visibilityRange = raw.visibility_range[(int)(IgMissionDifficultyIndex)difficulty];
     }
 
     public static IgSkill CreateItemSkill(string itemId, IgUnit user)
