@@ -1,4 +1,4 @@
-// Stand-in for UIScrollList (AnBSoft EZ GUI, with the game's additions): holds its items in order (created from prefabs, added, inserted, found and removed), lays them along its axis, keeps a scroll position from 0 to 1 eased over game time, tells which items its viewable area clips, and is scrolled by a drag, the wheel or its slider; nothing is drawn.
+// Stand-in for UIScrollList (AnBSoft EZ GUI, with the game's additions): holds its items in order (created from prefabs, added, inserted, found and removed), lays them along its axis, keeps a scroll position from 0 to 1 eased over game time, tells which items its viewable area clips (deactivating those wholly out of view), and is scrolled by a drag, the wheel or its slider; nothing is drawn.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -339,7 +339,7 @@ public class UIScrollList : MonoBehaviour, IUIObject
 		RepositionItems();
 	}
 
-	// Tells each item how much of it the viewable area shows
+	// Tells each item how much of it the viewable area shows; when clipping, the items wholly out of view are deactivated
 	public void ClipItems()
 	{
 		float[] starts = Starts();
@@ -354,6 +354,8 @@ public class UIScrollList : MonoBehaviour, IUIObject
 			float from = Mathf.Max(starts[i] - offset, 0f);
 			float to = Mathf.Min(starts[i] - offset + extent, view);
 			cont.SetVisibleExtent(clipContents ? Mathf.Max(0f, to - from) : extent);
+			if(clipContents)
+				cont.gameObject.SetActive(to > from);
 		}
 	}
 
