@@ -1,0 +1,265 @@
+using UnityEngine;
+using Xunit;
+
+public class SocialTests : GameTest
+{
+	static void StartProfile()
+	{
+		if(!IgGUIManager.isInstantiated)
+			new GameObject("GUI").AddComponent<IgGUIManager>();
+		IgSingletonClassic<IgGameOptions>.Instantiate();
+		IgSingletonClassic<IgLocalization>.Instantiate();
+		IgSingletonClassic<IgPlayerProfile>.Instantiate();
+	}
+
+	static void Tap(UIButton button)
+	{
+		POINTER_INFO ptr = new POINTER_INFO();
+		ptr.evt = POINTER_INFO.INPUT_EVENT.TAP;
+		ptr.targetObj = button;
+		ptr.pressObject = button;
+		button.OnInput(ref ptr);
+	}
+
+	static T Child<T>(GameObject parent, string name) where T : Component
+	{
+		GameObject go = new GameObject(name);
+		go.transform.parent = parent.transform;
+		return go.AddComponent<T>();
+	}
+
+	static IgLocalized Caption(GameObject parent, string name)
+	{
+		SpriteText text = Child<SpriteText>(parent, name);
+		return text.gameObject.AddComponent<IgLocalized>();
+	}
+
+	static string Text(IgLocalized caption)
+	{
+		return caption.GetComponent<SpriteText>().Text;
+	}
+
+	static void RunSeconds(float seconds)
+	{
+		EngineHost.RunFrames((int)(seconds / EngineHost.frameTime) + 1);
+	}
+
+	// The Facebook part of the options (also the login window of the share dialog), inactive as a prefab is
+	static IgOptionsFacebook MakeFacebookOptions()
+	{
+		GameObject panel = new GameObject("OptionsFacebook");
+		panel.SetActive(false);
+		IgOptionsFacebook options = panel.AddComponent<IgOptionsFacebook>();
+		options.userName = Child<SpriteText>(panel, "Name");
+		options.message = Caption(panel, "Message");
+		options.loginButton = Child<UIButton>(panel, "Login");
+		options.loginText = Caption(options.loginButton.gameObject, "Caption");
+		options.wait = new GameObject("Wait");
+		options.wait.transform.parent = panel.transform;
+		return options;
+	}
+
+	// The message box of the scene (it shows the system messages): its text, title and one pair of buttons
+	static IgMessageBoxDialog MakeMessageBox(out UIButton ok)
+	{
+		GameObject root = new GameObject("MessageBox");
+		root.SetActive(false);
+		IgMessageBoxDialog box = root.AddComponent<IgMessageBoxDialog>();
+		box.panel = Child<UIPanel>(root, "Panel");
+		box.cameraUI = root.AddComponent<Camera>();
+		box.text = Caption(root, "Text");
+		box.informationTitle = Caption(root, "Title");
+		box.nonTitleObject = new GameObject("NoTitle");
+		box.scrollList = Child<UIScrollList>(root, "List");
+		box.listSprite = Child<Sprite>(root, "ListBack");
+		ok = Child<UIButton>(root, "Yes");
+		UIButton no = Child<UIButton>(root, "No");
+		box.dialogButons = new[]
+		{
+			new IgMessageBoxDialog.DialogButtons
+			{
+				yesBtn = ok.gameObject.AddComponent<IgGUIInputHelper>(),
+				noBtn = no.gameObject.AddComponent<IgGUIInputHelper>(),
+				yesText = Caption(ok.gameObject, "Caption"),
+				noText = Caption(no.gameObject, "Caption"),
+				objects = new GameObject[0],
+			},
+		};
+		root.SetActive(true);
+		return box;
+	}
+
+	[Fact]
+	public void FacebookLoginFromTheOptionsNeverSucceedsAndThePanelSaysSo()
+	{
+		StartProfile();
+		IgOptionsFacebook options = MakeFacebookOptions();
+		options.gameObject.SetActive(true);
+		EngineHost.RunFrames(2);
+		Assert.Equal("Log in", Text(options.loginText));
+
+		Tap(options.loginButton);
+		Assert.True(IgFacebookManager.instance.isWaiting);
+		Assert.False(options.loginButton.enabled);
+		RunSeconds(1f);
+
+		Assert.False(IgFacebookManager.instance.loggedIn);
+		Assert.False(IgFacebookManager.instance.isWaiting);
+		Assert.Equal("Could not connect. Please try again later.", Text(options.message));
+		Assert.Equal("Log in", Text(options.loginText));
+		Assert.True(options.loginButton.enabled);
+		Assert.Equal(string.Empty, options.userName.Text);
+
+		// Twitter's sign-in answers no as well
+		bool? twitter = null;
+		IgTwitterManager.instance.Login(ok => twitter = ok);
+		EngineHost.RunFrames(2);
+		Assert.False(twitter);
+		Assert.False(IgTwitterManager.instance.loggedIn);
+		Assert.False(IgTwitterManager.instance.isWaiting);
+	}
+
+	class ShareDialog
+	{
+		public IgShareDialog dialog;
+		public UIButton share, back, facebookLogin, twitterAvatar;
+	}
+
+	// The share dialog as its prefab holds it: the picture and text to post, the editor, share and back buttons,
+	// and for each network an avatar with its post sign, a login button and a login panel
+	static ShareDialog MakeShareDialog()
+	{
+		ShareDialog made = new ShareDialog();
+		GameObject root = new GameObject("Share");
+		root.SetActive(false);
+		IgShareDialog dialog = root.AddComponent<IgShareDialog>();
+		dialog.panels = new[] { Child<UIPanel>(root, "Panel") };
+		dialog.loginPanel = Child<UIPanel>(root, "LoginPanel");
+		dialog.picture = Child<SimpleSprite>(root, "Picture");
+		dialog.editor = Child<UITextField>(root, "Editor");
+		dialog.text = Child<SpriteText>(root, "Text");
+		dialog.pictureMaterial = new Material(Shader.Find("Diffuse"));
+		dialog.winshotMaterial = new Material(Shader.Find("Diffuse"));
+		made.share = Child<UIButton>(root, "ShareButton");
+		dialog.shareButton = made.share.gameObject.AddComponent<IgGUIInputHelper>();
+		made.back = Child<UIButton>(root, "BackButton");
+		dialog.backButton = made.back.gameObject.AddComponent<IgGUIInputHelper>();
+		made.facebookLogin = MakeLoginButton(root, dialog.buttonFacebook, "Facebook");
+		dialog.buttonFacebook.loginPrefab = MakeFacebookOptions().gameObject;
+		made.twitterAvatar = MakeLoginButton(root, dialog.buttonTwitter, "Twitter");
+		root.SetActive(true);
+		made.dialog = dialog;
+		return made;
+	}
+
+	// returns the login button for Facebook's, the avatar button for Twitter's (the ones a test taps)
+	static UIButton MakeLoginButton(GameObject root, IgShareDialog.LoginButton button, string name)
+	{
+		button.avatar = Child<SimpleSprite>(root, name + "Avatar");
+		button.avatar.GetComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Diffuse"));
+		UIButton avatar = button.avatar.gameObject.AddComponent<UIButton>();
+		button.button = button.avatar.gameObject.AddComponent<IgGUIInputHelper>();
+		button.sign = Child<PackedSprite>(root, name + "Sign");
+		button.signButton = button.sign.gameObject.AddComponent<IgGUIInputHelper>();
+		UIButton login = Child<UIButton>(root, name + "Login");
+		button.loginButton = login.gameObject.AddComponent<IgGUIInputHelper>();
+		button.loginButtonText = Caption(login.gameObject, "Caption");
+		button.userName = Child<SpriteText>(root, name + "Name");
+		return name == "Facebook" ? login : avatar;
+	}
+
+	[Fact]
+	public void WithoutALoginTheShareDialogHasNothingToShareToAndItsLoginFails()
+	{
+		StartProfile();
+		UIButton ok;
+		IgMessageBoxDialog box = MakeMessageBox(out ok);
+		ShareDialog share = MakeShareDialog();
+		EngineHost.RunFrames(2);
+		bool closed = false;
+
+		// not logged in anywhere: nothing to share to, the login buttons are offered
+		share.dialog.ShowSimple(IgLocTag.FB_LINK_NAME, () => closed = true, IgShareDialog.ShowReason.MISSION_VICTORY);
+		EngineHost.RunFrames(2);
+		Assert.True(share.dialog.IsShow);
+		Assert.False(share.share.controlIsEnabled);
+		Assert.Equal("Log in", Text(share.dialog.buttonFacebook.loginButtonText));
+		Tap(share.share);
+		Assert.False(closed);
+		Assert.Equal(0, IgPlayerProfile.i.SharingProgressPoints);
+
+		// logging in to Facebook from here: the device is offline, and the login window that opens fails and goes away
+		Tap(share.facebookLogin);
+		EngineHost.RunFrames(2);
+		Assert.True(box.IsShow);
+		Assert.Equal("Please check your internet connection and try again.", box.text.GetComponent<SpriteText>().Text);
+		Tap(ok);
+		RunSeconds(1f);
+		IgOptionsFacebook window = share.dialog.loginPanel.GetComponentInChildren<IgOptionsFacebook>();
+		Assert.NotNull(window);
+		Assert.Equal("Could not connect. Please try again later.", Text(window.message));
+		Assert.False(IgFacebookManager.instance.loggedIn);
+		Assert.False(share.share.controlIsEnabled);
+		RunSeconds(6f);
+		Assert.Null(share.dialog.loginPanel.GetComponentInChildren<IgOptionsFacebook>(true));
+		Assert.False(IgUtils.waitSystemMessage);
+
+		Tap(share.back);
+		Assert.True(closed);
+		Assert.False(share.dialog.IsShow);
+	}
+
+	[Fact]
+	public void ATwitterLoginKeptFromBeforeSharesAVictoryRewardedOnce()
+	{
+		StartProfile();
+		IgPlayerProfile.i.SetTwitterPref("42", "commander", "token", "secret", true);
+		ShareDialog share = MakeShareDialog();
+		EngineHost.RunFrames(2);
+		Assert.True(IgTwitterManager.instance.loggedIn);
+		Assert.False(IgTwitterManager.instance.isWaiting);
+
+		share.dialog.ShowSimple(IgLocTag.FB_LINK_NAME, null, IgShareDialog.ShowReason.MISSION_VICTORY);
+		EngineHost.RunFrames(2);
+		Assert.Equal("commander", share.dialog.buttonTwitter.userName.Text);
+		Assert.True(share.share.controlIsEnabled);
+
+		Tap(share.share);
+		EngineHost.RunFrames(2);
+		Assert.False(share.dialog.IsShow);
+		Assert.Equal(1, IgPlayerProfile.i.SharingProgressPoints);
+
+		// the avatar switches posting off and on; the same victory shared again earns nothing more
+		share.dialog.ShowSimple(IgLocTag.FB_LINK_NAME, null, IgShareDialog.ShowReason.MISSION_VICTORY);
+		EngineHost.RunFrames(2);
+		Tap(share.twitterAvatar);
+		Assert.False(IgTwitterManager.instance.post);
+		Assert.False(share.share.controlIsEnabled);
+		Tap(share.twitterAvatar);
+		Assert.True(share.share.controlIsEnabled);
+		Tap(share.share);
+		Assert.False(share.dialog.IsShow);
+		Assert.Equal(1, IgPlayerProfile.i.SharingProgressPoints);
+
+		// logging out forgets the kept login
+		IgTwitterManager.instance.UnLogin();
+		Assert.False(IgTwitterManager.instance.loggedIn);
+		Assert.Null(IgPlayerProfile.i.GetTwitterPref().user_token);
+	}
+
+	[Fact]
+	public void AFacebookTokenKeptFromBeforeIsNotTrustedWhenFacebookCannotConfirmIt()
+	{
+		StartProfile();
+		IgPlayerProfile.i.SetFacebookPref("commander", "token", true);
+		IgFacebookManager facebook = IgFacebookManager.instance;
+		RunSeconds(1f);
+
+		Assert.False(facebook.loggedIn);
+		Assert.False(facebook.isWaiting);
+		Assert.Equal(IgLocTag.TWI_ERR_CONNECT.tag, facebook.errorMessage.tag);
+		bool? posted = null;
+		facebook.PostText(true, "text", null, null, true, ok => posted = ok);
+		Assert.False(posted);
+	}
+}
