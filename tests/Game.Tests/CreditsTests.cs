@@ -3,7 +3,7 @@ using Xunit;
 
 public class CreditsTests : GameTest
 {
-	// The credits screen as the main menu scene holds it: a back button, a scroll list, its panel and one row style a text style
+	// The credits screen as the main menu scene holds it: a back button, the scroll list, its panel and the row styles (a label each)
 	static IgCredits MakeCreditsScreen(out UIButton back)
 	{
 		new GameObject("GUI").AddComponent<IgGUIManager>();
@@ -73,6 +73,7 @@ public class CreditsTests : GameTest
 		Assert.StartsWith("Title", credits.list.GetItem(3).gameObject.name);
 
 		// it rolls by itself to the last row, and reaching it completes the achievement for reading the credits
+		// (the flag of that achievement is static and only the credits set it: a run of the game sets it once)
 		for(int frame = 0; frame < 100 && !credits.list.IsScrolling; frame++)
 			EngineHost.RunFrames(1);
 		EngineHost.RunFrames((int)(1.2f / EngineHost.frameTime));

@@ -355,7 +355,7 @@ public class UIScrollList : MonoBehaviour, IUIObject
 			float to = Mathf.Min(starts[i] - offset + extent, view);
 			cont.SetVisibleExtent(clipContents ? Mathf.Max(0f, to - from) : extent);
 			if(clipContents)
-				cont.gameObject.SetActive(to > from);
+				cont.gameObject.SetActive(extent > 0f ? to > from : starts[i] - offset >= 0f && starts[i] - offset <= view);
 		}
 	}
 
