@@ -52,5 +52,17 @@ public abstract class GameTest : IDisposable
 		}
 		FieldInfo instances = typeof(IgSingletonBase).GetField("instances", BindingFlags.Static | BindingFlags.NonPublic);
 		((System.Collections.IDictionary)instances.GetValue(null)).Clear();
+		ResetGameStatics();
+	}
+
+	// The game's other statics that a run starts without: the event bus, the units, the mission handed to a level, the system messages
+	static void ResetGameStatics()
+	{
+		typeof(IgGameEventDispatcher).GetField("handlers", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+		IgUnit.units = new IgUnit[0];
+		IgUnit.nongameUnits = new IgUnit[0];
+		IgMissionLoader.Parameters = null;
+		((System.Collections.IList)typeof(IgUtils).GetField("systemMessages", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
+		typeof(IgUtils).GetField("shownSystemMessage", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
 	}
 }
