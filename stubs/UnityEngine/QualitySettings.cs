@@ -1,12 +1,12 @@
-// Stand-in for UnityEngine.QualitySettings (Unity engine): Unity's six default quality levels, the current one and the antialiasing held; they change nothing.
+// Stand-in for UnityEngine.QualitySettings (Unity engine): the game project's three quality levels (IgGameOptions names them), starting at the middle one; the current one and the antialiasing held; they change nothing.
 using System;
 
 namespace UnityEngine
 {
 	public sealed class QualitySettings
 	{
-		static readonly string[] levelNames = { "Fastest", "Fast", "Simple", "Good", "Beautiful", "Fantastic" };
-		static int level = 3;
+		static readonly string[] levelNames = { "Android Fast", "Android", "Android Good" };
+		static int level = 1;
 		static int samples;
 
 		public static string[] names
@@ -23,7 +23,7 @@ namespace UnityEngine
 		// Back to the starting level (between tests)
 		internal static void Reset()
 		{
-			level = 3;
+			level = 1;
 			samples = 0;
 		}
 

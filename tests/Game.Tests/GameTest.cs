@@ -23,6 +23,14 @@ public abstract class GameTest : IDisposable
 			Directory.Delete(dataPath, true);
 	}
 
+	// The game starts again on the same device: objects and singletons are gone, and of the player's preferences only what was written to disk is left
+	protected void Restart()
+	{
+		EngineHost.Reset();
+		EngineHost.persistentDataPath = dataPath;
+		ResetSingletons();
+	}
+
 	// Clears the static instances that the singleton bases keep, as a new run of the game starts without them
 	static void ResetSingletons()
 	{
