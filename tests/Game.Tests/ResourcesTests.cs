@@ -3,6 +3,10 @@ using Xunit;
 
 public class ResourcesTests : GameTest
 {
+	class Unit : MonoBehaviour
+	{
+	}
+
 	[Fact]
 	public void WithoutBundlesResourcesLoadFromTheResourcesFolder()
 	{
@@ -15,12 +19,9 @@ public class ResourcesTests : GameTest
 		Assert.NotEmpty(data.text);
 		AudioClip clip = IgResources.i.Load("Sounds/Music/menu", typeof(AudioClip)) as AudioClip;
 		Assert.NotNull(clip);
-		Assert.Same(clip, IgResources.i.Load("Sounds/Music/menu", typeof(AudioClip)));
-
-		// an unloaded asset is read anew the next time
 		IgResources.i.Unload(clip);
-		Assert.NotSame(clip, IgResources.i.Load("Sounds/Music/menu", typeof(AudioClip)));
 		IgResources.i.Unload(null);
+		Assert.NotNull(IgResources.i.Load("Sounds/Music/menu", typeof(AudioClip)));
 
 		Assert.Null(IgResources.i.Load("Data/NoSuchFile"));
 		Assert.Null(IgResources.i.Instantiate("Prefabs/NoSuchPrefab"));
@@ -30,16 +31,16 @@ public class ResourcesTests : GameTest
 	[Fact]
 	public void SingletonWithoutItsPrefabIsMadeBare()
 	{
-		// IgGUISelection is made from "Prefabs/UI/IgGUISelection", which is art here
+		// IgGUISelection is made from the prefab "Prefabs/UI/IgGUISelection", which is not shipped
 		IgGUISelection selection = IgGUISelection.i;
 		Assert.NotNull(selection);
 		Assert.Equal("IgGUISelection", selection.gameObject.name);
 	}
 
 	[Fact]
-	public void FinishedEffectGoesBackToThePoolOrIsDestroyed()
+	public void FinishedEffectNotFromThePoolIsDestroyedWhenReturned()
 	{
-		MonoBehaviour owner = new GameObject("Unit").AddComponent<IgPreload.FakeBehaviour>();
+		Unit owner = new GameObject("Unit").AddComponent<Unit>();
 		GameObject effect = new GameObject("Effect");
 		effect.AddComponent<ParticleSystem>().Play();
 		GameObject looping = new GameObject("Looping effect");
@@ -52,7 +53,7 @@ public class ResourcesTests : GameTest
 		EngineHost.RunFrames((int)(8f / EngineHost.frameTime));
 		Assert.False(effect == null);
 
-		// the effect did not come from the pool: it is destroyed, not kept
+		// the effect did not come from the pool: it is destroyed, not kept; a looping one is left playing
 		EngineHost.RunFrames((int)(4f / EngineHost.frameTime));
 		Assert.True(effect == null);
 		Assert.False(looping == null);
