@@ -17,7 +17,7 @@ public class ProfileTests : GameTest
 		IgDataStore.Flush();
 	}
 
-	// Edits the stored profile as a cheater would, past the game
+	// Edits the stored profile as a cheater would, bypassing the game
 	static void TamperStore(string field, int value)
 	{
 		IgPlayerProfile.Data data = new IgPlayerProfile.Data();
