@@ -35,6 +35,7 @@ public class AppTests : GameTest
 		List<bool> focus = new List<bool>();
 		IgApp.i.onFocus += f => focus.Add(f);
 		IgPlayerProfile.i.AddMoney(1230);
+		int money = IgPlayerProfile.i.money;
 
 		IgApp.i.gameObject.SendMessage("OnApplicationFocus", false);
 		IgApp.i.gameObject.SendMessage("OnApplicationPause", true);
@@ -42,7 +43,7 @@ public class AppTests : GameTest
 
 		// the game is killed while in the background
 		NextRun();
-		Assert.Equal(1230, IgPlayerProfile.i.money);
+		Assert.Equal(money, IgPlayerProfile.i.money);
 	}
 
 	[Fact]

@@ -5,6 +5,8 @@ public class CurrencyTests : GameTest
 	static IgPlayerProfile StartGame(int money, int gems)
 	{
 		IgSingletonClassic<IgPlayerProfile>.Instantiate();
+		// a new player starts with the coins the game data gives: spend them to begin from the amounts asked
+		IgPlayerProfile.i.SpentMoney(IgPlayerProfile.i.money, IgReasonForSpending.PurchaseItem);
 		IgPlayerProfile.i.AddMoney(money);
 		IgPlayerProfile.i.AddGems(gems);
 		return IgPlayerProfile.i;

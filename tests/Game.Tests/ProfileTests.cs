@@ -31,6 +31,7 @@ public class ProfileTests : GameTest
 	public void PlayerProgressIsSavedAndLoadedOnTheNextStart()
 	{
 		IgPlayerProfile profile = StartGame();
+		int start = profile.money;
 		Assert.True(profile.wasSuccessLoaded);
 		Assert.True(profile.IsTeamEmpty());
 		Assert.Equal(3, profile.teamsStored.Length);
@@ -47,7 +48,7 @@ public class ProfileTests : GameTest
 		profile = StartGame();
 		Assert.True(profile.wasSuccessLoaded);
 		Assert.False(IgPlayerProfile.WasCheatReported());
-		Assert.Equal(380, profile.money);
+		Assert.Equal(start + 380, profile.money);
 		Assert.Equal(20, profile.gems);
 		Assert.Equal(new[] { "CHA_Assault_1", null, "CHA_Sniper_1" }, profile.team);
 		Assert.Equal("chest_green", profile.loot(0));
@@ -92,7 +93,7 @@ public class ProfileTests : GameTest
 		NextRun();
 		profile = StartGame();
 		Assert.True(profile.wasSuccessLoaded);
-		Assert.Equal(100, profile.money);
+		Assert.Equal(IgDatabase.i.GetGeneralVariables().start_coins_count + 100, profile.money);
 	}
 
 	[Fact]
@@ -118,11 +119,12 @@ public class ProfileTests : GameTest
 		IgPlayerProfile profile = StartGame();
 		profile.AddMoney(100);
 		profile.AddGems(3);
-		Assert.Throws<System.ArgumentException>(() => profile.SpentMoney(110, IgReasonForSpending.PurchaseItem));
+		int money = profile.money;
+		Assert.Throws<System.ArgumentException>(() => profile.SpentMoney(money + 10, IgReasonForSpending.PurchaseItem));
 		Assert.Throws<System.ArgumentException>(() => profile.SpentGems(4, IgReasonForSpending.PurchaseItem));
 		Assert.Throws<System.ArgumentException>(() => profile.AddMoney(-10));
 		Assert.Throws<System.ArgumentException>(() => profile.SpentMoney(-10, IgReasonForSpending.PurchaseItem));
-		Assert.Equal(100, profile.money);
+		Assert.Equal(money, profile.money);
 		Assert.Equal(3, profile.gems);
 	}
 }
