@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.WWW (Unity engine): there is no network. A file:// URL is read from disk; any other URL ends with an error. The request is done at once; coroutines that yield it go on the next frame.
+// Stand-in for UnityEngine.WWW (Unity engine): there is no network. A file:// URL is read from disk (a bundle, being art, loads blank even without its file); any other URL ends with an error. The request is done at once; coroutines that yield it go on the next frame.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -49,9 +49,13 @@ namespace UnityEngine
 			}
 		}
 
+		// Bundles are art, never shipped: a local bundle loads as a blank placeholder whether its file is there or not
 		public static WWW LoadFromCacheOrDownload(string url, int version)
 		{
-			return new WWW(url);
+			WWW www = new WWW(url);
+			if(www.requestUrl.StartsWith("file://", StringComparison.OrdinalIgnoreCase))
+				www.requestError = null;
+			return www;
 		}
 
 		public override bool keepWaiting
