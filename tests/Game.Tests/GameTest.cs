@@ -13,6 +13,9 @@ public abstract class GameTest : IDisposable
 		EngineHost.Reset();
 		EngineHost.persistentDataPath = dataPath;
 		ResetSingletons();
+		// the units of earlier tests stay in the game's static lists when their teardown fails
+		IgUnit.units = new IgUnit[0];
+		IgUnit.nongameUnits = new IgUnit[0];
 	}
 
 	public virtual void Dispose()

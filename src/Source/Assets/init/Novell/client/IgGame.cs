@@ -653,10 +653,25 @@ public class IgGame : IgSingletonMonoBehaviour<IgGame>
 			yield break;
 
 		combat.NextTurn();
+		CountDownFallenUnits();
 		if (TurnNextEvent != null)
 			TurnNextEvent();
 
 		BeginTurn();
+	}
+
+	// A fallen soldier can be resurrected for the turns of the mission's death countdown, counted at his team's
+	// turns; then he is dead and his body is buried
+	void CountDownFallenUnits()
+	{
+		foreach (var unit in IgUtils.ArrayClone(IgUnit.units))
+		{
+			if (unit == null || !unit.canResurrect || unit.originalTeam != combat.turnTeam)
+				continue;
+			unit.deathCountdown--;
+			if (unit.completelyDead)
+				unit.BuryDeadBody();
+		}
 	}
 
 	// The mission script gets the turn first; it starts it with StartTurn

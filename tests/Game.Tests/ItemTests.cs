@@ -1,0 +1,98 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using Xunit;
+
+public class ItemTests : GameTest
+{
+	// The wounded sniper takes a medikit from the item bar: it heals him up to his health, costs its action points
+	// and leaves the player's store
+	[Fact]
+	public void MedikitFromTheItemBarHealsTheSoldier()
+	{
+		var level = new BattleLevel(new[] { ".P.", "...", ".H." }, new[] { "CHA_Sniper_1" });
+		IgUnit sniper = level.Unit("CHA_Sniper_1");
+		Wound(level, sniper);
+		IgPlayerProfile.i.AddShopItem("i_medikit_1", 2);
+		var uses = new List<IgGameEvent.ItemUse>();
+		IgGameEventDispatcher.AddHandler(e => { if (e is IgGameEvent.ItemUse u) uses.Add(u); });
+
+		ItemButton("i_medikit_1").Click();
+		level.RunUntilIdle();
+
+		Assert.Equal(7, sniper.health);
+		Assert.Equal(5 - 2, sniper.ap);
+		Assert.Equal(1, IgPlayerProfile.i.GetShopItemCount("i_medikit_1"));
+		Assert.Equal("i_medikit_1", uses[0].item.id);
+		Assert.Equal(sniper, uses[0].owner);
+	}
+
+	// Without a medikit in the store, or without the action points, nothing is used nor spent
+	[Fact]
+	public void ItemIsRefusedWithoutStockOrActionPoints()
+	{
+		var level = new BattleLevel(new[] { ".P.", "...", ".H." }, new[] { "CHA_Sniper_1" });
+		IgUnit sniper = level.Unit("CHA_Sniper_1");
+		Wound(level, sniper);
+		IgSkill medikit = IgUnitParams.CreateItemSkill("i_medikit_1", sniper);
+
+		Assert.False(level.combat.TryUseItem(sniper, medikit, "i_medikit_1"));
+		ItemButton("i_medikit_1").Click();
+		level.RunUntilIdle();
+		Assert.Equal(5, sniper.health);
+		Assert.Equal(5, sniper.ap);
+
+		// his last points go to a step aside
+		IgPlayerProfile.i.AddShopItem("i_medikit_1", 1);
+		level.Walk(sniper, new IgCoord(0, 0));
+		Assert.Equal(0, sniper.ap);
+		Assert.Equal(IgCombat.CantUseSkill.NotEnoughAP, level.combat.CanUseSkill(medikit, sniper, sniper.coord));
+		ItemButton("i_medikit_1").Click();
+		level.RunUntilIdle();
+		Assert.Equal(1, IgPlayerProfile.i.GetShopItemCount("i_medikit_1"));
+		Assert.Equal(5, sniper.health);
+	}
+
+	// The sniper's shot is returned: he is wounded, with action points left
+	static void Wound(BattleLevel level, IgUnit sniper)
+	{
+		Assert.True(level.combat.TryUseSkill(sniper.parms.primary, level.Unit("ENM_BanditHood")));
+		level.RunUntilIdle();
+		Assert.Equal(7 - 2, sniper.health);
+		Assert.Equal(8 - 3, sniper.ap);
+	}
+
+	// A button of the item bar (IgItemGamePlay) made as the bar makes it of its item prefab, set to the item
+	static IgItemGamePlay.Element ItemButton(string id)
+	{
+		if (!IgGUIManager.isInstantiated)
+			new GameObject("GUIManager").AddComponent<IgGUIManager>();
+
+		GameObject prefab = new GameObject("Item");
+		prefab.AddComponent<UIListItemContainer>();
+		AddChild(prefab, "button", typeof(UIButton), typeof(IgGUIInputHelper));
+		AddChild(prefab, "effect", typeof(UIPanel));
+		AddChild(prefab, "icon", typeof(PackedSprite), typeof(IgAutoSetupIcon));
+		AddChild(prefab, "green", typeof(PackedSprite), typeof(IgAutoSetupIcon));
+		AddChild(prefab, "count_bg", typeof(PackedSprite));
+		AddChild(prefab, "count", typeof(SpriteText));
+		AddChild(prefab, "rank_placement");
+		AddChild(prefab, "selection");
+		IgUnitRankPrefab rank = new GameObject("Rank").AddComponent<IgUnitRankPrefab>();
+		rank.star = rank.gameObject.AddComponent<PackedSprite>();
+		rank.sprites = new PackedSprite[0];
+
+		var element = new IgItemGamePlay.Element();
+		Assert.NotNull(element.Create(prefab, rank.gameObject, 0.1f, 0.8f, null));
+		element.SetInfo(id);
+		return element;
+	}
+
+	static void AddChild(GameObject parent, string name, params Type[] components)
+	{
+		GameObject child = new GameObject(name);
+		child.transform.parent = parent.transform;
+		foreach (Type type in components)
+			child.AddComponent(type);
+	}
+}
