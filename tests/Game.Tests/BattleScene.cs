@@ -89,6 +89,25 @@ public class BattleScene
 		return unit;
 	}
 
+	// A unit of the game data (Data/Gamedata.json) as the combat spawns one (IgCombat.SpawnUnit with the CHA_Template
+	// prefab, then IgUnit.OnStart: its default ammunition, the params of its stat, full points, and the body, weapons
+	// and animator IgUnitResources builds of its ammunition), but for its widgets of the combat HUD
+	public IgUnit Spawn(string statId, IgTeam team, int row, int col)
+	{
+		IgUnitDesc desc = new IgUnitDesc { statId = statId };
+		desc.ResizeItems();
+		IgUnit unit = IgUtils.InstantiatePrefab("Prefabs/CHA_Template", null, null, true).GetComponent<IgUnit>();
+		unit.Init(desc, team, grid.CalcCellCenter(new IgCoord(row, col)), 0);
+		unit.name = statId;
+		unit.SetDefaultAmmunition();
+		unit.UpdateParams();
+		unit.OnDefaultStart();
+		unit.InitComponents(false);
+		unit.ApplyAmmunition();
+		game.UpdateMovementGraph();
+		return unit;
+	}
+
 	static void SetField(object target, string name, object value)
 	{
 		target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
