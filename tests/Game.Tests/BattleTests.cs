@@ -55,6 +55,9 @@ public class BattleTests : GameTest
 	[Fact]
 	public void AiPlaysItsTurnAndHandsItBack()
 	{
+		// units of earlier tests stay in the static lists when their teardown fails (the HUD's calls need its start)
+		IgUnit.units = new IgUnit[0];
+		IgUnit.nongameUnits = new IgUnit[0];
 		IgMissionLoader.Parameters = null;
 		EngineHost.levels.Add(scene);
 		EngineHost.scenes[scene] = BuildScene;

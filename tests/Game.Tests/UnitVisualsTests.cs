@@ -11,7 +11,7 @@ public class UnitVisualsTests : GameTest
 	{
 		foreach(string clip in names)
 		{
-			animation.AddClip(new AnimationClip(), clip);
+			animation.AddClip(new AnimationClip { name = clip }, clip);
 			if(clip == "idle" || clip == "run" || clip.StartsWith("aim_l") || clip.StartsWith("aim_r"))
 				animation[clip].wrapMode = WrapMode.Loop;
 		}
