@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Resources (Unity engine): loads from the Resources folder next to the game's assembly. Text data (.txt, .json, .bytes, ...) loads as TextAsset, a prefab (.prefab, see Prefab.cs) as a GameObject; art is never shipped, so a texture, sound, material or other art asset loads as a blank placeholder of the asked type.
+// Stand-in for UnityEngine.Resources (Unity engine): loads from the Resources folder next to the game's assembly. Text data (.txt, .json, .bytes, ...) loads as TextAsset, a prefab (.prefab, see Prefab.cs) as a GameObject, or as the component of its root object when a component type is asked; art is never shipped, so a texture, sound, material or other art asset loads as a blank placeholder of the asked type.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -64,6 +64,11 @@ namespace UnityEngine
 				asset = (Object)Activator.CreateInstance(systemTypeInstance, true);
 			if(asset == null && systemTypeInstance.IsAssignableFrom(typeof(GameObject)) && File.Exists(Path.Combine(EngineHost.resourcesPath, path) + Prefab.extension))
 				asset = Prefab.Read(Path.Combine(EngineHost.resourcesPath, path) + Prefab.extension, Path.GetFileName(path));
+			if(asset == null && typeof(Component).IsAssignableFrom(systemTypeInstance))
+			{
+				GameObject prefab = Load(path, typeof(GameObject)) as GameObject;
+				return prefab == null ? null : prefab.GetComponent(systemTypeInstance);
+			}
 			if(asset == null)
 				return null;
 			asset.name = Path.GetFileName(path);

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
+using Object = UnityEngine.Object;
 
 // A battle level as its scene holds it: the grid object with the level's cells and fences, and the objects of
 // the game, the combat, the combat HUD, the battlefield overlay and the outline camera. The mission start
@@ -45,7 +46,7 @@ public class BattleScene
 		game = gameObject.AddComponent<IgGame>();
 		game.enabled = false;
 		combat = gameObject.AddComponent<IgCombat>();
-		new GameObject("CombatUI").AddComponent<IgCombatUI>().enabled = false;
+		((GameObject)Object.Instantiate(Resources.Load("Prefabs/UI/Combat/CombatUI"))).GetComponent<IgCombatUI>().enabled = false;
 		new GameObject("SceneUI").AddComponent<IgSceneUI>().enabled = false;
 		new GameObject("Camera").AddComponent<IgCameraOutline>().enabled = false;
 

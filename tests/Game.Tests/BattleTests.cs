@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 using UnityEngine;
+using Object = UnityEngine.Object;
 using Xunit;
 
 public class BattleTests : GameTest
@@ -9,9 +11,9 @@ public class BattleTests : GameTest
 	const string scene = "ELDEDEX_Mission_1";
 
 	// A mission scene as the level holds it: the grid, the camera with the level's bounds (the AI shows its
-	// moves with it), the battlefield overlay, the game object with the combat, the AI and the game,
-	// and the spawn points of the player's team and of an enemy. No combat HUD.
-	static void BuildScene()
+	// moves with it), the battlefield overlay, the combat HUD, the game object with the combat, the AI and the game,
+	// and the spawn points of the player's team and of an enemy.
+	internal static void BuildScene()
 	{
 		IgGrid grid = new GameObject("Grid").AddComponent<IgGrid>();
 		grid.Init(2f);
@@ -29,6 +31,7 @@ public class BattleTests : GameTest
 		bounds.GetComponent<IgSingletonPrefabRef>().singleton = "IgCamera";
 		bounds.SetActive(true);
 		new GameObject("SceneUI").AddComponent<IgSceneUI>();
+		Object.Instantiate(Resources.Load("Prefabs/UI/Combat/CombatUI")).name = "CombatUI";
 
 		GameObject game = new GameObject("Game");
 		game.AddComponent<IgCombat>();
@@ -50,16 +53,27 @@ public class BattleTests : GameTest
 		spawn.difficulty = IgMissionDifficulty.EASY;
 	}
 
+	// The mission scene loaded as the game loads it, with no parameters from the loader (the scene's own mission),
+	// and its first frames run
+	internal static void StartMission(Action buildScene)
+	{
+		// the game event bus and the unit lists are static: what the objects of earlier tests left on them goes
+		typeof(IgGameEventDispatcher).GetField("handlers", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+		IgUnit.units = new IgUnit[0];
+		IgUnit.nongameUnits = new IgUnit[0];
+		IgMissionLoader.Parameters = null;
+		EngineHost.levels.Add(scene);
+		EngineHost.scenes[scene] = buildScene;
+		EngineHost.LoadScene(scene);
+		EngineHost.RunFrames(5);
+	}
+
 	// The mission started from its scene takes its parameters from the loader, spawns the teams and starts;
 	// the AI plays its turn and hands it back through IgGame.OnNextTurn
 	[Fact]
 	public void AiPlaysItsTurnAndHandsItBack()
 	{
-		IgMissionLoader.Parameters = null;
-		EngineHost.levels.Add(scene);
-		EngineHost.scenes[scene] = BuildScene;
-		EngineHost.LoadScene(scene);
-		EngineHost.RunFrames(5);
+		StartMission(BuildScene);
 
 		IgGame game = IgGame.i;
 		IgCombat combat = IgCombat.i;
@@ -80,5 +94,42 @@ public class BattleTests : GameTest
 		Assert.Equal(new[] { "0 AI", "1 Player" }, turns);
 		Assert.Equal(0, enemy.ap);
 		Assert.Equal(1, IgStats.i.mission.turns);
+	}
+
+	// The mission with the game's default mission script: its OnMissionStart starts the combat. The player targets
+	// the enemy (as a tap on it does) and shoots it with the attack button of the HUD until it dies; the script then
+	// ends the mission in victory: the combat stops, the mission counts as completed, the reward (the loot money, if
+	// the enemy left money) goes to the profile and the HUD brings in the mission end panel in place of the main panel.
+	[Fact]
+	public void DefaultScriptWinsWhenTheEnemiesDie()
+	{
+		StartMission(() =>
+		{
+			BuildScene();
+			new GameObject("Mission").AddComponent<IgMissionScriptDefault>();
+		});
+		IgGame game = IgGame.i;
+		IgCombatUI hud = IgCombatUI.i;
+		Assert.Equal(IgGameState.COMBAT, game.gameState);
+		Assert.False(IgPlayerProfile.i.IsMissionComplete("ELDEDEX_1"));
+		int money = IgPlayerProfile.i.money;
+		IgUnit enemy = Array.Find(IgUnit.units, u => u.team.isAITeam);
+
+		hud.SelectUnit(enemy);
+		EngineHost.RunFrame();
+		for (int shot = 0; shot < 5 && enemy.alive; ++shot)
+		{
+			Assert.True(UIManager.instance.Tap((IUIObject)hud.UnitActions.rightSkillButtons[0].button.Control));
+			for (int frame = 0; frame < 300 && !game.IsIdle(false); ++frame)
+				EngineHost.RunFrame();
+		}
+		for (int frame = 0; frame < 600 && (!hud.MissionEnd.gameObject.activeSelf || hud.MissionEnd.IsTransitioning); ++frame)
+			EngineHost.RunFrame();
+
+		Assert.Equal(IgGameState.VICTORY, game.gameState);
+		Assert.True(IgPlayerProfile.i.IsMissionComplete("ELDEDEX_1"));
+		Assert.Equal(money + game.reward.totalMoney, IgPlayerProfile.i.money);
+		Assert.True(hud.MissionEnd.gameObject.activeSelf);
+		Assert.False(hud.NextTurnButton.gameObject.activeInHierarchy);
 	}
 }

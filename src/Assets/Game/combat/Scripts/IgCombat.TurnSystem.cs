@@ -39,12 +39,12 @@ public partial class IgCombat
     public void OnGameEvent(IgGameEvent.UnitInCell e)
     {
         UpdateFading(new IgCoord[] { e.newCell, e.prevCell });
-        if (IgSingletonMonoBehaviour<IgCombatUI>.isInstantiated) IgSingletonMonoBehaviour<IgCombatUI>.i.UpdateDeadBodyFX();
+        IgSingletonMonoBehaviour<IgCombatUI>.i.UpdateDeadBodyFX();
     }
 
     public void OnGameEvent(IgGameEvent.StartTurn e)
     {
-        if (IgSingletonMonoBehaviour<IgCombatUI>.isInstantiated) IgSingletonMonoBehaviour<IgCombatUI>.i.UpdateDeadBodyFX();
+        IgSingletonMonoBehaviour<IgCombatUI>.i.UpdateDeadBodyFX();
     }
 
     public void UpdateFading(IgCoord[] cells)

@@ -372,7 +372,7 @@ public class IgAiTaskDoDamage : IgAiTask
 			}
 		}
 		Array.Resize(ref array, num);
-		if (IgSingletonMonoBehaviour<IgCombatUI>.isInstantiated) IgSingletonMonoBehaviour<IgCombatUI>.i.ShowTargetTooltip(this.skill, array, this.targetCells);
+		IgSingletonMonoBehaviour<IgCombatUI>.i.ShowTargetTooltip(this.skill, array, this.targetCells);
 	}
 
 	private void SetTargetVisualHealth(IgUnit target, int val, bool thisIsReturnFire)

@@ -460,7 +460,11 @@ public class IgGame : IgSingletonMonoBehaviour<IgGame>
 		IgStats.i.OnStartMission();
 		IgChallengesManager.i.OnStartMission();
 		if (IgSingletonMonoBehaviour<IgCombatUI>.isInstantiated)
+		{
 			IgSingletonMonoBehaviour<IgCombatUI>.i.InitHandlers();
+			// the main panel (end turn, menu) comes in when the combat starts, as after a cutscene
+			IgSingletonMonoBehaviour<IgCombatUI>.i.HideMainPanel(this);
+		}
 
 		var start = new IgGameEvent.MissionStart();
 		start.mission = missionParams.mission;
@@ -618,6 +622,8 @@ public class IgGame : IgSingletonMonoBehaviour<IgGame>
 			return;
 
 		gameState = IgGameState.COMBAT;
+		if (IgSingletonMonoBehaviour<IgCombatUI>.isInstantiated)
+			IgSingletonMonoBehaviour<IgCombatUI>.i.ShowMainPanel(this);
 
 		IgUnit ally = selectedAllyUnit;
 		if (ally == null || !ally.alive || !combat.IsTurnTeam(ally))
