@@ -1,0 +1,175 @@
+using UnityEngine;
+using Xunit;
+
+public class ChestStorageTests : GameTest
+{
+	IgChestStorage storage;
+	IgChestStorageButton chestButton;
+
+	// The chest storage as the main menu scene holds it: its panels for each step (storage, confirmations, the
+	// roulette, results, no money), the chest button prefab and a placement for each chest slot, the step buttons,
+	// the roulette dialog, the texts and icons; and the menu's chest button, which opens it
+	void BuildScene()
+	{
+		MenuViews.SceneServices();
+		GameObject root = new GameObject("ChestStorage");
+		storage = root.AddComponent<IgChestStorage>();
+		storage.COINS_tag = "MESS_NO_COINS";
+		storage.GEMS_tag = "MESS_NO_GEMS";
+		UIPanel basePanel = MenuViews.Panel(root, "Base");
+		storage.basePanels = new UIPanel[] { basePanel };
+		GameObject b = basePanel.gameObject;
+		storage.chestStoragePanels = MenuViews.Panels(b, "Storage");
+		storage.chestOpenResultPanels = MenuViews.Panels(b, "OpenResult");
+		storage.chestOpenConfirmPanels = MenuViews.Panels(b, "OpenConfirm");
+		storage.chestRemoveResultPanels = MenuViews.Panels(b, "RemoveResult");
+		storage.chestRemoveConfirmPanels = MenuViews.Panels(b, "RemoveConfirm");
+		storage.chestRandomPanels = MenuViews.Panels(b, "Random");
+		storage.noMoneyPanels = MenuViews.Panels(b, "NoMoney");
+
+		GameObject chest = MenuViews.Prefab("ChestButton");
+		MenuViews.Toggle(chest, "button");
+		MenuViews.Label(chest, "chestName");
+		MenuViews.Icon(chest, "chestIcon");
+		MenuViews.Icon(chest, "currIcon");
+		MenuViews.Text(chest, "priseText");
+		MenuViews.Child(chest, "noChestObject");
+		storage.chestButtonPrefab = chest;
+		storage.chestButtonsContainer = storage.chestStoragePanels[0];
+		storage.chestButtons = new IgChestStorage.ChestButton[IgPlayerProfile.LOOT_CAP];
+		for(int i = 0; i < storage.chestButtons.Length; i++)
+			storage.chestButtons[i] = new IgChestStorage.ChestButton { placement = MenuViews.Child(storage.chestStoragePanels[0].gameObject, "Place" + i) };
+
+		storage.openChestButton = MenuViews.Button(storage.chestStoragePanels[0].gameObject, "Open");
+		storage.removeChestButton = MenuViews.Button(storage.chestStoragePanels[0].gameObject, "Remove");
+		storage.openChestConfirmButton = MenuViews.Button(storage.chestOpenConfirmPanels[0].gameObject, "OpenConfirm");
+		storage.removeChestButtonConfirm = MenuViews.Button(storage.chestRemoveConfirmPanels[0].gameObject, "RemoveConfirm");
+		storage.stopButton = MenuViews.Button(storage.chestRandomPanels[0].gameObject, "Stop");
+		storage.closeButton = MenuViews.Button(b, "Close");
+		storage.toshopButton = MenuViews.Button(b, "ToShop");
+
+		GameObject slotsGo = MenuViews.Child(storage.chestRandomPanels[0].gameObject, "Slots");
+		storage.slots = slotsGo.AddComponent<IgChestSlotsDialog>();
+		storage.slots.slotIcons = new IgAutoSetupIcon[] { MenuViews.Icon(slotsGo, "Slot0"), MenuViews.Icon(slotsGo, "Slot1"), MenuViews.Icon(slotsGo, "Slot2") };
+		storage.slots.slotFrames = new PackedSprite[0];
+		storage.soundOpenChest = b.AddComponent<AudioSource>();
+		storage.soundLoseChest = b.AddComponent<AudioSource>();
+		storage.title = MenuViews.Label(b, "Title");
+		storage.description = MenuViews.Label(b, "Description");
+		storage.iconCenter = MenuViews.Icon(b, "IconCenter");
+		storage.iconCenterSmall = MenuViews.Icon(b, "IconCenterSmall");
+		storage.coinsTextCenter = MenuViews.Text(b, "CoinsCenter");
+		storage.iconLeft = MenuViews.Icon(b, "IconLeft");
+		storage.coinsTextLeft = MenuViews.Text(b, "CoinsLeft");
+		storage.iconRight = MenuViews.Icon(b, "IconRight");
+		storage.coinsTextRight = MenuViews.Text(b, "CoinsRight");
+
+		GameObject buttonRoot = new GameObject("ChestStorageButton");
+		chestButton = buttonRoot.AddComponent<IgChestStorageButton>();
+		chestButton.storage = storage;
+		UIPanel left = MenuViews.Panel(buttonRoot, "Left");
+		chestButton.panelsLeft = new UIPanel[] { left };
+		chestButton.buttonLeft = MenuViews.Button(left.gameObject, "Chest");
+		chestButton.chestIconLeft = MenuViews.Icon(left.gameObject, "ChestIcon");
+		chestButton.CharacterCamera = new GameObject("CharacterCamera").AddComponent<Camera>();
+		EngineHost.RunFrames(2);
+	}
+
+	static bool Shown(UIPanel[] panels)
+	{
+		return panels[0].gameObject.activeSelf;
+	}
+
+	void Press(IgGUIInputHelper button)
+	{
+		Assert.True(MenuViews.Tap(button), button.name + " is not there to press");
+		EngineHost.RunFrames(30);
+	}
+
+	// The menu's chest button shows the best chest; the storage opens with it selected and its price (the gems of
+	// the data, in coins); the opening takes the price, runs the roulette and gives what the chest held; the chest
+	// is gone, and back in the menu the button has no chest left to show
+	[Fact]
+	public void OpeningAChestGivesItsContent()
+	{
+		IgPlayerProfile profile = IgPlayerProfile.i;
+		profile.SetHint(IgPlayerProfile.TutorialHint.UNIT_INFO_CHESTS);
+		profile.AddLoot("chest_wood");
+		profile.AddMoney(100000 - profile.money + 300);
+		BuildScene();
+
+		chestButton.Show();
+		EngineHost.RunFrames(30);
+		Assert.Equal("chest_wood", chestButton.chestIconLeft.icontag);
+		Press(chestButton.buttonLeft);
+		Assert.True(storage.IsShow);
+		Assert.True(Shown(storage.chestStoragePanels));
+		Assert.False(chestButton.CharacterCamera.enabled);
+		Assert.True(storage.chestButtons[0].price.curr == IgCurrency.Money);
+		Assert.Equal(100000, storage.chestButtons[0].price.price);
+
+		Press(storage.openChestButton);
+		Assert.Equal(IgChestStorage.ChestState.RANDOM, storage.currentChestState);
+		Assert.True(Shown(storage.chestRandomPanels));
+		Assert.Null(profile.loot(0));
+
+		Press(storage.stopButton);
+		Assert.Equal(IgChestStorage.ChestState.OPENEND, storage.currentChestState);
+		Assert.True(Shown(storage.chestOpenResultPanels));
+		// the wooden chest holds coins or a medikit
+		if(profile.GetAvailableShopItemCount("i_medikit_1") == 1)
+			Assert.Equal(300, profile.money);
+		else
+			Assert.True(profile.money > 300);
+
+		Press(storage.closeButton);
+		Assert.False(storage.IsShow);
+		Assert.True(chestButton.CharacterCamera.enabled);
+		Assert.Equal("LOOT", chestButton.chestIconLeft.icontag);
+		Assert.True(chestButton.buttonLeft.block);
+	}
+
+	// Too few coins: the no-money step says so and shows what is missing, and back returns to the storage with the
+	// chest kept. Throwing a chest away asks first, then removes it without paying or giving anything
+	[Fact]
+	public void NoMoneyKeepsTheChestAndRemovingAsksFirst()
+	{
+		IgPlayerProfile profile = IgPlayerProfile.i;
+		profile.SetHint(IgPlayerProfile.TutorialHint.UNIT_INFO_CHESTS);
+		profile.AddLoot("chest_wood");
+		int money = profile.money;
+		BuildScene();
+		chestButton.Show();
+		EngineHost.RunFrames(30);
+		Press(chestButton.buttonLeft);
+
+		Press(storage.openChestButton);
+		Assert.Equal(IgChestStorage.ChestState.NOMONEY, storage.currentChestState);
+		Assert.True(Shown(storage.noMoneyPanels));
+		Assert.False(Shown(storage.chestStoragePanels));
+		Assert.Equal("Not enough coins.", MenuViews.TextOf(storage.description));
+		Assert.Equal((100000 - money).ToString(), storage.coinsTextCenter.Text);
+		Assert.Equal("chest_wood", profile.loot(0));
+
+		Press(storage.closeButton);
+		Assert.Equal(IgChestStorage.ChestState.STORAGE, storage.currentChestState);
+		Assert.True(Shown(storage.chestStoragePanels));
+		Assert.True(storage.IsShow);
+
+		Press(storage.removeChestButton);
+		Assert.Equal(IgChestStorage.ChestState.REMCONF, storage.currentChestState);
+		Assert.True(Shown(storage.chestRemoveConfirmPanels));
+		Assert.Equal(MenuViews.Loc(IgLocTag.GUI_REMOVECHEST), MenuViews.TextOf(storage.title));
+		Assert.Equal("chest_wood", profile.loot(0));
+
+		Press(storage.removeChestButtonConfirm);
+		Assert.Equal(IgChestStorage.ChestState.REMEND, storage.currentChestState);
+		Assert.True(Shown(storage.chestRemoveResultPanels));
+		Assert.Null(profile.loot(0));
+		Assert.Equal(money, profile.money);
+		Assert.Equal(0, profile.GetAvailableShopItemCount("i_medikit_1"));
+
+		Press(storage.closeButton);
+		Assert.False(storage.IsShow);
+	}
+}
