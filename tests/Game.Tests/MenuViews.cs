@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Reflection;
 using UnityEngine;
 
 // The smallest EZ GUI views the main menu scene holds, built as the scene holds them: a GameObject for each panel,
@@ -92,5 +94,76 @@ public static class MenuViews
 	public static string Loc(IgLocalizationTag tag)
 	{
 		return IgLocalization.i.GetString(tag);
+	}
+
+	// A part of a view the scene wires to a private field of it, found by the name Fill gives it
+	public static T Part<T>(Component view, string name) where T : Component
+	{
+		foreach(T part in view.GetComponentsInChildren<T>(true))
+		{
+			if(part.name == name)
+				return part;
+		}
+		return null;
+	}
+
+	// Sets a private [SerializeField] field of a view, as the scene does
+	public static void Set(object view, string field, object value)
+	{
+		view.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(view, value);
+	}
+
+	// Wires each view field of a view (public or [SerializeField], on the view's class and its bases) that is still
+	// empty to an object of its own under the view's object, named after the field, as a scene wires a view to
+	// its parts: panels, buttons (toggles where the view taps them), texts, labels, icons, sprites, lists, plain
+	// objects. Prefab fields (named so) and the view's nested classes are set by the caller, before.
+	public static void Fill(MonoBehaviour view)
+	{
+		Fill(view, view.gameObject);
+	}
+
+	public static void Fill(object view, GameObject root)
+	{
+		for(Type type = view.GetType(); type != null && type != typeof(MonoBehaviour) && type != typeof(object); type = type.BaseType)
+		{
+			foreach(FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+			{
+				if(!field.IsPublic && field.GetCustomAttribute<SerializeField>() == null)
+					continue;
+				if(field.Name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0 || field.GetValue(view) != null)
+					continue;
+				object part = Part(field.FieldType, root, field.Name);
+				if(part != null)
+					field.SetValue(view, part);
+			}
+		}
+	}
+
+	static object Part(Type type, GameObject root, string name)
+	{
+		if(type.IsArray)
+		{
+			object one = Part(type.GetElementType(), root, name);
+			if(one == null)
+				return null;
+			Array array = Array.CreateInstance(type.GetElementType(), 1);
+			array.SetValue(one, 0);
+			return array;
+		}
+		if(type == typeof(GameObject))
+			return Child(root, name);
+		if(type == typeof(UIPanel))
+			return Panel(root, name);
+		if(type == typeof(IgGUIInputHelper))
+			return Toggle(root, name);
+		if(type == typeof(SpriteText))
+			return Text(root, name);
+		if(type == typeof(IgLocalized))
+			return Label(root, name);
+		if(type == typeof(IgAutoSetupIcon))
+			return Icon(root, name);
+		if(type == typeof(UIButton) || typeof(SpriteRoot).IsAssignableFrom(type) || type == typeof(UIScrollList) || type == typeof(Camera) || type == typeof(AudioSource) || type == typeof(Animation))
+			return Child(root, name).AddComponent(type);
+		return null;
 	}
 }

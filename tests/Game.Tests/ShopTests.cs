@@ -1,0 +1,212 @@
+using System.Collections.Generic;
+using UnityEngine;
+using Xunit;
+
+public class ShopTests : GameTest
+{
+	IgShopListItem shop;
+	IgNoMoneyMessage noMoney;
+
+	// The item shop as the main menu scene holds it: the menu's shop button (IgShopItemButton) with the shop prefab it
+	// puts under its parent. The prefab: the item list (a scroll list, a list item with one place and the item button
+	// prefab: button, icon, count, marks), the info and buy panels with the three pack buttons, the single and the
+	// combine button, the shop and workshop tabs, the no-money message prefab and the workshop's recipe list.
+	void BuildScene()
+	{
+		MenuViews.SceneServices();
+		GameObject buttonRoot = new GameObject("ShopItemButton");
+		IgShopItemButton shopButton = buttonRoot.AddComponent<IgShopItemButton>();
+		shopButton.panel = MenuViews.Panel(buttonRoot, "Panel");
+		shopButton.button = MenuViews.Button(shopButton.panel.gameObject, "Button");
+		shopButton.parentShop = MenuViews.Child(buttonRoot, "Shops");
+		shopButton.prefabShop = ShopPrefab();
+		MenuViews.Fill(shopButton);
+		EngineHost.RunFrames(2);
+		shop = shopButton.shop;
+		noMoney = shop.GetComponentInChildren<IgNoMoneyMessage>(true);
+	}
+
+	static GameObject ShopPrefab()
+	{
+		GameObject root = MenuViews.Prefab("Shop");
+		IgShopListItem list = root.AddComponent<IgShopListItem>();
+		list.scrollList = MenuViews.Child(root, "Items").AddComponent<UIScrollList>();
+		list.containerPrefab = ContainerPrefab();
+		list.buttonPrefabs = new GameObject[] { ItemButtonPrefab("icon", "modificator", "green") };
+		list.buttonThree = new IgShopListItem.ButtonThree[] { BuyButton(root, "Buy0"), BuyButton(root, "Buy1"), BuyButton(root, "Buy2") };
+		list.buttonSingle = BuyButton(root, "BuySingle");
+		list.buttonCombine = BuyButton(root, "Combine");
+
+		GameObject noMoneyPrefab = MenuViews.Prefab("NoMoney");
+		IgNoMoneyMessage message = noMoneyPrefab.AddComponent<IgNoMoneyMessage>();
+		message.COINS_tag = "MESS_NO_COINS";
+		message.GEMS_tag = "MESS_NO_GEMS";
+		message.parentPanel = MenuViews.Panel(noMoneyPrefab, "Panel");
+		message.yesBtn = MenuViews.Child(message.parentPanel.gameObject, "Yes").AddComponent<UIButton>();
+		message.noBtn = MenuViews.Child(message.parentPanel.gameObject, "No").AddComponent<UIButton>();
+		message.blockPanel = MenuViews.Child(noMoneyPrefab, "Block").AddComponent<IgFullscreenPanel>();
+		message.message = MenuViews.Label(message.parentPanel.gameObject, "Message");
+		list.prefabNoMoney = noMoneyPrefab;
+
+		GameObject recipesRoot = MenuViews.Child(root, "Recipes");
+		IgShopListRecipeItem recipes = recipesRoot.AddComponent<IgShopListRecipeItem>();
+		recipes.scrollList = MenuViews.Child(recipesRoot, "List").AddComponent<UIScrollList>();
+		recipes.containerPrefab = ContainerPrefab();
+		GameObject recipeButton = ItemButtonPrefab("itemIcon", "itemRecipeTo", "moneyRecipeToIcon");
+		foreach(string text in new string[] { "kolvoItemRecipeFrom", "kolvoItemRecipeTo", "moneyRecipeTo", "unknowItemRecipeTo", "countFromItems", "countToItems" })
+			MenuViews.Text(recipeButton, text);
+		MenuViews.Child(recipeButton, "convertArrow").AddComponent<PackedSprite>().SetSize(10f, 10f);
+		recipes.buttonPrefabs = new GameObject[] { recipeButton };
+		MenuViews.Fill(list);
+		MenuViews.Set(list, "recipeList", recipes);
+		return root;
+	}
+
+	static GameObject ContainerPrefab()
+	{
+		GameObject container = MenuViews.Prefab("Container");
+		container.AddComponent<UIListItemContainer>();
+		MenuViews.Child(container, "place_0");
+		return container;
+	}
+
+	// A list button prefab: the button and the named icons (and texts added by the caller)
+	static GameObject ItemButtonPrefab(params string[] icons)
+	{
+		GameObject button = MenuViews.Prefab("ListButton");
+		MenuViews.Toggle(button, "button");
+		foreach(string icon in icons)
+			MenuViews.Icon(button, icon);
+		if(icons[0] == "icon")
+			MenuViews.Text(button, "count");
+		return button;
+	}
+
+	static IgShopListItem.ButtonThree BuyButton(GameObject root, string name)
+	{
+		IgShopListItem.ButtonThree buy = new IgShopListItem.ButtonThree();
+		MenuViews.Fill(buy, MenuViews.Child(root, name));
+		return buy;
+	}
+
+	// A player who has played a while: a soldier of rank 1, so the shop offers the items of that rank
+	static IgPlayerProfile Player(int money)
+	{
+		IgPlayerProfile profile = IgPlayerProfile.i;
+		profile.GetUnitInfo("CHA_Assault_1").upgrades.GetStatByType(IgUnitUpgrades.ParamType.Level).level = 1;
+		profile.AddMoney(money);
+		return profile;
+	}
+
+	void Press(IgGUIInputHelper button)
+	{
+		Assert.True(MenuViews.Tap(button), button.name + " is not there to press");
+		EngineHost.RunFrames(30);
+	}
+
+	static int Count(string item)
+	{
+		return IgPlayerProfile.i.GetAvailableShopItemCount(item);
+	}
+
+	// The main menu opens the item shop on an item: the list shows it with the player's count, the info its name
+	// and the buy buttons its packs; a pack bought takes its price in coins, adds its items and tells the game;
+	// back hides the shop and hands over to the menu once it is gone
+	[Fact]
+	public void BuyingAnItemPackAddsTheItems()
+	{
+		IgPlayerProfile profile = Player(1000);
+		int money = profile.money;
+		BuildScene();
+		var purchases = new List<string>();
+		IgGameEventDispatcher.AddHandler(e =>
+		{
+			IgGameEvent.ItemPurchase purchase = e as IgGameEvent.ItemPurchase;
+			if(purchase != null)
+				purchases.Add(purchase.item + " " + purchase.count);
+		});
+
+		bool closed = false;
+		shop.StandartShow("i_medikit_1", false, () => closed = true, false, true);
+		EngineHost.RunFrames(30);
+		Assert.True(shop.isActive);
+		Assert.True(shop.panelRight.gameObject.activeSelf);
+		Assert.Equal("i_medikit_1", shop.SelectedButton.item.raw.id);
+		Assert.Equal("i_medikit_1", shop.SelectedButton.icon.icontag);
+		Assert.Equal("0", shop.SelectedButton.count.Text);
+		Assert.Equal(MenuViews.Loc(IgDatabase.GetItemNameTag("i_medikit_1")), shop.label.Text);
+		Assert.Equal("300", shop.buttonThree[0].price.Text);
+		Assert.Equal("+1", shop.buttonThree[0].count.Text);
+		Assert.Equal("+3", shop.buttonThree[1].count.Text);
+
+		Press(shop.buttonThree[1].button);
+		Assert.Equal(money - 800, profile.money);
+		Assert.Equal(3, Count("i_medikit_1"));
+		Assert.Equal("3", shop.SelectedButton.count.Text);
+		Assert.Equal(new[] { "i_medikit_1 3" }, purchases);
+
+		Press(shop.buttonBack);
+		Assert.False(shop.isActive);
+		Assert.True(closed);
+		Assert.False(shop.panelRight.gameObject.activeSelf);
+	}
+
+	// Too few coins for a pack: the no-money message says so in place of the buy buttons; "no" takes it away and
+	// brings the buttons back, nothing bought
+	[Fact]
+	public void TooFewCoinsShowTheNoMoneyMessage()
+	{
+		IgPlayerProfile profile = Player(0);
+		profile.SpentMoney(profile.money - 100, IgReasonForSpending.PurchaseItem);
+		BuildScene();
+		shop.StandartShow("i_medikit_1", false, null, false, true);
+		EngineHost.RunFrames(30);
+		Assert.True(shop.panelBuy3Info.gameObject.activeSelf);
+
+		Press(shop.buttonThree[0].button);
+		Assert.True(noMoney.IsShow);
+		Assert.True(noMoney.parentPanel.gameObject.activeSelf);
+		Assert.Equal("Not enough coins.", MenuViews.TextOf(noMoney.message));
+		Assert.False(shop.panelBuy3Info.gameObject.activeSelf);
+
+		Assert.True(UIManager.instance.Tap(noMoney.noBtn));
+		EngineHost.RunFrames(30);
+		Assert.False(noMoney.IsShow);
+		Assert.False(noMoney.parentPanel.gameObject.activeSelf);
+		Assert.True(shop.panelBuy3Info.gameObject.activeSelf);
+		Assert.Equal(100, profile.money);
+		Assert.Equal(0, Count("i_medikit_1"));
+	}
+
+	// The workshop tab lists the recipes of the items the player has seen; the combine button uses the selected one:
+	// its items and coins go, its result comes (and is known from then on); with too few items left it is blocked
+	[Fact]
+	public void WorkshopCombinesItemsByRecipe()
+	{
+		IgPlayerProfile profile = Player(1000);
+		profile.AddShopItem("i_medikit_1", 2);
+		int money = profile.money;
+		BuildScene();
+		shop.StandartShow("i_medikit_1", false, null, false, true);
+		EngineHost.RunFrames(30);
+
+		Press(MenuViews.Part<IgGUIInputHelper>(shop, "buttonWorkshop"));
+		IgShopListRecipeItem recipes = shop.GetComponentInChildren<IgShopListRecipeItem>();
+		Assert.False(shop.panelLeft.gameObject.activeSelf);
+		Assert.Equal(1, recipes.scrollList.Count);
+		Assert.Equal("i_medikit_2", recipes.GetSelectedResultItemId());
+		Assert.Equal(MenuViews.Loc(IgLocTag.GUI_SHOP_UNKNOWN_ITEM_NAME), shop.label.Text);
+		Assert.False(shop.buttonCombine.button.block);
+
+		Press(shop.buttonCombine.button);
+		Assert.Equal(0, Count("i_medikit_1"));
+		Assert.Equal(1, Count("i_medikit_2"));
+		Assert.Equal(money - 100, profile.money);
+		Assert.Equal(MenuViews.Loc(IgDatabase.GetItemNameTag("i_medikit_2")), shop.label.Text);
+		Assert.True(shop.buttonCombine.button.block);
+
+		Press(shop.buttonCombine.button);
+		Assert.Equal(1, Count("i_medikit_2"));
+		Assert.Equal(money - 100, profile.money);
+	}
+}
