@@ -80,6 +80,61 @@ public static class MenuViews
 		return go.AddComponent<IgAutoSetupIcon>();
 	}
 
+	// An atlas sprite with a picture (one frame) for each named state
+	public static PackedSprite Sprite(GameObject parent, string name, params string[] states)
+	{
+		PackedSprite sprite = Child(parent, name).AddComponent<PackedSprite>();
+		sprite.States = Array.ConvertAll(states, s => new TextureAnim(s) { spriteFrames = new CSpriteFrame[] { new CSpriteFrame() } });
+		sprite.SetSize(100f, 50f);
+		return sprite;
+	}
+
+	// The fade behind dialogs (IgBackground): a panel with an invisible control catching taps
+	public static IgBackground Background()
+	{
+		GameObject go = new GameObject("Background");
+		go.SetActive(false);
+		go.AddComponent<UIPanel>();
+		go.AddComponent<IgInvisibleControl>();
+		IgBackground background = go.AddComponent<IgBackground>();
+		background.permanent = false;
+		go.SetActive(true);
+		return background;
+	}
+
+	// The "not enough coins" message a screen holds (or puts up from its prefab): its panel with yes and no, the
+	// input-blocking panel and the message label
+	public static IgNoMoneyMessage NoMoneyMessage(GameObject parent)
+	{
+		GameObject go = Child(parent, "NoMoney");
+		IgNoMoneyMessage message = go.AddComponent<IgNoMoneyMessage>();
+		message.COINS_tag = "MESS_NO_COINS";
+		message.GEMS_tag = "MESS_NO_GEMS";
+		message.parentPanel = Panel(go, "Panel");
+		message.yesBtn = Child(message.parentPanel.gameObject, "Yes").AddComponent<UIButton>();
+		message.noBtn = Child(message.parentPanel.gameObject, "No").AddComponent<UIButton>();
+		message.blockPanel = Child(go, "Block").AddComponent<IgFullscreenPanel>();
+		message.message = Label(message.parentPanel.gameObject, "Message");
+		return message;
+	}
+
+	// A paged text (IgListText): its scroll list, the page prefab (a list item with the "_text" text), the page dot
+	// prefab and the panel of the dots
+	public static IgListText ListText(GameObject parent, string name)
+	{
+		GameObject go = Child(parent, name);
+		IgListText text = go.AddComponent<IgListText>();
+		text.list = Child(go, "List").AddComponent<UIScrollList>();
+		GameObject page = Prefab("Page");
+		page.AddComponent<UIListItemContainer>();
+		Text(page, "_text");
+		text.prefabContainer = page;
+		text.prefabPunct = Prefab("Dot");
+		text.prefabPunct.AddComponent<UIStateToggleBtn>();
+		text.punctContainer = Panel(go, "Dots");
+		return text;
+	}
+
 	// The player's tap on a button: a press and release over its control
 	public static bool Tap(IgGUIInputHelper button)
 	{

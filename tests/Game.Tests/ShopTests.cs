@@ -37,15 +37,7 @@ public class ShopTests : GameTest
 		list.buttonSingle = BuyButton(root, "BuySingle");
 		list.buttonCombine = BuyButton(root, "Combine");
 
-		GameObject noMoneyPrefab = MenuViews.Prefab("NoMoney");
-		IgNoMoneyMessage message = noMoneyPrefab.AddComponent<IgNoMoneyMessage>();
-		message.COINS_tag = "MESS_NO_COINS";
-		message.GEMS_tag = "MESS_NO_GEMS";
-		message.parentPanel = MenuViews.Panel(noMoneyPrefab, "Panel");
-		message.yesBtn = MenuViews.Child(message.parentPanel.gameObject, "Yes").AddComponent<UIButton>();
-		message.noBtn = MenuViews.Child(message.parentPanel.gameObject, "No").AddComponent<UIButton>();
-		message.blockPanel = MenuViews.Child(noMoneyPrefab, "Block").AddComponent<IgFullscreenPanel>();
-		message.message = MenuViews.Label(message.parentPanel.gameObject, "Message");
+		GameObject noMoneyPrefab = MenuViews.NoMoneyMessage(MenuViews.Prefab("NoMoneyPrefab")).gameObject;
 		list.prefabNoMoney = noMoneyPrefab;
 
 		GameObject recipesRoot = MenuViews.Child(root, "Recipes");

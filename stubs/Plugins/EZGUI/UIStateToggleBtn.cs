@@ -1,4 +1,4 @@
-// Stand-in for UIStateToggleBtn (AnBSoft EZ GUI, with the game's additions): a button cycling through named states; a press moves it to the next state (unless changeStateOnInvoke is off) and fires its delegates and method-to-invoke.
+// Stand-in for UIStateToggleBtn (AnBSoft EZ GUI, with the game's additions): a button cycling through named states; a press moves it to the next state (unless changeStateOnInvoke is off) and fires its delegates and method-to-invoke. As in EZ GUI, where a toggle is no UIButton, it has no control state of a button: it stays NORMAL whatever a press or the code sets; only enabling it counts.
 using UnityEngine;
 
 public class UIStateToggleBtn : UIButton
@@ -66,11 +66,15 @@ public class UIStateToggleBtn : UIButton
 		return curStateIndex;
 	}
 
-	// The toggle's state keeps its look whatever the control state is
+	// No control state of a button (see above): the toggle's look and state stay as they are
 	public override void SetControlState(CONTROL_STATE s)
 	{
-		m_ctrlState = s;
-		m_controlIsEnabled = s != CONTROL_STATE.DISABLED;
+	}
+
+	public override bool controlIsEnabled
+	{
+		get { return m_controlIsEnabled; }
+		set { m_controlIsEnabled = value; }
 	}
 
 	// The game's additions: run or stop the current state's animation

@@ -1,0 +1,158 @@
+using System.Collections.Generic;
+using UnityEngine;
+using Xunit;
+
+public class MissionsTests : GameTest
+{
+	IgMissions_Logic missions;
+	int nextClicks;
+
+	// The missions screen as the main menu scene holds it: a button for each mission pack of the game data (its
+	// button, its marks and its tapped back), the mission list with the mission button prefab, the paged mission
+	// text, the character icons, the price panels, the buy button and the no-money message; the rest of its panels,
+	// buttons and texts wired as the scene wires them. The fade behind dialogs is in the scene too.
+	void BuildScene()
+	{
+		IgMissionLoader.Parameters = null;
+		MenuViews.SceneServices();
+		MenuViews.Background();
+		GameObject root = new GameObject("Missions");
+		missions = root.AddComponent<IgMissions_Logic>();
+		GameObject packs = MenuViews.Child(root, "Packs");
+		missions.packButtons = new IgMissions_Logic.PackButton[]
+		{
+			PackButton(packs, IgDatabase.MissionPack.Ident.ELDEDEX),
+			PackButton(packs, IgDatabase.MissionPack.Ident.KNDR)
+		};
+
+		GameObject mission = MenuViews.Prefab("MissionButton");
+		mission.AddComponent<UIListItemContainer>();
+		MenuViews.Toggle(mission, "Button");
+		MenuViews.Text(mission, "_name");
+		MenuViews.Icon(mission, "Mark");
+		MenuViews.Panel(mission, "HideEffect");
+		missions.prefabMB = mission;
+
+		missions.imaps = MenuViews.Sprite(root, "Map", "default", "CAP");
+		missions.idesc = MenuViews.ListText(root, "Description");
+		GameObject characters = MenuViews.Child(root, "Characters");
+		missions.characters = new IgAutoSetupIcon[] { MenuViews.Icon(characters, "0"), MenuViews.Icon(characters, "1"), MenuViews.Icon(characters, "2") };
+		missions.priceBuy = Price(root, "PriceBuy");
+		missions.priceUnlock = Price(root, "PriceUnlock");
+		missions.priceUnlockSmall = Price(root, "PriceUnlockSmall");
+		missions.noMoneyMessage = MenuViews.NoMoneyMessage(root);
+		MenuViews.Fill(missions);
+		missions.MissionsNextClick = () => nextClicks++;
+		missions.MissionBackClick = () => { };
+		EngineHost.RunFrames(2);
+	}
+
+	static IgMissions_Logic.PackButton PackButton(GameObject parent, IgDatabase.MissionPack.Ident id)
+	{
+		GameObject obj = MenuViews.Child(parent, id.ToString());
+		MenuViews.Button(obj, "Button");
+		MenuViews.Icon(obj, "mod_l");
+		MenuViews.Icon(obj, "mod_r");
+		MenuViews.Icon(obj, "mod_d");
+		MenuViews.Child(obj, "tap_back").AddComponent<SimpleSprite>();
+		return new IgMissions_Logic.PackButton { obj = obj, id = id };
+	}
+
+	static IgMissions_Logic.PackPriceInfo Price(GameObject parent, string name)
+	{
+		IgMissions_Logic.PackPriceInfo price = new IgMissions_Logic.PackPriceInfo();
+		MenuViews.Fill(price, MenuViews.Child(parent, name));
+		return price;
+	}
+
+	void Show()
+	{
+		missions.ShowMissions();
+		EngineHost.RunFrames(60);
+	}
+
+	void Press(IgGUIInputHelper button)
+	{
+		Assert.True(MenuViews.Tap(button), button.name + " is not there to press");
+		EngineHost.RunFrames(60);
+	}
+
+	IgGUIInputHelper MissionButton(int index)
+	{
+		return ((Component)missions.missionlist.GetItem(index)).GetComponentInChildren<IgGUIInputHelper>();
+	}
+
+	string MissionMark(int index)
+	{
+		return ((Component)missions.missionlist.GetItem(index)).GetComponentInChildren<IgAutoSetupIcon>().icontag;
+	}
+
+	static string Loc(string tag)
+	{
+		return MenuViews.Loc(new IgLocalizationTag(tag));
+	}
+
+	// A new player opens the missions: the first campaign is selected with its missions listed, the first one open
+	// (new) and selected, the next one locked; GO takes the selected mission with the default team on to the team page
+	[Fact]
+	public void GoTakesTheSelectedMissionToTheTeam()
+	{
+		BuildScene();
+		Show();
+		Assert.True(missions.listpanel.gameObject.activeSelf);
+		Assert.Equal(2, missions.missionlist.Count);
+		Assert.Equal("NEW_RED", MissionMark(0));
+		Assert.Equal("CAP", MissionMark(1));
+		Assert.True(MissionButton(0).Tap);
+		Assert.Equal(Loc("MISSION_ABOUT_ELDEDEX_1"), missions.idesc.Text);
+		Assert.Equal(Loc("MISSION_NAME_ELDEDEX_1"), missions.ititle.Text);
+
+		Press(missions.goButton);
+		Assert.Equal(1, nextClicks);
+		IgMissionParameters parameters = IgMissionLoader.Parameters;
+		Assert.Equal("ELDEDEX_1", parameters.mission.ident);
+		Assert.Equal(new[] { "CHA_Grenade_1", "CHA_Assault_1", "CHA_Sniper_1" }, IgPlayerProfile.i.team);
+		Assert.False(parameters.IsTeamEmpty());
+	}
+
+	// A mission whose previous one is not done says so; a campaign whose condition is not met can be unlocked for
+	// coins: without enough coins the no-money message comes, with them the campaign opens on its first mission
+	[Fact]
+	public void LockedMissionSaysWhyAndALockedCampaignIsUnlockedForCoins()
+	{
+		IgPlayerProfile profile = IgPlayerProfile.i;
+		profile.SpentMoney(profile.money, IgReasonForSpending.UnlockMissionPack);
+		BuildScene();
+		Show();
+
+		Press(MissionButton(1));
+		Assert.Equal(Loc("GUI_MISSION_EXC_PREV_NO_COMPLITE"), missions.idesc.Text);
+
+		Press(missions.packButtons[1].obj.GetComponentInChildren<IgGUIInputHelper>());
+		Assert.Equal(1, missions.missionlist.Count);
+		Assert.Equal("CAP", MissionMark(0));
+		Assert.Equal(string.Format(Loc("GUI_MISSION_EXC_PACK_CAP"), 0, 2) + "\n" + Loc("GUI_MISSION_PACK_UNL_MESS"), missions.idesc.Text);
+		Assert.True(missions.buyPanel.gameObject.activeSelf);
+		Assert.Equal("5000", missions.priceUnlock.count.Text);
+		Assert.Equal(Loc("GUI_MP_UNLOCK"), MenuViews.TextOf(missions.buyLocalize));
+
+		Press(missions.buyButton);
+		Assert.True(missions.noMoneyMessage.IsShow);
+		Assert.Equal(Loc("MESS_NO_COINS"), MenuViews.TextOf(missions.noMoneyMessage.message));
+		Assert.False(missions.buyPanel.gameObject.activeSelf);
+		Assert.True(UIManager.instance.Tap(missions.noMoneyMessage.noBtn));
+		EngineHost.RunFrames(60);
+		Assert.False(missions.noMoneyMessage.IsShow);
+		Assert.True(missions.buyPanel.gameObject.activeSelf);
+		Assert.False(profile.IsMissionPackAvailable(IgDatabase.MissionPack.Ident.KNDR));
+
+		profile.AddMoney(6000);
+		Press(missions.buyButton);
+		Assert.Equal(1000, profile.money);
+		Assert.True(profile.IsMissionPackAvailable(IgDatabase.MissionPack.Ident.KNDR));
+		Assert.Equal("NEW_RED", MissionMark(0));
+		Assert.True(MissionButton(0).Tap);
+		Assert.Equal(Loc("MISSION_ABOUT_KNDR_1"), missions.idesc.Text);
+		Assert.False(missions.buyPanel.gameObject.activeSelf);
+	}
+}
