@@ -6,72 +6,11 @@ public class ChestStorageTests : GameTest
 	IgChestStorage storage;
 	IgChestStorageButton chestButton;
 
-	// The chest storage as the main menu scene holds it: its panels for each step (storage, confirmations, the
-	// roulette, results, no money), the chest button prefab and a placement for each chest slot, the step buttons,
-	// the roulette dialog, the texts and icons; and the menu's chest button, which opens it
 	void BuildScene()
 	{
 		MenuViews.SceneServices();
-		GameObject root = new GameObject("ChestStorage");
-		storage = root.AddComponent<IgChestStorage>();
-		storage.COINS_tag = "MESS_NO_COINS";
-		storage.GEMS_tag = "MESS_NO_GEMS";
-		UIPanel basePanel = MenuViews.Panel(root, "Base");
-		storage.basePanels = new UIPanel[] { basePanel };
-		GameObject b = basePanel.gameObject;
-		storage.chestStoragePanels = MenuViews.Panels(b, "Storage");
-		storage.chestOpenResultPanels = MenuViews.Panels(b, "OpenResult");
-		storage.chestOpenConfirmPanels = MenuViews.Panels(b, "OpenConfirm");
-		storage.chestRemoveResultPanels = MenuViews.Panels(b, "RemoveResult");
-		storage.chestRemoveConfirmPanels = MenuViews.Panels(b, "RemoveConfirm");
-		storage.chestRandomPanels = MenuViews.Panels(b, "Random");
-		storage.noMoneyPanels = MenuViews.Panels(b, "NoMoney");
-
-		GameObject chest = MenuViews.Prefab("ChestButton");
-		MenuViews.Toggle(chest, "button");
-		MenuViews.Label(chest, "chestName");
-		MenuViews.Icon(chest, "chestIcon");
-		MenuViews.Icon(chest, "currIcon");
-		MenuViews.Text(chest, "priseText");
-		MenuViews.Child(chest, "noChestObject");
-		storage.chestButtonPrefab = chest;
-		storage.chestButtonsContainer = storage.chestStoragePanels[0];
-		storage.chestButtons = new IgChestStorage.ChestButton[IgPlayerProfile.LOOT_CAP];
-		for(int i = 0; i < storage.chestButtons.Length; i++)
-			storage.chestButtons[i] = new IgChestStorage.ChestButton { placement = MenuViews.Child(storage.chestStoragePanels[0].gameObject, "Place" + i) };
-
-		storage.openChestButton = MenuViews.Button(storage.chestStoragePanels[0].gameObject, "Open");
-		storage.removeChestButton = MenuViews.Button(storage.chestStoragePanels[0].gameObject, "Remove");
-		storage.openChestConfirmButton = MenuViews.Button(storage.chestOpenConfirmPanels[0].gameObject, "OpenConfirm");
-		storage.removeChestButtonConfirm = MenuViews.Button(storage.chestRemoveConfirmPanels[0].gameObject, "RemoveConfirm");
-		storage.stopButton = MenuViews.Button(storage.chestRandomPanels[0].gameObject, "Stop");
-		storage.closeButton = MenuViews.Button(b, "Close");
-		storage.toshopButton = MenuViews.Button(b, "ToShop");
-
-		GameObject slotsGo = MenuViews.Child(storage.chestRandomPanels[0].gameObject, "Slots");
-		storage.slots = slotsGo.AddComponent<IgChestSlotsDialog>();
-		storage.slots.slotIcons = new IgAutoSetupIcon[] { MenuViews.Icon(slotsGo, "Slot0"), MenuViews.Icon(slotsGo, "Slot1"), MenuViews.Icon(slotsGo, "Slot2") };
-		storage.slots.slotFrames = new PackedSprite[0];
-		storage.soundOpenChest = b.AddComponent<AudioSource>();
-		storage.soundLoseChest = b.AddComponent<AudioSource>();
-		storage.title = MenuViews.Label(b, "Title");
-		storage.description = MenuViews.Label(b, "Description");
-		storage.iconCenter = MenuViews.Icon(b, "IconCenter");
-		storage.iconCenterSmall = MenuViews.Icon(b, "IconCenterSmall");
-		storage.coinsTextCenter = MenuViews.Text(b, "CoinsCenter");
-		storage.iconLeft = MenuViews.Icon(b, "IconLeft");
-		storage.coinsTextLeft = MenuViews.Text(b, "CoinsLeft");
-		storage.iconRight = MenuViews.Icon(b, "IconRight");
-		storage.coinsTextRight = MenuViews.Text(b, "CoinsRight");
-
-		GameObject buttonRoot = new GameObject("ChestStorageButton");
-		chestButton = buttonRoot.AddComponent<IgChestStorageButton>();
-		chestButton.storage = storage;
-		UIPanel left = MenuViews.Panel(buttonRoot, "Left");
-		chestButton.panelsLeft = new UIPanel[] { left };
-		chestButton.buttonLeft = MenuViews.Button(left.gameObject, "Chest");
-		chestButton.chestIconLeft = MenuViews.Icon(left.gameObject, "ChestIcon");
-		chestButton.CharacterCamera = new GameObject("CharacterCamera").AddComponent<Camera>();
+		chestButton = MenuScene.ChestStorage();
+		storage = chestButton.storage;
 		EngineHost.RunFrames(2);
 	}
 

@@ -170,8 +170,9 @@ public static class MenuViews
 
 	// Wires each view field of a view (public or [SerializeField], on the view's class and its bases) that is still
 	// empty to an object of its own under the view's object, named after the field, as a scene wires a view to
-	// its parts: panels, buttons (toggles where the view taps them), texts, labels, icons, sprites, lists, plain
-	// objects. Prefab fields (named so) and the view's nested classes are set by the caller, before.
+	// its parts: panels, buttons (toggles, which the views tap), texts, labels, icons, plain objects, and an object
+	// with the component for any other component field. Prefab fields (named so), the view's nested classes and the
+	// parts it shares with other views are set by the caller, before.
 	public static void Fill(MonoBehaviour view)
 	{
 		Fill(view, view.gameObject);
@@ -217,7 +218,7 @@ public static class MenuViews
 			return Label(root, name);
 		if(type == typeof(IgAutoSetupIcon))
 			return Icon(root, name);
-		if(type == typeof(UIButton) || typeof(SpriteRoot).IsAssignableFrom(type) || type == typeof(UIScrollList) || type == typeof(Camera) || type == typeof(AudioSource) || type == typeof(Animation))
+		if(typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && type != typeof(Transform))
 			return Child(root, name).AddComponent(type);
 		return null;
 	}

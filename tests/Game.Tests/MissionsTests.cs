@@ -7,62 +7,16 @@ public class MissionsTests : GameTest
 	IgMissions_Logic missions;
 	int nextClicks;
 
-	// The missions screen as the main menu scene holds it: a button for each mission pack of the game data (its
-	// button, its marks and its tapped back), the mission list with the mission button prefab, the paged mission
-	// text, the character icons, the price panels, the buy button and the no-money message; the rest of its panels,
-	// buttons and texts wired as the scene wires them. The fade behind dialogs is in the scene too.
+	// The missions screen in the scene, with the fade behind dialogs
 	void BuildScene()
 	{
 		IgMissionLoader.Parameters = null;
 		MenuViews.SceneServices();
 		MenuViews.Background();
-		GameObject root = new GameObject("Missions");
-		missions = root.AddComponent<IgMissions_Logic>();
-		GameObject packs = MenuViews.Child(root, "Packs");
-		missions.packButtons = new IgMissions_Logic.PackButton[]
-		{
-			PackButton(packs, IgDatabase.MissionPack.Ident.ELDEDEX),
-			PackButton(packs, IgDatabase.MissionPack.Ident.KNDR)
-		};
-
-		GameObject mission = MenuViews.Prefab("MissionButton");
-		mission.AddComponent<UIListItemContainer>();
-		MenuViews.Toggle(mission, "Button");
-		MenuViews.Text(mission, "_name");
-		MenuViews.Icon(mission, "Mark");
-		MenuViews.Panel(mission, "HideEffect");
-		missions.prefabMB = mission;
-
-		missions.imaps = MenuViews.Sprite(root, "Map", "default", "CAP");
-		missions.idesc = MenuViews.ListText(root, "Description");
-		GameObject characters = MenuViews.Child(root, "Characters");
-		missions.characters = new IgAutoSetupIcon[] { MenuViews.Icon(characters, "0"), MenuViews.Icon(characters, "1"), MenuViews.Icon(characters, "2") };
-		missions.priceBuy = Price(root, "PriceBuy");
-		missions.priceUnlock = Price(root, "PriceUnlock");
-		missions.priceUnlockSmall = Price(root, "PriceUnlockSmall");
-		missions.noMoneyMessage = MenuViews.NoMoneyMessage(root);
-		MenuViews.Fill(missions);
+		missions = MenuScene.Missions(new GameObject("Menu"));
 		missions.MissionsNextClick = () => nextClicks++;
 		missions.MissionBackClick = () => { };
 		EngineHost.RunFrames(2);
-	}
-
-	static IgMissions_Logic.PackButton PackButton(GameObject parent, IgDatabase.MissionPack.Ident id)
-	{
-		GameObject obj = MenuViews.Child(parent, id.ToString());
-		MenuViews.Button(obj, "Button");
-		MenuViews.Icon(obj, "mod_l");
-		MenuViews.Icon(obj, "mod_r");
-		MenuViews.Icon(obj, "mod_d");
-		MenuViews.Child(obj, "tap_back").AddComponent<SimpleSprite>();
-		return new IgMissions_Logic.PackButton { obj = obj, id = id };
-	}
-
-	static IgMissions_Logic.PackPriceInfo Price(GameObject parent, string name)
-	{
-		IgMissions_Logic.PackPriceInfo price = new IgMissions_Logic.PackPriceInfo();
-		MenuViews.Fill(price, MenuViews.Child(parent, name));
-		return price;
 	}
 
 	void Show()

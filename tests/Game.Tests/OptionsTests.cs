@@ -1,63 +1,17 @@
-using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
 public class OptionsTests : GameTest
 {
-	// The options screen as the main menu scene holds it: the background and the general panel with the back button,
-	// and a tab for each option state, each with its tab button, its panel and the scroll list its option rows
-	// (list item prefabs, each with an IgOptionsSlider) go into
 	static IgOptionsMenu BuildOptions(params IgOptionsMenu.OptionTab[] tabs)
 	{
 		MenuViews.SceneServices();
-		GameObject root = new GameObject("Options");
-		IgOptionsMenu menu = root.AddComponent<IgOptionsMenu>();
-		menu.parentPanels = MenuViews.Panels(root, "Background");
-		UIPanel general = MenuViews.Panel(root, "General");
-		menu.generalPanels = new UIPanel[] { general };
-		menu.backBtn = MenuViews.Button(general.gameObject, "Back");
-		foreach(IgOptionsMenu.OptionTab tab in tabs)
-			tab.tabButton.transform.parent = general.transform;
-		menu.tabs = tabs;
-		return menu;
+		return MenuScene.Options(tabs);
 	}
 
 	static IgOptionsMenu.OptionTab Tab(IgOptionsMenu.OptionState state, params IgOptionsSlider.OPTIONTYPE[] rows)
 	{
-		IgOptionsMenu.OptionTab tab = new IgOptionsMenu.OptionTab();
-		tab.state = state;
-		tab.tabPlatform = IgOptionsMenu.OptionTab.TabPlatform.ALL;
-		tab.tabButton = MenuViews.Toggle(null, "Tab " + state);
-		UIPanel panel = MenuViews.Panel(null, "Panel " + state);
-		tab.statePanels = new UIPanel[] { panel };
-		tab.stateList = MenuViews.Child(panel.gameObject, "List").AddComponent<UIScrollList>();
-		tab.stateContainers = new List<UIListItemContainer>();
-		foreach(IgOptionsSlider.OPTIONTYPE type in rows)
-			tab.stateContainers.Add(Row(type));
-		return tab;
-	}
-
-	// An option row prefab: the list item with the option's slider; the slider prefab (an EZ slider with its click
-	// helper, which lays an empty button over it) and the knob prefab (its icon and text)
-	static UIListItemContainer Row(IgOptionsSlider.OPTIONTYPE type)
-	{
-		GameObject row = MenuViews.Prefab("Row " + type);
-		UIListItemContainer container = row.AddComponent<UIListItemContainer>();
-		IgOptionsSlider option = MenuViews.Child(row, "Option").AddComponent<IgOptionsSlider>();
-		option.sliderType = type;
-
-		GameObject slider = MenuViews.Prefab("Slider");
-		slider.AddComponent<UISlider>().SetSize(100f, 10f);
-		GameObject empty = MenuViews.Prefab("EmptyButton");
-		empty.AddComponent<BoxCollider>();
-		slider.AddComponent<IgSliderClickHelper>().emptyButtonPrefab = empty.AddComponent<UIButton>();
-		option.slider_prefab = slider;
-
-		GameObject knob = MenuViews.Prefab("Knob");
-		MenuViews.Child(knob, "Icon").AddComponent<SimpleSprite>();
-		MenuViews.Text(knob, "Value");
-		option.slider_knob_prefab = knob;
-		return container;
+		return MenuScene.OptionsTab(state, rows);
 	}
 
 	// The slider of the option row shown in a tab's list

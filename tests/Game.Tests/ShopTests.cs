@@ -7,78 +7,13 @@ public class ShopTests : GameTest
 	IgShopListItem shop;
 	IgNoMoneyMessage noMoney;
 
-	// The item shop as the main menu scene holds it: the menu's shop button (IgShopItemButton) with the shop prefab it
-	// puts under its parent. The prefab: the item list (a scroll list, a list item with one place and the item button
-	// prefab: button, icon, count, marks), the info and buy panels with the three pack buttons, the single and the
-	// combine button, the shop and workshop tabs, the no-money message prefab and the workshop's recipe list.
 	void BuildScene()
 	{
 		MenuViews.SceneServices();
-		GameObject buttonRoot = new GameObject("ShopItemButton");
-		IgShopItemButton shopButton = buttonRoot.AddComponent<IgShopItemButton>();
-		shopButton.panel = MenuViews.Panel(buttonRoot, "Panel");
-		shopButton.button = MenuViews.Button(shopButton.panel.gameObject, "Button");
-		shopButton.parentShop = MenuViews.Child(buttonRoot, "Shops");
-		shopButton.prefabShop = ShopPrefab();
-		MenuViews.Fill(shopButton);
+		MenuScene.ShopButton();
 		EngineHost.RunFrames(2);
-		shop = shopButton.shop;
+		shop = IgShopItemButton.i.shop;
 		noMoney = shop.GetComponentInChildren<IgNoMoneyMessage>(true);
-	}
-
-	static GameObject ShopPrefab()
-	{
-		GameObject root = MenuViews.Prefab("Shop");
-		IgShopListItem list = root.AddComponent<IgShopListItem>();
-		list.scrollList = MenuViews.Child(root, "Items").AddComponent<UIScrollList>();
-		list.containerPrefab = ContainerPrefab();
-		list.buttonPrefabs = new GameObject[] { ItemButtonPrefab("icon", "modificator", "green") };
-		list.buttonThree = new IgShopListItem.ButtonThree[] { BuyButton(root, "Buy0"), BuyButton(root, "Buy1"), BuyButton(root, "Buy2") };
-		list.buttonSingle = BuyButton(root, "BuySingle");
-		list.buttonCombine = BuyButton(root, "Combine");
-
-		GameObject noMoneyPrefab = MenuViews.NoMoneyMessage(MenuViews.Prefab("NoMoneyPrefab")).gameObject;
-		list.prefabNoMoney = noMoneyPrefab;
-
-		GameObject recipesRoot = MenuViews.Child(root, "Recipes");
-		IgShopListRecipeItem recipes = recipesRoot.AddComponent<IgShopListRecipeItem>();
-		recipes.scrollList = MenuViews.Child(recipesRoot, "List").AddComponent<UIScrollList>();
-		recipes.containerPrefab = ContainerPrefab();
-		GameObject recipeButton = ItemButtonPrefab("itemIcon", "itemRecipeTo", "moneyRecipeToIcon");
-		foreach(string text in new string[] { "kolvoItemRecipeFrom", "kolvoItemRecipeTo", "moneyRecipeTo", "unknowItemRecipeTo", "countFromItems", "countToItems" })
-			MenuViews.Text(recipeButton, text);
-		MenuViews.Child(recipeButton, "convertArrow").AddComponent<PackedSprite>().SetSize(10f, 10f);
-		recipes.buttonPrefabs = new GameObject[] { recipeButton };
-		MenuViews.Fill(list);
-		MenuViews.Set(list, "recipeList", recipes);
-		return root;
-	}
-
-	static GameObject ContainerPrefab()
-	{
-		GameObject container = MenuViews.Prefab("Container");
-		container.AddComponent<UIListItemContainer>();
-		MenuViews.Child(container, "place_0");
-		return container;
-	}
-
-	// A list button prefab: the button and the named icons (and texts added by the caller)
-	static GameObject ItemButtonPrefab(params string[] icons)
-	{
-		GameObject button = MenuViews.Prefab("ListButton");
-		MenuViews.Toggle(button, "button");
-		foreach(string icon in icons)
-			MenuViews.Icon(button, icon);
-		if(icons[0] == "icon")
-			MenuViews.Text(button, "count");
-		return button;
-	}
-
-	static IgShopListItem.ButtonThree BuyButton(GameObject root, string name)
-	{
-		IgShopListItem.ButtonThree buy = new IgShopListItem.ButtonThree();
-		MenuViews.Fill(buy, MenuViews.Child(root, name));
-		return buy;
 	}
 
 	// A player who has played a while: a soldier of rank 1, so the shop offers the items of that rank

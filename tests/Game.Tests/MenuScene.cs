@@ -1,0 +1,362 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+// The main menu scene and the screens it holds, each built as the scene holds it (MenuViews has the parts): the
+// options screen, the chest storage with the menu's chest button, the item shop with the menu's shop button, the
+// missions screen, the button bar of the main menu (IgDemoMainMenu_Logic) and the main menu logic over them, and
+// the loading screen the start scene leaves behind.
+public static class MenuScene
+{
+	public const string name = "MainMenu_mobile";
+
+	// The whole main menu scene, loaded as the game loads it after the start (the loading screen is already up)
+	public static IgMainMenu_Logic Load()
+	{
+		IgMissionLoader.Parameters = null;
+		IgApp.SkipDefaultStart();
+		LoadingUI();
+		EngineHost.levels.Add(name);
+		EngineHost.scenes[name] = () => MainMenu();
+		EngineHost.LoadScene(name);
+		return Object.FindObjectOfType<IgMainMenu_Logic>();
+	}
+
+	// The scene's objects: the GUI services, the fade, the input extensions and the notifications, the screens,
+	// and the main menu logic with its screens and the panels it hides away from the main screen
+	public static IgMainMenu_Logic MainMenu()
+	{
+		GameObject gui = new GameObject("GUIManager");
+		gui.AddComponent<IgGUIManager>();
+		gui.AddComponent<IgIconsManager>();
+		MenuViews.Background();
+		new GameObject("EventSystem").AddComponent<UI4.EventSystemExtensions>();
+		MenuViews.Fill(new GameObject("Notification").AddComponent<IgNotificationUI>());
+		MenuViews.Fill(new GameObject("MoneyGemsPanel").AddComponent<IgMainMenu_Logic_MoneyGemsPanel>());
+		Options(OptionsTab(IgOptionsMenu.OptionState.GENERAL, IgOptionsSlider.OPTIONTYPE.MUSIC));
+		ChestStorage();
+		ShopButton();
+
+		GameObject root = new GameObject("MainMenu");
+		root.SetActive(false);
+		IgMainMenu_Logic logic = root.AddComponent<IgMainMenu_Logic>();
+		logic.missionsLogic = Missions(root);
+		logic.demoLogic = DemoMenu(root);
+		logic.noMainPanels = MenuViews.Panels(root, "NoMain");
+		GameObject ui4 = MenuViews.Child(root, "UI4");
+		ui4.SetActive(false);
+		MenuViews.Set(logic, "menuUI4", ui4.AddComponent<QuataNor.UI.IgMainMenuUI>());
+		MenuViews.Set(logic, "camsNoUI4", MenuViews.Child(root, "Cameras"));
+		MenuViews.Set(logic, "camsUI4", MenuViews.Child(root, "CamerasUI4"));
+		root.SetActive(true);
+		return logic;
+	}
+
+	// The loading screen: created at the start from its prefab, kept over level loads; it is up when a scene loads
+	public static IgLoadingUI LoadingUI()
+	{
+		GameObject root = new GameObject("LoadingUI");
+		root.SetActive(false);
+		IgLoadingUI loading = root.AddComponent<IgLoadingUI>();
+		MenuViews.Fill(loading);
+		root.SetActive(true);
+		return loading;
+	}
+
+	#region Options
+
+	// The options screen: the background and the general panel with the back button, and a tab for each option
+	// state, each with its tab button, its panel and the scroll list its option rows (list item prefabs, each with
+	// an IgOptionsSlider) go into
+	public static IgOptionsMenu Options(params IgOptionsMenu.OptionTab[] tabs)
+	{
+		GameObject root = new GameObject("Options");
+		IgOptionsMenu menu = root.AddComponent<IgOptionsMenu>();
+		menu.parentPanels = MenuViews.Panels(root, "Background");
+		UIPanel general = MenuViews.Panel(root, "General");
+		menu.generalPanels = new UIPanel[] { general };
+		menu.backBtn = MenuViews.Button(general.gameObject, "Back");
+		foreach(IgOptionsMenu.OptionTab tab in tabs)
+		{
+			tab.tabButton.transform.parent = general.transform;
+			tab.statePanels[0].transform.parent = root.transform;
+		}
+		menu.tabs = tabs;
+		return menu;
+	}
+
+	public static IgOptionsMenu.OptionTab OptionsTab(IgOptionsMenu.OptionState state, params IgOptionsSlider.OPTIONTYPE[] rows)
+	{
+		IgOptionsMenu.OptionTab tab = new IgOptionsMenu.OptionTab();
+		tab.state = state;
+		tab.tabPlatform = IgOptionsMenu.OptionTab.TabPlatform.ALL;
+		tab.tabButton = MenuViews.Toggle(null, "Tab " + state);
+		UIPanel panel = MenuViews.Panel(null, "Panel " + state);
+		tab.statePanels = new UIPanel[] { panel };
+		tab.stateList = MenuViews.Child(panel.gameObject, "List").AddComponent<UIScrollList>();
+		tab.stateContainers = new List<UIListItemContainer>();
+		foreach(IgOptionsSlider.OPTIONTYPE type in rows)
+			tab.stateContainers.Add(OptionRow(type));
+		return tab;
+	}
+
+	// An option row prefab: the list item with the option's slider; the slider prefab (an EZ slider with its click
+	// helper, which lays an empty button over it) and the knob prefab (its icon and text)
+	static UIListItemContainer OptionRow(IgOptionsSlider.OPTIONTYPE type)
+	{
+		GameObject row = MenuViews.Prefab("Row " + type);
+		UIListItemContainer container = row.AddComponent<UIListItemContainer>();
+		IgOptionsSlider option = MenuViews.Child(row, "Option").AddComponent<IgOptionsSlider>();
+		option.sliderType = type;
+
+		GameObject slider = MenuViews.Prefab("Slider");
+		slider.AddComponent<UISlider>().SetSize(100f, 10f);
+		GameObject empty = MenuViews.Prefab("EmptyButton");
+		empty.AddComponent<BoxCollider>();
+		slider.AddComponent<IgSliderClickHelper>().emptyButtonPrefab = empty.AddComponent<UIButton>();
+		option.slider_prefab = slider;
+
+		GameObject knob = MenuViews.Prefab("Knob");
+		MenuViews.Child(knob, "Icon").AddComponent<SimpleSprite>();
+		MenuViews.Text(knob, "Value");
+		option.slider_knob_prefab = knob;
+		return container;
+	}
+
+	#endregion
+
+	#region Chest storage
+
+	// The chest storage: its panels for each step (storage, confirmations, the roulette, results, no money), the
+	// chest button prefab and a placement for each chest slot, the step buttons, the roulette dialog, the texts and
+	// icons; and the menu's chest button, which opens it
+	public static IgChestStorageButton ChestStorage()
+	{
+		GameObject root = new GameObject("ChestStorage");
+		IgChestStorage storage = root.AddComponent<IgChestStorage>();
+		storage.COINS_tag = "MESS_NO_COINS";
+		storage.GEMS_tag = "MESS_NO_GEMS";
+		UIPanel basePanel = MenuViews.Panel(root, "Base");
+		storage.basePanels = new UIPanel[] { basePanel };
+		GameObject b = basePanel.gameObject;
+		storage.chestStoragePanels = MenuViews.Panels(b, "Storage");
+		storage.chestOpenResultPanels = MenuViews.Panels(b, "OpenResult");
+		storage.chestOpenConfirmPanels = MenuViews.Panels(b, "OpenConfirm");
+		storage.chestRemoveResultPanels = MenuViews.Panels(b, "RemoveResult");
+		storage.chestRemoveConfirmPanels = MenuViews.Panels(b, "RemoveConfirm");
+		storage.chestRandomPanels = MenuViews.Panels(b, "Random");
+		storage.noMoneyPanels = MenuViews.Panels(b, "NoMoney");
+
+		GameObject chest = MenuViews.Prefab("ChestButton");
+		MenuViews.Toggle(chest, "button");
+		MenuViews.Label(chest, "chestName");
+		MenuViews.Icon(chest, "chestIcon");
+		MenuViews.Icon(chest, "currIcon");
+		MenuViews.Text(chest, "priseText");
+		MenuViews.Child(chest, "noChestObject");
+		storage.chestButtonPrefab = chest;
+		storage.chestButtonsContainer = storage.chestStoragePanels[0];
+		storage.chestButtons = new IgChestStorage.ChestButton[IgPlayerProfile.LOOT_CAP];
+		for(int i = 0; i < storage.chestButtons.Length; i++)
+			storage.chestButtons[i] = new IgChestStorage.ChestButton { placement = MenuViews.Child(storage.chestStoragePanels[0].gameObject, "Place" + i) };
+
+		storage.openChestButton = MenuViews.Button(storage.chestStoragePanels[0].gameObject, "Open");
+		storage.removeChestButton = MenuViews.Button(storage.chestStoragePanels[0].gameObject, "Remove");
+		storage.openChestConfirmButton = MenuViews.Button(storage.chestOpenConfirmPanels[0].gameObject, "OpenConfirm");
+		storage.removeChestButtonConfirm = MenuViews.Button(storage.chestRemoveConfirmPanels[0].gameObject, "RemoveConfirm");
+		storage.stopButton = MenuViews.Button(storage.chestRandomPanels[0].gameObject, "Stop");
+		storage.closeButton = MenuViews.Button(b, "Close");
+		storage.toshopButton = MenuViews.Button(b, "ToShop");
+
+		GameObject slotsGo = MenuViews.Child(storage.chestRandomPanels[0].gameObject, "Slots");
+		storage.slots = slotsGo.AddComponent<IgChestSlotsDialog>();
+		storage.slots.slotIcons = new IgAutoSetupIcon[] { MenuViews.Icon(slotsGo, "Slot0"), MenuViews.Icon(slotsGo, "Slot1"), MenuViews.Icon(slotsGo, "Slot2") };
+		storage.slots.slotFrames = new PackedSprite[0];
+		storage.soundOpenChest = b.AddComponent<AudioSource>();
+		storage.soundLoseChest = b.AddComponent<AudioSource>();
+		MenuViews.Fill(storage, b);
+
+		GameObject buttonRoot = new GameObject("ChestStorageButton");
+		IgChestStorageButton chestButton = buttonRoot.AddComponent<IgChestStorageButton>();
+		chestButton.storage = storage;
+		UIPanel left = MenuViews.Panel(buttonRoot, "Left");
+		chestButton.panelsLeft = new UIPanel[] { left };
+		chestButton.buttonLeft = MenuViews.Button(left.gameObject, "Chest");
+		chestButton.chestIconLeft = MenuViews.Icon(left.gameObject, "ChestIcon");
+		chestButton.CharacterCamera = new GameObject("CharacterCamera").AddComponent<Camera>();
+		return chestButton;
+	}
+
+	#endregion
+
+	#region Item shop
+
+	// The menu's shop button (IgShopItemButton) with the shop prefab it puts under its parent. The prefab: the item
+	// list (a scroll list, a list item with one place and the item button prefab: button, icon, count, marks), the
+	// info and buy panels with the three pack buttons, the single and the combine button, the shop and workshop tabs,
+	// the no-money message prefab and the workshop's recipe list.
+	public static IgShopItemButton ShopButton()
+	{
+		GameObject buttonRoot = new GameObject("ShopItemButton");
+		IgShopItemButton shopButton = buttonRoot.AddComponent<IgShopItemButton>();
+		shopButton.panel = MenuViews.Panel(buttonRoot, "Panel");
+		shopButton.button = MenuViews.Button(shopButton.panel.gameObject, "Button");
+		shopButton.parentShop = MenuViews.Child(buttonRoot, "Shops");
+		shopButton.prefabShop = ShopPrefab();
+		MenuViews.Fill(shopButton);
+		return shopButton;
+	}
+
+	static GameObject ShopPrefab()
+	{
+		GameObject root = MenuViews.Prefab("Shop");
+		IgShopListItem list = root.AddComponent<IgShopListItem>();
+		list.scrollList = MenuViews.Child(root, "Items").AddComponent<UIScrollList>();
+		list.containerPrefab = ListContainerPrefab();
+		list.buttonPrefabs = new GameObject[] { ListButtonPrefab("icon", "modificator", "green") };
+		list.buttonThree = new IgShopListItem.ButtonThree[] { BuyButton(root, "Buy0"), BuyButton(root, "Buy1"), BuyButton(root, "Buy2") };
+		list.buttonSingle = BuyButton(root, "BuySingle");
+		list.buttonCombine = BuyButton(root, "Combine");
+		list.prefabNoMoney = MenuViews.NoMoneyMessage(MenuViews.Prefab("NoMoneyPrefab")).gameObject;
+
+		GameObject recipesRoot = MenuViews.Child(root, "Recipes");
+		IgShopListRecipeItem recipes = recipesRoot.AddComponent<IgShopListRecipeItem>();
+		recipes.scrollList = MenuViews.Child(recipesRoot, "List").AddComponent<UIScrollList>();
+		recipes.containerPrefab = ListContainerPrefab();
+		GameObject recipeButton = ListButtonPrefab("itemIcon", "itemRecipeTo", "moneyRecipeToIcon");
+		foreach(string text in new string[] { "kolvoItemRecipeFrom", "kolvoItemRecipeTo", "moneyRecipeTo", "unknowItemRecipeTo", "countFromItems", "countToItems" })
+			MenuViews.Text(recipeButton, text);
+		MenuViews.Child(recipeButton, "convertArrow").AddComponent<PackedSprite>().SetSize(10f, 10f);
+		recipes.buttonPrefabs = new GameObject[] { recipeButton };
+		MenuViews.Set(list, "recipeList", recipes);
+		MenuViews.Fill(list);
+		return root;
+	}
+
+	static GameObject ListContainerPrefab()
+	{
+		GameObject container = MenuViews.Prefab("Container");
+		container.AddComponent<UIListItemContainer>();
+		MenuViews.Child(container, "place_0");
+		return container;
+	}
+
+	// A list button prefab: the button and the named icons (and, for an item, its count)
+	static GameObject ListButtonPrefab(params string[] icons)
+	{
+		GameObject button = MenuViews.Prefab("ListButton");
+		MenuViews.Toggle(button, "button");
+		foreach(string icon in icons)
+			MenuViews.Icon(button, icon);
+		if(icons[0] == "icon")
+			MenuViews.Text(button, "count");
+		return button;
+	}
+
+	static IgShopListItem.ButtonThree BuyButton(GameObject root, string name)
+	{
+		IgShopListItem.ButtonThree buy = new IgShopListItem.ButtonThree();
+		MenuViews.Fill(buy, MenuViews.Child(root, name));
+		return buy;
+	}
+
+	#endregion
+
+	#region Missions
+
+	// The missions screen: a button for each mission pack of the game data (its button, its marks and its tapped
+	// back), the mission list with the mission button prefab, the map picture, the paged mission text, the
+	// character icons, the price panels, the buy button and the no-money message; the rest of its panels, buttons
+	// and texts wired as the scene wires them
+	public static IgMissions_Logic Missions(GameObject parent)
+	{
+		GameObject root = MenuViews.Child(parent, "Missions");
+		IgMissions_Logic missions = root.AddComponent<IgMissions_Logic>();
+		GameObject packs = MenuViews.Child(root, "Packs");
+		missions.packButtons = new IgMissions_Logic.PackButton[]
+		{
+			PackButton(packs, IgDatabase.MissionPack.Ident.ELDEDEX),
+			PackButton(packs, IgDatabase.MissionPack.Ident.KNDR)
+		};
+
+		GameObject mission = MenuViews.Prefab("MissionButton");
+		mission.AddComponent<UIListItemContainer>();
+		MenuViews.Toggle(mission, "Button");
+		MenuViews.Text(mission, "_name");
+		MenuViews.Icon(mission, "Mark");
+		MenuViews.Panel(mission, "HideEffect");
+		missions.prefabMB = mission;
+
+		missions.imaps = MenuViews.Sprite(root, "Map", "default", "CAP");
+		missions.idesc = MenuViews.ListText(root, "Description");
+		GameObject characters = MenuViews.Child(root, "Characters");
+		missions.characters = new IgAutoSetupIcon[] { MenuViews.Icon(characters, "0"), MenuViews.Icon(characters, "1"), MenuViews.Icon(characters, "2") };
+		missions.priceBuy = PackPrice(root, "PriceBuy");
+		missions.priceUnlock = PackPrice(root, "PriceUnlock");
+		missions.priceUnlockSmall = PackPrice(root, "PriceUnlockSmall");
+		missions.noMoneyMessage = MenuViews.NoMoneyMessage(root);
+		MenuViews.Fill(missions);
+		return missions;
+	}
+
+	static IgMissions_Logic.PackButton PackButton(GameObject parent, IgDatabase.MissionPack.Ident id)
+	{
+		GameObject obj = MenuViews.Child(parent, id.ToString());
+		MenuViews.Button(obj, "Button");
+		MenuViews.Icon(obj, "mod_l");
+		MenuViews.Icon(obj, "mod_r");
+		MenuViews.Icon(obj, "mod_d");
+		MenuViews.Child(obj, "tap_back").AddComponent<SimpleSprite>();
+		return new IgMissions_Logic.PackButton { obj = obj, id = id };
+	}
+
+	static IgMissions_Logic.PackPriceInfo PackPrice(GameObject parent, string name)
+	{
+		IgMissions_Logic.PackPriceInfo price = new IgMissions_Logic.PackPriceInfo();
+		MenuViews.Fill(price, MenuViews.Child(parent, name));
+		return price;
+	}
+
+	#endregion
+
+	#region Main menu buttons
+
+	// The main menu's button bar: the title, the panel of the buttons (play, hot-seat, options, achievements,
+	// credits, guide, comics, exit with its placement), the version texts, the links, the character camera, the
+	// background, and one place of menu characters (the player's assault and sniper) with its panel
+	public static IgDemoMainMenu_Logic DemoMenu(GameObject parent)
+	{
+		GameObject root = MenuViews.Child(parent, "DemoMenu");
+		IgDemoMainMenu_Logic demo = root.AddComponent<IgDemoMainMenu_Logic>();
+		UIPanel buttons = MenuViews.Panel(root, "Buttons");
+		MenuViews.Set(demo, "buttonsAll", new UIPanel[] { buttons });
+		GameObject b = buttons.gameObject;
+		demo.playbtn = MenuViews.Button(b, "Play");
+		demo.playHSbtn = MenuViews.Button(b, "HotSeat");
+		demo.options = MenuViews.Button(b, "Options");
+		demo.creditsBtn = MenuViews.Button(b, "Credits");
+		demo.achcenter = MenuViews.Button(b, "Achievements");
+		demo.guide = MenuViews.Button(b, "Guide");
+		demo.comics = MenuViews.Button(b, "Comics");
+		demo.exitButton = MenuViews.Button(b, "Exit");
+		demo.exitButton.gameObject.AddComponent<IgPlacement>();
+		demo.CharMainCam = MenuViews.Child(root, "CharacterCamera").AddComponent<Camera>();
+
+		IgDemoMainMenu_Logic.UnitsPlace place = new IgDemoMainMenu_Logic.UnitsPlace();
+		GameObject units = MenuViews.Child(root, "Units");
+		MenuViews.Set(place, "unitsPlaces", new GameObject[] { MenuViews.Child(units, "CHA_Assault_1"), MenuViews.Child(units, "CHA_Sniper_1") });
+		place.probability = 1;
+		place.packProp = IgDatabase.MissionPack.Ident.TUTOR;
+		demo.unitPlaces = new IgDemoMainMenu_Logic.UnitsPlace[] { place };
+		IgDemoMainMenu_Logic.PlacePanels panels = new IgDemoMainMenu_Logic.PlacePanels();
+		panels.panels = MenuViews.Panels(root, "PlacePanel");
+		panels.animations = new Animation[0];
+		panels.packProp = IgDatabase.MissionPack.Ident.TUTOR;
+		panels.probability = 1;
+		panels.backgroundTexture = "Tutor";
+		demo.placePanels = new IgDemoMainMenu_Logic.PlacePanels[] { panels };
+		MenuViews.Fill(demo);
+		return demo;
+	}
+
+	#endregion
+}
