@@ -9,10 +9,12 @@ public static class MenuScene
 {
 	public const string name = "MainMenu_mobile";
 
-	// The whole main menu scene, loaded as the game loads it after the start (the loading screen is already up)
-	public static IgMainMenu_Logic Load()
+	// The whole main menu scene, loaded as the game loads it after the start (the loading screen is already up) or
+	// back from a mission (its parameters kept by the mission loader)
+	public static IgMainMenu_Logic Load(IgMissionParameters fromMission = null)
 	{
-		IgMissionLoader.Parameters = null;
+		IgMissionLoader.Parameters = fromMission;
+		MenuViews.HintsSeen();
 		IgApp.SkipDefaultStart();
 		LoadingUI();
 		EngineHost.levels.Add(name);

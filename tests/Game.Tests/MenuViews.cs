@@ -10,13 +10,29 @@ using UnityEngine;
 public static class MenuViews
 {
 	// The scene services every menu view uses: the GUI manager and the icon manager, and the app without its default
-	// start (no statistics session without a profile), as the main menu scene holds them
+	// start (no statistics session without a profile), as the main menu scene holds them. The player has seen the
+	// tutorial hints of the menu screens (IgGuideDialog tells each once, through the scene's IgGUIDialog).
 	public static void SceneServices()
 	{
+		HintsSeen();
 		IgApp.SkipDefaultStart();
 		GameObject gui = new GameObject("GUIManager");
 		gui.AddComponent<IgGUIManager>();
 		gui.AddComponent<IgIconsManager>();
+	}
+
+	public static void HintsSeen()
+	{
+		IgPlayerProfile.TutorialHint[] hints =
+		{
+			IgPlayerProfile.TutorialHint.MISSIONS_ABOUT, IgPlayerProfile.TutorialHint.MISSIONS_ELDEDEX_PACK,
+			IgPlayerProfile.TutorialHint.MISSIONS_SELECT_COMP, IgPlayerProfile.TutorialHint.MISSIONS_SELECT_NEXT,
+			IgPlayerProfile.TutorialHint.UNIT_INFO_CHESTS, IgPlayerProfile.TutorialHint.UNIT_INFO_SHOP,
+			IgPlayerProfile.TutorialHint.UNIT_INFO_WORKSHOP, IgPlayerProfile.TutorialHint.TEAM_CAROUSEL,
+			IgPlayerProfile.TutorialHint.TEAM_CAROUSEL_FIXED, IgPlayerProfile.TutorialHint.RAR_ITEM
+		};
+		foreach(IgPlayerProfile.TutorialHint hint in hints)
+			IgPlayerProfile.i.SetHint(hint);
 	}
 
 	public static GameObject Child(GameObject parent, string name)

@@ -1,0 +1,100 @@
+using UnityEngine;
+using Xunit;
+
+public class MainMenuTests : GameTest
+{
+	IgMainMenu_Logic menu;
+
+	void Press(IgGUIInputHelper button)
+	{
+		Assert.True(MenuViews.Tap(button), button.name + " is not there to press");
+		EngineHost.RunFrames(60);
+	}
+
+	static bool Shown(Component view)
+	{
+		return view.gameObject.activeInHierarchy;
+	}
+
+	// The main menu scene loaded after the start: the loading screen goes, the main screen comes with its title and
+	// buttons and the player's characters; Play opens the missions (with the money panel, the chest and shop
+	// buttons), their back button returns to the main screen
+	[Fact]
+	public void PlayOpensTheMissionsAndBackReturns()
+	{
+		menu = MenuScene.Load();
+		EngineHost.RunFrames(200);
+		IgDemoMainMenu_Logic demo = menu.demoLogic;
+		Assert.Equal(IgMainMenu_Logic.SCREEN.MAIN, menu.state);
+		Assert.True(demo.isIdle);
+		Assert.True(Shown(demo.playbtn));
+		Assert.False(IgLoadingUI.i.panel.gameObject.activeSelf);
+		Assert.NotNull(GameObject.Find("CHA_Assault_1").GetComponent<IgUnit>().body);
+
+		Press(demo.playbtn);
+		Assert.Equal(IgMainMenu_Logic.SCREEN.MISSIONS, menu.state);
+		Assert.True(Shown(menu.missionsLogic.listpanel));
+		Assert.True(menu.noMainPanels[0].gameObject.activeSelf);
+		Assert.True(IgMainMenu_Logic_MoneyGemsPanel.i.isShow);
+		Assert.True(IgChestStorageButton.i.IsShow);
+		Assert.False(Shown(demo.playbtn));
+
+		Press(menu.missionsLogic.backButton);
+		Assert.Equal(IgMainMenu_Logic.SCREEN.MAIN, menu.state);
+		Assert.False(Shown(menu.missionsLogic.listpanel));
+		Assert.True(Shown(demo.playbtn));
+	}
+
+	// Options from the main screen: the options screen comes in place of the buttons, its back button brings them
+	// back; with no hot-seat mission in the game data the hot-seat button is gone
+	[Fact]
+	public void OptionsComeAndGoAndNoHotSeatWithoutItsMissions()
+	{
+		menu = MenuScene.Load();
+		EngineHost.RunFrames(200);
+		IgDemoMainMenu_Logic demo = menu.demoLogic;
+		Assert.True(demo.playHSbtn == null);
+		Assert.True(GameObject.Find("HotSeat") == null);
+
+		Press(demo.options);
+		Assert.True(IgOptionsMenu.i.IsShow);
+		Assert.True(IgOptionsMenu.i.generalPanels[0].gameObject.activeSelf);
+		Assert.False(Shown(demo.playbtn));
+		Assert.False(demo.CharMainCam.enabled);
+
+		Press(IgOptionsMenu.i.backBtn);
+		Assert.False(IgOptionsMenu.i.IsShow);
+		Assert.True(Shown(demo.playbtn));
+		Assert.True(demo.CharMainCam.enabled);
+		Assert.Equal(IgMainMenu_Logic.SCREEN.MAIN, menu.state);
+	}
+
+	// Back from a mission the menu opens on the missions with that mission selected; the shop button there opens the
+	// item shop in place of the missions (the money panel stays, the chest button goes), and its back button returns
+	// to them
+	[Fact]
+	public void BackFromAMissionOnTheMissionsAndTheShopButtonOpensTheShop()
+	{
+		IgMissionParameters played = new IgMissionParameters();
+		played.mission = IgDatabase.i.GetMissionByIdentificator("ELDEDEX_1");
+		menu = MenuScene.Load(played);
+		EngineHost.RunFrames(200);
+		Assert.Equal(IgMainMenu_Logic.SCREEN.MISSIONS, menu.state);
+		Assert.Equal(MenuViews.Loc(new IgLocalizationTag("MISSION_ABOUT_ELDEDEX_1")), menu.missionsLogic.idesc.Text);
+		Assert.True(IgShopItemButton.i.IsShown());
+
+		Press(IgShopItemButton.i.button);
+		Assert.Equal(IgMainMenu_Logic.SCREEN.ITEMS_SHOP, menu.state);
+		IgShopListItem shop = IgShopItemButton.i.shop;
+		Assert.True(shop.isActive);
+		Assert.True(Shown(shop.panelRight));
+		Assert.False(Shown(menu.missionsLogic.listpanel));
+		Assert.True(IgMainMenu_Logic_MoneyGemsPanel.i.isShow);
+		Assert.False(IgChestStorageButton.i.IsShow);
+
+		Press(shop.buttonBack);
+		Assert.False(shop.isActive);
+		Assert.Equal(IgMainMenu_Logic.SCREEN.MISSIONS, menu.state);
+		Assert.True(Shown(menu.missionsLogic.listpanel));
+	}
+}
