@@ -3,8 +3,8 @@ using UnityEngine;
 
 // The main menu scene and the screens it holds, each built as the scene holds it (MenuViews has the parts): the
 // options screen, the chest storage with the menu's chest button, the item shop with the menu's shop button, the
-// missions screen, the button bar of the main menu (IgDemoMainMenu_Logic) and the main menu logic over them, and
-// the loading screen the start scene leaves behind.
+// missions screen, the team page, the button bar of the main menu (IgDemoMainMenu_Logic) and the main menu logic
+// over them, the challenges button, and the loading screen the start scene leaves behind.
 public static class MenuScene
 {
 	public const string name = "MainMenu_mobile";
@@ -34,6 +34,7 @@ public static class MenuScene
 		new GameObject("EventSystem").AddComponent<UI4.EventSystemExtensions>();
 		MenuViews.Fill(new GameObject("Notification").AddComponent<IgNotificationUI>());
 		MenuViews.Fill(new GameObject("MoneyGemsPanel").AddComponent<IgMainMenu_Logic_MoneyGemsPanel>());
+		ChallengePanel();
 		Options(OptionsTab(IgOptionsMenu.OptionState.GENERAL, IgOptionsSlider.OPTIONTYPE.MUSIC));
 		ChestStorage();
 		ShopButton();
@@ -51,6 +52,18 @@ public static class MenuScene
 		MenuViews.Set(logic, "camsUI4", MenuViews.Child(root, "CamerasUI4"));
 		root.SetActive(true);
 		return logic;
+	}
+
+	// The challenges button with its panel; the list of challenges it opens (not opened here) waits inactive
+	public static IgChallengePanel ChallengePanel()
+	{
+		GameObject root = new GameObject("ChallengePanel");
+		IgChallengePanel panel = root.AddComponent<IgChallengePanel>();
+		GameObject list = MenuViews.Child(root, "ChallengeList");
+		list.SetActive(false);
+		panel.challengeList = list.AddComponent<IgChallengeList>();
+		MenuViews.Fill(panel);
+		return panel;
 	}
 
 	// The loading screen: created at the start from its prefab, kept over level loads; it is up when a scene loads
@@ -358,6 +371,87 @@ public static class MenuScene
 		demo.placePanels = new IgDemoMainMenu_Logic.PlacePanels[] { panels };
 		MenuViews.Fill(demo);
 		return demo;
+	}
+
+	#endregion
+
+	#region Team
+
+	// The team page under the menu, with the unit arc menu and the unit info it finds beside it (under the same
+	// parent): the carousel of three places for the unit models and its camera, the icon list of the characters
+	// (a list item prefab: the toggle, the marks, the icon, the selection back and its own panel), the three
+	// "slide here" places (each with its empty button), the GO button, the message panel and the rest of its panels
+	public static IgTeam_Logic Team(GameObject parent)
+	{
+		GameObject root = MenuViews.Child(parent, "Team");
+		IgTeam_Logic team = root.AddComponent<IgTeam_Logic>();
+		GameObject carouselGo = MenuViews.Child(root, "Carousel");
+		team.carousel = carouselGo.AddComponent<IgTeamCarousel>();
+		team.carousel.centerPoint = MenuViews.Child(carouselGo, "Center");
+		team.carousel.rightPoint = MenuViews.Child(carouselGo, "Right");
+		team.carousel.leftPoint = MenuViews.Child(carouselGo, "Left");
+
+		GameObject iconsGo = MenuViews.Child(root, "Icons");
+		team.iconList = iconsGo.AddComponent<IgTeamIconList>();
+		team.iconList.parentPanel = MenuViews.Panel(iconsGo, "Panel");
+		team.iconList.rotatePanel = MenuViews.Panel(team.iconList.parentPanel.gameObject, "Rotate");
+		team.iconList.scrollList = MenuViews.Child(team.iconList.rotatePanel.gameObject, "List").AddComponent<UIScrollList>();
+		GameObject icon = MenuViews.Prefab("TeamIcon");
+		icon.AddComponent<UIListItemContainer>();
+		GameObject iconPanel = MenuViews.Panel(icon, "IconPanel").gameObject;
+		MenuViews.Toggle(iconPanel, "Border");
+		Object.DestroyImmediate(iconPanel.GetComponentInChildren<IgGUIInputHelper>());
+		MenuViews.Sprite(iconPanel, "modificator", "buy", "none", "block");
+		MenuViews.Sprite(iconPanel, "is_draggable", "Default");
+		MenuViews.Text(iconPanel, "modtext");
+		MenuViews.Text(iconPanel, "modtextBig");
+		foreach(string sprite in new string[] { "back", "icon", "border_white" })
+			MenuViews.Child(iconPanel, sprite).AddComponent<SimpleSprite>().SetSize(10f, 10f);
+		team.iconList.prefabScroolComponent = icon;
+		MenuViews.Fill(team.iconList);
+
+		GameObject places = MenuViews.Child(root, "SlideHere");
+		team.slideHereElements = new IgSlideHereElement[3];
+		for(int i = 0; i < 3; i++)
+		{
+			GameObject place = MenuViews.Child(places, "Place" + i);
+			IgSlideHereElement element = place.AddComponent<IgSlideHereElement>();
+			element.emptyBtn = MenuViews.Child(place, "Empty").AddComponent<UIButton>();
+			element.emptyBtn.gameObject.AddComponent<BoxCollider>();
+			MenuViews.Fill(element);
+			team.slideHereElements[i] = element;
+		}
+		team.goPanel = MenuViews.Panel(root, "GoPanel");
+		team.goButton = MenuViews.Toggle(team.goPanel.gameObject, "Go");
+		MenuViews.Fill(team);
+
+		InfoArc(parent);
+		UnitInfo(parent);
+		return team;
+	}
+
+	// The unit arc menu: its panels, buttons, counts and icons, the rank prefab (an IgUnitRankPrefab) and no item slots
+	static IgInfoArc InfoArc(GameObject parent)
+	{
+		GameObject root = MenuViews.Child(parent, "InfoArc");
+		IgInfoArc arc = root.AddComponent<IgInfoArc>();
+		GameObject rank = MenuViews.Prefab("Rank");
+		MenuViews.Fill(rank.AddComponent<IgUnitRankPrefab>());
+		MenuViews.Set(arc, "rankPrefab", rank);
+		arc.slots = new IgInfoArc.Slot[0];
+		MenuViews.Fill(arc);
+		return arc;
+	}
+
+	// The unit info: its panels, the paged description, the stats list, the upgrade button and its no-money message
+	static IgUnitInfo UnitInfo(GameObject parent)
+	{
+		GameObject root = MenuViews.Child(parent, "UnitInfo");
+		IgUnitInfo info = root.AddComponent<IgUnitInfo>();
+		MenuViews.Set(info, "desc_text", MenuViews.ListText(root, "Description"));
+		MenuViews.Set(info, "message", MenuViews.NoMoneyMessage(root));
+		MenuViews.Fill(info);
+		return info;
 	}
 
 	#endregion
