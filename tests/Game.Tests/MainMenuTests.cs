@@ -18,7 +18,8 @@ public class MainMenuTests : GameTest
 
 	// The main menu scene loaded after the start: the loading screen goes, the main screen comes with its title and
 	// buttons and the player's characters; Play opens the missions (with the money panel, the chest and shop
-	// buttons), their back button returns to the main screen
+	// buttons), GO there the team page, whose back button returns to the missions, whose back button returns to the
+	// main screen
 	[Fact]
 	public void PlayOpensTheMissionsAndBackReturns()
 	{
@@ -38,6 +39,18 @@ public class MainMenuTests : GameTest
 		Assert.True(IgMainMenu_Logic_MoneyGemsPanel.i.isShow);
 		Assert.True(IgChestStorageButton.i.IsShow);
 		Assert.False(Shown(demo.playbtn));
+
+		Press(menu.missionsLogic.goButton);
+		Assert.Equal(IgMainMenu_Logic.SCREEN.TEAM, menu.state);
+		Assert.Equal("ELDEDEX_1", IgMissionLoader.Parameters.mission.ident);
+		Assert.True(Shown(menu.teamLogic.goButton));
+		Assert.True(menu.teamLogic.charCam.enabled);
+		Assert.False(Shown(menu.missionsLogic.listpanel));
+
+		Press(MenuViews.Part<IgGUIInputHelper>(menu.teamLogic, "backButton"));
+		Assert.Equal(IgMainMenu_Logic.SCREEN.MISSIONS, menu.state);
+		Assert.False(menu.teamLogic.charCam.enabled);
+		Assert.True(Shown(menu.missionsLogic.listpanel));
 
 		Press(menu.missionsLogic.backButton);
 		Assert.Equal(IgMainMenu_Logic.SCREEN.MAIN, menu.state);

@@ -43,6 +43,7 @@ public static class MenuScene
 		root.SetActive(false);
 		IgMainMenu_Logic logic = root.AddComponent<IgMainMenu_Logic>();
 		logic.missionsLogic = Missions(root);
+		logic.teamLogic = Team(root);
 		logic.demoLogic = DemoMenu(root);
 		logic.noMainPanels = MenuViews.Panels(root, "NoMain");
 		GameObject ui4 = MenuViews.Child(root, "UI4");

@@ -33,7 +33,8 @@ public class TeamTests : GameTest
 	}
 
 	// A new player's team page: the default team stands on the carousel, the icon list shows the characters with the
-	// centre one tapped; GO saves the team and loads the mission with it
+	// centre one tapped; a tap on a side place turns the carousel to that soldier; GO saves the team and loads the
+	// mission with it
 	[Fact]
 	public void GoLoadsTheMissionWithTheTeam()
 	{
@@ -46,6 +47,13 @@ public class TeamTests : GameTest
 		Assert.Equal(8, team.iconList.teamIconButtons.Length);
 		Assert.True(Array.Find(team.iconList.teamIconButtons, b => b.stringId == "CHA_Grenade_1").IsTap);
 
+		IgUnit assault = Models()[1];
+		Assert.True(UIManager.instance.Tap(team.slideHereElements[1].emptyBtn));
+		EngineHost.RunFrames(30);
+		Assert.Same(assault, team.carousel.centerPoint.GetComponentInChildren<IgUnit>());
+		Assert.True(Array.Find(team.iconList.teamIconButtons, b => b.stringId == "CHA_Assault_1").IsTap);
+		Assert.False(Array.Find(team.iconList.teamIconButtons, b => b.stringId == "CHA_Grenade_1").IsTap);
+
 		EngineHost.levels.Add("ELDEDEX_Mission_1");
 		Press(team.goButton);
 		EngineHost.RunFrames(200);
@@ -55,5 +63,59 @@ public class TeamTests : GameTest
 		Array.Sort(saved);
 		Assert.Equal(new[] { "CHA_Assault_1", "CHA_Grenade_1", "CHA_Sniper_1" }, saved);
 		Assert.Equal(3, Array.FindAll(IgMissionLoader.Parameters.team, d => d != null).Length);
+	}
+
+	// The player drags a unit on a carousel place up, out of the team
+	static void DragUp(IgSlideHereElement place)
+	{
+		foreach(float y in new float[] { 0f, 50f })
+		{
+			POINTER_INFO drag = new POINTER_INFO();
+			drag.evt = POINTER_INFO.INPUT_EVENT.DRAG;
+			drag.targetObj = place.emptyBtn;
+			drag.pressObject = place.emptyBtn;
+			drag.devicePos = new Vector3(0f, y, 0f);
+			UIManager.instance.Send(ref drag);
+		}
+		UIManager.instance.Send(place.emptyBtn, POINTER_INFO.INPUT_EVENT.RELEASE);
+		EngineHost.RunFrames(30);
+	}
+
+	UIStateToggleBtn Icon(string statId)
+	{
+		return Array.Find(team.iconList.teamIconButtons, b => b.stringId == statId).border;
+	}
+
+	// With every soldier dragged out the page says the team is empty and GO does not go; a soldier's icon tapped puts
+	// him on the carousel, the message goes and GO takes the mission with him alone
+	[Fact]
+	public void EmptyTeamStopsGoUntilASoldierIsPicked()
+	{
+		BuildScene("ELDEDEX_1");
+		team.ShowTeam();
+		EngineHost.RunFrames(60);
+		foreach(IgSlideHereElement place in team.slideHereElements)
+			DragUp(place);
+		Assert.All(Models(), u => Assert.False(u.body != null && u.body.activeSelf));
+		Assert.True(team.messagePanel.gameObject.activeSelf);
+		Assert.Equal(MenuViews.Loc(new IgLocalizationTag("GOMISS_EXC_EMPTY_TEAM")), team.messageText.Text);
+
+		EngineHost.levels.Add("ELDEDEX_Mission_1");
+		Press(team.goButton);
+		EngineHost.RunFrames(100);
+		Assert.NotEqual("ELDEDEX_Mission_1", Application.loadedLevelName);
+		Assert.True(string.IsNullOrEmpty(IgPlayerProfile.i.lastMission));
+
+		Assert.True(UIManager.instance.Tap(Icon("CHA_Scout_1")));
+		EngineHost.RunFrames(60);
+		Assert.Equal("CHA_Scout_1", Models()[0].statId);
+		Assert.True(Models()[0].body.activeSelf);
+		Assert.False(team.messagePanel.gameObject.activeSelf);
+		Assert.Equal(new[] { "CHA_Scout_1", "", "" }, IgPlayerProfile.i.team);
+
+		Press(team.goButton);
+		EngineHost.RunFrames(200);
+		Assert.Equal("ELDEDEX_Mission_1", Application.loadedLevelName);
+		Assert.Equal(new[] { "CHA_Scout_1" }, Array.ConvertAll(Array.FindAll(IgMissionLoader.Parameters.team, d => d != null), d => d.statId));
 	}
 }
