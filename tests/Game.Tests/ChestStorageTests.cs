@@ -19,12 +19,6 @@ public class ChestStorageTests : GameTest
 		return panels[0].gameObject.activeSelf;
 	}
 
-	void Press(IgGUIInputHelper button)
-	{
-		Assert.True(MenuViews.Tap(button), button.name + " is not there to press");
-		EngineHost.RunFrames(30);
-	}
-
 	// The menu's chest button shows the best chest; the storage opens with it selected and its price (the gems of
 	// the data, in coins); the opening takes the price, runs the roulette and gives what the chest held; the chest
 	// is gone, and back in the menu the button has no chest left to show
@@ -40,19 +34,19 @@ public class ChestStorageTests : GameTest
 		chestButton.Show();
 		EngineHost.RunFrames(30);
 		Assert.Equal("chest_wood", chestButton.chestIconLeft.icontag);
-		Press(chestButton.buttonLeft);
+		MenuViews.Press(chestButton.buttonLeft);
 		Assert.True(storage.IsShow);
 		Assert.True(Shown(storage.chestStoragePanels));
 		Assert.False(chestButton.CharacterCamera.enabled);
 		Assert.True(storage.chestButtons[0].price.curr == IgCurrency.Money);
 		Assert.Equal(100000, storage.chestButtons[0].price.price);
 
-		Press(storage.openChestButton);
+		MenuViews.Press(storage.openChestButton);
 		Assert.Equal(IgChestStorage.ChestState.RANDOM, storage.currentChestState);
 		Assert.True(Shown(storage.chestRandomPanels));
 		Assert.Null(profile.loot(0));
 
-		Press(storage.stopButton);
+		MenuViews.Press(storage.stopButton);
 		Assert.Equal(IgChestStorage.ChestState.OPENEND, storage.currentChestState);
 		Assert.True(Shown(storage.chestOpenResultPanels));
 		// the wooden chest holds coins or a medikit
@@ -61,7 +55,7 @@ public class ChestStorageTests : GameTest
 		else
 			Assert.True(profile.money > 300);
 
-		Press(storage.closeButton);
+		MenuViews.Press(storage.closeButton);
 		Assert.False(storage.IsShow);
 		Assert.True(chestButton.CharacterCamera.enabled);
 		Assert.Equal("LOOT", chestButton.chestIconLeft.icontag);
@@ -80,9 +74,9 @@ public class ChestStorageTests : GameTest
 		BuildScene();
 		chestButton.Show();
 		EngineHost.RunFrames(30);
-		Press(chestButton.buttonLeft);
+		MenuViews.Press(chestButton.buttonLeft);
 
-		Press(storage.openChestButton);
+		MenuViews.Press(storage.openChestButton);
 		Assert.Equal(IgChestStorage.ChestState.NOMONEY, storage.currentChestState);
 		Assert.True(Shown(storage.noMoneyPanels));
 		Assert.False(Shown(storage.chestStoragePanels));
@@ -90,25 +84,25 @@ public class ChestStorageTests : GameTest
 		Assert.Equal((100000 - money).ToString(), storage.coinsTextCenter.Text);
 		Assert.Equal("chest_wood", profile.loot(0));
 
-		Press(storage.closeButton);
+		MenuViews.Press(storage.closeButton);
 		Assert.Equal(IgChestStorage.ChestState.STORAGE, storage.currentChestState);
 		Assert.True(Shown(storage.chestStoragePanels));
 		Assert.True(storage.IsShow);
 
-		Press(storage.removeChestButton);
+		MenuViews.Press(storage.removeChestButton);
 		Assert.Equal(IgChestStorage.ChestState.REMCONF, storage.currentChestState);
 		Assert.True(Shown(storage.chestRemoveConfirmPanels));
 		Assert.Equal(MenuViews.Loc(IgLocTag.GUI_REMOVECHEST), MenuViews.TextOf(storage.title));
 		Assert.Equal("chest_wood", profile.loot(0));
 
-		Press(storage.removeChestButtonConfirm);
+		MenuViews.Press(storage.removeChestButtonConfirm);
 		Assert.Equal(IgChestStorage.ChestState.REMEND, storage.currentChestState);
 		Assert.True(Shown(storage.chestRemoveResultPanels));
 		Assert.Null(profile.loot(0));
 		Assert.Equal(money, profile.money);
 		Assert.Equal(0, profile.GetAvailableShopItemCount("i_medikit_1"));
 
-		Press(storage.closeButton);
+		MenuViews.Press(storage.closeButton);
 		Assert.False(storage.IsShow);
 	}
 }

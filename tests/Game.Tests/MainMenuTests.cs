@@ -5,12 +5,6 @@ public class MainMenuTests : GameTest
 {
 	IgMainMenu_Logic menu;
 
-	void Press(IgGUIInputHelper button)
-	{
-		Assert.True(MenuViews.Tap(button), button.name + " is not there to press");
-		EngineHost.RunFrames(60);
-	}
-
 	static bool Shown(Component view)
 	{
 		return view.gameObject.activeInHierarchy;
@@ -32,7 +26,7 @@ public class MainMenuTests : GameTest
 		Assert.False(IgLoadingUI.i.panel.gameObject.activeSelf);
 		Assert.NotNull(GameObject.Find("CHA_Assault_1").GetComponent<IgUnit>().body);
 
-		Press(demo.playbtn);
+		MenuViews.Press(demo.playbtn);
 		Assert.Equal(IgMainMenu_Logic.SCREEN.MISSIONS, menu.state);
 		Assert.True(Shown(menu.missionsLogic.listpanel));
 		Assert.True(menu.noMainPanels[0].gameObject.activeSelf);
@@ -40,19 +34,19 @@ public class MainMenuTests : GameTest
 		Assert.True(IgChestStorageButton.i.IsShow);
 		Assert.False(Shown(demo.playbtn));
 
-		Press(menu.missionsLogic.goButton);
+		MenuViews.Press(menu.missionsLogic.goButton);
 		Assert.Equal(IgMainMenu_Logic.SCREEN.TEAM, menu.state);
 		Assert.Equal("ELDEDEX_1", IgMissionLoader.Parameters.mission.ident);
 		Assert.True(Shown(menu.teamLogic.goButton));
 		Assert.True(menu.teamLogic.charCam.enabled);
 		Assert.False(Shown(menu.missionsLogic.listpanel));
 
-		Press(MenuViews.Part<IgGUIInputHelper>(menu.teamLogic, "backButton"));
+		MenuViews.Press(MenuViews.Part<IgGUIInputHelper>(menu.teamLogic, "backButton"));
 		Assert.Equal(IgMainMenu_Logic.SCREEN.MISSIONS, menu.state);
 		Assert.False(menu.teamLogic.charCam.enabled);
 		Assert.True(Shown(menu.missionsLogic.listpanel));
 
-		Press(menu.missionsLogic.backButton);
+		MenuViews.Press(menu.missionsLogic.backButton);
 		Assert.Equal(IgMainMenu_Logic.SCREEN.MAIN, menu.state);
 		Assert.False(Shown(menu.missionsLogic.listpanel));
 		Assert.True(Shown(demo.playbtn));
@@ -69,13 +63,13 @@ public class MainMenuTests : GameTest
 		Assert.True(demo.playHSbtn == null);
 		Assert.True(GameObject.Find("HotSeat") == null);
 
-		Press(demo.options);
+		MenuViews.Press(demo.options);
 		Assert.True(IgOptionsMenu.i.IsShow);
 		Assert.True(IgOptionsMenu.i.generalPanels[0].gameObject.activeSelf);
 		Assert.False(Shown(demo.playbtn));
 		Assert.False(demo.CharMainCam.enabled);
 
-		Press(IgOptionsMenu.i.backBtn);
+		MenuViews.Press(IgOptionsMenu.i.backBtn);
 		Assert.False(IgOptionsMenu.i.IsShow);
 		Assert.True(Shown(demo.playbtn));
 		Assert.True(demo.CharMainCam.enabled);
@@ -96,7 +90,7 @@ public class MainMenuTests : GameTest
 		Assert.Equal(MenuViews.Loc(new IgLocalizationTag("MISSION_ABOUT_ELDEDEX_1")), menu.missionsLogic.idesc.Text);
 		Assert.True(IgShopItemButton.i.IsShown());
 
-		Press(IgShopItemButton.i.button);
+		MenuViews.Press(IgShopItemButton.i.button);
 		Assert.Equal(IgMainMenu_Logic.SCREEN.ITEMS_SHOP, menu.state);
 		IgShopListItem shop = IgShopItemButton.i.shop;
 		Assert.True(shop.isActive);
@@ -105,7 +99,7 @@ public class MainMenuTests : GameTest
 		Assert.True(IgMainMenu_Logic_MoneyGemsPanel.i.isShow);
 		Assert.False(IgChestStorageButton.i.IsShow);
 
-		Press(shop.buttonBack);
+		MenuViews.Press(shop.buttonBack);
 		Assert.False(shop.isActive);
 		Assert.Equal(IgMainMenu_Logic.SCREEN.MISSIONS, menu.state);
 		Assert.True(Shown(menu.missionsLogic.listpanel));

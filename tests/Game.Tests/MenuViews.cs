@@ -157,6 +157,13 @@ public static class MenuViews
 		return UIManager.instance.Tap(button.Control);
 	}
 
+	// The player presses a button that is on the screen, and the screen answers for a while (two seconds)
+	public static void Press(IgGUIInputHelper button)
+	{
+		Xunit.Assert.True(Tap(button), button.name + " is not there to press");
+		EngineHost.RunFrames(60);
+	}
+
 	public static string TextOf(IgLocalized label)
 	{
 		return label.GetComponent<SpriteText>().Text;

@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
@@ -22,12 +21,6 @@ public class MissionsTests : GameTest
 	void Show()
 	{
 		missions.ShowMissions();
-		EngineHost.RunFrames(60);
-	}
-
-	void Press(IgGUIInputHelper button)
-	{
-		Assert.True(MenuViews.Tap(button), button.name + " is not there to press");
 		EngineHost.RunFrames(60);
 	}
 
@@ -61,7 +54,7 @@ public class MissionsTests : GameTest
 		Assert.Equal(Loc("MISSION_ABOUT_ELDEDEX_1"), missions.idesc.Text);
 		Assert.Equal(Loc("MISSION_NAME_ELDEDEX_1"), missions.ititle.Text);
 
-		Press(missions.goButton);
+		MenuViews.Press(missions.goButton);
 		Assert.Equal(1, nextClicks);
 		IgMissionParameters parameters = IgMissionLoader.Parameters;
 		Assert.Equal("ELDEDEX_1", parameters.mission.ident);
@@ -79,10 +72,10 @@ public class MissionsTests : GameTest
 		BuildScene();
 		Show();
 
-		Press(MissionButton(1));
+		MenuViews.Press(MissionButton(1));
 		Assert.Equal(Loc("GUI_MISSION_EXC_PREV_NO_COMPLITE"), missions.idesc.Text);
 
-		Press(missions.packButtons[1].obj.GetComponentInChildren<IgGUIInputHelper>());
+		MenuViews.Press(missions.packButtons[1].obj.GetComponentInChildren<IgGUIInputHelper>());
 		Assert.Equal(1, missions.missionlist.Count);
 		Assert.Equal("CAP", MissionMark(0));
 		Assert.Equal(string.Format(Loc("GUI_MISSION_EXC_PACK_CAP"), 0, 2) + "\n" + Loc("GUI_MISSION_PACK_UNL_MESS"), missions.idesc.Text);
@@ -90,7 +83,7 @@ public class MissionsTests : GameTest
 		Assert.Equal("5000", missions.priceUnlock.count.Text);
 		Assert.Equal(Loc("GUI_MP_UNLOCK"), MenuViews.TextOf(missions.buyLocalize));
 
-		Press(missions.buyButton);
+		MenuViews.Press(missions.buyButton);
 		Assert.True(missions.noMoneyMessage.IsShow);
 		Assert.Equal(Loc("MESS_NO_COINS"), MenuViews.TextOf(missions.noMoneyMessage.message));
 		Assert.False(missions.buyPanel.gameObject.activeSelf);
@@ -101,7 +94,7 @@ public class MissionsTests : GameTest
 		Assert.False(profile.IsMissionPackAvailable(IgDatabase.MissionPack.Ident.KNDR));
 
 		profile.AddMoney(6000);
-		Press(missions.buyButton);
+		MenuViews.Press(missions.buyButton);
 		Assert.Equal(1000, profile.money);
 		Assert.True(profile.IsMissionPackAvailable(IgDatabase.MissionPack.Ident.KNDR));
 		Assert.Equal("NEW_RED", MissionMark(0));

@@ -25,12 +25,6 @@ public class ShopTests : GameTest
 		return profile;
 	}
 
-	void Press(IgGUIInputHelper button)
-	{
-		Assert.True(MenuViews.Tap(button), button.name + " is not there to press");
-		EngineHost.RunFrames(30);
-	}
-
 	static int Count(string item)
 	{
 		return IgPlayerProfile.i.GetAvailableShopItemCount(item);
@@ -66,13 +60,13 @@ public class ShopTests : GameTest
 		Assert.Equal("+1", shop.buttonThree[0].count.Text);
 		Assert.Equal("+3", shop.buttonThree[1].count.Text);
 
-		Press(shop.buttonThree[1].button);
+		MenuViews.Press(shop.buttonThree[1].button);
 		Assert.Equal(money - 800, profile.money);
 		Assert.Equal(3, Count("i_medikit_1"));
 		Assert.Equal("3", shop.SelectedButton.count.Text);
 		Assert.Equal(new[] { "i_medikit_1 3" }, purchases);
 
-		Press(shop.buttonBack);
+		MenuViews.Press(shop.buttonBack);
 		Assert.False(shop.isActive);
 		Assert.True(closed);
 		Assert.False(shop.panelRight.gameObject.activeSelf);
@@ -90,7 +84,7 @@ public class ShopTests : GameTest
 		EngineHost.RunFrames(30);
 		Assert.True(shop.panelBuy3Info.gameObject.activeSelf);
 
-		Press(shop.buttonThree[0].button);
+		MenuViews.Press(shop.buttonThree[0].button);
 		Assert.True(noMoney.IsShow);
 		Assert.True(noMoney.parentPanel.gameObject.activeSelf);
 		Assert.Equal("Not enough coins.", MenuViews.TextOf(noMoney.message));
@@ -117,7 +111,7 @@ public class ShopTests : GameTest
 		shop.StandartShow("i_medikit_1", false, null, false, true);
 		EngineHost.RunFrames(30);
 
-		Press(MenuViews.Part<IgGUIInputHelper>(shop, "buttonWorkshop"));
+		MenuViews.Press(MenuViews.Part<IgGUIInputHelper>(shop, "buttonWorkshop"));
 		IgShopListRecipeItem recipes = shop.GetComponentInChildren<IgShopListRecipeItem>();
 		Assert.False(shop.panelLeft.gameObject.activeSelf);
 		Assert.Equal(1, recipes.scrollList.Count);
@@ -125,14 +119,14 @@ public class ShopTests : GameTest
 		Assert.Equal(MenuViews.Loc(IgLocTag.GUI_SHOP_UNKNOWN_ITEM_NAME), shop.label.Text);
 		Assert.False(shop.buttonCombine.button.block);
 
-		Press(shop.buttonCombine.button);
+		MenuViews.Press(shop.buttonCombine.button);
 		Assert.Equal(0, Count("i_medikit_1"));
 		Assert.Equal(1, Count("i_medikit_2"));
 		Assert.Equal(money - 100, profile.money);
 		Assert.Equal(MenuViews.Loc(IgDatabase.GetItemNameTag("i_medikit_2")), shop.label.Text);
 		Assert.True(shop.buttonCombine.button.block);
 
-		Press(shop.buttonCombine.button);
+		MenuViews.Press(shop.buttonCombine.button);
 		Assert.Equal(1, Count("i_medikit_2"));
 		Assert.Equal(money - 100, profile.money);
 	}

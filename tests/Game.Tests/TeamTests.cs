@@ -21,12 +21,6 @@ public class TeamTests : GameTest
 		team.backFromTeam = () => { };
 	}
 
-	void Press(IgGUIInputHelper button)
-	{
-		Assert.True(MenuViews.Tap(button), button.name + " is not there to press");
-		EngineHost.RunFrames(60);
-	}
-
 	IgUnit[] Models()
 	{
 		return Array.ConvertAll(new GameObject[] { team.carousel.centerPoint, team.carousel.rightPoint, team.carousel.leftPoint }, p => p.GetComponentInChildren<IgUnit>(true));
@@ -55,7 +49,7 @@ public class TeamTests : GameTest
 		Assert.False(Array.Find(team.iconList.teamIconButtons, b => b.stringId == "CHA_Grenade_1").IsTap);
 
 		EngineHost.levels.Add("ELDEDEX_Mission_1");
-		Press(team.goButton);
+		MenuViews.Press(team.goButton);
 		EngineHost.RunFrames(200);
 		Assert.Equal("ELDEDEX_Mission_1", Application.loadedLevelName);
 		Assert.Equal("ELDEDEX_1", IgPlayerProfile.i.lastMission);
@@ -101,7 +95,7 @@ public class TeamTests : GameTest
 		Assert.Equal(MenuViews.Loc(new IgLocalizationTag("GOMISS_EXC_EMPTY_TEAM")), team.messageText.Text);
 
 		EngineHost.levels.Add("ELDEDEX_Mission_1");
-		Press(team.goButton);
+		MenuViews.Press(team.goButton);
 		EngineHost.RunFrames(100);
 		Assert.NotEqual("ELDEDEX_Mission_1", Application.loadedLevelName);
 		Assert.True(string.IsNullOrEmpty(IgPlayerProfile.i.lastMission));
@@ -113,7 +107,7 @@ public class TeamTests : GameTest
 		Assert.False(team.messagePanel.gameObject.activeSelf);
 		Assert.Equal(new[] { "CHA_Scout_1", "", "" }, IgPlayerProfile.i.team);
 
-		Press(team.goButton);
+		MenuViews.Press(team.goButton);
 		EngineHost.RunFrames(200);
 		Assert.Equal("ELDEDEX_Mission_1", Application.loadedLevelName);
 		Assert.Equal(new[] { "CHA_Scout_1" }, Array.ConvertAll(Array.FindAll(IgMissionLoader.Parameters.team, d => d != null), d => d.statId));
