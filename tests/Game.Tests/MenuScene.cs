@@ -400,8 +400,7 @@ public static class MenuScene
 		GameObject icon = MenuViews.Prefab("TeamIcon");
 		icon.AddComponent<UIListItemContainer>();
 		GameObject iconPanel = MenuViews.Panel(icon, "IconPanel").gameObject;
-		MenuViews.Toggle(iconPanel, "Border");
-		Object.DestroyImmediate(iconPanel.GetComponentInChildren<IgGUIInputHelper>());
+		MenuViews.Child(iconPanel, "Border").AddComponent<UIStateToggleBtn>();
 		MenuViews.Sprite(iconPanel, "modificator", "buy", "none", "block");
 		MenuViews.Sprite(iconPanel, "is_draggable", "Default");
 		MenuViews.Text(iconPanel, "modtext");
