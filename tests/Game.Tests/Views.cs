@@ -1,0 +1,110 @@
+using System;
+using System.Reflection;
+using UI4;
+using UnityEngine;
+using UnityEngine.UI;
+
+// Builders of the small views the scenes hold (EZ GUI objects and uGUI buttons), the fields a scene sets, and the
+// player's presses: EZ GUI input goes through UIManager to the control, a uGUI button through its onClick
+public static class Views
+{
+	// The scene's GUI manager (IgGUIInputHelper wires its control only when there is one)
+	public static IgGUIManager GuiManager()
+	{
+		return new GameObject("GUI").AddComponent<IgGUIManager>();
+	}
+
+	// The uGUI screens' event system
+	public static EventSystemExtensions EventSystem()
+	{
+		return new GameObject("EventSystem").AddComponent<EventSystemExtensions>();
+	}
+
+	public static GameObject Child(GameObject parent, string name)
+	{
+		GameObject child = new GameObject(name);
+		if (parent != null)
+			child.transform.parent = parent.transform;
+		return child;
+	}
+
+	public static T Child<T>(GameObject parent, string name) where T : Component
+	{
+		return Child(parent, name).AddComponent<T>();
+	}
+
+	// A text with its localization
+	public static IgLocalized Label(GameObject parent, string name)
+	{
+		GameObject label = Child(parent, name);
+		label.AddComponent<SpriteText>();
+		return label.AddComponent<IgLocalized>();
+	}
+
+	public static string Text(Component label)
+	{
+		return label.GetComponent<SpriteText>().Text;
+	}
+
+	// An EZ GUI button with the game's input helper
+	public static IgGUIInputHelper Button(GameObject parent, string name)
+	{
+		GameObject button = Child(parent, name);
+		button.AddComponent<UIButton>();
+		return button.AddComponent<IgGUIInputHelper>();
+	}
+
+	// A uGUI button with the game's extension
+	public static ButtonExtension UButton(GameObject parent, string name)
+	{
+		GameObject button = Child(parent, name);
+		button.AddComponent<Button>();
+		return button.AddComponent<ButtonExtension>();
+	}
+
+	// The player taps an EZ GUI control (press and release over it)
+	public static bool Tap(Component control)
+	{
+		return UIManager.instance.Tap(control.GetComponent<IUIObject>() ?? (IUIObject)control);
+	}
+
+	// One pointer event of the player on an EZ GUI control
+	public static bool Send(Component control, POINTER_INFO.INPUT_EVENT evt)
+	{
+		return UIManager.instance.Send(control.GetComponent<IUIObject>() ?? (IUIObject)control, evt);
+	}
+
+	// The player clicks a uGUI button
+	public static void Click(ButtonExtension button)
+	{
+		((Button)button.button).onClick.Invoke();
+	}
+
+	// A field as the scene sets it ([SerializeField] private ones included)
+	public static void Set(object target, string name, object value)
+	{
+		Field(target.GetType(), name).SetValue(target, value);
+	}
+
+	public static T Get<T>(object target, string name)
+	{
+		return (T)Field(target.GetType(), name).GetValue(target);
+	}
+
+	static FieldInfo Field(Type type, string name)
+	{
+		for (Type t = type; t != null; t = t.BaseType)
+		{
+			FieldInfo field = t.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+			if (field != null)
+				return field;
+		}
+		throw new ArgumentException(type + " has no field " + name);
+	}
+
+	// Frames for a period of game time
+	public static void Run(float seconds)
+	{
+		EngineHost.RunFrames(Mathf.CeilToInt(seconds / EngineHost.frameTime));
+	}
+}
