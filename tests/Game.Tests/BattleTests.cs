@@ -56,6 +56,9 @@ public class BattleTests : GameTest
 	public void AiPlaysItsTurnAndHandsItBack()
 	{
 		IgMissionLoader.Parameters = null;
+		// units of earlier tests stay in the static lists when their teardown fails
+		IgUnit.units = new IgUnit[0];
+		IgUnit.nongameUnits = new IgUnit[0];
 		EngineHost.levels.Add(scene);
 		EngineHost.scenes[scene] = BuildScene;
 		EngineHost.LoadScene(scene);

@@ -52,5 +52,7 @@ public abstract class GameTest : IDisposable
 		}
 		FieldInfo instances = typeof(IgSingletonBase).GetField("instances", BindingFlags.Static | BindingFlags.NonPublic);
 		((System.Collections.IDictionary)instances.GetValue(null)).Clear();
+		// a new run starts the app by default until a start scene takes the start over (IgApp.SkipDefaultStart)
+		typeof(IgApp).GetField("needDefaultStart", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, true);
 	}
 }
