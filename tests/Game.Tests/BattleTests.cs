@@ -11,7 +11,7 @@ public class BattleTests : GameTest
 	// A mission scene as the level holds it: the grid, the camera with the level's bounds (the AI shows its
 	// moves with it), the battlefield overlay, the game object with the combat, the AI and the game,
 	// and the spawn points of the player's team and of an enemy. No combat HUD.
-	static void BuildScene()
+	internal static void BuildScene()
 	{
 		IgGrid grid = new GameObject("Grid").AddComponent<IgGrid>();
 		grid.Init(2f);

@@ -78,7 +78,7 @@ public class IgApp : IgSingletonMonoBehaviourAuto<IgApp>
 
 		Application.backgroundLoadingPriority = ThreadPriority.High;
 
-		DontDestroyOnLoad(gameObject);
+		Util.DontDestroyOnLoad(gameObject);
 
 		var _gameTime = gameTime;
 		updateTime = float.MaxValue;

@@ -73,7 +73,7 @@ public class IgAudioManager : IgSingletonMonoBehaviourAuto<IgAudioManager>
         wasStarted = true;
         
         UnityEngine.Random.seed = GetHashCode();
-		DontDestroyOnLoad(gameObject);
+		Util.DontDestroyOnLoad(gameObject);
 
         aSource = gameObject.AddComponent("AudioSource") as AudioSource;
 		aSource.loop = false;
