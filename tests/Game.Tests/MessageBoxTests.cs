@@ -7,7 +7,7 @@ using Xunit;
 public class MessageBoxTests : GameTest
 {
 	// The modal message box as a scene holds it: the dialog, its panel and camera, texts, and one row of a yes and a no button
-	static IgMessageBoxDialog Dialog()
+	internal static IgMessageBoxDialog Dialog()
 	{
 		GameObject root = new GameObject("MessageBox");
 		root.SetActive(false);

@@ -713,9 +713,10 @@ public static class IgUtils
 		return Guid.NewGuid().ToString();
 	}
 
+	// Compares the days (the player's local dates): the advice pays once a day, and its taps start anew the next day
 	public static int CompareDateTimeOffset(DateTimeOffset a, DateTimeOffset b)
 	{
-		return DateTimeOffset.Compare(a, b);
+		return DateTime.Compare(a.LocalDateTime.Date, b.LocalDateTime.Date);
 	}
 
 	public static void WriteBytesToStream(byte[] bytes, Stream stream)
