@@ -80,6 +80,37 @@ public static class Views
 		((Button)button.button).onClick.Invoke();
 	}
 
+	// Gives each view field of a component (public or [SerializeField], not set yet) its own child object of the field's
+	// type, named after the field: panels, texts, sprites, buttons, plain objects
+	public static T Fill<T>(T view) where T : MonoBehaviour
+	{
+		for (Type t = view.GetType(); t != typeof(MonoBehaviour); t = t.BaseType)
+		{
+			foreach (FieldInfo field in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+			{
+				if (!field.IsPublic && field.GetCustomAttribute<SerializeField>() == null)
+					continue;
+				if (field.GetValue(view) as UnityEngine.Object != null)
+					continue;
+				GameObject parent = view.gameObject;
+				Type type = field.FieldType;
+				object value = null;
+				if (type == typeof(GameObject))
+					value = Child(parent, field.Name);
+				else if (type == typeof(IgGUIInputHelper))
+					value = Button(parent, field.Name);
+				else if (type == typeof(IgLocalized))
+					value = Label(parent, field.Name);
+				else if (typeof(UIPanelBase).IsAssignableFrom(type) || typeof(SpriteRoot).IsAssignableFrom(type) || type == typeof(SpriteText)
+					|| type == typeof(UIButton) || type == typeof(ParticleSystem) || type == typeof(UIProgressBar) || type == typeof(IgAutoSetupIcon))
+					value = Child(parent, field.Name).AddComponent(type);
+				if (value != null)
+					field.SetValue(view, value);
+			}
+		}
+		return view;
+	}
+
 	// A field as the scene sets it ([SerializeField] private ones included)
 	public static void Set(object target, string name, object value)
 	{
