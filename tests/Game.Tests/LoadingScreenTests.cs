@@ -81,7 +81,7 @@ public class LoadingScreenTests : GameTest
 		return balloon.AddComponent<IgSpeechBalloon>();
 	}
 
-	static IgLoadingUI Create()
+	internal static IgLoadingUI Create()
 	{
 		IgLoadingUI.Create(Prefab());
 		return IgLoadingUI.i;
