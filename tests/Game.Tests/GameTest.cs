@@ -54,5 +54,9 @@ public abstract class GameTest : IDisposable
 		((System.Collections.IDictionary)instances.GetValue(null)).Clear();
 		// a new run starts the app by default until a start scene takes the start over (IgApp.SkipDefaultStart)
 		typeof(IgApp).GetField("needDefaultStart", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, true);
+		// and with no tutorial hint holding the dialog
+		typeof(IgGuideDialog).GetField("lockedDialog", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, 0);
+		typeof(IgGuideDialog).GetField("needUnlock", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
+		typeof(IgGuideDialog).GetField("notificationEnableCoroutine", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
 	}
 }

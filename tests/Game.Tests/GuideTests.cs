@@ -3,12 +3,11 @@ using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
-// IgGuideDialog keeps its dialog lock in statics: a test that stops inside a hint leaves the next ones locked
 public class GuideTests : GameTest
 {
 	// The tutorial speech balloon of the menus as the scene holds it: the balloon (a panel with its text) and the
 	// tap catcher behind it
-	static IgGUIDialog Dialog()
+	internal static IgGUIDialog Dialog()
 	{
 		GameObject root = new GameObject("GUIDialog");
 		root.SetActive(false);
@@ -127,11 +126,6 @@ public class GuideTests : GameTest
 		Views.Button(topic, "bg");
 		Views.Child<PackedSprite>(topic, "picture").States = new TextureAnim[] { new TextureAnim("hud"), new TextureAnim("lustre"), new TextureAnim("info"), new TextureAnim("loot") };
 		Views.Child<SpriteText>(topic, "text");
-		GameObject line = Views.Child(holder, "Line");
-		line.AddComponent<UIListItemContainer>();
-		Views.Child<SpriteText>(line, "_text");
-		GameObject punct = Views.Child(holder, "Punct");
-		punct.AddComponent<UIStateToggleBtn>();
 
 		GameObject root = new GameObject("Guide");
 		root.SetActive(false);
@@ -139,12 +133,7 @@ public class GuideTests : GameTest
 		title.prefab = topic;
 		title.scroll = Views.Child<UIScrollList>(root, "Scroll");
 		IgGuideDescription desc = Views.Fill(Views.Child<IgGuideDescription>(root, "Description"));
-		IgListText text = Views.Child<IgListText>(desc.gameObject, "List");
-		text.list = Views.Child<UIScrollList>(text.gameObject, "Scroll");
-		text.prefabContainer = line;
-		text.prefabPunct = punct;
-		text.punctContainer = Views.Child<UIPanel>(text.gameObject, "Puncts");
-		desc.descriptionListText = text;
+		desc.descriptionListText = Views.ListText(desc.gameObject, "List");
 		title.desc = desc;
 		title.hud = Page<IgGuideHud>(title);
 		title.lustre = Page<IgGuideLustre>(title);

@@ -150,7 +150,7 @@ public class MessageBoxTests : GameTest
 		Assert.Equal(new[] { "yes", "no" }, answers);
 	}
 
-	static IgNoMoneyMessage NoMoneyMessage()
+	internal static IgNoMoneyMessage NoMoneyMessage()
 	{
 		GameObject root = new GameObject("NoMoney");
 		root.SetActive(false);

@@ -62,16 +62,34 @@ public static class Views
 		return button.AddComponent<ButtonExtension>();
 	}
 
+	// A paged text (IgListText) with its scroll list, its line and page-mark prefabs (under an inactive holder)
+	public static IgListText ListText(GameObject parent, string name)
+	{
+		GameObject holder = new GameObject("Prefabs");
+		holder.SetActive(false);
+		GameObject line = Child(holder, "Line");
+		line.AddComponent<UIListItemContainer>();
+		Child<SpriteText>(line, "_text");
+		GameObject punct = Child(holder, "Punct");
+		punct.AddComponent<UIStateToggleBtn>();
+		IgListText text = Child<IgListText>(parent, name);
+		text.list = Child<UIScrollList>(text.gameObject, "Scroll");
+		text.prefabContainer = line;
+		text.prefabPunct = punct;
+		text.punctContainer = Child<UIPanel>(text.gameObject, "Puncts");
+		return text;
+	}
+
 	// The player taps an EZ GUI control (press and release over it)
 	public static bool Tap(Component control)
 	{
-		return UIManager.instance.Tap(control.GetComponent<IUIObject>() ?? (IUIObject)control);
+		return UIManager.instance.Tap(control as IUIObject ?? control.GetComponent<IUIObject>());
 	}
 
 	// One pointer event of the player on an EZ GUI control
 	public static bool Send(Component control, POINTER_INFO.INPUT_EVENT evt)
 	{
-		return UIManager.instance.Send(control.GetComponent<IUIObject>() ?? (IUIObject)control, evt);
+		return UIManager.instance.Send(control as IUIObject ?? control.GetComponent<IUIObject>(), evt);
 	}
 
 	// The player clicks a uGUI button
@@ -102,7 +120,8 @@ public static class Views
 				else if (type == typeof(IgLocalized))
 					value = Label(parent, field.Name);
 				else if (typeof(UIPanelBase).IsAssignableFrom(type) || typeof(SpriteRoot).IsAssignableFrom(type) || type == typeof(SpriteText)
-					|| type == typeof(UIButton) || type == typeof(ParticleSystem) || type == typeof(UIProgressBar) || type == typeof(IgAutoSetupIcon))
+					|| type == typeof(UIButton) || type == typeof(ParticleSystem) || type == typeof(UIProgressBar) || type == typeof(IgAutoSetupIcon)
+					|| type == typeof(UIScrollList))
 					value = Child(parent, field.Name).AddComponent(type);
 				if (value != null)
 					field.SetValue(view, value);
