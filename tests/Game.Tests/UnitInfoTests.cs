@@ -56,8 +56,8 @@ public class UnitInfoTests : GameTest
 		return info;
 	}
 
-	// A soldier of the player as the team page sets him up: his description from the profile, his parameters and
-	// ammunition
+	// A soldier of the player as the team page sets him up: his description from the profile, his parameters,
+	// ammunition and model
 	internal static IgUnit Soldier(string statId)
 	{
 		IgUnit unit = new GameObject("CHA").AddComponent<IgUnit>();
@@ -67,6 +67,7 @@ public class UnitInfoTests : GameTest
 		unit.UpdateParams();
 		unit.OnDefaultStart();
 		unit.ApplyAmmunition();
+		unit.InitComponents(true);
 		return unit;
 	}
 
@@ -75,19 +76,53 @@ public class UnitInfoTests : GameTest
 		return Views.Get<SpriteText>(info, "priceCount").Text;
 	}
 
-	// The unit info of a soldier: the price of his next level; the upgrade button pays it and the soldier gains the
-	// level's upgrades (here health), kept in the profile
+	// The arc around a soldier on the team page, as the page holds it beside the unit info: the soldier's damage, armor
+	// and health buttons, his skills, his name and rank (rank prefab), the buttons of the weapon, body and upgrade, and
+	// the panels at the sides (the right one holds the "no money" message); the icons' manager of the scene
+	static IgInfoArc Arc(IgUnitInfo info)
+	{
+		new GameObject("Icons").AddComponent<IgIconsManager>();
+		GameObject holder = new GameObject("Prefabs");
+		holder.SetActive(false);
+		IgUnitRankPrefab rank = Views.Child<IgUnitRankPrefab>(holder, "Rank");
+		rank.star = Views.Child<PackedSprite>(rank.gameObject, "Star");
+		rank.sprites = new PackedSprite[] { Views.Child<PackedSprite>(rank.gameObject, "1"), Views.Child<PackedSprite>(rank.gameObject, "2"), Views.Child<PackedSprite>(rank.gameObject, "3") };
+
+		GameObject root = new GameObject("Arc");
+		root.SetActive(false);
+		root.AddComponent<Animation>();
+		IgInfoArc arc = root.AddComponent<IgInfoArc>();
+		Views.Set(arc, "rankPrefab", rank.gameObject);
+		arc.slots = new IgInfoArc.Slot[0];
+		Views.Fill(arc);
+		root.SetActive(true);
+		GameObject right = Views.Child(null, "RIGHT");
+		Views.Get<IgNoMoneyMessage>(info, "message").transform.parent = right.transform;
+		arc.SetupAdditionalPanels(info, Views.Button(null, "Back"), Views.Child(null, "LEFT"), right, false);
+		return arc;
+	}
+
+	// The team page's arc around a soldier: his health; his health button opens his info there, with the price of his
+	// next level; the upgrade button pays it and the soldier gains the level's upgrades (here health) and his rank,
+	// kept in the profile
 	[Fact]
-	public void UpgradeButtonBuysTheNextLevel()
+	public void SoldiersInfoOpensFromTheArcAndUpgradesHim()
 	{
 		IgUnitInfo info = UnitInfo();
+		IgInfoArc arc = Arc(info);
 		EngineHost.RunFrames(1);
 		IgUnit soldier = Soldier("CHA_Assault_1");
 		int money = IgPlayerProfile.i.money;
 		int health = soldier.maxHealth;
 
-		info.Show(soldier, IgUnitInfo.InfoButtonType.HEALTH, false);
+		arc.Show(soldier, false, IgInfoArc.GUImenu.NONE);
+		Views.Run(1f);
+		Assert.Equal(health.ToString(), Views.Get<SpriteText>(arc, "countHEALTH").Text);
+		Assert.False(info.IsShow);
+
+		Views.Tap(Views.Get<IgGUIInputHelper>(arc, "buttonHEALTH"));
 		Views.Run(2f);
+		Assert.Equal(IgInfoArc.GUImenu.INFO, arc.CurrentState);
 		Assert.True(info.IsShow);
 		Assert.True(info.isUpgradeButtonVisible);
 		Assert.Equal("1000", Price(info));
@@ -97,6 +132,7 @@ public class UnitInfoTests : GameTest
 		Assert.Equal(money - 1000, IgPlayerProfile.i.money);
 		Assert.Equal(1, IgPlayerProfile.i.GetUnitInfo("CHA_Assault_1").upgrades.level);
 		Assert.Equal(health + 2, soldier.maxHealth);
+		Assert.Equal(2, Views.Get<int>(Views.Get<IgUnitRankPrefab>(arc, "rank"), "_rank"));
 		Assert.Equal("2000", Price(info));
 	}
 
