@@ -34,11 +34,9 @@ public abstract class GameTest : IDisposable
 		ResetSingletons();
 	}
 
-	// Clears the static instances that the singleton bases keep, as a new run of the game starts without them, and
-	// lets the app make its default start again (a start scene or a test's level takes it over by IgApp.SkipDefaultStart)
+	// Clears the static instances that the singleton bases keep, as a new run of the game starts without them
 	static void ResetSingletons()
 	{
-		typeof(IgApp).GetField("needDefaultStart", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, true);
 		foreach(Type type in typeof(IgSingletonBase).Assembly.GetTypes())
 		{
 			for(Type t = type.BaseType; t != null; t = t.BaseType)
