@@ -45,7 +45,7 @@ namespace UnityEngine
 			Object obj = other as Object;
 			if(other != null && (object)obj == null)
 				return false;
-			return this == obj;
+			return (object)obj == null ? isDestroyed : ReferenceEquals(this, obj);
 		}
 
 		public override string ToString()

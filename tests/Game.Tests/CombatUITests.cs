@@ -32,14 +32,15 @@ public class CombatUITests : GameTest
 		Assert.Equal(new[] { "AI Waiting", "Player Normal" }, turns);
 	}
 
-	// A unit of the player's team falls: the HUD puts the two resurrection FX (from their prefabs) over its body,
-	// the waiting one playing since the unit may be brought back and nobody of its team can do it now
+	// The unit of the player's team that holds the resurrection skill falls: the HUD puts the two resurrection FX
+	// (from their prefabs) over its body, the waiting one playing since the unit may be brought back and nobody of
+	// its team can do it now
 	[Fact]
 	public void FallenUnitGetsResurrectionFx()
 	{
 		BattleTests.StartMission(BattleTests.BuildScene);
 		IgCombatUI hud = IgCombatUI.i;
-		IgUnit fallen = Array.Find(IgUnit.units, u => u.team.isPlayerTeam && u != IgCombat.i.activeAlly);
+		IgUnit fallen = Array.Find(IgUnit.units, u => u.team.isPlayerTeam && u.parms.resurrect != null);
 
 		fallen.Kill(IgUnit.DieReason.Unknown);
 		EngineHost.RunFrames(100);

@@ -58,20 +58,31 @@ public abstract class GameTest : IDisposable
 		ResetGameStatics();
 	}
 
-	// The game's other statics that a run starts without: the event bus, the units, the mission handed to a level, the system messages
+	// The game's other statics that a run starts without: the event bus, the units, the spawn points, the mission handed to a
+	// level, the system messages, the statistics session, the tutorial's blocks; and the engine's object ids and random numbers
 	static void ResetGameStatics()
 	{
+		// the engine's random numbers and object ids start over as in a new run (IgAudioManager seeds the numbers with
+		// its id), so what the game draws does not hang on the objects of earlier tests
+		typeof(UnityEngine.Object).GetField("nextInstanceId", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, 1);
+		UnityEngine.Random.seed = 0;
 		typeof(IgGameEventDispatcher).GetField("handlers", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
 		IgUnit.units = new IgUnit[0];
 		IgUnit.nongameUnits = new IgUnit[0];
+		// the spawn points that the level's objects enable (the combat deals them out in the set's order)
+		((System.Collections.Generic.HashSet<IgSpawn>)typeof(IgSpawn).GetField("instances", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
 		IgMissionLoader.Parameters = null;
 		((System.Collections.IList)typeof(IgUtils).GetField("systemMessages", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
 		typeof(IgUtils).GetField("shownSystemMessage", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
 		// a new run starts the app by default until a start scene takes the start over (IgApp.SkipDefaultStart)
 		typeof(IgApp).GetField("needDefaultStart", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, true);
+		// with no statistics session yet (the app's default start starts one; IgStatistics.EndSession would send its end)
+		typeof(IgApp).Assembly.GetType("IgStatistics").GetField("sessionStarted", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
 		// and with no tutorial hint holding the dialog
 		typeof(IgGuideDialog).GetField("lockedDialog", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, 0);
 		typeof(IgGuideDialog).GetField("needUnlock", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
 		typeof(IgGuideDialog).GetField("notificationEnableCoroutine", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+		// and with none of the tutorial's blocks (the end of a mission blocks the overlay's cells info)
+		IgTutorialHacks.ResetAll();
 	}
 }

@@ -53,10 +53,11 @@ public class MainMenuTests : GameTest
 	}
 
 	// Options from the main screen: the options screen comes in place of the buttons, its back button brings them
-	// back; with no hot-seat mission in the game data the hot-seat button is gone
+	// back; with no open hot-seat mission in the game data (its only one locked) the hot-seat button is gone
 	[Fact]
 	public void OptionsComeAndGoAndNoHotSeatWithoutItsMissions()
 	{
+		IgDatabase.i.GetMissionByIdentificator("ELDEDEX_HS_1").locked = true;
 		menu = MenuScene.Load();
 		EngineHost.RunFrames(200);
 		IgDemoMainMenu_Logic demo = menu.demoLogic;

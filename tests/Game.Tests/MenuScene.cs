@@ -380,8 +380,9 @@ public static class MenuScene
 
 	// The team page under the menu, with the unit arc menu and the unit info it finds beside it (under the same
 	// parent): the carousel of three places for the unit models and its camera, the icon list of the characters
-	// (a list item prefab: the toggle, the marks, the icon, the selection back and its own panel), the three
-	// "slide here" places (each with its empty button), the GO button, the message panel and the rest of its panels
+	// (laid across, as IgTeamIconList sizes it by element widths; a list item prefab: the toggle, the marks, the
+	// icon, the selection back and its own panel), the three "slide here" places (each with its empty button), the
+	// GO button, the message panel and the rest of its panels
 	public static IgTeam_Logic Team(GameObject parent)
 	{
 		GameObject root = MenuViews.Child(parent, "Team");
@@ -397,6 +398,7 @@ public static class MenuScene
 		team.iconList.parentPanel = MenuViews.Panel(iconsGo, "Panel");
 		team.iconList.rotatePanel = MenuViews.Panel(team.iconList.parentPanel.gameObject, "Rotate");
 		team.iconList.scrollList = MenuViews.Child(team.iconList.rotatePanel.gameObject, "List").AddComponent<UIScrollList>();
+		team.iconList.scrollList.orientation = UIScrollList.ORIENTATION.HORIZONTAL;
 		GameObject icon = MenuViews.Prefab("TeamIcon");
 		icon.AddComponent<UIListItemContainer>();
 		GameObject iconPanel = MenuViews.Panel(icon, "IconPanel").gameObject;

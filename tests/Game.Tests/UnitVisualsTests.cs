@@ -36,11 +36,11 @@ public class UnitVisualsTests : GameTest
 	{
 		GiveClips(((GameObject)Resources.Load("Prefabs/Characters/CHA_Assault_Body")).GetComponent<Animation>(), clips);
 		GiveClips(((GameObject)Resources.Load("Prefabs/Characters/ENM_Bandit_Body")).GetComponent<Animation>(), clips);
-		BattleScene level = new BattleScene(new[] { "......" });
+		BattleScene level = new BattleScene(new[] { "......." });
 		level.game.gameObject.AddComponent<IgAi>();
 		level.combat.OnStart("", 0);
 		IgUnit unit = level.Spawn("CHA_Assault_1", level.game.GetPlayerTeam(), 0, 0);
-		IgUnit bandit = level.Spawn("ENM_BanditHood", level.game.GetAITeam(), 0, 4);
+		IgUnit bandit = level.Spawn("ENM_BanditHood", level.game.GetAITeam(), 0, 6);
 
 		Assert.Same(unit.transform, unit.body.transform.parent);
 		Assert.Equal("body", unit.body.name);
@@ -67,7 +67,8 @@ public class UnitVisualsTests : GameTest
 		Assert.Equal(IgUnitAnimator.State.Idle, unit.animator.state);
 		Assert.Equal(new[] { "idle" }, Playing(unit.animator));
 
-		// the bandit stands ahead: the soldier raises its weapon to the left, shoots, and keeps aiming
+		// the bandit stands ahead, out of its pistol's range (no return fire): the soldier raises its weapon to the
+		// left, shoots, and keeps aiming
 		Assert.True(level.combat.TryUseSkill(unit.parms.primary, bandit));
 		EngineHost.RunFrames(1);
 		Assert.Equal(IgUnitAnimator.State.IdleAim, unit.animator.state);
