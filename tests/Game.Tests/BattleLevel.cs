@@ -1,10 +1,10 @@
 using System;
 using UnityEngine;
 
-// A mission level as BattleTests builds it: the grid, the camera with the level's bounds, the battlefield overlay,
-// the outline camera, the shaders of the fading units, the game object with the combat, the AI and the game, and
-// the spawn points. It starts as the menu starts a mission: the parameters handed over to the loader (mission,
-// team, difficulty, seed), then the level loaded. The AI is off: the enemies do only what a test has them do.
+// A mission level (Build, also for BattleTests' scene): the grid, the camera with the level's bounds, the battlefield
+// overlay, the outline camera, the shaders of the fading units, the game object with the combat, the AI and the game,
+// and the spawn points. It starts as the menu starts a mission: the parameters handed over to the loader (mission,
+// team, difficulty, seed), then the level loaded (Load). The AI is off: the enemies do only what a test has them do.
 // The combat HUD is held disabled, as BattleScene holds it; the units' balloons are switched off in the options
 // and the player has seen the hints.
 public class BattleLevel
@@ -24,11 +24,7 @@ public class BattleLevel
 		parameters.difficulty = difficulty;
 		parameters.seed = 1;
 		IgMissionLoader.Parameters = parameters;
-
-		EngineHost.levels.Add(scene);
-		EngineHost.scenes[scene] = () => Build(map);
-		EngineHost.LoadScene(scene);
-		EngineHost.RunFrames(5);
+		Load(() => Build(map));
 
 		// after the start: the HUD would give the units their HUD parts; of its prefabs, the flyout of the money
 		// picked up from the dead
@@ -47,7 +43,16 @@ public class BattleLevel
 		combat = IgCombat.i;
 	}
 
-	static void Build(string[] map)
+	// The mission's scene loaded as the game loads it, built by the given builder, and its first frames run
+	public static void Load(Action build)
+	{
+		EngineHost.levels.Add(scene);
+		EngineHost.scenes[scene] = build;
+		EngineHost.LoadScene(scene);
+		EngineHost.RunFrames(5);
+	}
+
+	public static void Build(string[] map)
 	{
 		IgGrid grid = new GameObject("Grid").AddComponent<IgGrid>();
 		grid.Init(2f);

@@ -1,71 +1,18 @@
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using UnityEngine;
 using Object = UnityEngine.Object;
 using Xunit;
 
 public class BattleTests : GameTest
 {
-	// The scene of mission ELDEDEX_1 in the game data
-	const string scene = "ELDEDEX_Mission_1";
-
-	// A mission scene as the level holds it: the grid, the camera with the level's bounds (the AI shows its
-	// moves with it), the battlefield overlay, the combat HUD, the game object with the combat, the AI and the game,
-	// and the spawn points of the player's team and of an enemy.
+	// A mission scene as BattleLevel builds it, with the combat HUD and the AI on, the player's team spawning at the
+	// first two cells and an enemy three rows ahead
 	internal static void BuildScene()
 	{
-		IgGrid grid = new GameObject("Grid").AddComponent<IgGrid>();
-		grid.Init(2f);
-		for (int row = 0; row < 6; ++row)
-		{
-			for (int col = 0; col < 6; ++col)
-				grid.AddCellAt(row, col);
-		}
-
-		new GameObject("Input").AddComponent<IgInput>();
-		new GameObject("Camera").AddComponent<IgCamera>();
-		GameObject bounds = new GameObject("CameraBounds");
-		bounds.SetActive(false);
-		bounds.AddComponent<IgCameraBounds>();
-		bounds.GetComponent<IgSingletonPrefabRef>().singleton = "IgCamera";
-		bounds.SetActive(true);
-		new GameObject("SceneUI").AddComponent<IgSceneUI>();
+		BattleLevel.Build(new[] { "PP....", "......", "......", ".H....", "......", "......" });
 		Object.Instantiate(Resources.Load("Prefabs/UI/Combat/CombatUI")).name = "CombatUI";
-
-		GameObject game = new GameObject("Game");
-		game.AddComponent<IgCombat>();
-		game.AddComponent<IgAi>().enableAi = true;
-		game.AddComponent<IgGame>();
-
-		AddSpawn("Player_1", true, "*", grid.CalcCellCenter(0, 0));
-		AddSpawn("Player_2", true, "*", grid.CalcCellCenter(0, 1));
-		AddSpawn("Enemy_1", false, "ENM_BanditHood", grid.CalcCellCenter(3, 1));
-	}
-
-	static void AddSpawn(string name, bool player, string statId, Vector3 position)
-	{
-		GameObject go = new GameObject(name);
-		go.transform.position = position;
-		IgSpawn spawn = go.AddComponent<IgSpawn>();
-		spawn.player = player;
-		spawn.statId = statId;
-		spawn.difficulty = IgMissionDifficulty.EASY;
-	}
-
-	// The mission scene loaded as the game loads it, with no parameters from the loader (the scene's own mission),
-	// and its first frames run
-	internal static void StartMission(Action buildScene)
-	{
-		// the game event bus and the unit lists are static: what the objects of earlier tests left on them goes
-		typeof(IgGameEventDispatcher).GetField("handlers", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
-		IgUnit.units = new IgUnit[0];
-		IgUnit.nongameUnits = new IgUnit[0];
-		IgMissionLoader.Parameters = null;
-		EngineHost.levels.Add(scene);
-		EngineHost.scenes[scene] = buildScene;
-		EngineHost.LoadScene(scene);
-		EngineHost.RunFrames(5);
+		Object.FindObjectOfType<IgAi>().enableAi = true;
 	}
 
 	// The mission started from its scene takes its parameters from the loader, spawns the teams and starts;
@@ -73,7 +20,7 @@ public class BattleTests : GameTest
 	[Fact]
 	public void AiPlaysItsTurnAndHandsItBack()
 	{
-		StartMission(BuildScene);
+		BattleLevel.Load(BuildScene);
 
 		IgGame game = IgGame.i;
 		IgCombat combat = IgCombat.i;
@@ -103,7 +50,7 @@ public class BattleTests : GameTest
 	[Fact]
 	public void DefaultScriptWinsWhenTheEnemiesDie()
 	{
-		StartMission(() =>
+		BattleLevel.Load(() =>
 		{
 			BuildScene();
 			new GameObject("Mission").AddComponent<IgMissionScriptDefault>();

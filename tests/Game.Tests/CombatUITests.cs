@@ -11,7 +11,7 @@ public class CombatUITests : GameTest
 	[Fact]
 	public void PlayerSelectsUnitAndEndsTurn()
 	{
-		BattleTests.StartMission(BattleTests.BuildScene);
+		BattleLevel.Load(BattleTests.BuildScene);
 		IgCombat combat = IgCombat.i;
 		IgCombatUI hud = IgCombatUI.i;
 		IgUnit other = Array.Find(IgUnit.units, u => u.team.isPlayerTeam && u != combat.activeAlly);
@@ -38,7 +38,7 @@ public class CombatUITests : GameTest
 	[Fact]
 	public void FallenUnitGetsResurrectionFx()
 	{
-		BattleTests.StartMission(BattleTests.BuildScene);
+		BattleLevel.Load(BattleTests.BuildScene);
 		IgCombatUI hud = IgCombatUI.i;
 		IgUnit fallen = Array.Find(IgUnit.units, u => u.team.isPlayerTeam && u.parms.resurrect != null);
 
