@@ -1,60 +1,31 @@
 // Stand-in for AnimatePosition (AnBSoft EZ GUI): moves a GameObject's local position over game time, then calls back.
 using UnityEngine;
 
-public class AnimatePosition : EZAnimation
+public class AnimatePosition : EZValueAnimation<GameObject, Vector3>
 {
-	GameObject subject;
-	Vector3 start;
-	Vector3 end;
-	Vector3 given;
-	bool fromGiven;
-
-	public override object GetSubject()
+	protected override Vector3 Value
 	{
-		return subject;
+		get { return subject.transform.localPosition; }
+		set { subject.transform.localPosition = value; }
 	}
 
-	protected override bool SubjectAlive()
+	protected override Vector3 By(Vector3 from, Vector3 delta)
 	{
-		return subject != null;
+		return from + delta;
 	}
 
-	protected override void Begin()
+	protected override Vector3 Lerp(Vector3 from, Vector3 to, float t)
 	{
-		Vector3 current = subject.transform.localPosition;
-		if(fromGiven)
-		{
-			subject.transform.localPosition = start;
-			return;
-		}
-		start = current;
-		end = mode == ANIM_MODE.By ? current + given : given;
-	}
-
-	protected override void Apply(float t)
-	{
-		subject.transform.localPosition = start + (end - start) * t;
+		return from + (to - from) * t;
 	}
 
 	public static AnimatePosition Do(GameObject sub, ANIM_MODE mode, Vector3 dest, Interpolator interp, float dur, float delay, CompletionDelegate startDel = null, CompletionDelegate del = null)
 	{
-		AnimatePosition anim = new AnimatePosition();
-		anim.subject = sub;
-		anim.given = dest;
-		anim.Setup(mode, interp, dur, delay, startDel, del);
-		anim.Launch();
-		return anim;
+		return Run(new AnimatePosition(), sub, mode, dest, interp, dur, delay, startDel, del);
 	}
 
 	public static AnimatePosition Do(GameObject sub, ANIM_MODE mode, Vector3 start, Vector3 dest, Interpolator interp, float dur, float delay, CompletionDelegate startDel = null, CompletionDelegate del = null)
 	{
-		AnimatePosition anim = new AnimatePosition();
-		anim.subject = sub;
-		anim.start = start;
-		anim.end = dest;
-		anim.fromGiven = true;
-		anim.Setup(mode, interp, dur, delay, startDel, del);
-		anim.Launch();
-		return anim;
+		return Run(new AnimatePosition(), sub, mode, start, dest, interp, dur, delay, startDel, del);
 	}
 }

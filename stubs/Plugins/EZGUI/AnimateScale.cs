@@ -1,60 +1,31 @@
 // Stand-in for AnimateScale (AnBSoft EZ GUI): scales a GameObject (local scale) over game time, then calls back.
 using UnityEngine;
 
-public class AnimateScale : EZAnimation
+public class AnimateScale : EZValueAnimation<GameObject, Vector3>
 {
-	GameObject subject;
-	Vector3 start;
-	Vector3 end;
-	Vector3 given;
-	bool fromGiven;
-
-	public override object GetSubject()
+	protected override Vector3 Value
 	{
-		return subject;
+		get { return subject.transform.localScale; }
+		set { subject.transform.localScale = value; }
 	}
 
-	protected override bool SubjectAlive()
+	protected override Vector3 By(Vector3 from, Vector3 delta)
 	{
-		return subject != null;
+		return Vector3.Scale(from, delta);
 	}
 
-	protected override void Begin()
+	protected override Vector3 Lerp(Vector3 from, Vector3 to, float t)
 	{
-		Vector3 current = subject.transform.localScale;
-		if(fromGiven)
-		{
-			subject.transform.localScale = start;
-			return;
-		}
-		start = current;
-		end = mode == ANIM_MODE.By ? Vector3.Scale(current, given) : given;
-	}
-
-	protected override void Apply(float t)
-	{
-		subject.transform.localScale = start + (end - start) * t;
+		return from + (to - from) * t;
 	}
 
 	public static AnimateScale Do(GameObject sub, ANIM_MODE mode, Vector3 dest, Interpolator interp, float dur, float delay, CompletionDelegate startDel = null, CompletionDelegate del = null)
 	{
-		AnimateScale anim = new AnimateScale();
-		anim.subject = sub;
-		anim.given = dest;
-		anim.Setup(mode, interp, dur, delay, startDel, del);
-		anim.Launch();
-		return anim;
+		return Run(new AnimateScale(), sub, mode, dest, interp, dur, delay, startDel, del);
 	}
 
 	public static AnimateScale Do(GameObject sub, ANIM_MODE mode, Vector3 start, Vector3 dest, Interpolator interp, float dur, float delay, CompletionDelegate startDel = null, CompletionDelegate del = null)
 	{
-		AnimateScale anim = new AnimateScale();
-		anim.subject = sub;
-		anim.start = start;
-		anim.end = dest;
-		anim.fromGiven = true;
-		anim.Setup(mode, interp, dur, delay, startDel, del);
-		anim.Launch();
-		return anim;
+		return Run(new AnimateScale(), sub, mode, start, dest, interp, dur, delay, startDel, del);
 	}
 }

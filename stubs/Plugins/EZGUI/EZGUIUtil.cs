@@ -1,4 +1,4 @@
-// Part of the EZ GUI stand-in: small helpers the controls and animations share (the container above a control, colour sums).
+// Part of the EZ GUI stand-in: small helpers the controls and animations share (the container above a control, a container's hold on the controls of a child, colour sums).
 using UnityEngine;
 
 internal static class EZGUIUtil
@@ -13,6 +13,21 @@ internal static class EZGUIUtil
 				return found;
 		}
 		return null;
+	}
+
+	// A container takes in the controls on a child object (itself excepted), or lets go of those of them it holds
+	public static void HoldControls(IUIContainer container, GameObject go, bool hold)
+	{
+		foreach(Component component in go.GetComponents<Component>())
+		{
+			IUIObject obj = component as IUIObject;
+			if(obj == null)
+				continue;
+			if(hold && !ReferenceEquals(obj, container))
+				obj.Container = container;
+			else if(!hold && ReferenceEquals(obj.Container, container))
+				obj.Container = null;
+		}
 	}
 
 	public static bool IsAlive(IUIObject obj)

@@ -116,28 +116,12 @@ public class EZTransition
 				if(sprites)
 				{
 					foreach(SpriteRoot sprite in go.GetComponents<SpriteRoot>())
-					{
-						if(tint)
-							running.Add(FadeSprite.DoMeshColor(sprite, parms.mode, parms.color, interp, parms.duration, parms.delay));
-						else if(alpha)
-							running.Add(FadeSprite.DoAlpha(sprite, parms.mode, parms.color, interp, parms.duration, parms.delay, null));
-						else
-							running.Add(fromTo ? FadeSprite.Do(sprite, parms.mode, parms.color, parms.color2, interp, parms.duration, parms.delay)
-								: FadeSprite.Do(sprite, parms.mode, parms.color, interp, parms.duration, parms.delay));
-					}
+						running.Add(new FadeSprite().RunElement(sprite, parms, interp, tint, alpha));
 				}
 				if(texts)
 				{
 					foreach(SpriteText text in go.GetComponents<SpriteText>())
-					{
-						if(tint)
-							running.Add(FadeText.DoMeshColor(text, parms.mode, parms.color, interp, parms.duration, parms.delay));
-						else if(alpha)
-							running.Add(FadeText.DoAlpha(text, parms.mode, parms.color, interp, parms.duration, parms.delay, null));
-						else
-							running.Add(fromTo ? FadeText.Do(text, parms.mode, parms.color, parms.color2, interp, parms.duration, parms.delay)
-								: FadeText.Do(text, parms.mode, parms.color, interp, parms.duration, parms.delay));
-					}
+						running.Add(new FadeText().RunElement(text, parms, interp, tint, alpha));
 				}
 			}
 			break;

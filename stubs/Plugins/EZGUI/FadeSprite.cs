@@ -1,90 +1,27 @@
 // Stand-in for FadeSprite (AnBSoft EZ GUI): changes a sprite's colour (or only its alpha) over game time, then calls back.
 using UnityEngine;
 
-public class FadeSprite : EZAnimation
+public class FadeSprite : EZFadeAnimation<SpriteRoot>
 {
-	SpriteRoot subject;
-	Color start;
-	Color end;
-	Color given;
-	bool fromGiven;
-	bool alphaOnly;
-	bool meshOnly;
-
-	public override object GetSubject()
+	protected override Color Value
 	{
-		return subject;
-	}
-
-	protected override bool SubjectAlive()
-	{
-		return subject != null;
-	}
-
-	protected override void Begin()
-	{
-		if(fromGiven)
+		get { return meshOnly ? subject.MeshColor : subject.color; }
+		set
 		{
-			subject.SetColor(start);
-			return;
+			if(meshOnly)
+				subject.SetMeshColor(value);
+			else
+				subject.SetColor(value);
 		}
-		start = meshOnly ? subject.MeshColor : subject.color;
-		end = mode == ANIM_MODE.By ? EZGUIUtil.Add(start, given) : given;
-		if(alphaOnly)
-			end = new Color(start.r, start.g, start.b, end.a);
-	}
-
-	protected override void Apply(float t)
-	{
-		if(meshOnly)
-			subject.SetMeshColor(EZGUIUtil.Lerp(start, end, t));
-		else
-			subject.SetColor(EZGUIUtil.Lerp(start, end, t));
 	}
 
 	public static FadeSprite Do(SpriteRoot sub, ANIM_MODE mode, Color dest, Interpolator interp, float dur, float delay, CompletionDelegate startDel = null, CompletionDelegate del = null)
 	{
-		FadeSprite anim = new FadeSprite();
-		anim.subject = sub;
-		anim.given = dest;
-		anim.Setup(mode, interp, dur, delay, startDel, del);
-		anim.Launch();
-		return anim;
+		return Run(new FadeSprite(), sub, mode, dest, interp, dur, delay, startDel, del);
 	}
 
 	public static FadeSprite Do(SpriteRoot sub, ANIM_MODE mode, Color start, Color dest, Interpolator interp, float dur, float delay, CompletionDelegate startDel = null, CompletionDelegate del = null)
 	{
-		FadeSprite anim = new FadeSprite();
-		anim.subject = sub;
-		anim.start = start;
-		anim.end = dest;
-		anim.fromGiven = true;
-		anim.Setup(mode, interp, dur, delay, startDel, del);
-		anim.Launch();
-		return anim;
-	}
-
-	// A fade of the alpha alone, as the transitions' FadeSpriteAlpha elements do
-	internal static FadeSprite DoAlpha(SpriteRoot sub, ANIM_MODE mode, Color dest, Interpolator interp, float dur, float delay, CompletionDelegate del)
-	{
-		FadeSprite anim = new FadeSprite();
-		anim.subject = sub;
-		anim.given = dest;
-		anim.alphaOnly = true;
-		anim.Setup(mode, interp, dur, delay, null, del);
-		anim.Launch();
-		return anim;
-	}
-
-	// A tint of the mesh alone, leaving the colour set on the sprite, as the transitions' COLOR elements (the game's) do
-	internal static FadeSprite DoMeshColor(SpriteRoot sub, ANIM_MODE mode, Color dest, Interpolator interp, float dur, float delay)
-	{
-		FadeSprite anim = new FadeSprite();
-		anim.subject = sub;
-		anim.given = dest;
-		anim.meshOnly = true;
-		anim.Setup(mode, interp, dur, delay, null, null);
-		anim.Launch();
-		return anim;
+		return Run(new FadeSprite(), sub, mode, start, dest, interp, dur, delay, startDel, del);
 	}
 }

@@ -61,15 +61,9 @@ public abstract class SpriteRoot : MonoBehaviour, IUseCamera
 
 	public virtual void Start()
 	{
+		// the UI camera that sees this layer, else the one set, else the main camera
 		if(useAutoRenderCam || renderCamera == null)
-		{
-			Camera fallback = renderCamera != null ? renderCamera : Camera.main;
-			Camera found = UIManager.IsInstantiated ? UIManager.FindCamera(gameObject, fallback) : null;
-			if(found != null)
-				renderCamera = found;
-			else if(renderCamera == null)
-				renderCamera = Camera.main;
-		}
+			renderCamera = UIManager.FindCamera(gameObject, renderCamera != null ? renderCamera : Camera.main);
 		if(m_started)
 			return;
 		m_started = true;

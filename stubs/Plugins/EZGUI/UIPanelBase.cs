@@ -206,25 +206,14 @@ public abstract class UIPanelBase : MonoBehaviour, IUIContainer
 		if(go == null)
 			return;
 		AddSubject(go);
-		foreach(Component component in go.GetComponents<Component>())
-		{
-			IUIObject obj = component as IUIObject;
-			if(obj != null && !ReferenceEquals(obj, this))
-				obj.Container = this;
-		}
+		EZGUIUtil.HoldControls(this, go, true);
 	}
 
 	public virtual void RemoveChild(GameObject go)
 	{
 		RemoveSubject(go);
-		if(go == null)
-			return;
-		foreach(Component component in go.GetComponents<Component>())
-		{
-			IUIObject obj = component as IUIObject;
-			if(obj != null && ReferenceEquals(obj.Container, this))
-				obj.Container = null;
-		}
+		if(go != null)
+			EZGUIUtil.HoldControls(this, go, false);
 	}
 
 	public void AddSubject(GameObject go)

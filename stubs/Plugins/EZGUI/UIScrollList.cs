@@ -362,13 +362,7 @@ public class UIScrollList : MonoBehaviour, IUIObject
 	public void SetupCameraAndSizes()
 	{
 		if(renderCamera == null || useAutoRenderCamera)
-		{
-			Camera found = UIManager.IsInstantiated ? UIManager.FindCamera(gameObject, renderCamera) : renderCamera;
-			if(found != null)
-				renderCamera = found;
-			else if(renderCamera == null)
-				renderCamera = Camera.main;
-		}
+			renderCamera = UIManager.FindCamera(gameObject, renderCamera != null ? renderCamera : Camera.main);
 	}
 
 	public void UpdateCamera()

@@ -75,14 +75,7 @@ namespace Serialization
 					continue;
 				if(!f.IsPublic && !f.IsDefined(typeof(SerializeAttribute), true) && !f.IsDefined(typeof(SerializeField), true))
 					continue;
-				StoredMember member = new StoredMember();
-				member.field = f;
-				member.Type = f.FieldType;
-				member.Key = KeyFor(f.Name, t, names);
-				SpecialistAttribute specialist = (SpecialistAttribute)Attribute.GetCustomAttribute(f, typeof(SpecialistAttribute));
-				if(specialist != null)
-					member.Specialist = specialist.Type;
-				found.Add(member);
+				Add(f, f.FieldType, t, found, names);
 			}
 		}
 
@@ -104,14 +97,7 @@ namespace Serialization
 				// an override or a property hidden by a derived class is stored once, by the derived one
 				if(names.Contains(p.Name) && IsPropertyOf(found, p.Name))
 					continue;
-				StoredMember member = new StoredMember();
-				member.property = p;
-				member.Type = p.PropertyType;
-				member.Key = KeyFor(p.Name, t, names);
-				SpecialistAttribute specialist = (SpecialistAttribute)Attribute.GetCustomAttribute(p, typeof(SpecialistAttribute));
-				if(specialist != null)
-					member.Specialist = specialist.Type;
-				found.Add(member);
+				Add(p, p.PropertyType, t, found, names);
 			}
 		}
 
@@ -124,12 +110,22 @@ namespace Serialization
 				FieldInfo f = fields[i];
 				if(f.IsLiteral || f.IsDefined(typeof(NonSerializedAttribute), false) || ValueKinds.IsSkipped(f.FieldType))
 					continue;
-				StoredMember member = new StoredMember();
-				member.field = f;
-				member.Type = f.FieldType;
-				member.Key = KeyFor(f.Name, t, names);
-				found.Add(member);
+				Add(f, f.FieldType, t, found, names);
 			}
+		}
+
+		// Stores a field or property that t declares, with the specialist it names (engine and core types name none)
+		static void Add(MemberInfo info, Type type, Type t, List<StoredMember> found, HashSet<string> names)
+		{
+			StoredMember member = new StoredMember();
+			member.field = info as FieldInfo;
+			member.property = info as PropertyInfo;
+			member.Type = type;
+			member.Key = KeyFor(info.Name, t, names);
+			SpecialistAttribute specialist = (SpecialistAttribute)Attribute.GetCustomAttribute(info, typeof(SpecialistAttribute));
+			if(specialist != null)
+				member.Specialist = specialist.Type;
+			found.Add(member);
 		}
 
 		static bool IsPropertyOf(List<StoredMember> found, string name)
