@@ -4,7 +4,7 @@ using UnityEngine;
 // A mission level (Build, also for BattleTests' scene): the grid, the camera with the level's bounds, the battlefield
 // overlay, the outline camera, the shaders of the fading units, the game object with the combat, the AI and the game,
 // and the spawn points. It starts as the menu starts a mission: the parameters handed over to the loader (mission,
-// team, difficulty, seed), then the level loaded (Load). The AI is off: the enemies do only what a test has them do.
+// team, difficulty, seed), then the level loaded through the app (Load). The AI is off: the enemies do only what a test has them do.
 // The combat HUD is held disabled, as BattleScene holds it; the units' balloons are switched off in the options
 // and the player has seen the hints.
 public class BattleLevel
@@ -46,9 +46,18 @@ public class BattleLevel
 	// The mission's scene loaded as the game loads it, built by the given builder, and its first frames run
 	public static void Load(Action build)
 	{
+		Load(scene, build);
+	}
+
+	// The scene of another mission (the mission the data gives for the scene's name, unless the parameters name one)
+	public static void Load(string scene, Action build)
+	{
 		EngineHost.levels.Add(scene);
 		EngineHost.scenes[scene] = build;
-		EngineHost.LoadScene(scene);
+		// as the loader loads it (IgMissionLoader.LockAndLoad): through the app, which keeps the level's name for the game
+		IgProgress loading = IgSingletonMonoBehaviourAuto<IgApp>.i.LoadLevelAsync(scene, null, null);
+		for (int frame = 0; frame < 100 && !loading.isDone; ++frame)
+			EngineHost.RunFrame();
 		EngineHost.RunFrames(5);
 	}
 
@@ -88,7 +97,8 @@ public class BattleLevel
 		game.AddComponent<IgGame>();
 	}
 
-	static void AddSpawn(bool player, string statId, Vector3 position)
+	// A spawn point of the level (a map's letter, or any unit a test places)
+	public static IgSpawn AddSpawn(bool player, string statId, Vector3 position)
 	{
 		GameObject go = new GameObject(player ? "Player" : statId);
 		go.transform.position = position;
@@ -98,6 +108,7 @@ public class BattleLevel
 		// present at every difficulty, leaving no chest
 		spawn.difficulty = IgMissionDifficulty.CASUAL;
 		spawn.dropChest = false;
+		return spawn;
 	}
 
 	public IgUnit Unit(string statId)

@@ -10,7 +10,13 @@ public class BattleTests : GameTest
 	// first two cells and an enemy three rows ahead
 	internal static void BuildScene()
 	{
-		BattleLevel.Build(new[] { "PP....", "......", "......", ".H....", "......", "......" });
+		BuildScene(new[] { "PP....", "......", "......", ".H....", "......", "......" });
+	}
+
+	// The scene of another map
+	internal static void BuildScene(string[] map)
+	{
+		BattleLevel.Build(map);
 		Object.Instantiate(Resources.Load("Prefabs/UI/Combat/CombatUI")).name = "CombatUI";
 		Object.FindObjectOfType<IgAi>().enableAi = true;
 	}

@@ -1,0 +1,120 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using LORROTEC.FendeTia.Ai.Units;
+using Xunit;
+
+public class BossAiTests : GameTest
+{
+	// The level with the HUD and the AI on, and the spawn of a boss (or a turret), with its skill zones, that the mission
+	// spawns when its time comes (IgCombat.SpawnUnit, as KNDR_Mission_5 spawns its flame turrets)
+	static IgSpawn BuildLevel(string[] map, string statId, IgCoord cell, params (string skill, IgCoord[] cells)[] zones)
+	{
+		IgSpawn spawn = null;
+		BattleLevel.Load(() =>
+		{
+			BattleTests.BuildScene(map);
+			spawn = BattleLevel.AddSpawn(false, statId, IgGrid.i.CalcCellCenter(cell.row, cell.col));
+			spawn.auto = false;
+			spawn.skillZones = Array.ConvertAll(zones, z =>
+			{
+				IgZone zone = new GameObject(z.skill).AddComponent<IgZone>();
+				zone.cells = z.cells;
+				return new IgUnit.SkillZone { skillId = z.skill, zone = zone };
+			});
+			// the mark of a cell the boss will shoot at
+			IgSceneUI.i.bossAttackTargetPrefab = new GameObject("BossTarget");
+		});
+		return spawn;
+	}
+
+	static IgCoord[] Cells(int rowFrom, int rowTo, int colFrom, int colTo)
+	{
+		var cells = new List<IgCoord>();
+		for (int row = rowFrom; row <= rowTo; ++row)
+			for (int col = colFrom; col <= colTo; ++col)
+				cells.Add(new IgCoord(row, col));
+		return cells.ToArray();
+	}
+
+	// The player ends the turn; the AI plays its own and hands the turn back
+	static void AiTurn()
+	{
+		int turns = 0;
+		Action onStart = () => ++turns;
+		IgGame.i.TurnStartEvent += onStart;
+		IgGame.i.OnNextTurn();
+		for (int frame = 0; frame < 1000 && turns < 2; ++frame)
+			EngineHost.RunFrame();
+		IgGame.i.TurnStartEvent -= onStart;
+		Assert.True(IgCombat.i.turnTeam.isPlayerTeam);
+	}
+
+	// A flame turret comes out as the mission spawns it: the AI gives it its own AI, which burns the cells of its flame
+	// zone once a turn whatever action points it has left; the soldier in the flames burns through his armor, the one
+	// outside is spared, and the turn comes back to the player
+	[Fact]
+	public void FlameTurretBurnsItsZoneOnceATurn()
+	{
+		IgSpawn spawn = BuildLevel(new[] { "P...P.", "......", "......", "......" }, "KOR_FlameTurret", new IgCoord(3, 1),
+			("primary", new[] { new IgCoord(0, 0), new IgCoord(1, 0), new IgCoord(1, 1), new IgCoord(2, 1) }));
+		IgUnit turret = IgCombat.i.SpawnUnit(spawn);
+		IgUnit inFlames = Array.Find(IgUnit.units, u => u.team.isPlayerTeam && u.coord == new IgCoord(0, 0));
+		IgUnit spared = Array.Find(IgUnit.units, u => u.team.isPlayerTeam && u.coord == new IgCoord(0, 4));
+		int health = inFlames.health;
+
+		Assert.IsType<KorFlameTurretAi>(IgAi.i.GetUnitAIByIgUnit(turret));
+		AiTurn();
+		Assert.Equal(health - 3, inFlames.health);
+		Assert.Equal(1, inFlames.actualArmor);
+		Assert.Equal(spared.maxHealth, spared.health);
+		Assert.Equal(4 - 2, turret.ap);
+
+		AiTurn();
+		Assert.Equal(health - 6, inFlames.health);
+	}
+
+	// Where the boss's marks stand
+	static IgCoord[] Marks()
+	{
+		GameObject[] marks = IgSceneUI.i.bossAttackTargetObjects ?? new GameObject[0];
+		marks = Array.FindAll(marks, m => m != null);
+		return Array.ConvertAll(marks, m => IgGrid.i.RemapToCoord(m.transform.position));
+	}
+
+	// The machinegun boss waits until it is activated; then it bursts into one side's zone, the next turn into the other
+	// side's and marks the cell of the soldier it wants most (the sniper before the assault), and the turn after it
+	// shoots that cell: the sniper who stepped off it is spared
+	[Fact]
+	public void MachinegunBossBurstsTheSidesThenShootsTheMarkedCell()
+	{
+		IgSpawn spawn = BuildLevel(new[] { "P....P", "......", "......", "......", "......" }, "ELDEDEX_BOSS_Machinegun", new IgCoord(4, 2),
+			("primary_left", Cells(0, 2, 0, 2)), ("primary_right", Cells(0, 2, 3, 5)));
+		IgUnit boss = IgCombat.i.SpawnUnit(spawn);
+		IgUnit assault = Array.Find(IgUnit.units, u => u.statId == "CHA_Assault_1");
+		IgUnit sniper = Array.Find(IgUnit.units, u => u.statId == "CHA_Sniper_1");
+		Assert.Equal(new IgCoord(0, 5), sniper.coord);
+
+		AiTurn();
+		Assert.Equal(8, boss.ap);
+		Assert.Equal(new[] { 10, 7 }, new[] { assault.health, sniper.health });
+
+		((EldedexBossMachinegunAi)IgAi.i.GetUnitAIByIgUnit(boss)).ActivateBoss();
+		AiTurn();
+		Assert.Equal(new[] { 10, 7 - 2 }, new[] { assault.health, sniper.health });
+		Assert.Empty(Marks());
+		AiTurn();
+		Assert.Equal(new[] { 10 - 2, 5 }, new[] { assault.health, sniper.health });
+		Assert.Equal(new[] { new IgCoord(0, 5) }, Marks());
+
+		var path = new IgCombat.PathDetails();
+		IgCombat.i.BuildPath(sniper, new IgCoord(1, 5), path);
+		Assert.True(IgCombat.i.TryFollowPath(sniper, path));
+		for (int frame = 0; frame < 300 && !IgGame.i.IsIdle(false); ++frame)
+			EngineHost.RunFrame();
+		AiTurn();
+		Assert.Equal(new[] { 8, 5 }, new[] { assault.health, sniper.health });
+		Assert.Equal(8 - 2, boss.ap);
+		Assert.Empty(Marks());
+	}
+}
