@@ -1,0 +1,125 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using Xunit;
+
+public class StoryMissionTests : GameTest
+{
+	static readonly string[] map = { "PP....", "......", "......", ".H....", "......", "......" };
+
+	// A story mission's scene: the level with the combat HUD and the AI on, and the mission's script; loaded as the
+	// mission the data gives for the scene
+	static void LoadMission<T>(string scene) where T : IgMissionScript
+	{
+		BattleLevel.Load(scene, () =>
+		{
+			BattleTests.BuildScene(map);
+			new GameObject("Mission").AddComponent<T>();
+		});
+	}
+
+	// Frames until the condition holds; the phrases the dialog shows on the way are added to said
+	static void RunWithDialog(Func<bool> until, List<string> said)
+	{
+		IgDialogUI dialog = IgCombatUI.i.Dialog;
+		for (int frame = 0; frame < 3000 && !until(); ++frame)
+		{
+			EngineHost.RunFrame();
+			if (dialog.panel.gameObject.activeSelf && (said.Count == 0 || said[said.Count - 1] != dialog.text.Text))
+				said.Add(dialog.text.Text);
+		}
+	}
+
+	// KNDR_Mission_1 from its scene: the team talks in a cutscene (the player's input off, the phrases one after the
+	// other on the dialog), then the mission gives its task and starts the combat. The player shoots the bandit down:
+	// the last enemy dead, the combat stops in victory, the task is struck off and its panel goes, the team talks again, and the mission end
+	// comes up with the mission completed in the profile.
+	[Fact]
+	public void KndrMissionTalksGivesItsTaskAndIsWonWithTheLastEnemy()
+	{
+		LoadMission<KNDR_Mission_1>("KNDR_Mission_1");
+		IgGame game = IgGame.i;
+		IgCombatUI hud = IgCombatUI.i;
+		Assert.Equal("KNDR_1", game.missionParams.mission.ident);
+		var said = new List<string>();
+		RunWithDialog(() => said.Count > 0, said);
+		Assert.False(IgInput.i.IsEnabled);
+		Assert.Equal(IgGameState.INIT, game.gameState);
+
+		RunWithDialog(() => game.gameState == IgGameState.COMBAT, said);
+		Assert.Equal(new[] { "Quiet place. Too quiet.", "The lab must be somewhere near.", "Can I blow something up already?",
+			"Patience, Bucket. You'll get your chance.", "Eyes open, everyone. Let's go." }, said);
+		Assert.True(IgInput.i.IsEnabled);
+		EngineHost.RunFrames(60);
+		Assert.Equal("Destroy the enemies", hud.TaskPanel.lines[0].text.Text);
+
+		IgUnit soldier = IgCombat.i.activeAlly;
+		IgUnit bandit = Array.Find(IgUnit.units, u => u.team.isAITeam);
+		while (bandit.alive && IgCombat.i.TryUseSkill(soldier.parms.primary, bandit))
+			RunWithDialog(() => IgGame.i.IsIdle(false), said);
+		Assert.True(bandit.dead);
+		said.Clear();
+		RunWithDialog(() => hud.MissionEnd.gameObject.activeSelf, said);
+
+		Assert.Equal(IgGameState.VICTORY, game.gameState);
+		Assert.Equal(new[] { "See? I told you there would be fireworks.", "That was too easy.", "They'll send more.",
+			"Then we'll be ready for them.", "Good work. Move out." }, said);
+		Assert.True(hud.TaskPanel.lines[0].striked);
+		Assert.False(hud.TaskPanel.gameObject.activeSelf);
+		Assert.True(IgPlayerProfile.i.IsMissionComplete("KNDR_1"));
+	}
+
+	// The last soldier of the team falls: the phoenix could still bring the fallen back, so the defeat box comes up
+	// in place of the end; its button gives the mission up: the combat stops in defeat and the mission end comes up,
+	// the mission not completed
+	[Fact]
+	public void LastSoldierFallingBringsTheDefeatBoxThatGivesTheMissionUp()
+	{
+		LoadMission<KNDR_Mission_1>("KNDR_Mission_1");
+		IgGame game = IgGame.i;
+		IgCombatUI hud = IgCombatUI.i;
+		RunWithDialog(() => game.gameState == IgGameState.COMBAT, new List<string>());
+		IgUnit[] team = Array.FindAll(IgUnit.units, u => u.team.isPlayerTeam);
+
+		team[0].Kill(IgUnit.DieReason.Unknown);
+		EngineHost.RunFrames(100);
+		Assert.False(hud.DefeatBox.IsShow);
+		team[1].Kill(IgUnit.DieReason.Unknown);
+		EngineHost.RunFrames(100);
+		Assert.True(hud.DefeatBox.IsShow);
+		Assert.Equal(IgGameState.COMBAT, game.gameState);
+		Assert.False(hud.MissionEnd.gameObject.activeSelf);
+
+		Assert.True(UIManager.instance.Tap((IUIObject)hud.DefeatBox.GetComponentInChildren<UIButton>()));
+		for (int frame = 0; frame < 600 && !hud.MissionEnd.gameObject.activeSelf; ++frame)
+			EngineHost.RunFrame();
+		Assert.Equal(IgGameState.DEFEAT, game.gameState);
+		Assert.False(hud.DefeatBox.IsShow);
+		Assert.True(hud.MissionEnd.gameObject.activeSelf);
+		Assert.False(IgPlayerProfile.i.IsMissionComplete("KNDR_1"));
+	}
+
+	// The skip button of the dialog drops the phrases still to come and the mission goes on; a tap on the task runs
+	// the mission's action named by the task (showing the enemies) as a cutscene that holds the player's input
+	[Fact]
+	public void SkipDropsTheDialogAndATapOnTheTaskRunsItsAction()
+	{
+		LoadMission<KNDR_Mission_1>("KNDR_Mission_1");
+		IgGame game = IgGame.i;
+		IgCombatUI hud = IgCombatUI.i;
+		var said = new List<string>();
+		RunWithDialog(() => said.Count > 0, said);
+		Assert.True(hud.Dialog.skipAllPanel.gameObject.activeSelf);
+		Assert.True(UIManager.instance.Tap((IUIObject)hud.Dialog.skipAllButton.Control));
+		RunWithDialog(() => game.gameState == IgGameState.COMBAT, said);
+		Assert.Equal(new[] { "Quiet place. Too quiet." }, said);
+
+		EngineHost.RunFrames(60);
+		Assert.True(IgInput.i.IsEnabled);
+		Assert.True(UIManager.instance.Tap((IUIObject)hud.TaskPanel.control));
+		Assert.False(IgInput.i.IsEnabled);
+		for (int frame = 0; frame < 600 && !IgInput.i.IsEnabled; ++frame)
+			EngineHost.RunFrame();
+		Assert.True(IgInput.i.IsEnabled);
+	}
+}
