@@ -15,7 +15,8 @@ public class BattleLevel
 	public readonly IgCombat combat;
 
 	// map: one string a row of cells, row 0 first; '.' walkable, '#' opaque; 'P' a spawn of the player's team (the
-	// team's units take them as the combat deals them out), 'H' a hooded bandit, 'F' a fat bandit
+	// team's units take them as the combat deals them out), 'Q' one of the second player's team "Player2" (hot seat),
+	// 'H' a hooded bandit, 'F' a fat bandit
 	public BattleLevel(string[] map, string[] team, IgMissionDifficulty difficulty = IgMissionDifficulty.NORMAL)
 	{
 		var parameters = new IgMissionParameters();
@@ -34,13 +35,18 @@ public class BattleLevel
 		hud.MoneyActionPoints = money.AddComponent<IgUnitActionPointsUI>();
 		hud.MoneyActionPoints.text = money.AddComponent<SpriteText>();
 		IgSingletonClassic<IgGameOptions>.i.tooltipsMode = IgGameOptions.tooltipsModeDisabled;
-		// the player has seen the bonus hints: the first bonus of a game stops the walk for its hint dialog
-		IgPlayerProfile.i.SetHint(IgPlayerProfile.TutorialHint.BONUS_LOOT);
-		IgPlayerProfile.i.SetHint(IgPlayerProfile.TutorialHint.BONUS_LOOT_HP);
-		IgPlayerProfile.i.SetHint(IgPlayerProfile.TutorialHint.BONUS_DESTROY);
+		SeenBonusHints();
 
 		game = IgGame.i;
 		combat = IgCombat.i;
+	}
+
+	// The player has seen the bonus hints: the first bonus of a game stops the walk for its hint dialog
+	public static void SeenBonusHints()
+	{
+		IgPlayerProfile.i.SetHint(IgPlayerProfile.TutorialHint.BONUS_LOOT);
+		IgPlayerProfile.i.SetHint(IgPlayerProfile.TutorialHint.BONUS_LOOT_HP);
+		IgPlayerProfile.i.SetHint(IgPlayerProfile.TutorialHint.BONUS_DESTROY);
 	}
 
 	// The mission's scene loaded as the game loads it, built by the given builder, and its first frames run
@@ -74,6 +80,7 @@ public class BattleLevel
 				{
 					case '#': grid.SetCellType(cell, IgGrid.Cell.Type.NotWalkableOpaque); break;
 					case 'P': AddSpawn(true, "*", grid.CalcCellCenter(row, col)); break;
+					case 'Q': AddSpawn(true, "*", grid.CalcCellCenter(row, col)).team = "Player2"; break;
 					case 'H': AddSpawn(false, "ENM_BanditHood", grid.CalcCellCenter(row, col)); break;
 					case 'F': AddSpawn(false, "ENM_BanditFat", grid.CalcCellCenter(row, col)); break;
 				}

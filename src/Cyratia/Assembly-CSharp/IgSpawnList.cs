@@ -613,8 +613,8 @@ public class IgSpawnList
 			if (readyToSpawn.Count == 0) yield break;
 
 			readyToSpawn.Sort((a, b) => {
-				return a.info.prepared.endPoint.ManhattanDistance(IgSingletonMonoBehaviour<IgGrid>.i.RemapToCoord(IgSingletonMonoBehaviour<IgCamera>.i.state.target)) -
-							b.info.prepared.endPoint.ManhattanDistance(IgSingletonMonoBehaviour<IgGrid>.i.RemapToCoord(IgSingletonMonoBehaviour<IgCamera>.i.state.target));
+				return (a.info.prepared == null ? 0 : a.info.prepared.endPoint.ManhattanDistance(IgSingletonMonoBehaviour<IgGrid>.i.RemapToCoord(IgSingletonMonoBehaviour<IgCamera>.i.state.target))) -
+							(b.info.prepared == null ? 0 : b.info.prepared.endPoint.ManhattanDistance(IgSingletonMonoBehaviour<IgGrid>.i.RemapToCoord(IgSingletonMonoBehaviour<IgCamera>.i.state.target)));
 			});
 			ReadyToSpawn rts = readyToSpawn[0];
 			readyToSpawn.RemoveAt(0);
