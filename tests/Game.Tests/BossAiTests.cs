@@ -82,7 +82,7 @@ public class BossAiTests : GameTest
 		return Array.ConvertAll(marks, m => IgGrid.i.RemapToCoord(m.transform.position));
 	}
 
-	// The machinegun boss waits until it is activated; then it bursts into one side's zone, the next turn into the other
+	// The machinegun boss waits until it is activated; then it bursts into one side's zone (drawn at random), the next turn into the other
 	// side's and marks the cell of the soldier it wants most (the sniper before the assault), and the turn after it
 	// shoots that cell: the sniper who stepped off it is spared
 	[Fact]
@@ -99,12 +99,14 @@ public class BossAiTests : GameTest
 		Assert.Equal(8, boss.ap);
 		Assert.Equal(new[] { 10, 7 }, new[] { assault.health, sniper.health });
 
+		// the side of the first burst is drawn at random
 		((EldedexBossMachinegunAi)IgAi.i.GetUnitAIByIgUnit(boss)).ActivateBoss();
 		AiTurn();
-		Assert.Equal(new[] { 10, 7 - 2 }, new[] { assault.health, sniper.health });
+		Assert.Equal(10 + 7 - 2, assault.health + sniper.health);
+		Assert.True(assault.health == 10 || sniper.health == 7);
 		Assert.Empty(Marks());
 		AiTurn();
-		Assert.Equal(new[] { 10 - 2, 5 }, new[] { assault.health, sniper.health });
+		Assert.Equal(new[] { 10 - 2, 7 - 2 }, new[] { assault.health, sniper.health });
 		Assert.Equal(new[] { new IgCoord(0, 5) }, Marks());
 
 		var path = new IgCombat.PathDetails();
@@ -113,7 +115,7 @@ public class BossAiTests : GameTest
 		for (int frame = 0; frame < 300 && !IgGame.i.IsIdle(false); ++frame)
 			EngineHost.RunFrame();
 		AiTurn();
-		Assert.Equal(new[] { 8, 5 }, new[] { assault.health, sniper.health });
+		Assert.Equal(new[] { 10 - 2, 7 - 2 }, new[] { assault.health, sniper.health });
 		Assert.Equal(8 - 2, boss.ap);
 		Assert.Empty(Marks());
 	}
