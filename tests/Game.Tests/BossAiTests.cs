@@ -74,6 +74,16 @@ public class BossAiTests : GameTest
 		Assert.Equal(health - 6, inFlames.health);
 	}
 
+	// The soldier walks to the cell as the player's tap has him
+	static void Walk(IgUnit unit, IgCoord cell)
+	{
+		var path = new IgCombat.PathDetails();
+		IgCombat.i.BuildPath(unit, cell, path);
+		Assert.True(IgCombat.i.TryFollowPath(unit, path));
+		for (int frame = 0; frame < 300 && !IgGame.i.IsIdle(false); ++frame)
+			EngineHost.RunFrame();
+	}
+
 	// Where the boss's marks stand
 	static IgCoord[] Marks()
 	{
@@ -109,14 +119,56 @@ public class BossAiTests : GameTest
 		Assert.Equal(new[] { 10 - 2, 7 - 2 }, new[] { assault.health, sniper.health });
 		Assert.Equal(new[] { new IgCoord(0, 5) }, Marks());
 
-		var path = new IgCombat.PathDetails();
-		IgCombat.i.BuildPath(sniper, new IgCoord(1, 5), path);
-		Assert.True(IgCombat.i.TryFollowPath(sniper, path));
-		for (int frame = 0; frame < 300 && !IgGame.i.IsIdle(false); ++frame)
-			EngineHost.RunFrame();
+		Walk(sniper, new IgCoord(1, 5));
 		AiTurn();
 		Assert.Equal(new[] { 10 - 2, 7 - 2 }, new[] { assault.health, sniper.health });
 		Assert.Equal(8 - 2, boss.ap);
 		Assert.Empty(Marks());
+	}
+
+	// The assault boss of SAM_Mission_5 once the mission activates it: it evolves on its third turn (the stage the
+	// mission's cutscene hears, and its first upgrade), the next evolution due five turns later; a stab that hurts it
+	// through its full armor brings that one on at its next turn. A soldier in a cell its run goes through is killed
+	// at once and left to the phoenix, unless the run does not kill (the mission's test mode).
+	[Fact]
+	public void AssaultBossEvolvesByTurnsAndSoonerWhenHurtThroughItsArmor()
+	{
+		IgSpawn spawn = BuildLevel(new[] { "P....P", "......", "......", "......", "......" }, "SAM_BOSS_Assault", new IgCoord(4, 2),
+			("Box", Cells(4, 4, 1, 3)), ("w_sam_boss_assault_1", new IgCoord[0]));
+		IgUnit boss = IgCombat.i.SpawnUnit(spawn);
+		IgUnit assault = Array.Find(IgUnit.units, u => u.statId == "CHA_Assault_1");
+		IgUnit sniper = Array.Find(IgUnit.units, u => u.statId == "CHA_Sniper_1");
+		assault.SetupPositionCoord(new IgCoord(3, 2));
+		EngineHost.RunFrames(1);
+		var stages = new List<string>();
+		IgGameEventDispatcher.AddHandler(e =>
+		{
+			if (e is IgGameEvent.BossChangeState b)
+				stages.Add(IgCombat.i.turn + ": " + b.stage);
+			else if (e is IgGameEvent.SkillUse use && use.owner == boss && use.skill.id.StartsWith("p_"))
+				stages.Add(IgCombat.i.turn + ": " + use.skill.id);
+		});
+		var ai = Assert.IsType<SamBossAssaultAi>(IgAi.i.GetUnitAIByIgUnit(boss));
+		ai.Activate();
+
+		for (int turn = 0; turn < 3; ++turn)
+			AiTurn();
+		Assert.Equal(new[] { "2: 1", "2: p_sam_boss_assault_1" }, stages);
+		Assert.Equal(1, ai.BossEvolution);
+
+		Assert.True(IgCombat.i.TryUseSkill(assault.parms.secondaryA, boss));
+		for (int frame = 0; frame < 300 && !IgGame.i.IsIdle(false); ++frame)
+			EngineHost.RunFrame();
+		Assert.Equal(40 - 4, boss.health);
+		Assert.Equal(boss.maxArmor, boss.actualArmor);
+		AiTurn();
+		Assert.Equal(new[] { "2: 1", "2: p_sam_boss_assault_1", "3: 2", "3: p_sam_boss_assault_2" }, stages);
+		Assert.Equal(2, ai.BossEvolution);
+
+		SamBossAssaultAi.BossInCell(sniper.coord, boss, false);
+		Assert.True(sniper.alive);
+		SamBossAssaultAi.BossInCell(assault.coord, boss, true);
+		Assert.True(assault.dead);
+		Assert.True(assault.canResurrectByPhoenix);
 	}
 }
