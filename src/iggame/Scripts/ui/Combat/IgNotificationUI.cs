@@ -36,10 +36,10 @@ public class IgNotificationUI : IgSingletonMonoBehaviour<IgNotificationUI>
 		get { return queue.Count == 0; }
 	}
 
-	// A notification is being told (possibly held back for now)
+	// A notification is on the screen (one held back is not)
 	public bool isShows
 	{
-		get { return current != null; }
+		get { return onScreen; }
 	}
 
 	void Start()
