@@ -122,4 +122,109 @@ public class StoryMissionTests : GameTest
 			EngineHost.RunFrame();
 		Assert.True(IgInput.i.IsEnabled);
 	}
+
+	static void SetField(object target, string name, object value)
+	{
+		target.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(target, value);
+	}
+
+	// A cell trigger of the scene on the given cells
+	static T Trigger<T>(string name, params IgCoord[] cells) where T : IgCellTrigger
+	{
+		GameObject obj = new GameObject(name);
+		obj.SetActive(false);
+		obj.AddComponent<IgZone>().cells = cells;
+		T trigger = obj.AddComponent<T>();
+		obj.SetActive(true);
+		return trigger;
+	}
+
+	static IgAutoSpawn.AutoSpawnParameters Wave(string statId, int delay)
+	{
+		IgAutoSpawn.AutoSpawnParameters wave = new IgAutoSpawn.AutoSpawnParameters();
+		wave.spawnParameters._statId = statId;
+		wave.spawnParameters._difficulty = IgMissionDifficulty.EASY;
+		wave.spawnDelay = delay;
+		wave.spawnCount = 1;
+		return wave;
+	}
+
+	// The player ends the turn; the AI plays its own and hands the turn back
+	static void AiTurn()
+	{
+		int turns = 0;
+		Action onStart = () => ++turns;
+		IgGame.i.TurnStartEvent += onStart;
+		IgGame.i.OnNextTurn();
+		for (int frame = 0; frame < 2000 && turns < 2; ++frame)
+			EngineHost.RunFrame();
+		IgGame.i.TurnStartEvent -= onStart;
+		EngineHost.RunFrames(30);
+	}
+
+	static IgUnit[] Enemies()
+	{
+		return Array.FindAll(IgUnit.units, u => u.alive && u.UnitInGame && u.team.isAITeam);
+	}
+
+	// SAM_Mission_1 from its scene (at the hard difficulty of a scene started directly): its counter shows the pirates
+	// that may still get through, its task is to stop them. On each AI turn its auto spawn brings the wave due (a
+	// bandit, then a fat one) with the mission's spawn animation. A pirate reaching the harbour is lost: it leaves the
+	// field and the counter goes down; when as many got through as the mission allows, it is lost.
+	[Fact]
+	public void SamMissionBringsItsWavesAndIsLostWhenThePiratesGetThrough()
+	{
+		BattleLevel.SeenBonusHints();
+		IgPlayerProfile.i.SetHint(IgPlayerProfile.TutorialHint.COUNTER_PANEL);
+		BattleLevel.Load("SAM_Mission_1", () =>
+		{
+			BattleTests.BuildScene(new[] { "PP....", "......", "......", "......", "......", "......" });
+			GameObject obj = new GameObject("Spawn");
+			obj.SetActive(false);
+			obj.transform.position = IgGrid.i.CalcCellCenter(5, 5);
+			IgAutoSpawn wave = obj.AddComponent<IgAutoSpawn>();
+			SetField(wave, "_points", new[] { IgGrid.i.CalcCellCenter(5, 4) });
+			wave.spawns = new[] { Wave("ENM_BanditHood", 1), Wave("ENM_BanditFat", 2) };
+			obj.SetActive(true);
+			// the animated object the units come in with
+			GameObject animation = new GameObject("SpawnAnimation");
+			new GameObject("Holder").transform.parent = animation.transform;
+			animation.AddComponent<Animation>();
+			SAM_Mission_1 mission = new GameObject("Mission").AddComponent<SAM_Mission_1>();
+			mission.spawns = new[] { wave };
+			mission.destinationPoints = new[] { Trigger<IgDestinationPoints>("Harbour", new IgCoord(3, 5)) };
+			mission.removeUnitPoints = Trigger<IgDestinationPoints>("Away", new IgCoord(5, 5));
+			mission.spawnAnimation = animation;
+			mission.maxLoseCountHard = 2;
+		});
+		IgGame game = IgGame.i;
+		IgCombatUI hud = IgCombatUI.i;
+		EngineHost.RunFrames(60);
+		Assert.Equal("SAM_1", game.missionParams.mission.ident);
+		Assert.Equal(IgGameState.COMBAT, game.gameState);
+		Assert.Equal("1", hud.CounterPanel.lines[0].text.Text);
+		Assert.Equal("Stop the pirates", hud.TaskPanel.lines[0].text.Text);
+		Assert.Empty(Enemies());
+
+		AiTurn();
+		IgUnit bandit = Assert.Single(Enemies());
+		Assert.Equal("ENM_BanditHood", bandit.statId);
+		Assert.Equal(new IgCoord(5, 4), bandit.coord);
+		// it gets to the harbour
+		bandit.SetupPositionCoord(new IgCoord(3, 5));
+		EngineHost.RunFrames(200);
+		Assert.Equal("0", hud.CounterPanel.lines[0].text.Text);
+		Assert.Empty(Enemies());
+		Assert.Equal(IgGameState.COMBAT, game.gameState);
+
+		AiTurn();
+		Assert.True(bandit == null);
+		IgUnit fat = Assert.Single(Enemies());
+		Assert.Equal("ENM_BanditFat", fat.statId);
+		fat.SetupPositionCoord(new IgCoord(3, 5));
+		for (int frame = 0; frame < 600 && !hud.MissionEnd.gameObject.activeSelf; ++frame)
+			EngineHost.RunFrame();
+		Assert.Equal(IgGameState.DEFEAT, game.gameState);
+		Assert.True(hud.MissionEnd.gameObject.activeSelf);
+	}
 }
