@@ -4,9 +4,9 @@ using UnityEngine;
 // A mission level (Build, also for BattleTests' scene): the grid, the camera with the level's bounds, the battlefield
 // overlay, the outline camera, the shaders of the fading units, the game object with the combat, the AI and the game,
 // and the spawn points. It starts as the menu starts a mission: the parameters handed over to the loader (mission,
-// team, difficulty, seed), then the level loaded through the app (Load). The AI is off: the enemies do only what a test has them do.
-// The combat HUD is held disabled, as BattleScene holds it; the units' balloons are switched off in the options
-// and the player has seen the hints.
+// team, difficulty, seed), then the level loaded through the app (Load). The AI is off: the enemies do only what a
+// test has them do. The combat HUD is held disabled, as BattleScene holds it; the units' balloons are switched off in
+// the options and the player has seen the hints.
 public class BattleLevel
 {
 	const string scene = "ELDEDEX_Mission_1";

@@ -92,9 +92,10 @@ public class BossAiTests : GameTest
 		return Array.ConvertAll(marks, m => IgGrid.i.RemapToCoord(m.transform.position));
 	}
 
-	// The machinegun boss waits until it is activated; then it bursts into one side's zone (drawn at random), the next turn into the other
-	// side's and marks the cell of the soldier it wants most (the sniper before the assault), and the turn after it
-	// shoots that cell: the sniper who stepped off it is spared
+	// The machinegun boss waits until it is activated (nothing in the game activates it: the test does, as a mission
+	// would); then it bursts into one side's zone (drawn at random), the next turn into the other side's and marks the
+	// cell of the soldier it wants most (the sniper before the assault), and the turn after it shoots that cell: the
+	// sniper who stepped off it is spared
 	[Fact]
 	public void MachinegunBossBurstsTheSidesThenShootsTheMarkedCell()
 	{
@@ -126,10 +127,11 @@ public class BossAiTests : GameTest
 		Assert.Empty(Marks());
 	}
 
-	// The assault boss of SAM_Mission_5 once the mission activates it: it evolves on its third turn (the stage the
-	// mission's cutscene hears, and its first upgrade), the next evolution due five turns later; a stab that hurts it
-	// through its full armor brings that one on at its next turn. A soldier in a cell its run goes through is killed
-	// at once and left to the phoenix, unless the run does not kill (the mission's test mode).
+	// The assault boss of SAM_Mission_5 once the mission activates it (here the test, as the mission's cutscene does):
+	// it evolves on its third turn (the stage the mission's cutscene hears, and its first upgrade), the next evolution
+	// due five turns later; a stab that hurts it through its full armor brings that one on at its next turn. A soldier
+	// in a cell its run goes through is killed at once and left to the phoenix, unless the run does not kill (the
+	// mission's test mode).
 	[Fact]
 	public void AssaultBossEvolvesByTurnsAndSoonerWhenHurtThroughItsArmor()
 	{
