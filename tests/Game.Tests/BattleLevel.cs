@@ -4,9 +4,9 @@ using UnityEngine;
 // A mission level (Build, also for BattleTests' scene): the grid, the camera with the level's bounds, the battlefield
 // overlay, the outline camera, the shaders of the fading units, the game object with the combat, the AI and the game,
 // and the spawn points. It starts as the menu starts a mission: the parameters handed over to the loader (mission,
-// team, difficulty, seed), then the level loaded (Load). The AI is off: the enemies do only what a test has them do.
-// The combat HUD is held disabled, as BattleScene holds it; the units' balloons are switched off in the options
-// and the player has seen the hints.
+// team, difficulty, seed), then the level loaded through the app (Load). The AI is off: the enemies do only what a
+// test has them do. The combat HUD is held disabled, as BattleScene holds it; the units' balloons are switched off in
+// the options and the player has seen the hints.
 public class BattleLevel
 {
 	const string scene = "ELDEDEX_Mission_1";
@@ -15,7 +15,8 @@ public class BattleLevel
 	public readonly IgCombat combat;
 
 	// map: one string a row of cells, row 0 first; '.' walkable, '#' opaque; 'P' a spawn of the player's team (the
-	// team's units take them as the combat deals them out), 'H' a hooded bandit, 'F' a fat bandit
+	// team's units take them as the combat deals them out), 'Q' one of the second player's team "Player2" (hot seat),
+	// 'H' a hooded bandit, 'F' a fat bandit
 	public BattleLevel(string[] map, string[] team, IgMissionDifficulty difficulty = IgMissionDifficulty.NORMAL)
 	{
 		var parameters = new IgMissionParameters();
@@ -34,21 +35,35 @@ public class BattleLevel
 		hud.MoneyActionPoints = money.AddComponent<IgUnitActionPointsUI>();
 		hud.MoneyActionPoints.text = money.AddComponent<SpriteText>();
 		IgSingletonClassic<IgGameOptions>.i.tooltipsMode = IgGameOptions.tooltipsModeDisabled;
-		// the player has seen the bonus hints: the first bonus of a game stops the walk for its hint dialog
-		IgPlayerProfile.i.SetHint(IgPlayerProfile.TutorialHint.BONUS_LOOT);
-		IgPlayerProfile.i.SetHint(IgPlayerProfile.TutorialHint.BONUS_LOOT_HP);
-		IgPlayerProfile.i.SetHint(IgPlayerProfile.TutorialHint.BONUS_DESTROY);
+		SeenBonusHints();
 
 		game = IgGame.i;
 		combat = IgCombat.i;
 	}
 
+	// The player has seen the bonus hints: the first bonus of a game stops the walk for its hint dialog
+	public static void SeenBonusHints()
+	{
+		IgPlayerProfile.i.SetHint(IgPlayerProfile.TutorialHint.BONUS_LOOT);
+		IgPlayerProfile.i.SetHint(IgPlayerProfile.TutorialHint.BONUS_LOOT_HP);
+		IgPlayerProfile.i.SetHint(IgPlayerProfile.TutorialHint.BONUS_DESTROY);
+	}
+
 	// The mission's scene loaded as the game loads it, built by the given builder, and its first frames run
 	public static void Load(Action build)
 	{
+		Load(scene, build);
+	}
+
+	// The scene of another mission (the mission the data gives for the scene's name, unless the parameters name one)
+	public static void Load(string scene, Action build)
+	{
 		EngineHost.levels.Add(scene);
 		EngineHost.scenes[scene] = build;
-		EngineHost.LoadScene(scene);
+		// as the loader loads it (IgMissionLoader.LockAndLoad): through the app, which keeps the level's name for the game
+		IgProgress loading = IgSingletonMonoBehaviourAuto<IgApp>.i.LoadLevelAsync(scene, null, null);
+		for (int frame = 0; frame < 100 && !loading.isDone; ++frame)
+			EngineHost.RunFrame();
 		EngineHost.RunFrames(5);
 	}
 
@@ -65,6 +80,7 @@ public class BattleLevel
 				{
 					case '#': grid.SetCellType(cell, IgGrid.Cell.Type.NotWalkableOpaque); break;
 					case 'P': AddSpawn(true, "*", grid.CalcCellCenter(row, col)); break;
+					case 'Q': AddSpawn(true, "*", grid.CalcCellCenter(row, col)).team = "Player2"; break;
 					case 'H': AddSpawn(false, "ENM_BanditHood", grid.CalcCellCenter(row, col)); break;
 					case 'F': AddSpawn(false, "ENM_BanditFat", grid.CalcCellCenter(row, col)); break;
 				}
@@ -88,7 +104,8 @@ public class BattleLevel
 		game.AddComponent<IgGame>();
 	}
 
-	static void AddSpawn(bool player, string statId, Vector3 position)
+	// A spawn point of the level (a map's letter, or any unit a test places)
+	public static IgSpawn AddSpawn(bool player, string statId, Vector3 position)
 	{
 		GameObject go = new GameObject(player ? "Player" : statId);
 		go.transform.position = position;
@@ -98,6 +115,7 @@ public class BattleLevel
 		// present at every difficulty, leaving no chest
 		spawn.difficulty = IgMissionDifficulty.CASUAL;
 		spawn.dropChest = false;
+		return spawn;
 	}
 
 	public IgUnit Unit(string statId)
