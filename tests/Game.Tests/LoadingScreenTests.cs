@@ -9,7 +9,7 @@ public class LoadingScreenTests : GameTest
 	// The loading screen prefab as the Start scene's loadingUIPrefab holds it: its camera, the progress bar, the panels
 	// (back, difficulty, tap to continue, new hint, game data error, bundle loading, art), the tips balloons and the
 	// difficulty buttons, which call OnEasy/OnNormal/OnHard by name. A prefab waits under an inactive holder.
-	static GameObject Prefab()
+	internal static GameObject Prefab()
 	{
 		GameObject holder = new GameObject("Prefabs");
 		holder.SetActive(false);

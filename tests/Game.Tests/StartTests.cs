@@ -1,3 +1,5 @@
+using System.Collections;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -25,6 +27,25 @@ public class StartTests : GameTest
 		{
 			new IgMessageBoxDialog.DialogButtons { yesBtn = ok.AddComponent<IgGUIInputHelper>(), yesText = Label(ok, "Label") }
 		};
+		return root;
+	}
+
+	// The cloud restore dialog prefab as the Start scene's cloudDialogPrefab holds it: its hidden panel, camera, message and three buttons
+	static GameObject CloudDialogPrefab()
+	{
+		GameObject holder = new GameObject("Prefabs");
+		holder.SetActive(false);
+		GameObject root = Child(holder, "CloudDialog");
+		IgCloudRestoreDialog dialog = root.AddComponent<IgCloudRestoreDialog>();
+		dialog.panel = Child(root, "Panel").AddComponent<UIPanel>();
+		dialog.cameraUI = root.AddComponent<Camera>();
+		dialog.text = Child(dialog.panel.gameObject, "Text").AddComponent<SpriteText>();
+		dialog.onRestoreButton = Views.Button(dialog.panel.gameObject, "Restore");
+		dialog.onRestoreText = Label(dialog.onRestoreButton.gameObject, "Label");
+		dialog.onReplaceButton = Views.Button(dialog.panel.gameObject, "Replace");
+		dialog.onReplaceText = Label(dialog.onReplaceButton.gameObject, "Label");
+		dialog.onExitButton = Views.Button(dialog.panel.gameObject, "Exit");
+		dialog.onExitText = Label(dialog.onExitButton.gameObject, "Label");
 		return root;
 	}
 
@@ -73,5 +94,56 @@ public class StartTests : GameTest
 		EngineHost.RunFrames(120);
 		Assert.True(EngineHost.hasQuit);
 		Assert.False(IgUtils.waitSystemMessage);
+	}
+
+	// Behind the licence check (which refuses, and which nothing passes) the start goes on as GameStart goes on after it:
+	// the loading screen (in art mode) and the message box come, the statistics session starts, the cloud is set up, and
+	// the private LoadingResources readies the bundles (their version, StreamingAssets/version.txt, is the build's,
+	// Data/BuildVersion.txt) and loads the main menu. Here the start's own coroutine is stopped at the check's answer.
+	[Fact]
+	public void BehindTheLicenceCheckTheStartReadiesTheResourcesAndLoadsTheMainMenu()
+	{
+		IgStartGame start = null;
+		EngineHost.levels.Add("Start");
+		EngineHost.levels.Add(MenuScene.name);
+		EngineHost.scenes["Start"] = () =>
+		{
+			start = new GameObject("StartGame").AddComponent<IgStartGame>();
+			start.loadingUIPrefab = LoadingScreenTests.Prefab();
+			start.loadingUIMobilePrefab = LoadingScreenTests.Prefab();
+			start.messageBoxPrefab = MessageBoxPrefab();
+			start.cloudDialogPrefab = CloudDialogPrefab();
+			start.cloudDialogMobilePrefab = CloudDialogPrefab();
+		};
+		EngineHost.scenes[MenuScene.name] = () => MenuScene.MainMenu();
+		EngineHost.LoadScene("Start");
+		EngineHost.RunFrame();
+		start.StopAllCoroutines();
+		Assert.True(IgPlayerProfile.isInstantiated);
+
+		BindingFlags own = BindingFlags.Instance | BindingFlags.NonPublic;
+		typeof(IgStartGame).GetMethod("CreateLoadingUI", own).Invoke(start, null);
+		typeof(IgStartGame).GetMethod("CreateMessageBox", own).Invoke(start, null);
+		IgLoadingUI.i.SwitchArtMode(true, true);
+		System.Type statistics = typeof(IgApp).Assembly.GetType("IgStatistics");
+		statistics.GetMethod("StartSession").Invoke(null, null);
+		statistics.GetMethod("SendInstallEvent").Invoke(null, null);
+		IgGameCloud.Init();
+		start.StartCoroutine((IEnumerator)typeof(IgStartGame).GetMethod("LoadingResources", own).Invoke(start, null));
+		EngineHost.RunFrames(300);
+		// the cloud manager is static: the next tests start without this cloud
+		bool cloud = IgCloudManager.isCloudServicePresent;
+		IgCloudManager.CloseCloud();
+
+		Assert.False(IgUtils.waitSystemMessage);
+		Assert.NotEqual(string.Empty, statistics.GetField("sessionUUID").GetValue(null));
+		Assert.True(cloud);
+		Assert.True(IgResources.i.isReady);
+		Assert.False(IgResources.i.isError);
+		Assert.Equal(1, PlayerPrefs.GetInt("CachedBundleVersion", -1));
+		Assert.True(IgPreload.isInstantiated);
+		Assert.Equal(MenuScene.name, Application.loadedLevelName);
+		Assert.NotNull(Object.FindObjectOfType<IgMainMenu_Logic>());
+		Assert.True(IgLoadingUI.isInstantiated);
 	}
 }
