@@ -226,11 +226,6 @@ public static class IgUtilsExtensions
 		return IgUtils.ArrayMinIndex(array, comparison);
 	}
 
-	public static int ArrayMinIndex<T>(this T[] array, Func<T, T, float> comparison)
-	{
-		return IgUtils.ArrayMinIndex(array, comparison);
-	}
-
 	public static int[] ArrayMinIndexes<T>(this T[] array, Comparison<T>[] comparisons)
 	{
 		return IgUtils.ArrayMinIndexes(array, comparisons);

@@ -1,11 +1,9 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-namespace UI4
-{
+namespace UI4 {
 	// A number on a uGUI Text that runs to its new value over the given time (a count, a timer)
-	public class TimerUI : MonoBehaviour
-	{
+	public class TimerUI : MonoBehaviour {
 		[SerializeField]
 		private Text text;
 
@@ -16,8 +14,7 @@ namespace UI4
 		float duration;
 		float time;
 
-		protected virtual void Start()
-		{
+		protected virtual void Start() {
 			if (wasStarted)
 				return;
 			wasStarted = true;
@@ -26,14 +23,12 @@ namespace UI4
 			Show(to);
 		}
 
-		public void SetTimer(int value)
-		{
+		public void SetTimer(int value) {
 			SetTimer(value, 0f);
 		}
 
 		// From the number shown now to value
-		public void SetTimer(int value, float _duration)
-		{
+		public void SetTimer(int value, float _duration) {
 			if (!wasStarted)
 				Start();
 			from = Current();
@@ -43,23 +38,20 @@ namespace UI4
 			Show(Current());
 		}
 
-		protected virtual void LateUpdate()
-		{
+		protected virtual void LateUpdate() {
 			if (time >= duration)
 				return;
 			time += IgUtils.RealTimeStep();
 			Show(Current());
 		}
 
-		int Current()
-		{
+		int Current() {
 			if (duration <= 0f || time >= duration)
 				return to;
 			return Mathf.RoundToInt(Mathf.Lerp(from, to, time / duration));
 		}
 
-		void Show(int value)
-		{
+		void Show(int value) {
 			if (text != null)
 				text.text = value.ToString();
 		}

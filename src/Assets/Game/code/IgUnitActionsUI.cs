@@ -97,7 +97,7 @@ public class IgUnitActionsUI : MonoBehaviour
 			return;
 
 		var game = IgSingletonMonoBehaviour<IgGame>.i;
-		if (!game || game.gameState < IgGameState.COMBAT)
+		if (!game || game.gameState < IgGame.GameState.Gameplay)
 			return;
 
 		if (!show) {

@@ -1070,7 +1070,7 @@ public class KNDR_Mission_5 : IgMissionScript
 			if (!u.dead)
 				IgUtils.SetEndOfAnimation(u.body, "in");
 			else
-				u.resources.PlayParticlesImpl("FX_Die", 1);
+				u.resources.PlayParticlesImpl("FX_Die");
 		}
 		if (flameThrowersActivated)
 		{

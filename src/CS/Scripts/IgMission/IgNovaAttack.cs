@@ -133,7 +133,7 @@ public class IgNovaAttack
 
 		if (skill != null)
 		{
-			IgSingletonMonoBehaviour<IgCombat>.i.UseSkill(skill, u, false);
+			IgSingletonMonoBehaviour<IgCombat>.i.UseSkill(skill, u);
 		}
 	}
 }

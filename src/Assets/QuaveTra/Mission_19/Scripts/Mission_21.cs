@@ -101,7 +101,7 @@ public class IgSOMASkirMission01Base : IgMissionScript {
 		var container = containers[id];
 		var containerData = containersData[id];
 		yield return containerData.Show(container);
-		yield return containerData.FallingContainerScene(container, null);
+		yield return containerData.FallingContainerScene(container);
 	}
 	
 	protected override void OnDeserialized() {

@@ -797,10 +797,7 @@ public abstract class IgTutorialScript : IgMissionScript, IgLocalize {
 	/// Не ждать, пока ход противника закончится и вернётся к игроку
 	/// </param>
 	protected IEnumerator WaitUserEndTurn(bool skipAiRoundTrip) {
-		yield return WaitUserEndTurn();
-		while (!skipAiRoundTrip && !IgSingletonMonoBehaviour<IgCombat>.i.turnTeam.isPlayerTeam) {
-			yield return null;
-		}
+		return WaitUserEndTurn();
 	}
 
 	/// <summary>
@@ -884,17 +881,8 @@ public abstract class IgTutorialScript : IgMissionScript, IgLocalize {
 	/// Диалог, появляющийся при нажатии другого места, не кнопки
 	/// </param>
 	protected IEnumerator WaitUserEnterUnitInfo(bool hideButtonShop, bool debugLogClick, Func<IEnumerator> otherClickAction) {
-		bool blockShop = IgTutorialHacks.blockShop;
-		IgTutorialHacks.blockShop = blockShop || hideButtonShop;
-		Func<IEnumerator> otherClickDialog = otherClickAction;
-		if (debugLogClick && otherClickAction != null) {
-			otherClickDialog = () => {
-				Debug.Log("IgTutorialScript: click outside the unit button");
-				return otherClickAction();
-			};
-		}
-		yield return WaitUserEnterUnitInfo(true, true, otherClickDialog, false);
-		IgTutorialHacks.blockShop = blockShop;
+		IgTutorialHacks.blockShop |= hideButtonShop;
+		return WaitUserEnterUnitInfo(true, true, otherClickAction, false);
 	}
 
 	/// <summary>

@@ -861,7 +861,7 @@ public class IgChestStorage : MonoBehaviour
         {
             yield return IgDatabase.GetItemNameTag(v.id);
 
-            if(!string.IsNullOrEmpty(v.id))
+            if(!string.IsNullOrEmpty(v.desc))
                 yield return IgDatabase.GetAmmunitionDescTag(v.id);
         }
 

@@ -2,7 +2,7 @@ using System;
 using UnityEngine;
 
 [AddComponentMenu("EZ GUI/Controls/Input Helper")]
-public class IgGUIInputHelper : IgGUIInputHelperAbstract
+public class IgGUIInputHelper : MonoBehaviour
 {
 	public string tagIdButton;
 	[SerializeField] private bool backButton;

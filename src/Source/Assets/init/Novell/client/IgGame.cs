@@ -192,9 +192,6 @@ public class IgGame : IgSingletonMonoBehaviour<IgGame>
 	[DoNotSerialize]
 	int waitingCoroutines;
 
-	[DoNotSerialize]
-	readonly List<string> missionLog = new List<string>();
-
 	#endregion
 
 	#region Statics
@@ -1159,7 +1156,6 @@ public class IgGame : IgSingletonMonoBehaviour<IgGame>
 	public void AddToMissionLog(string character, IgLocString phrase)
 	{
 		string entry = character + ": " + (phrase != null ? phrase.text : string.Empty);
-		missionLog.Add(entry);
 		IgMain.D(entry);
 	}
 
