@@ -98,10 +98,12 @@ public class BattleLevel
 		new GameObject("OutlineCamera").AddComponent<IgCameraOutline>().enabled = false;
 		new GameObject("UsedShaders").AddComponent<IgUsedShaders>();
 
+		// the game object is kept by a saved level; the game wakes (and is restored) before the combat
 		GameObject game = new GameObject("Game");
+		game.AddComponent<StoreInformation>();
+		game.AddComponent<IgGame>();
 		game.AddComponent<IgCombat>();
 		game.AddComponent<IgAi>();
-		game.AddComponent<IgGame>();
 	}
 
 	// A spawn point of the level (a map's letter, or any unit a test places)

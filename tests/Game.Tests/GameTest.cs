@@ -59,7 +59,7 @@ public abstract class GameTest : IDisposable
 	}
 
 	// The game's other statics that a run starts without: the event bus, the units, the spawn points, the mission handed to a
-	// level, the system messages, the statistics session, the tutorial's blocks; and the engine's object ids and random numbers
+	// level, the system messages, the statistics session, the tutorial's blocks, the data store's block; and the engine's object ids and random numbers
 	static void ResetGameStatics()
 	{
 		// the engine's random numbers and object ids start over as in a new run (IgAudioManager seeds the numbers with
@@ -84,5 +84,7 @@ public abstract class GameTest : IDisposable
 		typeof(IgGuideDialog).GetField("notificationEnableCoroutine", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
 		// and with none of the tutorial's blocks (the end of a mission blocks the overlay's cells info)
 		IgTutorialHacks.ResetAll();
+		// and with the data store taking saves (a reported cheat blocks them for the rest of the run)
+		typeof(IgDataStore).GetField("blockedSave", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
 	}
 }

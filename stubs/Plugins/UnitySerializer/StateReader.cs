@@ -1,4 +1,4 @@
-// Part of the stand-in for whydoidoit's Unity Serializer: puts a state written by StateWriter back, into the given object at the top and into new objects below it.
+// Part of the stand-in for whydoidoit's Unity Serializer: puts a state written by StateWriter back, into the given object at the top and into new objects below it (for a saved level, into its components, resolving references to its stored objects).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -8,9 +8,21 @@ using Newtonsoft.Json.Linq;
 
 namespace Serialization
 {
+	// In a saved level one reader puts back all its components, in the order they were written, and a reference to a
+	// stored object is resolved through SavedObjects.
 	internal sealed class StateReader
 	{
 		readonly Dictionary<int, object> byId = new Dictionary<int, object>();
+		readonly SavedObjects level;
+
+		internal StateReader()
+		{
+		}
+
+		internal StateReader(SavedObjects level)
+		{
+			this.level = level;
+		}
 
 		internal void ReadInto(JToken state, object target)
 		{
@@ -58,6 +70,8 @@ namespace Serialization
 				return natural != null && plain.IsInstanceOfType(natural) ? natural : ValueKinds.Skip;
 			}
 			JToken part;
+			if(level != null && obj.TryGetValue("$go", out part))
+				return level.Resolve(obj, plain);
 			if(obj.TryGetValue("$ref", out part))
 			{
 				object known;
@@ -93,7 +107,7 @@ namespace Serialization
 
 		void ReadMembers(JObject obj, object target, Type type)
 		{
-			foreach(StoredMember member in StoredMember.For(type))
+			foreach(StoredMember member in StoredMember.For(type, level != null))
 			{
 				JToken token;
 				if(!obj.TryGetValue(member.Key, out token))

@@ -1,4 +1,4 @@
-// Part of the stand-in for whydoidoit's Unity Serializer: writes an object's state as a JSON tree (Newtonsoft.Json), keeping shared references and cycles.
+// Part of the stand-in for whydoidoit's Unity Serializer: writes an object's state as a JSON tree (Newtonsoft.Json), keeping shared references and cycles; for a saved level, the state of its components with references to its stored objects.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -10,10 +10,21 @@ namespace Serialization
 	// An object is {"$id": n, "$type": name (when it is not the member's declared type), member: value, ...};
 	// collections are {"$id", "$items": [...]}, dictionaries {"$id", "$pairs": [[key, value], ...]}, values stored
 	// by a [Serializer] class {"$ext": [...]}, a value that is not of the declared type {"$type", "$v"}, and an
-	// object met before {"$ref": n}.
+	// object met before {"$ref": n}. In a saved level (one writer for all its components, so that what they share stays
+	// shared) a scene object is stored as a reference to a stored object (SavedObjects), by SaveGameRules.
 	internal sealed class StateWriter
 	{
 		readonly Dictionary<object, int> ids = new Dictionary<object, int>(ReferenceEqualityComparer.Instance);
+		readonly SavedObjects level;
+
+		internal StateWriter()
+		{
+		}
+
+		internal StateWriter(SavedObjects level)
+		{
+			this.level = level;
+		}
 
 		internal JToken WriteRoot(object target)
 		{
@@ -22,15 +33,40 @@ namespace Serialization
 			return Write(target, type, false);
 		}
 
+		// The state of a component of a saved level
+		internal JToken WriteComponent(UnityEngine.Component component)
+		{
+			Type type = component.GetType();
+			SerializationRegistry.EnsureScanned(type.Assembly);
+			JObject obj = new JObject();
+			WriteMembers(obj, component, type);
+			return obj;
+		}
+
 		internal JToken Write(object value, Type declared)
 		{
 			return Write(value, declared, true);
 		}
 
-		JToken Write(object value, Type declared, bool useExtension)
+		// Whether the value is stored at all (a member holding another is left out, an item is stored as null)
+		bool Stores(object value)
 		{
 			if(value == null)
+				return true;
+			if(level == null)
+				return !ValueKinds.IsSkipped(value.GetType());
+			UnityEngine.Object sceneObject = value as UnityEngine.Object;
+			if(sceneObject != null)
+				return level.Reference(sceneObject) != null;
+			return SaveGameRules.StoresType(value.GetType());
+		}
+
+		JToken Write(object value, Type declared, bool useExtension)
+		{
+			if(value == null || !Stores(value))
 				return JValue.CreateNull();
+			if(level != null && value is UnityEngine.Object)
+				return level.Reference((UnityEngine.Object)value);
 			Type type = value.GetType();
 			if(ValueKinds.IsSkipped(type))
 				return JValue.CreateNull();
@@ -78,7 +114,7 @@ namespace Serialization
 
 		void WriteMembers(JObject obj, object value, Type type)
 		{
-			foreach(StoredMember member in StoredMember.For(type))
+			foreach(StoredMember member in StoredMember.For(type, level != null))
 			{
 				object memberValue;
 				try
@@ -96,7 +132,7 @@ namespace Serialization
 					continue;
 				}
 				// a scene object in a member typed object or interface stays out, as a scene object member does
-				if(memberValue != null && ValueKinds.IsSkipped(memberValue.GetType()))
+				if(!Stores(memberValue))
 					continue;
 				obj[member.Key] = Write(memberValue, member.Type);
 			}

@@ -1,4 +1,4 @@
-// Stand-in for StoreInformation (whydoidoit's Unity Serializer, with the game's check): the component that says which components of its object a saved level keeps.
+// Stand-in for StoreInformation (whydoidoit's Unity Serializer, with the game's check): the component that marks an object a saved level keeps, says which of its components it keeps, and on a prefab names the prefab the object is made again from.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -9,6 +9,10 @@ public class StoreInformation : MonoBehaviour
 
 	// Full names of the component types kept when StoreAllComponents is off
 	public List<string> Components = new List<string>();
+
+	// Set on a prefab's StoreInformation: the prefab's path under Resources, from which a restored level makes the object again
+	// (as the plugin's prefab identifier); empty on the level's own objects, which a restore finds in the loaded level
+	public string prefab;
 
 	public void AddComponent(Type type)
 	{

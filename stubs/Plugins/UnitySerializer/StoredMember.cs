@@ -1,4 +1,4 @@
-// Part of the stand-in for whydoidoit's Unity Serializer: the members of a type that make up its stored state, by the plugin's rules.
+// Part of the stand-in for whydoidoit's Unity Serializer: the members of a type that make up its stored state, by the plugin's rules (and, in a saved level, the game's save-game attributes).
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -9,12 +9,14 @@ namespace Serialization
 	// Stored: public fields, public properties with a public getter and setter, and fields or properties of any access
 	// marked [Serialize] or [SerializeField]; never static members, indexers, members marked [DoNotSerialize], scene
 	// objects or delegates. Engine values (Vector3, Color, ...) and core structs (KeyValuePair, ...) keep all their fields. A name hidden by a derived class
-	// is stored as "name@DeclaringType".
+	// is stored as "name@DeclaringType". In a saved level (SaveGameRules) members referring to scene objects are stored too, and members marked
+	// [SaveGameSerializeExclude] or whose type holds nothing a saved level keeps are not.
 	internal sealed class StoredMember
 	{
 		const BindingFlags Declared = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
 
 		static readonly Dictionary<Type, StoredMember[]> byType = new Dictionary<Type, StoredMember[]>();
+		static readonly Dictionary<Type, StoredMember[]> inLevelByType = new Dictionary<Type, StoredMember[]>();
 
 		internal string Key;
 		internal Type Type;
@@ -37,8 +39,14 @@ namespace Serialization
 
 		internal static StoredMember[] For(Type type)
 		{
+			return For(type, false);
+		}
+
+		internal static StoredMember[] For(Type type, bool inLevel)
+		{
+			Dictionary<Type, StoredMember[]> cache = inLevel ? inLevelByType : byType;
 			StoredMember[] members;
-			if(byType.TryGetValue(type, out members))
+			if(cache.TryGetValue(type, out members))
 				return members;
 			List<StoredMember> found = new List<StoredMember>();
 			HashSet<string> names = new HashSet<string>();
@@ -54,24 +62,24 @@ namespace Serialization
 					AddAllFields(t, found, names);
 				else
 				{
-					AddProperties(t, found, names);
-					AddFields(t, found, names);
+					AddProperties(t, found, names, inLevel);
+					AddFields(t, found, names, inLevel);
 				}
 			}
 			// gathered from the most derived type back, each type's members last to first: turned round, base fields come first, as declared
 			found.Reverse();
 			members = found.ToArray();
-			byType[type] = members;
+			cache[type] = members;
 			return members;
 		}
 
-		static void AddFields(Type t, List<StoredMember> found, HashSet<string> names)
+		static void AddFields(Type t, List<StoredMember> found, HashSet<string> names, bool inLevel)
 		{
 			FieldInfo[] fields = t.GetFields(Declared);
 			for(int i = fields.Length - 1; i >= 0; i--)
 			{
 				FieldInfo f = fields[i];
-				if(f.IsLiteral || f.IsDefined(typeof(DoNotSerializeAttribute), true) || ValueKinds.IsSkipped(f.FieldType))
+				if(f.IsLiteral || f.IsDefined(typeof(DoNotSerializeAttribute), true) || !Kept(f, f.FieldType, inLevel))
 					continue;
 				if(!f.IsPublic && !f.IsDefined(typeof(SerializeAttribute), true) && !f.IsDefined(typeof(SerializeField), true))
 					continue;
@@ -79,7 +87,7 @@ namespace Serialization
 			}
 		}
 
-		static void AddProperties(Type t, List<StoredMember> found, HashSet<string> names)
+		static void AddProperties(Type t, List<StoredMember> found, HashSet<string> names, bool inLevel)
 		{
 			PropertyInfo[] properties = t.GetProperties(Declared);
 			for(int i = properties.Length - 1; i >= 0; i--)
@@ -87,7 +95,7 @@ namespace Serialization
 				PropertyInfo p = properties[i];
 				if(p.GetIndexParameters().Length > 0 || !p.CanRead || !p.CanWrite)
 					continue;
-				if(p.IsDefined(typeof(DoNotSerializeAttribute), true) || ValueKinds.IsSkipped(p.PropertyType))
+				if(p.IsDefined(typeof(DoNotSerializeAttribute), true) || !Kept(p, p.PropertyType, inLevel))
 					continue;
 				MethodInfo getter = p.GetGetMethod(true);
 				MethodInfo setter = p.GetSetMethod(true);
@@ -99,6 +107,16 @@ namespace Serialization
 					continue;
 				Add(p, p.PropertyType, t, found, names);
 			}
+		}
+
+		// A member of a type the data store keeps; in a saved level, one of a type the level keeps (scene objects included)
+		static bool Kept(MemberInfo info, Type type, bool inLevel)
+		{
+			if(!inLevel)
+				return !ValueKinds.IsSkipped(type);
+			if(info.IsDefined(typeof(SaveGameSerializeExcludeAttribute), true))
+				return false;
+			return (typeof(UnityEngine.Object).IsAssignableFrom(type) || !ValueKinds.IsSkipped(type)) && SaveGameRules.MayStore(type);
 		}
 
 		// Vector3, Color, Rect, ... and the engine's other plain classes, KeyValuePair and the other structs of the core library: all their fields

@@ -584,6 +584,8 @@ public class IgGame : IgSingletonMonoBehaviour<IgGame>
 		if (!string.IsNullOrEmpty(missionIdent))
 			missionParams.mission = IgSingletonClassic<IgDatabase>.i.GetMissionByIdentificator(missionIdent);
 		IgMissionLoader.Parameters = missionParams;
+		IgSkill.UpdateSkillsOnDeserialized();
+		IgUnit.UpdateUnitsOnDeserialized();
 
 		graph = null;
 		visibility = null;
@@ -603,7 +605,9 @@ public class IgGame : IgSingletonMonoBehaviour<IgGame>
 		if (IgSingletonMonoBehaviour<IgCombatUI>.isInstantiated)
 			IgSingletonMonoBehaviour<IgCombatUI>.i.InitHandlers();
 
-		SuccessTryContinueGame();
+		// a restore given up (a restored unit failed its checks) leaves its try counted
+		if (LevelSerializer.successDeserializing)
+			SuccessTryContinueGame();
 		PlayMissionMusic(false);
 		if (IgSingletonMonoBehaviour<IgLoadingUI>.isInstantiated)
 			IgSingletonMonoBehaviour<IgLoadingUI>.i.Dismiss();
