@@ -82,7 +82,8 @@ public class SaveGameTests : GameTest
 
 		var turns = new System.Collections.Generic.List<string>();
 		game.TurnStartEvent += () => turns.Add(combat.turn + " " + combat.turnTeam.name);
-		game.OnNextTurn();
+		EngineHost.RunFrames(3);
+		Assert.True(UIManager.instance.Tap((IUIObject)IgCombatUI.i.NextTurnButton.button.Control));
 		for (int frame = 0; frame < 2000 && turns.Count < 2; ++frame)
 			EngineHost.RunFrame();
 		Assert.Equal(new[] { "1 AI", "2 Player" }, turns);

@@ -603,7 +603,10 @@ public class IgGame : IgSingletonMonoBehaviour<IgGame>
 		IgStats.i.OnDeserialized(missionParams);
 		IgChallengesManager.i.OnDeserialized();
 		if (IgSingletonMonoBehaviour<IgCombatUI>.isInstantiated)
+		{
 			IgSingletonMonoBehaviour<IgCombatUI>.i.InitHandlers();
+			StartCoroutine(ShowMainPanelAfterRestore());
+		}
 
 		// a restore given up (a restored unit failed its checks) leaves its try counted
 		if (LevelSerializer.successDeserializing)
@@ -611,6 +614,18 @@ public class IgGame : IgSingletonMonoBehaviour<IgGame>
 		PlayMissionMusic(false);
 		if (IgSingletonMonoBehaviour<IgLoadingUI>.isInstantiated)
 			IgSingletonMonoBehaviour<IgLoadingUI>.i.Dismiss();
+	}
+
+	// The HUD switches its panels off a frame after a restore: the main panel (end turn, menu) comes back in after
+	// that, as when the combat starts
+	IEnumerator ShowMainPanelAfterRestore()
+	{
+		yield return null;
+		yield return null;
+		IgCombatUI hud = IgSingletonMonoBehaviour<IgCombatUI>.i;
+		hud.HideMainPanel(this);
+		if (gameState == IgGameState.COMBAT)
+			hud.ShowMainPanel(this);
 	}
 
 	#endregion
