@@ -50,4 +50,123 @@ public class CombatUITests : GameTest
 		Assert.True(fx[0].isPlaying);
 		Assert.False(fx[1].isPlaying);
 	}
+
+	// The level of a mission with the shipped HUD and the default mission script, for the mission the data gives for its scene
+	static void AddMissionLevel(string scene)
+	{
+		EngineHost.levels.Add(scene);
+		EngineHost.scenes[scene] = () =>
+		{
+			BattleTests.BuildScene();
+			new GameObject("Mission").AddComponent<IgMissionScriptDefault>();
+		};
+	}
+
+	// The main menu, and the mission chosen in it loaded through the loading screen, run until the combat (its
+	// difficulty picked on the loading screen)
+	static void StartMissionFromMenu()
+	{
+		MenuScene.Load();
+		EngineHost.RunFrames(100);
+		AddMissionLevel("ELDEDEX_Mission_1");
+		IgMissionParameters parameters = new IgMissionParameters();
+		parameters.mission = IgDatabase.i.GetMissionByIdentificator("ELDEDEX_1");
+		parameters.SetupTeam();
+		IgMissionLoader.LoadMission(parameters);
+		RunUntilCombat();
+	}
+
+	static void RunUntilCombat()
+	{
+		for (int frame = 0; frame < 600 && !(IgGame.isInstantiated && IgGame.i.gameState == IgGameState.COMBAT); ++frame)
+		{
+			EngineHost.RunFrame();
+			// the menu's loading screen has no buttons of its own: its easy button's handler
+			if (IgLoadingUI.i.difficulty.gameObject.activeSelf)
+				IgLoadingUI.i.SendMessage("OnEasy");
+		}
+		Assert.Equal(IgGameState.COMBAT, IgGame.i.gameState);
+	}
+
+	// The mission end menu once it has come in
+	static IgMissionEndMenu MissionEnd()
+	{
+		for (int frame = 0; frame < 600 && !IgCombatUI.i.MissionEnd.gameObject.activeSelf; ++frame)
+			EngineHost.RunFrame();
+		return IgCombatUI.i.MissionEnd.GetComponent<IgMissionEndMenu>();
+	}
+
+	// The player presses the mission end's back button until the game leaves the level
+	static void LeaveMissionEnd(IgMissionEndMenu end)
+	{
+		string level = Application.loadedLevelName;
+		for (int press = 0; press < 6 && Application.loadedLevelName == level; ++press)
+		{
+			Views.Tap(end.backButton);
+			EngineHost.RunFrames(200);
+		}
+	}
+
+	// A mission started from the menu is won: the mission end comes in and tallies the reward; its back button
+	// (pressed through the tally) takes the game through IgGame.PostMission to the next mission, whose level
+	// reaches its combat with its HUD
+	[Fact]
+	public void WonMissionEndLeadsToTheNextMission()
+	{
+		StartMissionFromMenu();
+		Array.Find(IgUnit.units, u => u.team.isAITeam).Kill(IgUnit.DieReason.Unknown);
+		IgMissionEndMenu end = MissionEnd();
+		Assert.Equal(IgGameState.VICTORY, IgGame.i.gameState);
+		EngineHost.RunFrames(900);
+		Assert.Equal(IgGame.i.reward.totalMoney.ToString(), end.total.Text);
+
+		AddMissionLevel("ELDEDEX_Mission_2");
+		LeaveMissionEnd(end);
+		RunUntilCombat();
+		Assert.Equal("ELDEDEX_2", IgGame.i.missionParams.mission.ident);
+		Assert.True(IgCombatUI.i.MainPanel.gameObject.activeSelf);
+		Assert.True(IgCombatUI.i.NextTurnButton.gameObject.activeInHierarchy);
+	}
+
+	// In a mission the HUD's menu button pauses the game under the pause menu, whose back button resumes the play;
+	// its options come and go back to it; its exit, confirmed, gives the mission up: the mission end's back button
+	// leads to the missions in the main menu
+	[Fact]
+	public void PauseMenuResumesShowsOptionsAndGivesTheMissionUp()
+	{
+		StartMissionFromMenu();
+		IgCombatUI hud = IgCombatUI.i;
+		IgGamePauseMenu menu = IgGamePauseMenu.i;
+		EngineHost.RunFrames(60);
+		Assert.True(Views.Tap(hud.IngameMenuButton.button));
+		EngineHost.RunFrames(60);
+		Assert.True(menu.isShow);
+		Assert.True(IgGame.i.isPaused);
+		Assert.False(IgInput.i.IsEnabled);
+
+		Views.Tap(Views.Get<IgGUIInputHelper>(menu, "backButton"));
+		EngineHost.RunFrames(60);
+		Assert.False(menu.isShow);
+		Assert.False(IgGame.i.isPaused);
+		Assert.True(IgInput.i.IsEnabled);
+		Assert.True(hud.MainPanel.gameObject.activeSelf);
+
+		Views.Tap(hud.IngameMenuButton.button);
+		EngineHost.RunFrames(60);
+		Views.Tap(Views.Get<IgGUIInputHelper>(menu, "optionsBtn"));
+		EngineHost.RunFrames(60);
+		Assert.True(IgOptionsMenu.i.IsShow);
+		Views.Tap(IgOptionsMenu.i.backBtn);
+		EngineHost.RunFrames(60);
+		Assert.False(IgOptionsMenu.i.IsShow);
+
+		IgGUIInputHelper exit = Views.Get<IgGUIInputHelper>(menu, "exitGameBtn");
+		Views.Tap(exit);
+		EngineHost.RunFrames(30);
+		Views.Tap(exit);
+		IgMissionEndMenu end = MissionEnd();
+		Assert.Equal(IgGameState.SURRENDER, IgGame.i.gameState);
+		LeaveMissionEnd(end);
+		Assert.Equal(MenuScene.name, Application.loadedLevelName);
+	}
 }

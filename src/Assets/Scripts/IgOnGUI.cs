@@ -12,7 +12,7 @@ public class IgOnGUI : IgSingletonMonoBehaviourAuto<IgOnGUI>
 		if (!base.Awake())
 			return false;
 
-		DontDestroyOnLoad(gameObject);
+		Util.DontDestroyOnLoad(gameObject);
 		return true;
 	}
 
