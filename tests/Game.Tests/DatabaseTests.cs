@@ -1,3 +1,9 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using System.Text.RegularExpressions;
 using Xunit;
 
 public class DatabaseTests : GameTest
@@ -29,5 +35,69 @@ public class DatabaseTests : GameTest
 		Assert.Equal(3, db.FindShopItemById("i_medikit_1").packs.Count);
 		Assert.Equal(IgDatabase.LootType.Money, db.GetLootByIndex("money").type);
 		Assert.Equal("i_medikit_1", db.GetLootByIndex("chest_wood").items.Find(i => i.chance == 30).id);
+	}
+
+	// Each mission script of the build (but the framework's Ig classes, the test scenes and the bases of another
+	// version's missions) has the mission of its scene, named after it, in a pack, with its name and about texts; each
+	// dialog id it names (its own or its bases' string constants, through its GetNovellDialog where it builds them)
+	// is a dialog of Data/Novell whose phrases have their texts
+	[Fact]
+	public void EachMissionScriptHasItsMissionTextsAndDialogs()
+	{
+		IgLocalization loc = IgLocalization.i;
+		string[] others = { "CameraTest", "OverdrawTest", "Empty", "KNDR_Mission_2", "KNDR_Mission_4" };
+		IgNovell.i.UpdateTalkersForGame();
+		foreach (Type type in typeof(IgMissionScript).Assembly.GetTypes().Where(t => t.IsSubclassOf(typeof(IgMissionScript))
+			&& !t.IsAbstract && !t.Name.StartsWith("Ig") && !others.Contains(t.Name)))
+		{
+			IgDatabase.Mission mission = IgDatabase.i.GetMissionBySceneName(type.Name, null);
+			Assert.True(mission != null && mission.pack != null, type.Name);
+			Assert.NotEqual(mission.locName, loc.GetString(mission.GetNameTag()));
+			Assert.NotEqual(mission.locAbout, loc.GetString(mission.GetAboutTag()));
+			MethodInfo novell = type.GetMethod("GetNovellDialog", BindingFlags.Instance | BindingFlags.NonPublic);
+			object script = RuntimeHelpers.GetUninitializedObject(type);
+			for (Type t = type; t != typeof(IgMissionScript); t = t.BaseType)
+			{
+				foreach (string s in Strings(t))
+				{
+					bool part = novell != null && Regex.IsMatch(s, @"^dialog\d+$");
+					string id = part ? (string)novell.Invoke(script, new object[] { s }) : s;
+					if (!Regex.IsMatch(id, @"_dialog\d+$"))
+						continue;
+					IgNovell.NovellDialog dialog = IgNovell.i.FindDialog(id);
+					Assert.True(dialog != null, id);
+					foreach (IgNovell.DialogNode node in dialog.MakeRandomDialog())
+						Assert.NotEqual(node.tag, loc.GetString(new IgLocalizationTag(node.tag)));
+				}
+			}
+		}
+	}
+
+	// The string constants that the methods of a type and of its nested (coroutine) classes load (ldstr)
+	static IEnumerable<string> Strings(Type type)
+	{
+		const BindingFlags all = BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Static
+			| BindingFlags.Public | BindingFlags.NonPublic;
+		foreach (Type t in type.GetNestedTypes(all).Append(type))
+		{
+			foreach (MethodBase method in t.GetMethods(all).Concat<MethodBase>(t.GetConstructors(all)))
+			{
+				byte[] il = method.GetMethodBody()?.GetILAsByteArray() ?? new byte[0];
+				for (int i = 0; i + 4 < il.Length; ++i)
+				{
+					string s = null;
+					try
+					{
+						if (il[i] == 0x72 && il[i + 4] == 0x70)
+							s = t.Module.ResolveString(BitConverter.ToInt32(il, i + 1));
+					}
+					catch (ArgumentException)
+					{
+					}
+					if (s != null)
+						yield return s;
+				}
+			}
+		}
 	}
 }

@@ -88,7 +88,7 @@ public class MainMenuTests : GameTest
 		menu = MenuScene.Load(played);
 		EngineHost.RunFrames(200);
 		Assert.Equal(IgMainMenu_Logic.SCREEN.MISSIONS, menu.state);
-		Assert.Equal(MenuViews.Loc(new IgLocalizationTag("MISSION_ABOUT_ELDEDEX_1")), menu.missionsLogic.idesc.Text);
+		Assert.Equal("Bandits have taken the village. Drive them out.", menu.missionsLogic.idesc.Text);
 		Assert.True(IgShopItemButton.i.IsShown());
 
 		MenuViews.Press(IgShopItemButton.i.button);

@@ -47,12 +47,12 @@ public class MissionsTests : GameTest
 		BuildScene();
 		Show();
 		Assert.True(missions.listpanel.gameObject.activeSelf);
-		Assert.Equal(2, missions.missionlist.Count);
+		Assert.Equal(25, missions.missionlist.Count);
 		Assert.Equal("NEW_RED", MissionMark(0));
 		Assert.Equal("CAP", MissionMark(1));
 		Assert.True(MissionButton(0).Tap);
-		Assert.Equal(Loc("MISSION_ABOUT_ELDEDEX_1"), missions.idesc.Text);
-		Assert.Equal(Loc("MISSION_NAME_ELDEDEX_1"), missions.ititle.Text);
+		Assert.Equal("Bandits have taken the village. Drive them out.", missions.idesc.Text);
+		Assert.Equal("First contact", missions.ititle.Text);
 
 		MenuViews.Press(missions.goButton);
 		Assert.Equal(1, nextClicks);
@@ -76,7 +76,7 @@ public class MissionsTests : GameTest
 		Assert.Equal(Loc("GUI_MISSION_EXC_PREV_NO_COMPLITE"), missions.idesc.Text);
 
 		MenuViews.Press(missions.packButtons[1].obj.GetComponentInChildren<IgGUIInputHelper>());
-		Assert.Equal(1, missions.missionlist.Count);
+		Assert.Equal(5, missions.missionlist.Count);
 		Assert.Equal("CAP", MissionMark(0));
 		Assert.Equal(string.Format(Loc("GUI_MISSION_EXC_PACK_CAP"), 0, 2) + "\n" + Loc("GUI_MISSION_PACK_UNL_MESS"), missions.idesc.Text);
 		Assert.True(missions.buyPanel.gameObject.activeSelf);
@@ -99,7 +99,8 @@ public class MissionsTests : GameTest
 		Assert.True(profile.IsMissionPackAvailable(IgDatabase.MissionPack.Ident.KNDR));
 		Assert.Equal("NEW_RED", MissionMark(0));
 		Assert.True(MissionButton(0).Tap);
-		Assert.Equal(Loc("MISSION_ABOUT_KNDR_1"), missions.idesc.Text);
+		Assert.Equal("Moro's lab must be near. Clear the way.", missions.idesc.Text);
+		Assert.Equal("The lab", missions.ititle.Text);
 		Assert.False(missions.buyPanel.gameObject.activeSelf);
 	}
 }

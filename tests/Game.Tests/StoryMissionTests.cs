@@ -167,10 +167,11 @@ public class StoryMissionTests : GameTest
 		return Array.FindAll(IgUnit.units, u => u.alive && u.UnitInGame && u.team.isAITeam);
 	}
 
-	// SAM_Mission_1 from its scene (at the hard difficulty of a scene started directly): its counter shows the pirates
-	// that may still get through, its task is to stop them. On each AI turn its auto spawn brings the wave due (a
-	// bandit, then a fat one) with the mission's spawn animation. A pirate reaching the harbour is lost: it leaves the
-	// field and the counter goes down; when as many got through as the mission allows, it is lost.
+	// SAM_Mission_1 from its scene (at the hard difficulty of a scene started directly): its dialogs of Data/Novell
+	// come first; its counter shows the pirates that may still get through, its task is to stop them. On each AI turn
+	// its auto spawn brings the wave due (a bandit, then a fat one) with the mission's spawn animation. A pirate
+	// reaching the harbour is lost: it leaves the field and the counter goes down; when as many got through as the
+	// mission allows, it is lost.
 	[Fact]
 	public void SamMissionBringsItsWavesAndIsLostWhenThePiratesGetThrough()
 	{
@@ -199,7 +200,11 @@ public class StoryMissionTests : GameTest
 		});
 		IgGame game = IgGame.i;
 		IgCombatUI hud = IgCombatUI.i;
+		var said = new List<string>();
+		RunWithDialog(() => game.gameState == IgGameState.COMBAT, said);
 		EngineHost.RunFrames(60);
+		Assert.Equal(new[] { "Pirates are coming ashore. Don't let them through.", "Here they come. Stop every one of them." },
+			said);
 		Assert.Equal("SAM_1", game.missionParams.mission.ident);
 		Assert.Equal(IgGameState.COMBAT, game.gameState);
 		Assert.Equal("1", hud.CounterPanel.lines[0].text.Text);

@@ -15,9 +15,9 @@ public class TutorialTests : GameTest
 
 	// ELDEDEX_Mini_Tutorial_3 started from the menu at the easy difficulty, with the tutorial on: its scene holds the
 	// spawns of Teddy, Cactus and a bandit. In its first stage the tutorial blocks the player and the AI and plays the
-	// lesson itself: Cactus attacks the bandit, then tells what the skill does on the dialog. In the second the
-	// blocks go, the AI plays, Cactus has his action points back and the task is to kill the enemy; the enemy dead,
-	// the mini tutorial is won and its mission end comes up.
+	// lesson itself: its dialog of Data/Novell, then Cactus attacks the bandit, then tells what the skill does on the
+	// dialog. In the second the blocks go, the AI plays, Cactus has his action points back and the task is to kill the
+	// enemy; the enemy dead, the mini tutorial is won and its mission end comes up.
 	[Fact]
 	public void MiniTutorialPlaysItsLessonThenLetsThePlayerWin()
 	{
@@ -52,7 +52,8 @@ public class TutorialTests : GameTest
 			if (hud.Dialog.panel.gameObject.activeSelf && !said.Contains(hud.Dialog.text.Text))
 				said.Add(hud.Dialog.text.Text);
 		}
-		Assert.Equal(new[] { "Some skills take the enemy out of the fight for a while." }, said);
+		Assert.Equal(new[] { "Cactus, take your position and keep them out of the fight.",
+			"Some skills take the enemy out of the fight for a while." }, said);
 		Assert.Equal(6 - 4, bandit.health);
 		Assert.Equal(cactus.maxAp, cactus.ap);
 		Assert.True(IgAi.i.enableAi);
