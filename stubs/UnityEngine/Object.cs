@@ -84,7 +84,7 @@ namespace UnityEngine
 
 		public static void Destroy(Object obj, float t)
 		{
-			if(IsNull(obj))
+			if(IsNull(obj) || RefusedAsset(obj, false))
 				return;
 			Engine.ScheduleDestroy(obj, t);
 		}
@@ -96,9 +96,19 @@ namespace UnityEngine
 
 		public static void DestroyImmediate(Object obj, bool allowDestroyingAssets)
 		{
-			if(IsNull(obj))
+			if(IsNull(obj) || RefusedAsset(obj, allowDestroyingAssets))
 				return;
 			Engine.DestroyNow(obj);
+		}
+
+		// An asset (a prefab loaded from Resources, or referenced as one, and its parts) is not destroyed unless allowed: the error is logged
+		static bool RefusedAsset(Object obj, bool allowDestroyingAssets)
+		{
+			GameObject go = obj is Component ? ((Component)obj).gameObject : obj as GameObject;
+			if(allowDestroyingAssets || (object)go == null || !go.isAsset)
+				return false;
+			Debug.LogError("Destroying assets is not permitted to avoid data loss.");
+			return true;
 		}
 
 		public static void DestroyObject(Object obj)

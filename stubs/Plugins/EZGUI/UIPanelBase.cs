@@ -1,4 +1,4 @@
-// Stand-in for UIPanelBase (AnBSoft EZ GUI, with the game's additions): a container of controls brought in and dismissed through its transitions over game time; bringing in activates its GameObject, dismissing deactivates it when done, IsTransitioning holds meanwhile; at the end the temporary completion delegates and the game's one-shot events (onBringIn at the start, onBroughtIn, onDismissed) are called and cleared.
+// Stand-in for UIPanelBase (AnBSoft EZ GUI, with the game's additions): a container of controls brought in and dismissed through its transitions over game time; bringing in activates its GameObject, dismissing deactivates it when done, IsTransitioning holds meanwhile; its object hears OnBringIn or OnDismiss as a transition starts; at the end the temporary completion delegates and the game's one-shot events (onBringIn at the start, onBroughtIn, onDismissed) are called and cleared.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -141,7 +141,7 @@ public abstract class UIPanelBase : MonoBehaviour, IUIContainer
 		get { return true; }
 	}
 
-	// A transition has begun: the one-shot onBringIn (or onDismiss) is called and cleared
+	// A transition has begun: the panel's object hears OnBringIn (or OnDismiss), then the one-shot onBringIn (or onDismiss) is called and cleared
 	protected virtual void OnTransitionStarted(UIPanelManager.SHOW_MODE mode)
 	{
 		bool bringIn = mode == UIPanelManager.SHOW_MODE.BringInForward || mode == UIPanelManager.SHOW_MODE.BringInBack;
@@ -150,6 +150,7 @@ public abstract class UIPanelBase : MonoBehaviour, IUIContainer
 			onBringIn = null;
 		else
 			onDismiss = null;
+		SendMessage(bringIn ? "OnBringIn" : "OnDismiss", SendMessageOptions.DontRequireReceiver);
 		if(started != null)
 			started();
 	}
