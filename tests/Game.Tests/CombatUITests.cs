@@ -50,4 +50,26 @@ public class CombatUITests : GameTest
 		Assert.True(fx[0].isPlaying);
 		Assert.False(fx[1].isPlaying);
 	}
+
+	// The help guide of the HUD opened as the pause menu's help button opens it: it lists the topics the player has
+	// reached (no loot without a skirmish) and its back button leaves it through the menu that opened it
+	[Fact]
+	public void HelpGuideListsItsTopicsAndGoesBackToTheMenu()
+	{
+		BattleLevel.Load(BattleTests.BuildScene);
+		IgGuideTitle guide = IgCombatUI.i.HelpGuide;
+		bool back = false;
+		guide.mainMenu = () => back = true;
+
+		guide.StandartShow();
+		Views.Run(1f);
+		Assert.True(guide.panel.gameObject.activeSelf);
+		Assert.Equal(new[] { "Battle screen", "Squad", "Soldier info" },
+			Array.ConvertAll(guide.panel.GetComponentsInChildren<SpriteText>(), t => t.Text));
+
+		Assert.True(Views.Tap(guide.buttonBack));
+		Views.Run(1f);
+		Assert.True(back);
+		Assert.False(guide.panel.gameObject.activeSelf);
+	}
 }

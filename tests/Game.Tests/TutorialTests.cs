@@ -70,6 +70,57 @@ public class TutorialTests : GameTest
 		Assert.True(IgPlayerProfile.i.IsMissionComplete("ELDEDEX_MT_3"));
 	}
 
+	// The mini tutorial mission (Mini_Tutorial) from its scene, the player's place spawning the lesson's soldier; the
+	// lesson is the mission's variant, named here as the data holds no mini tutorial mission with one
+	static void LoadMiniTutorial(string lesson)
+	{
+		var parameters = new IgMissionParameters();
+		parameters.mission = IgDatabase.i.GetMissionByIdentificator("ELDEDEX_MT_3");
+		parameters.mission.missionVariant = lesson;
+		parameters.difficulty = IgMissionDifficulty.EASY;
+		parameters.SetupTeam();
+		IgMissionLoader.Parameters = parameters;
+		BattleLevel.Load("ELDEDEX_Mini_Tutorial_3", () =>
+		{
+			BattleTests.BuildScene(new[] { "......", "......", "......", "......", "......", "......" });
+			Mini_Tutorial mission = new GameObject("Mission").AddComponent<Mini_Tutorial>();
+			Views.Set(mission, "playerPlace", Spawn(true, "*", 2, 2));
+		});
+		BattleLevel.SeenBonusHints();
+	}
+
+	// The sprint lesson tells what the skill does on the HUD's tutorial text, for a time after the length of the text,
+	// then gives its task
+	[Fact]
+	public void MiniTutorialLessonShowsItsText()
+	{
+		LoadMiniTutorial("Sprint");
+		IgCombatUI hud = IgCombatUI.i;
+		for (int frame = 0; frame < 600 && !hud.TutorialText.gameObject.activeSelf; ++frame)
+			EngineHost.RunFrame();
+		Assert.Equal("The sprint gives extra action points for moving.", Views.Text(hud.TutorialText.GetComponentInChildren<IgLocalized>()));
+
+		Views.Run(2f);
+		Assert.True(hud.TutorialText.gameObject.activeSelf);
+		Views.Run(2f);
+		Assert.False(hud.TutorialText.gameObject.activeSelf);
+		Assert.Equal("Use the sprint", hud.TaskPanel.lines[0].text.Text);
+	}
+
+	// A mini tutorial at its end (here one with no lesson, as every lesson's targets are of a stat the data lacks): the
+	// mission is won and the HUD brings in the tutorial's finish panel
+	[Fact]
+	public void MiniTutorialEndsOnItsFinishPanel()
+	{
+		LoadMiniTutorial(null);
+		IgCombatUI hud = IgCombatUI.i;
+		Assert.False(hud.TutorialFinish.gameObject.activeSelf);
+		for (int frame = 0; frame < 600 && !hud.TutorialFinish.gameObject.activeSelf; ++frame)
+			EngineHost.RunFrame();
+		Assert.True(hud.TutorialFinish.gameObject.activeSelf);
+		Assert.True(IgPlayerProfile.i.IsMissionComplete("ELDEDEX_MT_3"));
+	}
+
 	// The tutorial's blocks: SetAll blocks every input but those set one by one (the hidden buttons, the mission save),
 	// and the HUD's end turn button then does nothing; ResetAll lifts them all, the cells' info too, and tells of it
 	[Fact]
