@@ -129,7 +129,7 @@ public class CombatUITests : GameTest
 	}
 
 	// In a mission the HUD's menu button pauses the game under the pause menu, whose back button resumes the play;
-	// its options come and go back to it; its exit, confirmed, gives the mission up: the mission end's back button
+	// its options and its help (the guide's topics) come and go back to it; its exit, confirmed, gives the mission up: the mission end's back button
 	// leads to the missions in the main menu
 	[Fact]
 	public void PauseMenuResumesShowsOptionsAndGivesTheMissionUp()
@@ -159,6 +159,14 @@ public class CombatUITests : GameTest
 		Views.Tap(IgOptionsMenu.i.backBtn);
 		EngineHost.RunFrames(60);
 		Assert.False(IgOptionsMenu.i.IsShow);
+		Views.Tap(Views.Get<IgGUIInputHelper>(menu, "helpBtn"));
+		Views.Run(1f);
+		IgGuideTitle guide = IgGuideTitle.i;
+		Assert.Equal(new[] { "Battle screen", "Squad", "Soldier info" }, Array.ConvertAll(guide.panel.GetComponentsInChildren<SpriteText>(), t => t.Text));
+		Assert.True(Views.Tap(guide.buttonBack));
+		Views.Run(1f);
+		Assert.False(guide.panel.gameObject.activeSelf);
+		Assert.True(menu.isShow);
 
 		IgGUIInputHelper exit = Views.Get<IgGUIInputHelper>(menu, "exitGameBtn");
 		Views.Tap(exit);
