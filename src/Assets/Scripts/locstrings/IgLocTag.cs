@@ -388,7 +388,6 @@ public static class IgLocTag
 	public static readonly IgLocalizationTag TASK_ELDEDEX_SKIRMISSION_NEW_WAVE = new IgLocalizationTag("TASK_ELDEDEX_SKIRMISSION_NEW_WAVE");
 	public static readonly IgLocalizationTag TASK_KNDR_MISSION_1_01 = new IgLocalizationTag("TASK_KNDR_MISSION_1_01");
 	public static readonly IgLocalizationTag TASK_KNDR_MISSION_5_01 = new IgLocalizationTag("TASK_KNDR_MISSION_5_01");
-	public static readonly IgLocalizationTag TASK_KNDR_MISSION_W1_01 = new IgLocalizationTag("TASK_KNDR_MISSION_W1_01");
 	public static readonly IgLocalizationTag TASK_SOMA10_KILL_SURVIVE = new IgLocalizationTag("TASK_SOMA10_KILL_SURVIVE");
 	public static readonly IgLocalizationTag TASK_SOMA11_SURVIVE_TP = new IgLocalizationTag("TASK_SOMA11_SURVIVE_TP");
 	public static readonly IgLocalizationTag TASK_SOMA1_STOP_PIRATES = new IgLocalizationTag("TASK_SOMA1_STOP_PIRATES");

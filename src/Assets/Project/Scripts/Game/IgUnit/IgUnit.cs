@@ -3227,7 +3227,7 @@ public class IgUnit : MonoBehaviour, IgModTagged
 	public IgTooltip.AnchorType TooltipAnchor(out Vector3 pt)
 	{
 		pt = GetAnchorPosition(IgUnitResources.Anchor.Balloon);
-		return IgTooltip.AnchorType.WORLD;
+		return completelyDead ? IgTooltip.AnchorType.NONE : IgTooltip.AnchorType.WORLD;
 	}
 
 	public class AnticheatUnitHashChecker : IDisposable

@@ -13,7 +13,7 @@ public class IgPlatformDependentShadow : MonoBehaviour
 		if (renderer == null || !Application.isPlaying)
 			return;
 			
-		bool enableShadows = IgSingletonClassic<IgGameOptions>.i.shadowsMode != IgGameOptions.shadowsModeFake;
+		bool enableShadows = IgSingletonClassic<IgGameOptions>.i.shadowsMode != (int)IgGameOptions.ShadowsMode.Disable;
 		renderer.castShadows = false;
 		renderer.receiveShadows = false;
 	}
