@@ -10,6 +10,12 @@ public class BossAiTests : GameTest
 	// spawns when its time comes (IgCombat.SpawnUnit, as KNDR_Mission_5 spawns its flame turrets)
 	static IgSpawn BuildLevel(string[] map, string statId, IgCoord cell, params (string skill, IgCoord[] cells)[] zones)
 	{
+		return BuildLevel(null, map, statId, cell, zones);
+	}
+
+	// The level with the mission script that spawns the boss (the scene sets the spawn on the script)
+	static IgSpawn BuildLevel(Action<IgSpawn> mission, string[] map, string statId, IgCoord cell, params (string skill, IgCoord[] cells)[] zones)
+	{
 		IgSpawn spawn = null;
 		BattleLevel.Load(() =>
 		{
@@ -24,7 +30,11 @@ public class BossAiTests : GameTest
 			});
 			// the mark of a cell the boss will shoot at
 			IgSceneUI.i.bossAttackTargetPrefab = new GameObject("BossTarget");
+			if (mission != null)
+				mission(spawn);
 		});
+		for (int frame = 0; frame < 300 && IgGame.i.gameState != IgGameState.COMBAT; ++frame)
+			EngineHost.RunFrame();
 		return spawn;
 	}
 
@@ -92,26 +102,26 @@ public class BossAiTests : GameTest
 		return Array.ConvertAll(marks, m => IgGrid.i.RemapToCoord(m.transform.position));
 	}
 
-	// The machinegun boss waits until it is activated (nothing in the game activates it: the test does, as a mission
-	// would); then it bursts into one side's zone (drawn at random), the next turn into the other side's and marks the
-	// cell of the soldier it wants most (the sniper before the assault), and the turn after it shoots that cell: the
-	// sniper who stepped off it is spared
+	// The machinegun boss of ELDEDEX_Mission_5: the mission spawns him and activates him when the combat starts;
+	// then he bursts into one side's zone (drawn at random), the next turn into the other side's and marks the
+	// cell of the soldier he wants most (the sniper before the assault), and the turn after he shoots that cell: the
+	// sniper who stepped off it is spared. His death wins the mission.
 	[Fact]
 	public void MachinegunBossBurstsTheSidesThenShootsTheMarkedCell()
 	{
-		IgSpawn spawn = BuildLevel(new[] { "P....P", "......", "......", "......", "......" }, "ELDEDEX_BOSS_Machinegun", new IgCoord(4, 2),
+		BuildLevel(s =>
+		{
+			var mission = new GameObject("Mission").AddComponent<ELDEDEX_Mission_5>();
+			typeof(ELDEDEX_Mission_5).GetField("desperadoSpawn", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(mission, s);
+		}, new[] { "P....P", "......", "......", "......", "......" }, "ELDEDEX_BOSS_Machinegun", new IgCoord(4, 2),
 			("primary_left", Cells(0, 2, 0, 2)), ("primary_right", Cells(0, 2, 3, 5)));
-		IgUnit boss = IgCombat.i.SpawnUnit(spawn);
+		IgUnit boss = Array.Find(IgUnit.units, u => u.statId == "ELDEDEX_BOSS_Machinegun");
 		IgUnit assault = Array.Find(IgUnit.units, u => u.statId == "CHA_Assault_1");
 		IgUnit sniper = Array.Find(IgUnit.units, u => u.statId == "CHA_Sniper_1");
 		Assert.Equal(new IgCoord(0, 5), sniper.coord);
-
-		AiTurn();
-		Assert.Equal(8, boss.ap);
-		Assert.Equal(new[] { 10, 7 }, new[] { assault.health, sniper.health });
+		Assert.Equal(IgGameState.COMBAT, IgGame.i.gameState);
 
 		// the side of the first burst is drawn at random
-		((EldedexBossMachinegunAi)IgAi.i.GetUnitAIByIgUnit(boss)).ActivateBoss();
 		AiTurn();
 		Assert.Equal(10 + 7 - 2, assault.health + sniper.health);
 		Assert.True(assault.health == 10 || sniper.health == 7);
@@ -125,6 +135,12 @@ public class BossAiTests : GameTest
 		Assert.Equal(new[] { 10 - 2, 7 - 2 }, new[] { assault.health, sniper.health });
 		Assert.Equal(8 - 2, boss.ap);
 		Assert.Empty(Marks());
+
+		boss.Kill(IgUnit.DieReason.Unknown);
+		for (int frame = 0; frame < 600 && !IgCombatUI.i.MissionEnd.gameObject.activeSelf; ++frame)
+			EngineHost.RunFrame();
+		Assert.Equal(IgGameState.VICTORY, IgGame.i.gameState);
+		Assert.True(IgCombatUI.i.MissionEnd.gameObject.activeSelf);
 	}
 
 	// The assault boss of SAM_Mission_5 once the mission activates it (here the test, as the mission's cutscene does):

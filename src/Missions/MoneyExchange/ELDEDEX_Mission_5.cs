@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using UnityEngine;
+using Ai = LORROTEC.FendeTia.Ai;
 
 [SaveGameCoroutineSerialize]
 public class ELDEDEX_Mission_5 : IgMissionScript
@@ -27,6 +28,7 @@ public class ELDEDEX_Mission_5 : IgMissionScript
 			yield return Wait(1f);
 			yield return DialogStart();
 		}
+		(IgSingletonMonoBehaviour<IgAi>.i.GetUnitAIByIgUnit(desperado) as Ai.Units.EldedexBossMachinegunAi).ActivateBoss();
 		StartCombat();
 	}
 
@@ -48,7 +50,7 @@ public class ELDEDEX_Mission_5 : IgMissionScript
 		base.OnGameEvent(e);
 		if (e.victim == desperado)
 		{
-			Exec(Final());
+			Exec(SimpleVictoryFinal(DialogFinal()));
 			return;
 		}
 		if (e.victim.dummyMode && !dummiesDeadDialog && !AnyDummyAlive())
@@ -68,6 +70,7 @@ public class ELDEDEX_Mission_5 : IgMissionScript
 		if (!armorLossDialog && desperado != null && e.target == desperado && desperado.alive && desperado.actualArmor == 0)
 		{
 			armorLossDialog = true;
+			(IgSingletonMonoBehaviour<IgAi>.i.GetUnitAIByIgUnit(desperado) as Ai.Units.EldedexBossMachinegunAi).ActivateThrowMines();
 			StartCutScene(DialogArmorLoss());
 		}
 	}
@@ -75,27 +78,6 @@ public class ELDEDEX_Mission_5 : IgMissionScript
 	static bool AnyDummyAlive()
 	{
 		return IgUnit.units != null && Array.Exists(IgUnit.units, u => u != null && u.alive && u.dummyMode);
-	}
-
-	IEnumerator Final()
-	{
-		using (new IgMissionScript.Cutscene(true))
-		{
-			yield return StopCombat(IgGameState.VICTORY);
-			if (!successStopCombat)
-			{
-				yield break;
-			}
-			TaskComplete();
-			yield return WaitForIdle();
-			yield return Wait(1f);
-			foreach (var u in alivePlayerUnits)
-			{
-				u.StopAiming();
-			}
-			yield return DialogFinal();
-		}
-		StopMission();
 	}
 
 	protected virtual IEnumerator DialogStart()

@@ -75,6 +75,10 @@ public partial class IgMissionScript {
 	}
 
 	protected IEnumerator SimpleVictoryFinal(string dialog, string art) {
+		return SimpleVictoryFinal(dialog != null ? RandomSkipableDialogWithArt(dialog, art) : null);
+	}
+
+	protected IEnumerator SimpleVictoryFinal(IEnumerator dialog) {
 		using(new Cutscene(true)) {
 			yield return StopCombat(IgGameState.VICTORY);
 			if(!successStopCombat) {
@@ -89,7 +93,7 @@ public partial class IgMissionScript {
 				u.StopAiming();
 			}
 			if(dialog != null) {
-				yield return RandomSkipableDialogWithArt(dialog, art);
+				yield return dialog;
 			}
 		}
 		StopMission();
