@@ -41,13 +41,20 @@ public class DeathTests : GameTest
 		Assert.Equal(sniper, pickups[0].gravedigger);
 	}
 
-	// A soldier of the player falls wounded: he can be saved for the mission's countdown of turns, then he is dead and buried
+	// A soldier of the player falls wounded: he can be saved for the mission's countdown of turns, then he is dead and
+	// buried, the burial told by its game event (which a mission hears in OnGameEvent(Bury))
 	[Fact]
 	public void FallenSoldierDiesWhenHisCountdownRunsOut()
 	{
 		var level = new BattleLevel(new[] { ".P.", "...", ".H." }, new[] { "CHA_Sniper_1" });
 		IgUnit sniper = level.Unit("CHA_Sniper_1");
 		ShootDown(level, sniper, level.Unit("ENM_BanditHood"));
+		var buried = new List<IgUnit>();
+		IgGameEventDispatcher.AddHandler(e =>
+		{
+			if (e is IgGameEvent.Bury b)
+				buried.Add(b.unit);
+		});
 
 		Assert.True(sniper.dead);
 		Assert.Equal(2, sniper.deathCountdown);
@@ -57,12 +64,14 @@ public class DeathTests : GameTest
 		level.EndRound();
 		Assert.Equal(1, sniper.deathCountdown);
 		Assert.True(sniper.canResurrect);
+		Assert.Empty(buried);
 
 		level.EndRound();
 		level.RunUntilIdle();
 		Assert.True(sniper.completelyDead);
 		Assert.Null(level.game.FindResurrectUnitInCell(sniper.coord));
 		Assert.True(sniper.isBuried);
+		Assert.Equal(new[] { sniper }, buried);
 	}
 
 	// His comrade next to him brings the fallen sniper back, spending all his action points; where nobody lies it is useless

@@ -683,16 +683,15 @@ public class IgGame : IgSingletonMonoBehaviour<IgGame>
 	}
 
 	// A fallen soldier can be resurrected for the turns of the mission's death countdown, counted at his team's
-	// turns; then he is dead and his body is buried
+	// turns; then he is dead and his body is buried (the mission hears of it)
 	void CountDownFallenUnits()
 	{
 		foreach (var unit in IgUtils.ArrayClone(IgUnit.units))
 		{
 			if (unit == null || !unit.canResurrect || unit.originalTeam != combat.turnTeam)
 				continue;
-			unit.deathCountdown--;
-			if (unit.completelyDead)
-				unit.BuryDeadBody();
+			if (unit.deathCountdown > 1 || !unit.BuryDeadBody(null, true, true))
+				unit.deathCountdown--;
 		}
 	}
 
