@@ -38,8 +38,6 @@ public class IgPreload : IgSingletonClassic<IgPreload>
 			// this game's data has no event or arena stages to preload
 			yield return null;
 		}
-
-		Clear();
 		
 		IgDatabase.Skill[][] skills = new IgDatabase.Skill[][] {
 			IgSingletonClassic<IgDatabase>.i.Skills()
