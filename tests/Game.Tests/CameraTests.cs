@@ -221,10 +221,10 @@ public class CameraTests : GameTest
 	}
 
 	// the unit's bounds on the screen lie in the focus area (the focus brings them to its edge, to the pixel)
-	bool InFocus(IgUnit unit)
+	internal static bool InFocus(IgUnit unit)
 	{
-		Rect area = camera.focus.area;
-		Rect rect = IgCameraUtils.UnitScreenBounds(camera.camera, unit);
+		Rect area = IgCamera.i.focus.area;
+		Rect rect = IgCameraUtils.UnitScreenBounds(IgCamera.i.camera, unit);
 		return rect.xMin > area.xMin - 1 && rect.xMax < area.xMax + 1 && rect.yMin > area.yMin - 1 && rect.yMax < area.yMax + 1;
 	}
 

@@ -145,9 +145,15 @@ public class IgCameraUtils {
 	}
 
 	public static Rect UnitScreenBounds(Camera cam, IgUnit unit) {
+		return UnitScreenBounds(cam, unit, true);
+	}
+
+	// the unit's bounds on the screen, its middle kept on the screen (clamp) or where it is
+	static Rect UnitScreenBounds(Camera cam, IgUnit unit, bool clamp) {
 		Bounds wldBounds = unit.LogicBounds();
 		Vector2 ctrPtScrn = cam.WorldToScreenPoint(wldBounds.center);
-		IgMath.TruncByRect(ref ctrPtScrn, cam.pixelRect);
+		if (clamp)
+			IgMath.TruncByRect(ref ctrPtScrn, cam.pixelRect);
 
 		wldBounds.center = ProjectScreenPointOnPlane(cam, ctrPtScrn, wldBounds.center.y);
 
@@ -169,7 +175,7 @@ public class IgCameraUtils {
 
 	// unit screen bounds projected on the ground: along the screen's vertical (major) and across it at the unit's middle (minor)
 	public static void UnitScreenBoundsProjection(Camera cam, IgUnit unit, out IgLine major, out IgLine minor) {
-		Rect bounds = UnitScreenBounds(cam, unit);
+		Rect bounds = UnitScreenBounds(cam, unit, false);
 		major = RectProjectionLng(cam, bounds);
 		minor = RectProjectionLat(cam, bounds, 0f, 0.5f);
 	}
