@@ -37,15 +37,14 @@ public class DatabaseTests : GameTest
 		Assert.Equal("i_medikit_1", db.GetLootByIndex("chest_wood").items.Find(i => i.chance == 30).id);
 	}
 
-	// Each mission script of the build (but the framework's Ig classes, the test scenes and the bases of another
-	// version's missions) has the mission of its scene, named after it, in a pack, with its name and about texts; each
+	// Each mission script of the build (but the framework's Ig classes and the test scenes) has the mission of its scene, named after it, in a pack, with its name and about texts; each
 	// dialog id it names (its own or its bases' string constants, through its GetNovellDialog where it builds them)
 	// is a dialog of Data/Novell whose phrases have their texts
 	[Fact]
 	public void EachMissionScriptHasItsMissionTextsAndDialogs()
 	{
 		IgLocalization loc = IgLocalization.i;
-		string[] others = { "CameraTest", "OverdrawTest", "Empty", "KNDR_Mission_2", "KNDR_Mission_4" };
+		string[] others = { "CameraTest", "OverdrawTest", "Empty" };
 		IgNovell.i.UpdateTalkersForGame();
 		foreach (Type type in typeof(IgMissionScript).Assembly.GetTypes().Where(t => t.IsSubclassOf(typeof(IgMissionScript))
 			&& !t.IsAbstract && !t.Name.StartsWith("Ig") && !others.Contains(t.Name)))

@@ -47,7 +47,7 @@ public class MissionsTests : GameTest
 		BuildScene();
 		Show();
 		Assert.True(missions.listpanel.gameObject.activeSelf);
-		Assert.Equal(25, missions.missionlist.Count);
+		Assert.Equal(26, missions.missionlist.Count);
 		Assert.Equal("NEW_RED", MissionMark(0));
 		Assert.Equal("CAP", MissionMark(1));
 		Assert.True(MissionButton(0).Tap);
