@@ -22,7 +22,7 @@ public class TutorialTests : GameTest
 	public void MiniTutorialPlaysItsLessonThenLetsThePlayerWin()
 	{
 		var parameters = new IgMissionParameters();
-		parameters.mission = IgDatabase.i.GetMissionByIdentificator("ELDEDEX_MT_3");
+		parameters.mission = IgDatabase.i.GetMissionByIdentificator("mini_tutor_3");
 		parameters.difficulty = IgMissionDifficulty.EASY;
 		parameters.SetupTeam();
 		IgMissionLoader.Parameters = parameters;
@@ -68,7 +68,7 @@ public class TutorialTests : GameTest
 		Assert.True(bandit.dead);
 		Assert.Equal(IgGameState.VICTORY, game.gameState);
 		Assert.True(hud.MissionEnd.gameObject.activeSelf);
-		Assert.True(IgPlayerProfile.i.IsMissionComplete("ELDEDEX_MT_3"));
+		Assert.True(IgPlayerProfile.i.IsMissionComplete("mini_tutor_3"));
 	}
 
 	// A lesson of the mini tutorial (Mini_Tutorial, the lesson the mission's variant) from its scene, the player's
@@ -112,13 +112,13 @@ public class TutorialTests : GameTest
 	[Fact]
 	public void MiniTutorialEndsOnItsFinishPanel()
 	{
-		LoadMiniTutorial("ELDEDEX_MT_3");
+		LoadMiniTutorial("mini_tutor_3");
 		IgCombatUI hud = IgCombatUI.i;
 		Assert.False(hud.TutorialFinish.gameObject.activeSelf);
 		for (int frame = 0; frame < 600 && !hud.TutorialFinish.gameObject.activeSelf; ++frame)
 			EngineHost.RunFrame();
 		Assert.True(hud.TutorialFinish.gameObject.activeSelf);
-		Assert.True(IgPlayerProfile.i.IsMissionComplete("ELDEDEX_MT_3"));
+		Assert.True(IgPlayerProfile.i.IsMissionComplete("mini_tutor_3"));
 	}
 
 	// The tutorial's blocks: SetAll blocks every input but those set one by one (the hidden buttons, the mission save),
