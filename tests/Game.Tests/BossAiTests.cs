@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using LORROTEC.FendeTia.Ai.Units;
@@ -72,6 +73,38 @@ public class BossAiTests : GameTest
 
 		AiTurn();
 		Assert.Equal(health - 6, inFlames.health);
+	}
+
+	// A flame turret of a level (IgTurret, with its zone, as a KNDR skirmish holds them) fires when the mission has it
+	// (IgTurret.TurretesAttack): the soldier in its flames burns through his armor, the one outside is spared
+	[Fact]
+	public void LevelFlameTurretBurnsTheSoldiersInItsZone()
+	{
+		IgTurret turret = null;
+		BattleLevel.Load(() =>
+		{
+			BattleTests.BuildScene(new[] { "P...P.", "......", "......" });
+			turret = new GameObject("Turret").AddComponent<IgTurret>();
+			turret.attackZone = new GameObject("Flames").AddComponent<IgZone>();
+			turret.attackZone.cells = new[] { new IgCoord(0, 0), new IgCoord(1, 0) };
+		});
+		IgUnit inFlames = Array.Find(IgUnit.units, u => u.coord == new IgCoord(0, 0));
+		IgUnit spared = Array.Find(IgUnit.units, u => u.coord == new IgCoord(0, 4));
+		int health = inFlames.health;
+
+		bool done = false;
+		turret.StartCoroutine(Attack(turret, () => done = true));
+		for (int frame = 0; frame < 600 && !(done && IgGame.i.IsIdle(false)); ++frame)
+			EngineHost.RunFrame();
+		Assert.Equal(health - 3, inFlames.health);
+		Assert.Equal(1, inFlames.actualArmor);
+		Assert.Equal(spared.maxHealth, spared.health);
+	}
+
+	static IEnumerator Attack(IgTurret turret, Action done)
+	{
+		yield return IgTurret.TurretesAttack(new[] { turret });
+		done();
 	}
 
 	// The soldier walks to the cell as the player's tap has him

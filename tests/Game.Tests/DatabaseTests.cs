@@ -30,4 +30,23 @@ public class DatabaseTests : GameTest
 		Assert.Equal(IgDatabase.LootType.Money, db.GetLootByIndex("money").type);
 		Assert.Equal("i_medikit_1", db.GetLootByIndex("chest_wood").items.Find(i => i.chance == 30).id);
 	}
+
+	// Each id that a script names for a lookup of the data has its entry: the skills it creates or lays, the stats of
+	// the speakers of the dialogs and of the tutorial's dummies, the chests, the items it gives
+	[Fact]
+	public void IdsTheScriptsLookUpExist()
+	{
+		IgDatabase db = IgSingletonClassic<IgDatabase>.i;
+		foreach (string id in new[] { "w_flameturret_1", "mine", "kndr_mine", "i_beartrap_all", "soma_barrels", "w_eldedex_boss_machinegun_rf",
+			"p_kor_boss_nova", "p_kor_boss_nova_effect", "p_kor_boss_difficulty_normal", "p_kor_boss_difficulty_hard",
+			"p_sam_boss_difficulty_normal", "p_sam_boss_difficulty_hard", "i_stimulator" })
+			Assert.True(db.FindSkill(id) != null, id);
+		foreach (string id in System.Array.FindAll(IgNovell.otherTalkers, t => t.StartsWith("ENM_")))
+			Assert.True(db.GetStatById(id) != null, id);
+		Assert.NotNull(db.GetStatById("ENM_Dummy"));
+		foreach (string id in new[] { db.GetGeneralVariables().chest_tutorial, "chest_brown", "chest_green", "chest_gold" })
+			Assert.True(db.GetLootByIndex(id) != null, id);
+		foreach (string id in new[] { "i_adrenaline", "i_stimulator", "i_armorshard", "i_medikit_1" })
+			Assert.True(db.FindShopItemById(id) != null, id);
+	}
 }
