@@ -105,4 +105,74 @@ public class AchievementsTests : GameTest
 		Assert.True(IgAchievementsManager.i.GetShared(SocialType.FACEBOOK, "ACH_FAN"));
 		Assert.False(IgAchievementsManager.i.GetShared(SocialType.TWITTER, "ACH_FAN"));
 	}
+
+	// A prefab of the centre's lists: its named parts
+	static GameObject Prefab(GameObject holder, string name, params string[] parts)
+	{
+		GameObject prefab = Views.Child(holder, name);
+		prefab.AddComponent<UIListItemContainer>();
+		foreach (string part in parts)
+		{
+			if (part == "btn")
+				Views.Button(prefab, part);
+			else if (part.EndsWith("name") || part == "status")
+				Views.Label(prefab, part);
+			else if (part == "progress" || part == "score" || part == "ctime")
+				Views.Child<SpriteText>(prefab, part);
+			else
+				Views.Child<IgAutoSetupIcon>(prefab, part);
+		}
+		return prefab;
+	}
+
+	// The achievement centre as the menu holds it (its lists with their prefabs, the panels of each tab, the tabs): it
+	// opens on the achievements; its challenges tab counts the player's challenge points to the next mark of the data
+	[Fact]
+	public void AchievementCentresChallengesTabCountsToTheNextMark()
+	{
+		StartProfile();
+		Views.GuiManager();
+		// a player who has seen the hint about the achievements, with the first campaign open (as the missions screen
+		// opens it)
+		IgPlayerProfile.i.SetHint(IgPlayerProfile.TutorialHint.ACHIEVEMENTCENTER_ABOUT);
+		IgPlayerProfile.i.UpdatePackProgress();
+		GameObject holder = new GameObject("Prefabs");
+		holder.SetActive(false);
+		GameObject root = new GameObject("AchievementCenter");
+		root.SetActive(false);
+		IgAchievementCenter centre = root.AddComponent<IgAchievementCenter>();
+		centre.tripleAchPrefab = Prefab(holder, "Pair", "left", "right");
+		centre.btnAchPrefab = Prefab(holder, "Achievement", "btn", "icon", "progress", "aname", "score", "money_icon");
+		centre.prefabChallengeBtn = Prefab(holder, "Challenge", "btn", "mod", "ctime", "cname", "status", "diff", "money_icon");
+		centre.generalPanels = new[] { Views.Child<UIPanel>(root, "General") };
+		// the tabs' panels stay active when dismissed
+		UIPanel achievements = Views.Child<UIPanel>(root, "Achievements");
+		UIPanel challenges = Views.Child<UIPanel>(root, "Challenges");
+		achievements.deactivateAllOnDismiss = challenges.deactivateAllOnDismiss = false;
+		centre.statePanels = new[]
+		{
+			new IgAchievementCenter.StatePanels { state = IgAchievementCenter.State.ACHIEVEMENTS, panels = new[] { achievements } },
+			new IgAchievementCenter.StatePanels { state = IgAchievementCenter.State.CHALLENGES, panels = new[] { challenges } },
+		};
+		centre.tabs = new[]
+		{
+			new IgAchievementCenter.Tab { btn = Views.Button(root, "AchievementsTab"), tabState = IgAchievementCenter.State.ACHIEVEMENTS },
+			new IgAchievementCenter.Tab { btn = Views.Button(root, "ChallengesTab"), tabState = IgAchievementCenter.State.CHALLENGES },
+		};
+		centre.challengeBtnObjects = new GameObject[0];
+		centre.achList = Views.Child<UIScrollList>(root, "AchievementsList");
+		centre.achList.slider = Views.Child<UISlider>(centre.achList.gameObject, "Slider");
+		Views.Fill(centre);
+		centre.tSAPrefab = centre.scrollArrowsParent = null;
+		root.SetActive(true);
+		EngineHost.RunFrames(1);
+
+		centre.ShowAchievementCenter();
+		Views.Run(1f);
+		Assert.Equal(IgAchievementCenter.State.ACHIEVEMENTS, centre.currentState);
+		Views.Tap(centre.tabs[1].btn);
+		Views.Run(1f);
+		Assert.Equal(IgAchievementCenter.State.CHALLENGES, centre.currentState);
+		Assert.Equal("0 / " + IgDatabase.i.challengeMarks[0].progress, centre.challengeBulletsCount.Text);
+	}
 }

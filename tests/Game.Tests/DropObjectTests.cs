@@ -3,13 +3,14 @@ using Xunit;
 
 public class DropObjectTests : GameTest
 {
-	// The sniper lays a mine; in the bandits' turn a bandit walking to him steps on it and it blows up under him
+	// The sniper lays a mine; in the bandits' turn the armored bandit walking to him steps on it and it blows up under
+	// him, through his armor
 	[Fact]
 	public void MineExplodesUnderAnEnemyWalkingOntoIt()
 	{
-		var level = new BattleLevel(new[] { ".P.", "...", ".H." }, new[] { "CHA_Sniper_1" });
+		var level = new BattleLevel(new[] { ".P.", "...", ".F." }, new[] { "CHA_Sniper_1" });
 		IgUnit sniper = level.Unit("CHA_Sniper_1");
-		IgUnit bandit = level.Unit("ENM_BanditHood");
+		IgUnit bandit = level.Unit("ENM_BanditFat");
 
 		Assert.True(level.combat.TryUseSkill(sniper.parms.secondaryB, new IgCoord(1, 1)));
 		level.RunUntilIdle();
@@ -20,7 +21,7 @@ public class DropObjectTests : GameTest
 		level.Walk(bandit, new IgCoord(0, 0));
 
 		Assert.Equal(new IgCoord(1, 1), bandit.coord);
-		Assert.Equal(6 - 4, bandit.health);
+		Assert.Equal(9 - 4, bandit.health);
 		Assert.Empty(level.combat.GetDropObjects());
 	}
 

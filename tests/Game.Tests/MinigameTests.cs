@@ -135,6 +135,26 @@ public class MinigameTests : GameTest
 		Assert.False(game.isShown);
 	}
 
+	// Two bags side by side (as a board may deal them) merge into the chest, whose prize, a medikit, lands in the
+	// player's store when the time is up
+	[Fact]
+	public void MergedBagsMakeAChestWhosePrizeLandsInTheStore()
+	{
+		IgMinigame game = Scene();
+		EngineHost.RunFrames(2);
+		IgDatabase.MiniGameElement bag = IgDatabase.i.FindMiniGameElement("MG_BAG");
+		Array slots = Views.Get<Array>(game, "slots");
+		Views.Set(slots.GetValue(0, 0), "element", bag);
+		Views.Set(slots.GetValue(0, 1), "element", bag);
+		int medikits = IgPlayerProfile.i.GetShopItemCount("i_medikit_1");
+
+		Drag(game, 1, new Vector2(-100, 0));
+		Views.Run(0.5f);
+		Assert.Equal("MG_CHEST", Element(game, 0));
+		Views.Run(25f);
+		Assert.Equal(medikits + 1, IgPlayerProfile.i.GetShopItemCount("i_medikit_1"));
+	}
+
 	// Two different elements only change places and the chance stays; with no chance the end of the time pays nothing
 	[Fact]
 	public void DifferentElementsSwapAndNoChanceWinsNothing()

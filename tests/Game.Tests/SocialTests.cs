@@ -223,11 +223,14 @@ public class SocialTests : GameTest
 		EngineHost.RunFrames(2);
 		Assert.Equal("commander", share.dialog.buttonTwitter.userName.Text);
 		Assert.True(share.share.controlIsEnabled);
+		int money = IgPlayerProfile.i.money;
 
+		// the first share reaches the first mark: its gems are paid (in coins, as this version pays gems)
 		Tap(share.share);
 		EngineHost.RunFrames(2);
 		Assert.False(share.dialog.IsShow);
 		Assert.Equal(1, IgPlayerProfile.i.SharingProgressPoints);
+		Assert.Equal(money + IgCurrencyConverter.GetShareSpecialReward(IgDatabase.i.sharingMarks[0].gems).price, IgPlayerProfile.i.money);
 
 		// the avatar switches posting off and on; the same victory shared again earns nothing more
 		share.dialog.ShowSimple(IgLocTag.FB_LINK_NAME, null, IgShareDialog.ShowReason.MISSION_VICTORY);
@@ -245,6 +248,32 @@ public class SocialTests : GameTest
 		IgTwitterManager.instance.UnLogin();
 		Assert.False(IgTwitterManager.instance.loggedIn);
 		Assert.Null(IgPlayerProfile.i.GetTwitterPref().user_token);
+	}
+
+	// The shares part of the social options (without its login buttons): the player's shares on a slider that runs to
+	// the next mark but one of the game data, the marks on it
+	[Fact]
+	public void SocialOptionsShowTheSharesUpToTheNextMarks()
+	{
+		StartProfile();
+		GameObject mark = new GameObject("Mark");
+		mark.SetActive(false);
+		Child<UIPanel>(mark, "Effect");
+		Child<SpriteText>(mark, "Count");
+		GameObject root = new GameObject("SocialOptions");
+		root.SetActive(false);
+		IgSocialOptions options = root.AddComponent<IgSocialOptions>();
+		options.loginButtons = new IgSocialOptions.LoginOptionButton[0];
+		options.markPrefab = mark;
+		options.slider = Child<SimpleSprite>(root, "Slider");
+		options.sliderPanel = Child<UIPanel>(root, "SliderPanel");
+		options.sliderCount = Child<SpriteText>(root, "Count");
+		root.SetActive(true);
+		EngineHost.RunFrames(2);
+
+		Assert.Equal("0", options.sliderCount.Text);
+		var marks = System.Array.ConvertAll(options.slider.GetComponentsInChildren<SpriteText>(true), text => text.Text);
+		Assert.Equal(new[] { "1", "5" }, marks);
 	}
 
 	[Fact]

@@ -136,6 +136,29 @@ public class UnitInfoTests : GameTest
 		Assert.Equal("2000", Price(info));
 	}
 
+	// Each level the data offers comes with its upgrades: the machinegunner's first pays 1000 and brings him health
+	// and the knife's upgrade
+	[Fact]
+	public void OfferedLevelOfASoldierIsPaidAndLandsInTheProfile()
+	{
+		IgUnitInfo info = UnitInfo();
+		EngineHost.RunFrames(1);
+		IgUnit soldier = Soldier("CHA_Machinegun_1");
+		int money = IgPlayerProfile.i.money;
+		int health = soldier.maxHealth;
+
+		info.Show(soldier, IgUnitInfo.InfoButtonType.HEALTH, false);
+		Views.Run(2f);
+		Assert.Equal("1000", Price(info));
+		Views.Tap(info.button_upgrade);
+		Views.Run(2f);
+		IgUnitUpgrades upgrades = IgPlayerProfile.i.GetUnitInfo("CHA_Machinegun_1").upgrades;
+		Assert.Equal(money - 1000, IgPlayerProfile.i.money);
+		Assert.Equal(1, upgrades.level);
+		Assert.Equal(1, upgrades.FindSkill("s_knife").level);
+		Assert.Equal(health + 2, soldier.maxHealth);
+	}
+
 	// A soldier the player has not hired yet: the button hires him for his price; with too little money the "no money"
 	// message comes instead, and its cancel brings the button back
 	[Fact]
