@@ -15,7 +15,7 @@ public class DropObjectTests : GameTest
 		Assert.True(level.combat.TryUseSkill(sniper.parms.secondaryB, new IgCoord(1, 1)));
 		level.RunUntilIdle();
 		Assert.Equal(new IgCoord(1, 1), level.combat.FindDropObjectAt(new IgCoord(1, 1)).coords[0]);
-		Assert.Equal(8 - 2, sniper.ap);
+		Assert.Equal(24 - 6, sniper.ap);
 
 		level.EndTurn();
 		level.Walk(bandit, new IgCoord(0, 0));

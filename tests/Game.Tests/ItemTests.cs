@@ -21,7 +21,7 @@ public class ItemTests : GameTest
 		level.RunUntilIdle();
 
 		Assert.Equal(7, sniper.health);
-		Assert.Equal(5 - 2, sniper.ap);
+		Assert.Equal(15 - 6, sniper.ap);
 		Assert.Equal(1, IgPlayerProfile.i.GetShopItemCount("i_medikit_1"));
 		Assert.Equal("i_medikit_1", uses[0].item.id);
 		Assert.Equal(sniper, uses[0].owner);
@@ -40,12 +40,12 @@ public class ItemTests : GameTest
 		ItemButton("i_medikit_1").Click();
 		level.RunUntilIdle();
 		Assert.Equal(5, sniper.health);
-		Assert.Equal(5, sniper.ap);
+		Assert.Equal(15, sniper.ap);
 
-		// his last points go to a step aside
+		// two steps aside leave him too few points
 		IgPlayerProfile.i.AddShopItem("i_medikit_1", 1);
-		level.Walk(sniper, new IgCoord(0, 0));
-		Assert.Equal(0, sniper.ap);
+		level.Walk(sniper, new IgCoord(1, 0));
+		Assert.Equal(15 - 10, sniper.ap);
 		Assert.Equal(IgCombat.CantUseSkill.NotEnoughAP, level.combat.CanUseSkill(medikit, sniper, sniper.coord));
 		ItemButton("i_medikit_1").Click();
 		level.RunUntilIdle();
@@ -59,7 +59,7 @@ public class ItemTests : GameTest
 		Assert.True(level.combat.TryUseSkill(sniper.parms.primary, level.Unit("ENM_BanditHood")));
 		level.RunUntilIdle();
 		Assert.Equal(7 - 2, sniper.health);
-		Assert.Equal(8 - 3, sniper.ap);
+		Assert.Equal(24 - 9, sniper.ap);
 	}
 
 	// A button of the item bar (IgItemGamePlay) made as the bar makes it of its item prefab, set to the item

@@ -12,7 +12,7 @@ public class SceneUITests : GameTest
 	readonly IgUnit ally;
 	readonly IgUnit enemy;
 
-	// A battle level with its overlay, the combat started, a soldier of the player upgraded to 20 points (4 steps) at (0,0)
+	// A battle level with its overlay, the combat started, a soldier of the player with 24 points (4 steps) at (0,0)
 	// and a bandit at (2,6). The overlay's pieces are art: here each is a flat square of one by one around its origin.
 	public SceneUITests()
 	{
@@ -27,8 +27,6 @@ public class SceneUITests : GameTest
 		ui = IgSceneUI.i;
 		ui.enabled = true;
 		ally = level.Spawn("CHA_Assault_1", level.game.GetPlayerTeam(), 0, 0);
-		ally.parms.maxAp = 20;
-		ally.SetupActionPoints(20);
 		enemy = level.Spawn("ENM_BanditHood", level.game.GetAITeam(), 2, 6);
 		EngineHost.RunFrames(1);
 	}
@@ -110,7 +108,7 @@ public class SceneUITests : GameTest
 	}
 
 	// The shooting range of the unit in focus is drawn as a contour round the cells its main weapon reaches; an enemy
-	// in focus shows its own, and the cells it walks to with all its points, spent or not
+	// in focus shows its own, and the cells it walks to with all its points (three steps), spent or not
 	[Fact]
 	public void RangeContourRunsRoundTheCellsInReach()
 	{
@@ -127,7 +125,7 @@ public class SceneUITests : GameTest
 		mesh = ui.GetComponent<MeshFilter>().sharedMesh;
 		// the cells the enemy sees have the colour of its range, but stand at the cells' centres
 		ContourRunsRound(level.game.BuildAttackZone(enemy.coord, 4), Pieces(mesh, ui.colorEnemyAttackRange).Where(p => Mathf.Round(p.x) % 2 == 0));
-		SameCells(Coords((1, 6), (2, 5), (2, 7)), Cells(ui.colorMoveRange));
+		SameCells(Coords((0, 5), (0, 6), (0, 7), (1, 4), (1, 5), (1, 6), (1, 7), (1, 8), (2, 3), (2, 4), (2, 5), (2, 7), (2, 8), (2, 9)), Cells(ui.colorMoveRange));
 		Assert.Empty(Cells(ui.colorCanAttack));
 	}
 

@@ -18,9 +18,9 @@ public class SkillTests : GameTest
 		level.RunUntilIdle();
 
 		Assert.Equal(6 - 4, bandit.health);
-		Assert.Equal(8 - 3, sniper.ap);
+		Assert.Equal(24 - 9, sniper.ap);
 		Assert.Equal(7 - 2, sniper.health);
-		Assert.Equal(6 - 2, bandit.ap);
+		Assert.Equal(18 - 6, bandit.ap);
 		Assert.Equal(bandit, returnFire[0].unit);
 		Assert.Equal(sniper, returnFire[0].target);
 	}
@@ -39,7 +39,7 @@ public class SkillTests : GameTest
 		Assert.False(level.combat.TryUseSkill(sniper.parms.secondaryA, bandit));
 		level.RunUntilIdle();
 
-		Assert.Equal(8, sniper.ap);
+		Assert.Equal(24, sniper.ap);
 		Assert.Equal(6, bandit.health);
 
 		// one step aside the line is clear
@@ -63,12 +63,46 @@ public class SkillTests : GameTest
 		Assert.True(level.combat.TryUseSkill(sniper.parms.primary, bandit));
 		level.RunUntilIdle();
 		Assert.Equal(9 - 4, bandit.health);
-		Assert.Equal(8 - 3 - 3, sniper.ap);
+		Assert.Equal(24 - 9 - 9, sniper.ap);
 
 		Assert.Equal(IgCombat.CantUseSkill.NotEnoughAP, level.combat.CanUseSkill(sniper.parms.primary, bandit, IgCoord.invalid));
 		Assert.False(level.combat.TryUseSkill(sniper.parms.primary, bandit));
 		level.RunUntilIdle();
 		Assert.Equal(9 - 4, bandit.health);
+	}
+
+	// A step costs five points: the sniper walks three cells and still has the nine for a shot
+	[Fact]
+	public void SoldierWalksThreeCellsAndStillShoots()
+	{
+		var level = new BattleLevel(new[] { "P.....", "......", "......", ".....H" }, new[] { "CHA_Sniper_1" });
+		IgUnit sniper = level.Unit("CHA_Sniper_1");
+		IgUnit bandit = level.Unit("ENM_BanditHood");
+
+		level.Walk(sniper, new IgCoord(0, 3));
+		Assert.Equal(new IgCoord(0, 3), sniper.coord);
+		Assert.True(level.combat.TryUseSkill(sniper.parms.primary, bandit));
+		level.RunUntilIdle();
+		Assert.Equal(6 - 4, bandit.health);
+		Assert.Equal(24 - 3 * 5 - 9, sniper.ap);
+	}
+
+	// The bandit's pistol pierces the assault's armor with its first shot and hurts him with the second
+	[Fact]
+	public void BanditPiercesTheArmorOfASoldierThenHurtsHim()
+	{
+		var level = new BattleLevel(new[] { ".P.", "...", ".H." }, new[] { "CHA_Assault_1" });
+		IgUnit assault = level.Unit("CHA_Assault_1");
+		IgUnit bandit = level.Unit("ENM_BanditHood");
+
+		level.EndTurn();
+		Assert.True(level.combat.TryUseSkill(bandit.parms.primary, assault));
+		level.RunUntilIdle();
+		Assert.Equal(10, assault.health);
+		Assert.Equal(0, assault.actualArmor);
+		Assert.True(level.combat.TryUseSkill(bandit.parms.primary, assault));
+		level.RunUntilIdle();
+		Assert.Equal(10 - 2, assault.health);
 	}
 
 	// The knife waits two turns after a stab
@@ -108,7 +142,7 @@ public class SkillTests : GameTest
 		level.RunUntilIdle();
 		Assert.Equal(7 - 2, sniper.health);
 		Assert.Equal(6, bandit.health);
-		Assert.Equal(8, sniper.ap);
+		Assert.Equal(24, sniper.ap);
 
 		// the sniper steps out of the pistol's range and fires
 		level.EndRound();
@@ -117,7 +151,7 @@ public class SkillTests : GameTest
 		level.RunUntilIdle();
 		Assert.Equal(6 - 4, bandit.health);
 		Assert.Equal(7 - 2, sniper.health);
-		Assert.Equal(6 - 2, bandit.ap);
+		Assert.Equal(18 - 6, bandit.ap);
 	}
 
 	// A grenade thrown at the armored assault hurts the soldier and the bandit next to him, not him
@@ -139,7 +173,7 @@ public class SkillTests : GameTest
 		Assert.Equal(7 - 2, sniper.health);
 		Assert.Equal(6 - 2, hood.health);
 		Assert.Equal(9, fat.health);
-		Assert.Equal(6 - 3, fat.ap);
+		Assert.Equal(18 - 9, fat.ap);
 	}
 
 	// In a casual mission every enemy carries an effect for the whole mission: its shots do one point less
