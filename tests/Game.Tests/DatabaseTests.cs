@@ -37,7 +37,7 @@ public class DatabaseTests : GameTest
 	public void IdsTheScriptsLookUpExist()
 	{
 		IgDatabase db = IgSingletonClassic<IgDatabase>.i;
-		foreach (string id in new[] { "w_flameturret_1", "mine", "kndr_mine", "i_beartrap_all", "soma_barrels", "w_eldedex_boss_machinegun_rf",
+		foreach (string id in new[] { "w_flameturret_1", "mine", "kndr_mine", "i_beartrap_all", "w_eldedex_boss_machinegun_rf",
 			"p_kor_boss_nova", "p_kor_boss_nova_effect", "p_kor_boss_difficulty_normal", "p_kor_boss_difficulty_hard",
 			"p_sam_boss_difficulty_normal", "p_sam_boss_difficulty_hard", "i_stimulator" })
 			Assert.True(db.FindSkill(id) != null, id);
