@@ -138,7 +138,7 @@ public class BossAiTests : GameTest
 	// The machinegun boss of ELDEDEX_Mission_5: the mission spawns him and activates him when the combat starts;
 	// then he bursts into one side's zone (drawn at random), the next turn into the other side's and marks the
 	// cell of the soldier he wants most (the sniper before the assault), and the turn after he shoots that cell: the
-	// sniper who stepped off it is spared. His death wins the mission.
+	// sniper who stepped off it is spared. His armor shot away, he lays mines near and far. His death wins the mission.
 	[Fact]
 	public void MachinegunBossBurstsTheSidesThenShootsTheMarkedCell()
 	{
@@ -147,7 +147,8 @@ public class BossAiTests : GameTest
 			var mission = new GameObject("Mission").AddComponent<ELDEDEX_Mission_5>();
 			typeof(ELDEDEX_Mission_5).GetField("desperadoSpawn", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(mission, s);
 		}, new[] { "P....P", "......", "......", "......", "......" }, "ELDEDEX_BOSS_Machinegun", new IgCoord(4, 2),
-			("primary_left", Cells(0, 2, 0, 2)), ("primary_right", Cells(0, 2, 3, 5)));
+			("primary_left", Cells(0, 2, 0, 2)), ("primary_right", Cells(0, 2, 3, 5)),
+			("secondaryb_near", Cells(3, 3, 0, 5)), ("secondaryb_far", Cells(1, 1, 0, 5)));
 		IgUnit boss = Array.Find(IgUnit.units, u => u.statId == "ELDEDEX_BOSS_Machinegun");
 		IgUnit assault = Array.Find(IgUnit.units, u => u.statId == "CHA_Assault_1");
 		IgUnit sniper = Array.Find(IgUnit.units, u => u.statId == "CHA_Sniper_1");
@@ -168,6 +169,17 @@ public class BossAiTests : GameTest
 		Assert.Equal(new[] { 10 - 2, 7 - 2 }, new[] { assault.health, sniper.health });
 		Assert.Equal(8 - 2, boss.ap);
 		Assert.Empty(Marks());
+
+		// his armor shot away, he throws his mines into the cells before him and further off
+		while (boss.actualArmor > 0 && IgCombat.i.TryUseSkill(sniper.parms.primary, boss))
+			for (int frame = 0; frame < 300 && !IgGame.i.IsIdle(false); ++frame)
+				EngineHost.RunFrame();
+		Assert.Equal(0, boss.actualArmor);
+		EngineHost.RunFrames(300);
+		AiTurn();
+		IgCoord[] mines = Array.ConvertAll(Array.FindAll(IgCombat.i.GetDropObjects(), o => o.skill.dropObject.id == "desperadomine"), o => o.coords[0]);
+		Assert.Contains(mines, c => c.row == 3);
+		Assert.Contains(mines, c => c.row == 1);
 
 		boss.Kill(IgUnit.DieReason.Unknown);
 		for (int frame = 0; frame < 600 && !IgCombatUI.i.MissionEnd.gameObject.activeSelf; ++frame)

@@ -133,7 +133,7 @@ public class CombatUITests : GameTest
 	}
 
 	// In a mission the HUD's menu button pauses the game under the pause menu, whose back button resumes the play;
-	// its options and its help (the guide's topics) come and go back to it; its exit, confirmed, gives the mission up: the mission end's back button
+	// its options, its help (the guide's topics) and the active challenges come and go back to it; its exit, confirmed, gives the mission up: the mission end's back button
 	// leads to the missions in the main menu
 	[Fact]
 	public void PauseMenuResumesShowsOptionsAndGivesTheMissionUp()
@@ -171,6 +171,12 @@ public class CombatUITests : GameTest
 		Views.Run(1f);
 		Assert.False(guide.panel.gameObject.activeSelf);
 		Assert.True(menu.isShow);
+		Views.Tap(Views.Get<IgGUIInputHelper>(menu, "challengesBtn"));
+		Views.Run(1f);
+		Assert.True(IgChallengeActiveList.i.IsShow);
+		Views.Tap(Views.Get<IgGUIInputHelper>(menu, "backButton"));
+		Views.Run(1f);
+		Assert.False(IgChallengeActiveList.i.IsShow);
 
 		IgGUIInputHelper exit = Views.Get<IgGUIInputHelper>(menu, "exitGameBtn");
 		Views.Tap(exit);
