@@ -133,8 +133,9 @@ public class CombatUITests : GameTest
 	}
 
 	// In a mission the HUD's menu button pauses the game under the pause menu, whose back button resumes the play;
-	// its options, its help (the guide's topics) and the active challenges come and go back to it; its exit, confirmed, gives the mission up: the mission end's back button
-	// leads to the missions in the main menu
+	// its options, its help (the guide's topics) and the active challenges come and go back to it; its exit, confirmed,
+	// gives the mission up: the mission end's back button leads to the main menu, and a second mission started from
+	// there reaches its combat with its HUD
 	[Fact]
 	public void PauseMenuResumesShowsOptionsAndGivesTheMissionUp()
 	{
@@ -186,5 +187,10 @@ public class CombatUITests : GameTest
 		Assert.Equal(IgGameState.SURRENDER, IgGame.i.gameState);
 		LeaveMissionEnd(end);
 		Assert.Equal(MenuScene.name, Application.loadedLevelName);
+
+		IgMissionLoader.LoadMission(IgMissionLoader.Parameters);
+		RunUntilCombat();
+		Assert.True(IgCombatUI.i.MainPanel.gameObject.activeSelf);
+		Assert.True(IgCombatUI.i.NextTurnButton.gameObject.activeInHierarchy);
 	}
 }
