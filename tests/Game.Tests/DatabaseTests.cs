@@ -115,7 +115,7 @@ public class DatabaseTests : GameTest
 		Assert.NotNull(db.GetStatById("ENM_Dummy"));
 		foreach (string id in new[] { db.GetGeneralVariables().chest_tutorial, "chest_brown", "chest_green", "chest_gold" })
 			Assert.True(db.GetLootByIndex(id) != null, id);
-		foreach (string id in new[] { "i_adrenaline", "i_stimulator", "i_armorshard", "i_medikit_1" })
+		foreach (string id in new[] { "i_adrenaline", "i_stimulator", "i_armorshard", "i_medikit_1", IgDatabase.ShopItem.i_phoenix })
 			Assert.True(db.FindShopItemById(id) != null, id);
 	}
 }

@@ -99,6 +99,36 @@ public class StoryMissionTests : GameTest
 		Assert.False(IgPlayerProfile.i.IsMissionComplete("KNDR_1"));
 	}
 
+	// The player owns a phoenix, given as the first tutorial gives it: the team fallen, the defeat box opens the item
+	// bar on it; a tap on the phoenix brings the fallen back to the fight with their health, the box goes and the
+	// phoenix leaves the store
+	[Fact]
+	public void PhoenixOfTheDefeatBoxBringsTheFallenTeamBack()
+	{
+		IgPlayerProfile.i.AddShopItem(IgDatabase.ShopItem.i_phoenix, 1);
+		LoadMission<KNDR_Mission_1>("KNDR_Mission_1");
+		IgGame game = IgGame.i;
+		IgCombatUI hud = IgCombatUI.i;
+		RunWithDialog(() => game.gameState == IgGameState.COMBAT, new List<string>());
+		IgUnit[] team = Array.FindAll(IgUnit.units, u => u.team.isPlayerTeam);
+		foreach (IgUnit unit in team)
+			unit.Kill(IgUnit.DieReason.Unknown);
+		EngineHost.RunFrames(100);
+		Assert.True(hud.DefeatBox.IsShow);
+
+		UIButton phoenix = GameObject.Find(IgDatabase.ShopItem.i_phoenix).transform.Find("button").GetComponent<UIButton>();
+		Assert.True(UIManager.instance.Send(phoenix, POINTER_INFO.INPUT_EVENT.PRESS));
+		EngineHost.RunFrames(10);
+		Assert.True(UIManager.instance.Send(phoenix, POINTER_INFO.INPUT_EVENT.TAP));
+		EngineHost.RunFrames(100);
+
+		Assert.All(team, u => Assert.Equal(u.maxHealth, u.health));
+		Assert.All(team, u => Assert.True(u.alive));
+		Assert.False(hud.DefeatBox.IsShow);
+		Assert.Equal(IgGameState.COMBAT, game.gameState);
+		Assert.Equal(0, IgPlayerProfile.i.GetShopItemCount(IgDatabase.ShopItem.i_phoenix));
+	}
+
 	// The skip button of the dialog drops the phrases still to come and the mission goes on; a tap on the task runs
 	// the mission's action named by the task (showing the enemies) as a cutscene that holds the player's input
 	[Fact]
