@@ -53,6 +53,47 @@ public class ItemTests : GameTest
 		Assert.Equal(5, sniper.health);
 	}
 
+	// In a battle the player taps the item bar's medikit, of which he has none: the HUD's shop comes up on it over
+	// the paused battle, and its back returns to the battle. Opened so again, a pack bought takes its coins and lands
+	// in the profile; the shop then closes by itself and the bar counts the medikits
+	[Fact]
+	public void ItemBarOpensTheShopOnAnItemThePlayerHasNone()
+	{
+		BattleLevel.Load(BattleTests.BuildScene);
+		IgShopListItem shop = IgCombatUI.i.Shop;
+		IgPlayerProfile.i.AddMoney(1000);
+		int money = IgPlayerProfile.i.money;
+		Transform medikit = GameObject.Find("i_medikit_1").transform;
+
+		TapBar(medikit);
+		Assert.True(shop.isActive);
+		Assert.True(IgCombatUI.i.isPaused);
+		Assert.Equal("i_medikit_1", shop.SelectedButton.item.raw.id);
+		Views.Tap(shop.buttonBack);
+		Views.Run(1f);
+		Assert.False(shop.isActive);
+		Assert.False(IgCombatUI.i.isPaused);
+		Assert.True(IgCombatUI.i.MainPanel.gameObject.activeSelf);
+
+		TapBar(medikit);
+		Assert.True(Views.Tap(shop.buttonThree[1].button));
+		Assert.Equal(money - 800, IgPlayerProfile.i.money);
+		Assert.Equal(3, IgPlayerProfile.i.GetShopItemCount("i_medikit_1"));
+		Views.Run(2f);
+		Assert.False(shop.isActive);
+		Assert.False(IgCombatUI.i.isPaused);
+		Assert.Equal("3", medikit.Find("count").GetComponent<SpriteText>().Text);
+	}
+
+	static void TapBar(Transform item)
+	{
+		UIButton button = item.Find("button").GetComponent<UIButton>();
+		Assert.True(Views.Send(button, POINTER_INFO.INPUT_EVENT.PRESS));
+		EngineHost.RunFrames(10);
+		Assert.True(Views.Send(button, POINTER_INFO.INPUT_EVENT.TAP));
+		Views.Run(1f);
+	}
+
 	// The sniper's shot is returned: he is wounded, with action points left
 	static void Wound(BattleLevel level, IgUnit sniper)
 	{
