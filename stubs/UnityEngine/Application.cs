@@ -31,16 +31,6 @@ namespace UnityEngine
 			get { return false; }
 		}
 
-		public static bool isMobilePlatform
-		{
-			get { return false; }
-		}
-
-		public static bool isWebPlayer
-		{
-			get { return false; }
-		}
-
 		public static NetworkReachability internetReachability
 		{
 			get { return NetworkReachability.NotReachable; }
@@ -61,21 +51,6 @@ namespace UnityEngine
 			get { return "1.0"; }
 		}
 
-		public static string bundleIdentifier
-		{
-			get { return "com.company.game"; }
-		}
-
-		public static string productName
-		{
-			get { return "Game"; }
-		}
-
-		public static string companyName
-		{
-			get { return "Company"; }
-		}
-
 		public static bool genuine
 		{
 			get { return true; }
@@ -87,7 +62,6 @@ namespace UnityEngine
 		}
 
 		public static int targetFrameRate = -1;
-		public static bool runInBackground;
 		public static ThreadPriority backgroundLoadingPriority = ThreadPriority.BelowNormal;
 
 		public static string dataPath
@@ -109,23 +83,8 @@ namespace UnityEngine
 			}
 		}
 
-		public static string temporaryCachePath
-		{
-			get { return Path.Combine(Path.GetTempPath(), "unity3d-cache"); }
-		}
-
 		public static string loadedLevelName { get; private set; }
 		public static int loadedLevel { get; private set; }
-
-		public static int levelCount
-		{
-			get { return EngineHost.levels.Count; }
-		}
-
-		public static bool isLoadingLevel
-		{
-			get { return Engine.pendingLevel != null; }
-		}
 
 		internal static void SetLoadedLevel(string name)
 		{
@@ -151,12 +110,6 @@ namespace UnityEngine
 		public static void LoadLevel(int index)
 		{
 			LoadLevel(LevelName(index));
-		}
-
-		public static void LoadLevelAdditive(string name)
-		{
-			LoadLevel(name);
-			Engine.pendingLevelAdditive = true;
 		}
 
 		public static AsyncOperation LoadLevelAsync(string name)
@@ -208,11 +161,6 @@ namespace UnityEngine
 		}
 
 		public static void RegisterLogCallback(LogCallback handler)
-		{
-			registeredLogCallback = handler;
-		}
-
-		public static void RegisterLogCallbackThreaded(LogCallback handler)
 		{
 			registeredLogCallback = handler;
 		}

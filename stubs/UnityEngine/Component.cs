@@ -20,37 +20,37 @@ namespace UnityEngine
 
 		public Animation animation
 		{
-			get { return GetComponent<Animation>(); }
+			get { return go.animation; }
 		}
 
 		public Renderer renderer
 		{
-			get { return GetComponent<Renderer>(); }
+			get { return go.renderer; }
 		}
 
 		public Collider collider
 		{
-			get { return GetComponent<Collider>(); }
+			get { return go.collider; }
 		}
 
 		public Camera camera
 		{
-			get { return GetComponent<Camera>(); }
+			get { return go.camera; }
 		}
 
 		public Light light
 		{
-			get { return GetComponent<Light>(); }
+			get { return go.light; }
 		}
 
 		public ParticleSystem particleSystem
 		{
-			get { return GetComponent<ParticleSystem>(); }
+			get { return go.particleSystem; }
 		}
 
 		public GUIText guiText
 		{
-			get { return GetComponent<GUIText>(); }
+			get { return go.guiText; }
 		}
 
 		public string tag

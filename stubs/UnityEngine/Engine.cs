@@ -12,7 +12,6 @@ namespace UnityEngine
 			public MonoBehaviour owner;
 			public string methodName;
 			public float time;
-			public float repeatRate;
 		}
 
 		class PendingDestroy
@@ -145,9 +144,9 @@ namespace UnityEngine
 				SendEnable(mono);
 		}
 
-		internal static void AddInvoke(MonoBehaviour owner, string methodName, float time, float repeatRate)
+		internal static void AddInvoke(MonoBehaviour owner, string methodName, float time)
 		{
-			invokes.Add(new InvokeEntry { owner = owner, methodName = methodName, time = Time.time + time, repeatRate = repeatRate });
+			invokes.Add(new InvokeEntry { owner = owner, methodName = methodName, time = Time.time + time });
 		}
 
 		internal static void CancelInvoke(MonoBehaviour owner, string methodName)
@@ -350,10 +349,7 @@ namespace UnityEngine
 					invokes.Remove(entry);
 					continue;
 				}
-				if(entry.repeatRate > 0f)
-					entry.time += entry.repeatRate;
-				else
-					invokes.Remove(entry);
+				invokes.Remove(entry);
 				if(Messages.Call(entry.owner, entry.methodName, null, false) == Messages.NotFound)
 					Debug.LogError("Trying to Invoke method: " + entry.owner.GetType().Name + "." + entry.methodName + " couldn't be called.");
 			}

@@ -19,22 +19,10 @@ namespace UnityEngine
 		Vector2 m_SizeDelta = new Vector2(100f, 100f);
 		Vector2 m_Pivot = new Vector2(0.5f, 0.5f);
 
-		public Vector2 anchorMin
-		{
-			get { return m_AnchorMin; }
-			set { Change(() => KeepAnchoredPosition(() => m_AnchorMin = value)); }
-		}
-
 		public Vector2 anchorMax
 		{
 			get { return m_AnchorMax; }
 			set { Change(() => KeepAnchoredPosition(() => m_AnchorMax = value)); }
-		}
-
-		public Vector2 sizeDelta
-		{
-			get { return m_SizeDelta; }
-			set { Change(() => m_SizeDelta = value); }
 		}
 
 		public Vector2 pivot

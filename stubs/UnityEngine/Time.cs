@@ -12,25 +12,12 @@ namespace UnityEngine
 		public static float realtimeSinceStartup { get; private set; }
 		public static float timeSinceLevelLoad { get { return time - levelLoadTime; } }
 		public static int frameCount { get; private set; }
-		public static float fixedDeltaTime = 0.02f;
-		public static float maximumDeltaTime = 0.3333333f;
-		public static int captureFramerate;
 		internal static float levelLoadTime;
 
 		public static float timeScale
 		{
 			get { return scale; }
 			set { scale = value < 0f ? 0f : value; }
-		}
-
-		public static float smoothDeltaTime
-		{
-			get { return deltaTime; }
-		}
-
-		public static float fixedTime
-		{
-			get { return time; }
 		}
 
 		internal static void Advance()

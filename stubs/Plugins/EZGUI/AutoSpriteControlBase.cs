@@ -113,18 +113,7 @@ public abstract class AutoSpriteControlBase : AutoSpriteBase, IUIObject
 	// Input delegates run first, then a drag is followed, then the container hears of it; a disabled or hidden control only passes it on
 	public virtual void OnInput(ref POINTER_INFO ptr)
 	{
-		if(m_controlIsEnabled && !IsHidden())
-		{
-			if(inputDelegate != null)
-				inputDelegate(ref ptr);
-			drag.Process(this, isDraggable, dragOffset, ref ptr);
-		}
-		IUIContainer c = Container;
-		if(EZGUIUtil.IsAlive(c))
-		{
-			ptr.callerIsControl = true;
-			c.OnInput(ptr);
-		}
+		EZGUIUtil.ControlInput(this, m_controlIsEnabled && !IsHidden(), inputDelegate, drag, ref ptr);
 	}
 
 	public virtual void OnInput(POINTER_INFO ptr)
@@ -134,8 +123,7 @@ public abstract class AutoSpriteControlBase : AutoSpriteBase, IUIObject
 
 	public void AddCollider()
 	{
-		if(collider == null)
-			gameObject.AddComponent<BoxCollider>();
+		EZGUIUtil.AddCollider(this);
 	}
 
 	public void SetInputDelegate(EZInputDelegate del)

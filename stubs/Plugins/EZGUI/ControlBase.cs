@@ -100,18 +100,7 @@ public abstract class ControlBase : MonoBehaviour, IUIObject
 	// Input delegates run first, then a drag is followed, then the container hears of it; a disabled control only passes it on
 	public virtual void OnInput(ref POINTER_INFO ptr)
 	{
-		if(m_controlIsEnabled)
-		{
-			if(inputDelegate != null)
-				inputDelegate(ref ptr);
-			drag.Process(this, isDraggable, dragOffset, ref ptr);
-		}
-		IUIContainer c = Container;
-		if(EZGUIUtil.IsAlive(c))
-		{
-			ptr.callerIsControl = true;
-			c.OnInput(ptr);
-		}
+		EZGUIUtil.ControlInput(this, m_controlIsEnabled, inputDelegate, drag, ref ptr);
 	}
 
 	public virtual void OnInput(POINTER_INFO ptr)
@@ -121,8 +110,7 @@ public abstract class ControlBase : MonoBehaviour, IUIObject
 
 	public void AddCollider()
 	{
-		if(collider == null)
-			gameObject.AddComponent<BoxCollider>();
+		EZGUIUtil.AddCollider(this);
 	}
 
 	public void SetInputDelegate(EZInputDelegate del)

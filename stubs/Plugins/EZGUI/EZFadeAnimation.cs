@@ -1,10 +1,37 @@
-// Part of the EZ GUI stand-in: the base of FadeSprite and FadeText; changes the colour of a sprite or text (or only its alpha, or only its mesh's tint) over game time.
+// Part of the EZ GUI stand-in: the base of FadeSprite and FadeText, with their Do; changes the colour of a sprite or text (or only its alpha, or only its mesh's tint) over game time, then calls back.
 using UnityEngine;
 
-public abstract class EZFadeAnimation<TSubject> : EZValueAnimation<TSubject, Color> where TSubject : Object
+public abstract class EZFadeAnimation<TSubject, TFade> : EZValueAnimation<TSubject, Color> where TSubject : Object where TFade : EZFadeAnimation<TSubject, TFade>, new()
 {
 	protected bool alphaOnly;
 	protected bool meshOnly;
+
+	EZGUIUtil.IFaded Faded
+	{
+		get { return (EZGUIUtil.IFaded)subject; }
+	}
+
+	protected override Color Value
+	{
+		get { return meshOnly ? Faded.MeshColor : Faded.Color; }
+		set
+		{
+			if(meshOnly)
+				Faded.SetMeshColor(value);
+			else
+				Faded.SetColor(value);
+		}
+	}
+
+	public static TFade Do(TSubject sub, ANIM_MODE mode, Color dest, Interpolator interp, float dur, float delay, CompletionDelegate startDel = null, CompletionDelegate del = null)
+	{
+		return Run(new TFade(), sub, mode, dest, interp, dur, delay, startDel, del);
+	}
+
+	public static TFade Do(TSubject sub, ANIM_MODE mode, Color start, Color dest, Interpolator interp, float dur, float delay, CompletionDelegate startDel = null, CompletionDelegate del = null)
+	{
+		return Run(new TFade(), sub, mode, start, dest, interp, dur, delay, startDel, del);
+	}
 
 	protected override Color By(Color from, Color delta)
 	{

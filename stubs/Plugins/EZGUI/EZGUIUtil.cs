@@ -1,4 +1,4 @@
-// Part of the EZ GUI stand-in: small helpers the controls and animations share (the container above a control, a container's hold on the controls of a child, colour sums).
+// Part of the EZ GUI stand-in: small helpers the controls and animations share (the container above a control, a container's hold on the controls of a child, a control's input and collider, what a fade colours, colour sums).
 using UnityEngine;
 
 internal static class EZGUIUtil
@@ -28,6 +28,38 @@ internal static class EZGUIUtil
 			else if(!hold && ReferenceEquals(obj.Container, container))
 				obj.Container = null;
 		}
+	}
+
+	// A control's input: when it is enabled, its input delegates hear it first and its drag follows it; then its container hears of it
+	public static void ControlInput(IUIObject control, bool enabled, EZInputDelegate inputDelegate, EZDragState drag, ref POINTER_INFO ptr)
+	{
+		if(enabled)
+		{
+			if(inputDelegate != null)
+				inputDelegate(ref ptr);
+			drag.Process(control, control.IsDraggable, control.DragOffset, ref ptr);
+		}
+		IUIContainer c = control.Container;
+		if(IsAlive(c))
+		{
+			ptr.callerIsControl = true;
+			c.OnInput(ptr);
+		}
+	}
+
+	public static void AddCollider(Component control)
+	{
+		if(control.collider == null)
+			control.gameObject.AddComponent<BoxCollider>();
+	}
+
+	// What a fade changes on a sprite or a text: its colour, or only its mesh's tint
+	internal interface IFaded
+	{
+		Color Color { get; }
+		Color MeshColor { get; }
+		void SetColor(Color c);
+		void SetMeshColor(Color c);
 	}
 
 	public static bool IsAlive(IUIObject obj)

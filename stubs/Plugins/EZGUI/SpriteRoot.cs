@@ -3,7 +3,7 @@ using System;
 using UnityEngine;
 
 [RequireComponent(typeof(MeshFilter), typeof(MeshRenderer))]
-public abstract class SpriteRoot : MonoBehaviour, IUseCamera
+public abstract class SpriteRoot : MonoBehaviour, IUseCamera, EZGUIUtil.IFaded
 {
 	public enum ANCHOR_METHOD
 	{
@@ -35,12 +35,10 @@ public abstract class SpriteRoot : MonoBehaviour, IUseCamera
 	public Color color = Color.white;
 	public Camera renderCamera;
 	public bool pixelPerfect;
-	public bool autoResize;
 	public bool hideAtStart;
 	public bool persistent;
 	public bool ignoreClipping;
 	public bool useAutoRenderCam = true;
-	public bool mirrorX;
 	public bool mirrorY;
 
 	[SerializeField] protected Rect uvRect = new Rect(0f, 0f, 1f, 1f);
@@ -298,7 +296,6 @@ public abstract class SpriteRoot : MonoBehaviour, IUseCamera
 		meshColor = s.meshColor;
 		renderCamera = s.renderCamera;
 		pixelPerfect = s.pixelPerfect;
-		autoResize = s.autoResize;
 		hideAtStart = s.hideAtStart;
 		persistent = s.persistent;
 		ignoreClipping = s.ignoreClipping;

@@ -5,7 +5,7 @@ using System.Text;
 using UnityEngine;
 
 [RequireComponent(typeof(MeshFilter), typeof(MeshRenderer))]
-public class SpriteText : MonoBehaviour, IUseCamera
+public class SpriteText : MonoBehaviour, IUseCamera, EZGUIUtil.IFaded
 {
 	public enum Anchor_Pos
 	{

@@ -1,4 +1,4 @@
-// Stand-in for UIPanelManager (AnBSoft EZ GUI, with the game's panelsList): holds a set of panels of which one is shown, brings one in (dismissing the one shown), moves forward and back through them by index, and dismisses the current one.
+// Stand-in for UIPanelManager (AnBSoft EZ GUI, with the game's panelsList): holds a set of panels of which one is shown, brings one in (dismissing the one shown) and dismisses the current one.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -14,7 +14,6 @@ public class UIPanelManager : MonoBehaviour, IUIContainer
 
 	public UIPanelBase initialPanel;
 	public bool deactivateAllButInitialAtStart;
-	public bool circular;
 
 	[System.NonSerialized] List<UIPanelBase> panels = new List<UIPanelBase>();
 	[System.NonSerialized] UIPanelBase curPanel;
@@ -30,11 +29,6 @@ public class UIPanelManager : MonoBehaviour, IUIContainer
 			Scan();
 			return panels;
 		}
-	}
-
-	public UIPanelBase CurrentPanel
-	{
-		get { return curPanel; }
 	}
 
 	void Scan()
@@ -99,49 +93,13 @@ public class UIPanelManager : MonoBehaviour, IUIContainer
 
 	public void BringIn(UIPanelBase panel)
 	{
-		BringIn(panel, SHOW_MODE.BringInForward, SHOW_MODE.DismissForward);
-	}
-
-	void BringIn(UIPanelBase panel, SHOW_MODE bringMode, SHOW_MODE dismissMode)
-	{
 		if(panel == null)
 			return;
 		Scan();
 		if(curPanel != null && curPanel != panel)
-			curPanel.StartTransition(dismissMode);
+			curPanel.StartTransition(SHOW_MODE.DismissForward);
 		curPanel = panel;
-		panel.StartTransition(bringMode);
-	}
-
-	// Brings in the panel after the current one (by index), dismissing the current one; false at the end
-	public bool MoveForward()
-	{
-		Scan();
-		int at = curPanel == null ? -1 : panels.IndexOf(curPanel);
-		int next = at + 1;
-		if(next >= panels.Count)
-		{
-			if(!circular || panels.Count == 0)
-				return false;
-			next = 0;
-		}
-		BringIn(panels[next], SHOW_MODE.BringInForward, SHOW_MODE.DismissForward);
-		return true;
-	}
-
-	public bool MoveBack()
-	{
-		Scan();
-		int at = curPanel == null ? panels.Count : panels.IndexOf(curPanel);
-		int prev = at - 1;
-		if(prev < 0)
-		{
-			if(!circular || panels.Count == 0)
-				return false;
-			prev = panels.Count - 1;
-		}
-		BringIn(panels[prev], SHOW_MODE.BringInBack, SHOW_MODE.DismissBack);
-		return true;
+		panel.StartTransition(SHOW_MODE.BringInForward);
 	}
 
 	public void Dismiss()

@@ -22,13 +22,9 @@ public class UIScrollList : MonoBehaviour, IUIObject
 	public ORIENTATION orientation = ORIENTATION.VERTICAL;
 	public DIRECTION direction = DIRECTION.TtoB_LtoR;
 	public Vector2 viewableArea = new Vector2(100f, 100f);
-	public float itemSpacing;
-	public bool spacingAtEnds = true;
 	public float extraEndSpacing;
-	public bool snap;
 	public float positionEaseDuration = 0.5f;
 	public float positionEaseDelay;
-	public EZAnimation.EASING_TYPE positionEasing = EZAnimation.EASING_TYPE.ExponentialOut;
 	public bool clipContents = true;
 	public bool clipWhenMoving;
 	public float dragThreshold = 8f;
@@ -36,8 +32,6 @@ public class UIScrollList : MonoBehaviour, IUIObject
 	public bool blockWheel;
 	public UISlider slider;
 	public Camera renderCamera;
-	public GameObject[] sceneItems = new GameObject[0];
-	public GameObject[] prefabItems = new GameObject[0];
 	[SerializeField] protected bool touchScroll = true;
 	[SerializeField] protected bool useAutoRenderCamera = true;
 	[SerializeField] protected bool m_controlIsEnabled = true;
@@ -78,22 +72,6 @@ public class UIScrollList : MonoBehaviour, IUIObject
 		{
 			slider.scrolllist = this;
 			slider.AddValueChangedDelegate(SliderMoved);
-		}
-		if(sceneItems != null)
-		{
-			foreach(GameObject go in sceneItems)
-			{
-				if(go != null)
-					AddItem(go);
-			}
-		}
-		if(prefabItems != null)
-		{
-			foreach(GameObject prefab in prefabItems)
-			{
-				if(prefab != null)
-					CreateItem(prefab);
-			}
 		}
 		SetupCameraAndSizes();
 		RepositionItems();
@@ -296,13 +274,13 @@ public class UIScrollList : MonoBehaviour, IUIObject
 	float[] Starts()
 	{
 		float[] starts = new float[items.Count];
-		float at = spacingAtEnds ? itemSpacing : 0f;
+		float at = 0f;
 		for(int i = 0; i < items.Count; i++)
 		{
 			starts[i] = at;
-			at += Extent(items[i]) + itemSpacing;
+			at += Extent(items[i]);
 		}
-		contentExtents = items.Count == 0 ? 0f : at - (spacingAtEnds ? 0f : itemSpacing) + extraEndSpacing;
+		contentExtents = items.Count == 0 ? 0f : at + extraEndSpacing;
 		return starts;
 	}
 
@@ -568,7 +546,7 @@ public class UIScrollList : MonoBehaviour, IUIObject
 				Snapped();
 			return;
 		}
-		float t = EZAnimation.GetInterpolator(positionEasing)(easeElapsed, 0f, 1f, easeDuration);
+		float t = EZAnimation.GetInterpolator(EZAnimation.EASING_TYPE.ExponentialOut)(easeElapsed, 0f, 1f, easeDuration);
 		SetScrollPosition(easeFrom + (easeTo - easeFrom) * t, true);
 	}
 

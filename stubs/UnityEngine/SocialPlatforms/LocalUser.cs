@@ -5,7 +5,7 @@ namespace UnityEngine.SocialPlatforms
 	{
 		public string userName
 		{
-			get { return "Lerpz"; }
+			get { return ""; }
 		}
 
 		public string id
