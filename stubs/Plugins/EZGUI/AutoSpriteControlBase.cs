@@ -136,16 +136,6 @@ public abstract class AutoSpriteControlBase : AutoSpriteBase, IUIObject
 		inputDelegate += del;
 	}
 
-	public void RemoveInputDelegate(EZInputDelegate del)
-	{
-		inputDelegate -= del;
-	}
-
-	public void SetValueChangedDelegate(EZValueChangedDelegate del)
-	{
-		changeDelegate = del;
-	}
-
 	public void AddValueChangedDelegate(EZValueChangedDelegate del)
 	{
 		changeDelegate += del;
@@ -170,11 +160,6 @@ public abstract class AutoSpriteControlBase : AutoSpriteBase, IUIObject
 	public void AddDragDropDelegate(EZDragDropDelegate del)
 	{
 		drag.dragDropDelegate += del;
-	}
-
-	public void RemoveDragDropDelegate(EZDragDropDelegate del)
-	{
-		drag.dragDropDelegate -= del;
 	}
 
 	public void SetDragDropInternalDelegate(EZDragDropDelegate del)

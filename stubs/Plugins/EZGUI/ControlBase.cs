@@ -123,16 +123,6 @@ public abstract class ControlBase : MonoBehaviour, IUIObject
 		inputDelegate += del;
 	}
 
-	public void RemoveInputDelegate(EZInputDelegate del)
-	{
-		inputDelegate -= del;
-	}
-
-	public void SetValueChangedDelegate(EZValueChangedDelegate del)
-	{
-		changeDelegate = del;
-	}
-
 	public void AddValueChangedDelegate(EZValueChangedDelegate del)
 	{
 		changeDelegate += del;
@@ -151,11 +141,6 @@ public abstract class ControlBase : MonoBehaviour, IUIObject
 	public void AddDragDropDelegate(EZDragDropDelegate del)
 	{
 		drag.dragDropDelegate += del;
-	}
-
-	public void RemoveDragDropDelegate(EZDragDropDelegate del)
-	{
-		drag.dragDropDelegate -= del;
 	}
 
 	public void SetDragDropInternalDelegate(EZDragDropDelegate del)

@@ -18,12 +18,9 @@ public interface IUIObject
 	void OnInput(POINTER_INFO ptr);
 	void SetInputDelegate(EZInputDelegate del);
 	void AddInputDelegate(EZInputDelegate del);
-	void RemoveInputDelegate(EZInputDelegate del);
-	void SetValueChangedDelegate(EZValueChangedDelegate del);
 	void AddValueChangedDelegate(EZValueChangedDelegate del);
 	void RemoveValueChangedDelegate(EZValueChangedDelegate del);
 	void SetDragDropDelegate(EZDragDropDelegate del);
 	void AddDragDropDelegate(EZDragDropDelegate del);
-	void RemoveDragDropDelegate(EZDragDropDelegate del);
 	void CancelDrag();
 }

@@ -313,16 +313,6 @@ public abstract class UIPanelBase : MonoBehaviour, IUIContainer
 		inputDelegate += del;
 	}
 
-	public void RemoveInputDelegate(EZInputDelegate del)
-	{
-		inputDelegate -= del;
-	}
-
-	public void SetValueChangedDelegate(EZValueChangedDelegate del)
-	{
-		changeDelegate = del;
-	}
-
 	public void AddValueChangedDelegate(EZValueChangedDelegate del)
 	{
 		changeDelegate += del;
@@ -338,10 +328,6 @@ public abstract class UIPanelBase : MonoBehaviour, IUIContainer
 	}
 
 	public void AddDragDropDelegate(EZDragDropDelegate del)
-	{
-	}
-
-	public void RemoveDragDropDelegate(EZDragDropDelegate del)
 	{
 	}
 

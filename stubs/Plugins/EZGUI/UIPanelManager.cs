@@ -163,15 +163,6 @@ public class UIPanelManager : MonoBehaviour, IUIContainer
 		inputDelegate += del;
 	}
 
-	public void RemoveInputDelegate(EZInputDelegate del)
-	{
-		inputDelegate -= del;
-	}
-
-	public void SetValueChangedDelegate(EZValueChangedDelegate del)
-	{
-	}
-
 	public void AddValueChangedDelegate(EZValueChangedDelegate del)
 	{
 	}
@@ -185,10 +176,6 @@ public class UIPanelManager : MonoBehaviour, IUIContainer
 	}
 
 	public void AddDragDropDelegate(EZDragDropDelegate del)
-	{
-	}
-
-	public void RemoveDragDropDelegate(EZDragDropDelegate del)
 	{
 	}
 

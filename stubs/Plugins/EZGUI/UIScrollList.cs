@@ -634,16 +634,6 @@ public class UIScrollList : MonoBehaviour, IUIObject
 		inputDelegate += del;
 	}
 
-	public void RemoveInputDelegate(EZInputDelegate del)
-	{
-		inputDelegate -= del;
-	}
-
-	public void SetValueChangedDelegate(EZValueChangedDelegate del)
-	{
-		changeDelegate = del;
-	}
-
 	public void AddValueChangedDelegate(EZValueChangedDelegate del)
 	{
 		changeDelegate += del;
@@ -659,10 +649,6 @@ public class UIScrollList : MonoBehaviour, IUIObject
 	}
 
 	public void AddDragDropDelegate(EZDragDropDelegate del)
-	{
-	}
-
-	public void RemoveDragDropDelegate(EZDragDropDelegate del)
 	{
 	}
 
