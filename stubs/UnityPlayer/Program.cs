@@ -1,4 +1,4 @@
-// Stand-in for Unity's player (the host program): plays the game's first scene, "Start", whose one object holds IgStartGame, runs frames until Application.Quit() or --frames N, and prints the log.
+// Stand-in for Unity's player (the host program): plays the game's first scene, "Start", whose one object holds IgStartGame with the views its inspector gives it, runs frames until Application.Quit() or --frames N, and prints the log.
 using System;
 using UnityEngine;
 
@@ -12,17 +12,22 @@ static class Program
 			if(args[i] == "--frames")
 				frames = int.Parse(args[i + 1]);
 		}
-		Type startGame = Type.GetType("IgStartGame, Assembly-CSharp");
-		if(startGame == null)
-		{
-			Console.Error.WriteLine("IgStartGame is not in the build yet: scene \"Start\" cannot be played.");
-			return 1;
-		}
 		EngineHost.levels.Add("Start");
-		EngineHost.scenes["Start"] = () => new GameObject("StartGame").AddComponent(startGame);
+		EngineHost.scenes["Start"] = StartScene;
 		EngineHost.LoadScene("Start");
 		int run = EngineHost.RunFrames(frames);
 		Console.WriteLine(EngineHost.hasQuit ? "Quit after " + run + " frames." : "Stopped after " + run + " frames.");
 		return 0;
+	}
+
+	// The scene's one object: IgStartGame with the prefabs of its inspector, the mobile GUI's views being the same ones
+	static void StartScene()
+	{
+		IgStartGame start = new GameObject("StartGame").AddComponent<IgStartGame>();
+		start.loadingUIPrefab = Resources.Load<GameObject>("Prefabs/UI/LoadingUI");
+		start.loadingUIMobilePrefab = start.loadingUIPrefab;
+		start.messageBoxPrefab = Resources.Load<GameObject>("Prefabs/UI/MessageBox");
+		start.cloudDialogPrefab = Resources.Load<GameObject>("Prefabs/UI/CloudDialog");
+		start.cloudDialogMobilePrefab = start.cloudDialogPrefab;
 	}
 }

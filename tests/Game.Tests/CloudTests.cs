@@ -19,63 +19,13 @@ public class CloudTests : GameTest
 		base.Dispose();
 	}
 
-	class RestoreDialog
-	{
-		public IgCloudRestoreDialog dialog;
-		public UIButton restore, replace, exit;
-	}
-
-	// The restore dialog as its prefab holds it: a panel (hidden until shown), the message and three buttons with their captions
-	static RestoreDialog MakeRestoreDialog()
+	// The restore dialog from the prefab of the Start scene's cloudDialogPrefab
+	static IgCloudRestoreDialog RestoreDialog()
 	{
 		if(!IgGUIManager.isInstantiated)
 			new GameObject("GUI").AddComponent<IgGUIManager>();
-
-		RestoreDialog made = new RestoreDialog();
-		GameObject root = new GameObject("CloudDialog");
-		root.SetActive(false);
-		IgCloudRestoreDialog dialog = root.AddComponent<IgCloudRestoreDialog>();
-		GameObject panel = new GameObject("Panel");
-		panel.transform.parent = root.transform;
-		panel.SetActive(false);
-		dialog.panel = panel.AddComponent<UIPanel>();
-		dialog.cameraUI = root.AddComponent<Camera>();
-		GameObject text = new GameObject("Text");
-		text.transform.parent = panel.transform;
-		dialog.text = text.AddComponent<SpriteText>();
-		made.restore = MakeButton(panel, out dialog.onRestoreButton, out dialog.onRestoreText);
-		made.replace = MakeButton(panel, out dialog.onReplaceButton, out dialog.onReplaceText);
-		made.exit = MakeButton(panel, out dialog.onExitButton, out dialog.onExitText);
-		root.SetActive(true);
-		made.dialog = dialog;
-		return made;
-	}
-
-	static UIButton MakeButton(GameObject panel, out IgGUIInputHelper helper, out IgLocalized caption)
-	{
-		GameObject go = new GameObject("Button");
-		go.transform.parent = panel.transform;
-		UIButton button = go.AddComponent<UIButton>();
-		helper = go.AddComponent<IgGUIInputHelper>();
-		GameObject label = new GameObject("Caption");
-		label.transform.parent = go.transform;
-		label.AddComponent<SpriteText>();
-		caption = label.AddComponent<IgLocalized>();
-		return button;
-	}
-
-	static void Tap(UIButton button)
-	{
-		POINTER_INFO ptr = new POINTER_INFO();
-		ptr.evt = POINTER_INFO.INPUT_EVENT.TAP;
-		ptr.targetObj = button;
-		ptr.pressObject = button;
-		button.OnInput(ref ptr);
-	}
-
-	static string Caption(UIButton button)
-	{
-		return button.GetComponentInChildren<SpriteText>(true).Text;
+		IgCloudRestoreDialog.Create(Resources.Load<GameObject>("Prefabs/UI/CloudDialog"));
+		return IgCloudRestoreDialog.i;
 	}
 
 	static void StartGameServices()
@@ -116,23 +66,23 @@ public class CloudTests : GameTest
 		Assert.False(IgCloudManager.isCloudAvailable);
 		Assert.False(IgCloudManager.isCloudEnabled);
 
-		RestoreDialog restore = MakeRestoreDialog();
+		IgCloudRestoreDialog restore = RestoreDialog();
 		IgApp.i.StartCoroutine(IgGameCloud.ProfileRestoreDialog());
 		EngineHost.RunFrames(30);
 
-		Assert.Equal("The cloud could not be reached. You can continue without it.", restore.dialog.text.Text);
-		Assert.Equal("Continue", Caption(restore.restore));
-		Assert.False(restore.replace.gameObject.activeSelf);
-		Assert.Equal("Exit", Caption(restore.exit));
+		Assert.Equal("The cloud could not be reached. You can continue without it.", restore.text.Text);
+		Assert.Equal("Continue", Views.Text(restore.onRestoreText));
+		Assert.False(restore.onReplaceButton.gameObject.activeSelf);
+		Assert.Equal("Exit", Views.Text(restore.onExitText));
 
-		Tap(restore.restore);
+		Views.Tap(restore.onRestoreButton);
 		EngineHost.RunFrames(30);
 
 		// a new profile is kept, and the next cloud check knows this device's data came after a failed load
 		Assert.True(IgPlayerProfile.i.wasSuccessLoaded);
 		Assert.True(IgCloudManager.WasErrorProfileLoad());
 		Assert.NotEqual("damaged", IgDataStore.GetString(IgPlayerProfile.PREFS_KEY));
-		Assert.False(restore.dialog.IsActivated);
+		Assert.False(restore.IsActivated);
 	}
 
 	[Fact]
@@ -209,16 +159,16 @@ public class CloudTests : GameTest
 		Assert.NotEqual(money, IgPlayerProfile.i.money);
 		UseFileCloud();
 
-		RestoreDialog restore = MakeRestoreDialog();
+		IgCloudRestoreDialog restore = RestoreDialog();
 		IgApp.i.StartCoroutine(IgGameCloud.ProfileRestoreDialog());
 		EngineHost.RunFrames(5);
-		Assert.Equal("Synchronising with the cloud...", restore.dialog.text.Text);
+		Assert.Equal("Synchronising with the cloud...", restore.text.Text);
 		RunSeconds(4f);
-		Assert.Equal("The saved game could not be restored from the cloud.", restore.dialog.text.Text);
-		Assert.Equal("Restore from the cloud", Caption(restore.restore));
-		Assert.Equal("Start a new game", Caption(restore.replace));
+		Assert.Equal("The saved game could not be restored from the cloud.", restore.text.Text);
+		Assert.Equal("Restore from the cloud", Views.Text(restore.onRestoreText));
+		Assert.Equal("Start a new game", Views.Text(restore.onReplaceText));
 
-		Tap(restore.restore);
+		Views.Tap(restore.onRestoreButton);
 		EngineHost.RunFrames(30);
 		Assert.True(IgPlayerProfile.i.wasSuccessLoaded);
 		Assert.Equal(money, IgPlayerProfile.i.money);

@@ -6,84 +6,15 @@ using Xunit;
 
 public class LoadingScreenTests : GameTest
 {
-	// The loading screen prefab as the Start scene's loadingUIPrefab holds it: its camera, the progress bar, the panels
-	// (back, difficulty, tap to continue, new hint, game data error, bundle loading, art), the tips balloons and the
-	// difficulty buttons, which call OnEasy/OnNormal/OnHard by name. A prefab waits under an inactive holder.
-	internal static GameObject Prefab()
-	{
-		GameObject holder = new GameObject("Prefabs");
-		holder.SetActive(false);
-		GameObject root = Views.Child(holder, "LoadingUI");
-		IgLoadingUI ui = root.AddComponent<IgLoadingUI>();
-		ui.selfCamera = Views.Child<Camera>(root, "Camera");
-		ui.selfCamera.orthographic = true;
-		ui.selfCamera.orthographicSize = 384;
-		ui.progress = Views.Child<UIProgressBar>(root, "Progress");
-		ui.logo = Views.Child(root, "Logo");
-		ui.artLogo = Views.Child(root, "ArtLogo");
-		ui.panel = Views.Child<UIPanel>(root, "Panel");
-		ui.back = Views.Child<IgFullscreenPanel>(root, "Back");
-		ui.difficulty = Views.Child<UIPanel>(root, "Difficulty");
-		ui.difficultyLabel = Views.Child<UIPanel>(root, "DifficultyLabel");
-		ui.tapToContinue = Views.Child<UIPanel>(root, "TapToContinue");
-		ui.rotateCamera = Views.Child<UIPanel>(root, "RotateCamera");
-		ui.rotateCameraText = Views.Child<SpriteText>(ui.rotateCamera.gameObject, "Text");
-		ui.errorGameData = Views.Child<UIPanel>(root, "ErrorGameData");
-		ui.newHintPanel = Views.Child<UIPanel>(root, "NewHint");
-		ui.bundleLoadingPanel = Views.Child<UIPanel>(root, "BundleLoading");
-		ui.tipsHelpText = Views.Label(root, "TipsHelp");
-		ui.tipsText = Balloon(root, "Tips");
-		ui.skillsTipsText = Balloon(root, "SkillsTips");
-		ui.itemsTipsText = Balloon(root, "ItemsTips");
-		ui.tipsIcon = Views.Child<SimpleSprite>(root, "TipsIcon");
-		ui.skillsTipsIcons = new SimpleSprite[0];
-		ui.sound = root.AddComponent<AudioSource>();
-		Views.Set(ui, "artSprite", Views.Child<SimpleSprite>(root, "Art"));
-		Views.Set(ui, "artBackground", Views.Child<SimpleSprite>(root, "ArtBackground"));
-		Views.Set(ui, "artPanel", Views.Child<UIPanel>(root, "ArtPanel"));
-		Views.Set(ui, "artBackgroundPanel", Views.Child<UIPanel>(root, "ArtBackgroundPanel"));
-		Views.Set(ui, "artTextures", new string[] { "Art1" });
-		Views.Set(ui, "bundleLoadingButtonLabel", Views.Child<SpriteText>(Views.Child(ui.bundleLoadingPanel.gameObject, "Button"), "Label"));
-		Views.Set(ui, "bundleLoadingError", Views.Child<SpriteText>(ui.bundleLoadingPanel.gameObject, "Error"));
-		Views.Set(ui, "bundleLoadingButton", Views.Button(ui.bundleLoadingPanel.gameObject, "Press"));
-		Views.Set(ui, "errorGameDataButton", Views.Button(ui.errorGameData.gameObject, "Retry"));
-		Handler(ui.tapToContinue.gameObject, ui, "OnContinue");
-		Handler(ui.newHintPanel.gameObject, ui, "OnNewHint");
-		string[] handlers = { null, "OnEasy", "OnNormal", "OnHard" };
-		for (int i = 1; i < handlers.Length; ++i)
-		{
-			UIButton button = Handler(ui.difficulty.gameObject, ui, handlers[i]);
-			ui.diffBtns[i] = button;
-			ui.completeIcons[i] = Views.Child<IgAutoSetupIcon>(button.gameObject, "Complete");
-		}
-		return root;
-	}
-
-	// A button whose press calls a handler of the loading screen by name
-	static UIButton Handler(GameObject parent, IgLoadingUI ui, string method)
-	{
-		UIButton button = Views.Child<UIButton>(parent, method);
-		button.scriptWithMethodToInvoke = ui;
-		button.methodToInvoke = method;
-		return button;
-	}
-
 	static UIButton Button(IgLoadingUI ui, string method)
 	{
 		return ui.GetComponentsInChildren<UIButton>(true).First(b => b.methodToInvoke == method);
 	}
 
-	static IgSpeechBalloon Balloon(GameObject parent, string name)
-	{
-		GameObject balloon = Views.Child(parent, name);
-		balloon.AddComponent<UIPanel>();
-		Views.Child<SpriteText>(balloon, "Text");
-		return balloon.AddComponent<IgSpeechBalloon>();
-	}
-
+	// The loading screen from the prefab of the Start scene's loadingUIPrefab
 	internal static IgLoadingUI Create()
 	{
-		IgLoadingUI.Create(Prefab());
+		IgLoadingUI.Create(Resources.Load<GameObject>("Prefabs/UI/LoadingUI"));
 		return IgLoadingUI.i;
 	}
 
@@ -200,7 +131,7 @@ public class LoadingScreenTests : GameTest
 		Assert.False(ui.errorGameData.gameObject.activeSelf);
 	}
 
-	// While the player is asked to tap, he may ask for another tip; tapping goes on
+	// While the player is asked to tap, he may ask for another of the big tips (its balloon shown); tapping goes on
 	[Fact]
 	public void TapToContinueOffersAnotherTip()
 	{
@@ -209,7 +140,7 @@ public class LoadingScreenTests : GameTest
 		ui.Dismiss();
 		Views.Run(1f);
 		string[] tags = { "TIP_ON_LOAD_1", "TIP_ON_LOAD_2", "TIP_ON_LOAD_3" };
-		IgGameTips[] tips = Array.ConvertAll(tags, t => new IgGameTips { id = new IgLocalizationTag(t) });
+		IgGameTips[] tips = Array.ConvertAll(tags, t => new IgGameTips { id = new IgLocalizationTag(t), type = IgGameTips.Type.Big });
 		int continued = 0;
 
 		ui.BringIn(tips);

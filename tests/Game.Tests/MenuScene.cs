@@ -70,12 +70,7 @@ public static class MenuScene
 	// The loading screen: created at the start from its prefab, kept over level loads; it is up when a scene loads
 	public static IgLoadingUI LoadingUI()
 	{
-		GameObject root = new GameObject("LoadingUI");
-		root.SetActive(false);
-		IgLoadingUI loading = root.AddComponent<IgLoadingUI>();
-		MenuViews.Fill(loading);
-		root.SetActive(true);
-		return loading;
+		return LoadingScreenTests.Create();
 	}
 
 	#region Options

@@ -6,27 +6,12 @@ using Xunit;
 
 public class MessageBoxTests : GameTest
 {
-	// The modal message box as a scene holds it: the dialog, its panel and camera, texts, and one row of a yes and a no button
+	// The modal message box from the prefab of the Start scene's messageBoxPrefab: its texts, a row of a yes and a no
+	// button and a row of one button
 	internal static IgMessageBoxDialog Dialog()
 	{
-		GameObject root = new GameObject("MessageBox");
-		root.SetActive(false);
-		IgMessageBoxDialog dialog = root.AddComponent<IgMessageBoxDialog>();
-		dialog.panel = root.AddComponent<UIPanel>();
-		dialog.cameraUI = Views.Child<Camera>(root, "Camera");
-		dialog.text = Views.Label(root, "Text");
-		dialog.informationTitle = Views.Label(root, "Title");
-		dialog.nonTitleObject = Views.Child(root, "NoTitle");
-		dialog.listSprite = Views.Child<Sprite>(root, "List");
-		dialog.scrollList = Views.Child<UIScrollList>(root, "Scroll");
-		IgGUIInputHelper yes = Views.Button(root, "Yes");
-		IgGUIInputHelper no = Views.Button(root, "No");
-		dialog.dialogButons = new IgMessageBoxDialog.DialogButtons[]
-		{
-			new IgMessageBoxDialog.DialogButtons { yesBtn = yes, yesText = Views.Label(yes.gameObject, "Label"), noBtn = no, noText = Views.Label(no.gameObject, "Label") }
-		};
-		root.SetActive(true);
-		return dialog;
+		IgMessageBoxDialog.Create(Resources.Load<GameObject>("Prefabs/UI/MessageBox"));
+		return IgMessageBoxDialog.i;
 	}
 
 	// A yes/no question: the buttons show their answers, the one pressed is called once and the box goes away

@@ -5,72 +5,24 @@ using Xunit;
 
 public class StartTests : GameTest
 {
-	// The message box prefab as the Start scene's messageBoxPrefab holds it: the dialog, its panel and camera,
-	// its texts and one row of buttons (OK and its label). A prefab is not in the scene: it waits under an inactive holder.
-	static GameObject MessageBoxPrefab()
+	// Scene "Start" as the host plays it: its one object holds IgStartGame with the views of its inspector from Resources
+	static void StartScene()
 	{
-		GameObject holder = new GameObject("Prefabs");
-		holder.SetActive(false);
-		GameObject root = new GameObject("MessageBox");
-		root.transform.parent = holder.transform;
-		IgMessageBoxDialog dialog = root.AddComponent<IgMessageBoxDialog>();
-		dialog.panel = root.AddComponent<UIPanel>();
-		dialog.cameraUI = Child(root, "Camera").AddComponent<Camera>();
-		dialog.text = Label(root, "Text");
-		dialog.informationTitle = Label(root, "Title");
-		dialog.nonTitleObject = Child(root, "NoTitle");
-		dialog.listSprite = Child(root, "List").AddComponent<Sprite>();
-		dialog.scrollList = Child(root, "Scroll").AddComponent<UIScrollList>();
-		GameObject ok = Child(root, "OK");
-		ok.AddComponent<UIButton>();
-		dialog.dialogButons = new IgMessageBoxDialog.DialogButtons[]
-		{
-			new IgMessageBoxDialog.DialogButtons { yesBtn = ok.AddComponent<IgGUIInputHelper>(), yesText = Label(ok, "Label") }
-		};
-		return root;
-	}
-
-	// The cloud restore dialog prefab as the Start scene's cloudDialogPrefab holds it: its hidden panel, camera, message and three buttons
-	static GameObject CloudDialogPrefab()
-	{
-		GameObject holder = new GameObject("Prefabs");
-		holder.SetActive(false);
-		GameObject root = Child(holder, "CloudDialog");
-		IgCloudRestoreDialog dialog = root.AddComponent<IgCloudRestoreDialog>();
-		dialog.panel = Child(root, "Panel").AddComponent<UIPanel>();
-		dialog.cameraUI = root.AddComponent<Camera>();
-		dialog.text = Child(dialog.panel.gameObject, "Text").AddComponent<SpriteText>();
-		dialog.onRestoreButton = Views.Button(dialog.panel.gameObject, "Restore");
-		dialog.onRestoreText = Label(dialog.onRestoreButton.gameObject, "Label");
-		dialog.onReplaceButton = Views.Button(dialog.panel.gameObject, "Replace");
-		dialog.onReplaceText = Label(dialog.onReplaceButton.gameObject, "Label");
-		dialog.onExitButton = Views.Button(dialog.panel.gameObject, "Exit");
-		dialog.onExitText = Label(dialog.onExitButton.gameObject, "Label");
-		return root;
-	}
-
-	static GameObject Child(GameObject parent, string name)
-	{
-		GameObject child = new GameObject(name);
-		child.transform.parent = parent.transform;
-		return child;
-	}
-
-	static IgLocalized Label(GameObject parent, string name)
-	{
-		GameObject label = Child(parent, name);
-		label.AddComponent<SpriteText>();
-		return label.AddComponent<IgLocalized>();
+		IgStartGame start = new GameObject("StartGame").AddComponent<IgStartGame>();
+		start.loadingUIPrefab = Resources.Load<GameObject>("Prefabs/UI/LoadingUI");
+		start.loadingUIMobilePrefab = start.loadingUIPrefab;
+		start.messageBoxPrefab = Resources.Load<GameObject>("Prefabs/UI/MessageBox");
+		start.cloudDialogPrefab = Resources.Load<GameObject>("Prefabs/UI/CloudDialog");
+		start.cloudDialogMobilePrefab = start.cloudDialogPrefab;
 	}
 
 	[Fact]
 	public void StartStopsAtTheLicenceMessageWhoseOkQuits()
 	{
 		EngineHost.levels.Add("Start");
-		EngineHost.scenes["Start"] = () => new GameObject("StartGame").AddComponent<IgStartGame>();
+		EngineHost.scenes["Start"] = StartScene;
 		EngineHost.LoadScene("Start");
 		IgStartGame start = Object.FindObjectOfType<IgStartGame>();
-		start.messageBoxPrefab = MessageBoxPrefab();
 		EngineHost.RunFrames(60);
 
 		Assert.True(IgApp.isInstantiated);
@@ -103,20 +55,12 @@ public class StartTests : GameTest
 	[Fact]
 	public void BehindTheLicenceCheckTheStartReadiesTheResourcesAndLoadsTheMainMenu()
 	{
-		IgStartGame start = null;
 		EngineHost.levels.Add("Start");
 		EngineHost.levels.Add(MenuScene.name);
-		EngineHost.scenes["Start"] = () =>
-		{
-			start = new GameObject("StartGame").AddComponent<IgStartGame>();
-			start.loadingUIPrefab = LoadingScreenTests.Prefab();
-			start.loadingUIMobilePrefab = LoadingScreenTests.Prefab();
-			start.messageBoxPrefab = MessageBoxPrefab();
-			start.cloudDialogPrefab = CloudDialogPrefab();
-			start.cloudDialogMobilePrefab = CloudDialogPrefab();
-		};
+		EngineHost.scenes["Start"] = StartScene;
 		EngineHost.scenes[MenuScene.name] = () => MenuScene.MainMenu();
 		EngineHost.LoadScene("Start");
+		IgStartGame start = Object.FindObjectOfType<IgStartGame>();
 		EngineHost.RunFrame();
 		start.StopAllCoroutines();
 		Assert.True(IgPlayerProfile.isInstantiated);
