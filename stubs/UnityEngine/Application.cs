@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Application (Unity engine): a Linux player with no network; level loads destroy what is not kept and run the host's scene builder; Quit ends the host's frame loop.
+// Stand-in for UnityEngine.Application (Unity engine): a Linux player with no network; level loads (of a level in the build) destroy what is not kept and run the host's scene builder; Quit ends the host's frame loop.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -141,8 +141,19 @@ namespace UnityEngine
 			return index >= 0 && index < EngineHost.levels.Count ? EngineHost.levels[index] : index.ToString();
 		}
 
+		// A level of the build: one that EngineHost lists in its build order or builds; another is refused with an error, as Unity refuses a level not added to the build settings
+		static bool InBuild(string name)
+		{
+			if(name != null && (EngineHost.levels.Contains(name) || EngineHost.scenes.ContainsKey(name)))
+				return true;
+			Debug.LogError("Level '" + name + "' is not in the build: it is not loaded.");
+			return false;
+		}
+
 		public static void LoadLevel(string name)
 		{
+			if(!InBuild(name))
+				return;
 			Engine.pendingLevel = name;
 			Engine.pendingLevelAdditive = false;
 			Engine.pendingLevelOperation = null;
@@ -161,6 +172,8 @@ namespace UnityEngine
 
 		public static AsyncOperation LoadLevelAsync(string name)
 		{
+			if(!InBuild(name))
+				return null;
 			LoadLevel(name);
 			Engine.pendingLevelOperation = new AsyncOperation(false);
 			return Engine.pendingLevelOperation;
@@ -174,7 +187,8 @@ namespace UnityEngine
 		public static AsyncOperation LoadLevelAdditiveAsync(string name)
 		{
 			AsyncOperation operation = LoadLevelAsync(name);
-			Engine.pendingLevelAdditive = true;
+			if(operation != null)
+				Engine.pendingLevelAdditive = true;
 			return operation;
 		}
 

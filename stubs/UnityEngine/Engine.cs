@@ -282,6 +282,7 @@ namespace UnityEngine
 		internal static void RunFrame()
 		{
 			Time.Advance();
+			Input.NextFrame();
 			List<MonoBehaviour> behaviours = ActiveBehaviours();
 			foreach(MonoBehaviour behaviour in behaviours)
 			{

@@ -1,4 +1,4 @@
-// Part of the Unity engine stand-in, not Unity API: what the host program (stubs/UnityPlayer) and the tests use to run the engine: frames, the scenes it can build, where data lives, and a reset between tests.
+// Part of the Unity engine stand-in, not Unity API: what the host program (stubs/UnityPlayer) and the tests use to run the engine: frames, the keys the player presses, the scenes it can build, where data lives, and a reset between tests.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -12,7 +12,7 @@ namespace UnityEngine
 		public static string persistentDataPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".config", "unity3d", "Company", "Game");
 		public static string resourcesPath = Path.Combine(AppContext.BaseDirectory, "Resources");
 		public static TextWriter log = Console.Out;
-		// Scenes by name: what builds each scene's objects when a level is loaded; the order of the build settings
+		// Scenes by name: what builds each scene's objects when a level is loaded; the order of the build settings (a level in neither is not in the build)
 		public static Dictionary<string, Action> scenes = new Dictionary<string, Action>();
 		public static List<string> levels = new List<string>();
 		public static bool hasQuit;
@@ -27,6 +27,12 @@ namespace UnityEngine
 		{
 			if(!hasQuit)
 				Engine.RunFrame();
+		}
+
+		// The player presses a key for the next frame (down in the first frame it is pressed for; pressed again before each frame, it is held)
+		public static void PressKey(KeyCode key)
+		{
+			Input.Press(key);
 		}
 
 		// Runs frames until Application.Quit or the count; returns the frames run
@@ -53,6 +59,7 @@ namespace UnityEngine
 			QualitySettings.Reset();
 			AudioListener.Reset();
 			Shader.Reset();
+			Input.Reset();
 			hasQuit = false;
 		}
 	}

@@ -51,6 +51,7 @@ public class AppTests : GameTest
 	{
 		IgSingletonClassic<IgPlayerProfile>.Instantiate();
 		IgPlayerProfile.i.AddGems(7);
+		EngineHost.levels.Add("Start");
 		int quits = 0;
 		IgApp.i.onQuit += () => quits++;
 
@@ -109,6 +110,24 @@ public class AppTests : GameTest
 		Assert.NotNull(GameObject.Find("Level object"));
 		Assert.NotNull(GameObject.Find("Geometry object"));
 		Assert.True(menuObject == null);
+	}
+
+	// A level that is not in the build is refused: the scene stays and the caller hears that the load failed
+	[Fact]
+	public void LoadLevelAsyncOfALevelNotInTheBuildFailsAndKeepsTheScene()
+	{
+		EngineHost.scenes["Depot_3"] = () => new GameObject("Level object");
+		GameObject menuObject = new GameObject("Menu object");
+		List<bool> finished = new List<bool>();
+
+		IgProgress progress = IgApp.i.LoadLevelAsync("Depot_3_typo", null, ok => finished.Add(ok));
+		EngineHost.RunFrames(30);
+
+		Assert.True(progress.isDone);
+		Assert.Equal(new[] { false }, finished);
+		Assert.True(menuObject != null);
+		Assert.Null(GameObject.Find("Level object"));
+		Assert.NotEqual("Depot_3_typo", Application.loadedLevelName);
 	}
 
 	[Fact]

@@ -38,6 +38,52 @@ public class ChallengesTests : GameTest
 		EngineHost.RunFrames((int)(seconds / EngineHost.frameTime) + 1);
 	}
 
+	// The challenges button of the menu with the list it opens, as the list's prefab holds it: the scroll list and its
+	// panel, the prefab of a challenge's button (toggle, name, mark, list item) and of the description it opens
+	static IgChallengePanel ChallengeList()
+	{
+		IgChallengePanel panel = MenuScene.ChallengePanel();
+		IgChallengeList list = panel.challengeList;
+		list.list = MenuViews.Child(list.gameObject, "List").AddComponent<UIScrollList>();
+		list.panels = MenuViews.Panels(list.gameObject, "Panel");
+		list.challBtnPref = MenuViews.Prefab("Challenge");
+		list.challBtnPref.AddComponent<UIListItemContainer>();
+		MenuViews.Child(list.challBtnPref, "Button").AddComponent<UIStateToggleBtn>();
+		MenuViews.Label(list.challBtnPref, "Name");
+		MenuViews.Sprite(list.challBtnPref, "Mark", "current", "complete");
+		list.challInfoPref = MenuViews.Prefab("Description");
+		list.challInfoPref.AddComponent<UIListItemContainer>();
+		MenuViews.Panel(list.challInfoPref, "Panel");
+		MenuViews.Child(list.challInfoPref, "Button").AddComponent<UIStateToggleBtn>();
+		MenuViews.Text(list.challInfoPref, "Text");
+		list.gameObject.SetActive(true);
+		return panel;
+	}
+
+	// A challenge tapped in the list opens its description under it; tapped again, it closes it
+	[Fact]
+	public void ASecondTapOnAChallengeClosesItsDescription()
+	{
+		StartProfile();
+		MenuViews.SceneServices();
+		IgChallengePanel panel = ChallengeList();
+		EngineHost.RunFrames(1);
+		MenuViews.Press(panel.challengeButton);
+		UIScrollList list = panel.challengeList.list;
+		int challenges = list.Count;
+		UIStateToggleBtn first = list.GetItem(0).gameObject.GetComponentInChildren<UIStateToggleBtn>();
+
+		Assert.True(UIManager.instance.Tap(first));
+		EngineHost.RunFrames(30);
+		Assert.Equal(challenges + 1, list.Count);
+		Assert.Equal("tap", first.StateName);
+
+		Assert.True(UIManager.instance.Tap(first));
+		EngineHost.RunFrames(30);
+		Assert.Equal(challenges, list.Count);
+		Assert.Equal("untap", first.StateName);
+	}
+
 	[Fact]
 	public void ANewPlayerGetsChallengesAndCompletesOneInAMission()
 	{

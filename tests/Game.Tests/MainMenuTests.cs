@@ -77,6 +77,26 @@ public class MainMenuTests : GameTest
 		Assert.Equal(IgMainMenu_Logic.SCREEN.MAIN, menu.state);
 	}
 
+	// The back key on the main screen asks whether to quit the game; "yes" quits it
+	[Fact]
+	public void EscapeOnTheMainScreenAsksToQuitAndYesQuits()
+	{
+		menu = MenuScene.Load();
+		IgMessageBoxDialog box = MessageBoxTests.Dialog();
+		EngineHost.RunFrames(200);
+		Assert.False(box.IsShow);
+
+		EngineHost.PressKey(KeyCode.Escape);
+		EngineHost.RunFrames(30);
+		Assert.True(box.IsShow);
+		Assert.Equal(MenuViews.Loc(IgLocTag.GUI_EXIT_TEXT), MenuViews.TextOf(box.text));
+		Assert.Equal(MenuViews.Loc(IgLocTag.GUI_DIALOG_YES), MenuViews.TextOf(box.dialogButons[0].yesText));
+
+		MenuViews.Press(box.dialogButons[0].yesBtn);
+		EngineHost.RunFrames(300);
+		Assert.True(EngineHost.hasQuit);
+	}
+
 	// Back from a mission the menu opens on the missions with that mission selected; the shop button there opens the
 	// item shop in place of the missions (the money panel stays, the chest button goes), and its back button returns
 	// to them

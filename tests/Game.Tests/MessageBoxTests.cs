@@ -66,6 +66,30 @@ public class MessageBoxTests : GameTest
 		Assert.Equal(new[] { "yes", "stay", "restart" }, answers);
 	}
 
+	// A message with one answer (as the start's licence message) hides the box's "no": a tap there does nothing, the box
+	// stays until its answer
+	[Fact]
+	public void TheHiddenNoOfAMessageBoxTakesNoTap()
+	{
+		Views.GuiManager();
+		IgMessageBoxDialog box = Dialog();
+		EngineHost.RunFrames(1);
+		int oks = 0;
+
+		IgUtils.SystemMessageBoxOK("Attention", "No connection", null, () => oks++);
+		Views.Run(1f);
+		IgMessageBoxDialog.DialogButtons row = box.dialogButons[0];
+		Assert.False(Views.Tap(row.noBtn));
+		Views.Run(1f);
+		Assert.True(box.IsShow);
+		Assert.Equal(0, oks);
+
+		Assert.True(Views.Tap(row.yesBtn));
+		Views.Run(1f);
+		Assert.False(box.IsShow);
+		Assert.Equal(1, oks);
+	}
+
 	// The small yes/no box of the menus: its buttons call their handlers by name on the box, which answers the caller
 	[Fact]
 	public void SmallMessageBoxShowsOnlyTheAskedButtons()

@@ -195,7 +195,7 @@ public class UIManager : MonoBehaviour
 	{
 	}
 
-	// Hands one pointer event to a control (or, with none, to onMissUIHit on a tap) as EZ GUI does after its raycast: nothing passes while input is locked or the filter refuses it. Returns whether it was delivered.
+	// Hands one pointer event to a control (or, with none, to onMissUIHit on a tap) as EZ GUI does after its raycast: nothing passes while input is locked or the filter refuses it, nor to a control the player could not hit. Returns whether it was delivered.
 	public bool Send(IUIObject target, POINTER_INFO.INPUT_EVENT evt)
 	{
 		POINTER_INFO ptr = MakePointer(target, evt);
@@ -219,10 +219,20 @@ public class UIManager : MonoBehaviour
 			return true;
 		}
 		Component component = ptr.targetObj as Component;
-		if(!ReferenceEquals(component, null) && (component == null || !component.gameObject.activeInHierarchy))
+		if(!ReferenceEquals(component, null) && !CanBeHit(component))
 			return false;
 		ptr.targetObj.OnInput(ptr);
 		return true;
+	}
+
+	// The player hits only a control he could: its object active, the control enabled and its collider, if it has one, enabled (IgGUIManager.SetEnableEZGUI hides a control by switching both off)
+	static bool CanBeHit(Component control)
+	{
+		if(control == null || !control.gameObject.activeInHierarchy)
+			return false;
+		Behaviour behaviour = control as Behaviour;
+		Collider hit = control.GetComponent<Collider>();
+		return (behaviour == null || behaviour.enabled) && (hit == null || hit.enabled);
 	}
 
 	// A press and release over the same control (PRESS then TAP), the way a click reaches a button

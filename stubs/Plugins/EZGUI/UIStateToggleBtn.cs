@@ -1,4 +1,4 @@
-// Stand-in for UIStateToggleBtn (AnBSoft EZ GUI, with the game's additions): a button cycling through named states; a press moves it to the next state (unless changeStateOnInvoke is off) and fires its delegates and method-to-invoke. As in EZ GUI, where a toggle is no UIButton, it has no control state of a button: it stays NORMAL whatever a press or the code sets; only enabling it counts.
+// Stand-in for UIStateToggleBtn (AnBSoft EZ GUI, with the game's additions): a button cycling through named states; a press reaches its input delegates in the state the player pressed, then moves it to the next state (unless changeStateOnInvoke is off, or a delegate has set its state in answer: the game's lists set their toggles' states themselves) and fires its method-to-invoke and value-changed delegates. As in EZ GUI, where a toggle is no UIButton, it has no control state of a button: it stays NORMAL whatever a press or the code sets; only enabling it counts.
 using UnityEngine;
 
 public class UIStateToggleBtn : UIButton
@@ -6,6 +6,7 @@ public class UIStateToggleBtn : UIButton
 	public int defaultState;
 	public bool changeStateOnInvoke = true;
 	[SerializeField] protected int curStateIndex;
+	[System.NonSerialized] bool stateSetOnInput;
 
 	public UIStateToggleBtn()
 	{
@@ -49,6 +50,7 @@ public class UIStateToggleBtn : UIButton
 		if(states == null || states.Length == 0)
 			return;
 		curStateIndex = Mathf.Clamp(index, 0, states.Length - 1);
+		stateSetOnInput = true;
 		SetState(curStateIndex);
 	}
 
@@ -88,9 +90,15 @@ public class UIStateToggleBtn : UIButton
 		StopAnim();
 	}
 
+	public override void OnInput(ref POINTER_INFO ptr)
+	{
+		stateSetOnInput = false;
+		base.OnInput(ref ptr);
+	}
+
 	protected override void Invoked()
 	{
-		if(changeStateOnInvoke)
+		if(changeStateOnInvoke && !stateSetOnInput)
 			ToggleState();
 		base.Invoked();
 	}
