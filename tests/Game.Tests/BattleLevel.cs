@@ -1,12 +1,13 @@
 using System;
 using UnityEngine;
+using Object = UnityEngine.Object;
 
 // A mission level (Build, also for BattleTests' scene): the grid, the camera with the level's bounds, the battlefield
 // overlay, the outline camera, the shaders of the fading units, the game object with the combat, the AI and the game,
-// and the spawn points. It starts as the menu starts a mission: the parameters handed over to the loader (mission,
-// team, difficulty, seed), then the level loaded through the app (Load). The AI is off: the enemies do only what a
-// test has them do. The combat HUD is held disabled, as BattleScene holds it; the units' balloons are switched off in
-// the options and the player has seen the hints.
+// the combat HUD of the shipped prefab, and the spawn points. It starts as the menu starts a mission: the parameters
+// handed over to the loader (mission, team, difficulty, seed), then the level loaded through the app (Load). The AI is
+// off: the enemies do only what a test has them do. The units' balloons are switched off in the options and the player
+// has seen the hints.
 public class BattleLevel
 {
 	const string scene = "ELDEDEX_Mission_1";
@@ -26,14 +27,6 @@ public class BattleLevel
 		parameters.seed = 1;
 		IgMissionLoader.Parameters = parameters;
 		Load(() => Build(map));
-
-		// after the start: the HUD would give the units their HUD parts; of its prefabs, the flyout of the money
-		// picked up from the dead
-		IgCombatUI hud = new GameObject("CombatUI").AddComponent<IgCombatUI>();
-		hud.enabled = false;
-		GameObject money = new GameObject("MoneyActionPoints");
-		hud.MoneyActionPoints = money.AddComponent<IgUnitActionPointsUI>();
-		hud.MoneyActionPoints.text = money.AddComponent<SpriteText>();
 		IgSingletonClassic<IgGameOptions>.i.tooltipsMode = IgGameOptions.tooltipsModeDisabled;
 		SeenBonusHints();
 
@@ -104,6 +97,7 @@ public class BattleLevel
 		game.AddComponent<IgGame>();
 		game.AddComponent<IgCombat>();
 		game.AddComponent<IgAi>();
+		Object.Instantiate(Resources.Load("Prefabs/UI/Combat/CombatUI")).name = "CombatUI";
 	}
 
 	// A spawn point of the level (a map's letter, or any unit a test places)

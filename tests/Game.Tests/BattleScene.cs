@@ -5,7 +5,7 @@ using UnityEngine;
 using Object = UnityEngine.Object;
 
 // A battle level as its scene holds it: the grid object with the level's cells and fences, and the objects of
-// the game, the combat, the combat HUD, the battlefield overlay and the outline camera. The mission start
+// the game, the combat, the AI, the combat HUD, the battlefield overlay and the outline camera. The mission start
 // (IgGame.Start) needs the player profile and the mission data, the views their prefabs and a camera: these tests
 // run behind them, so those are held disabled, the mission parameters are handed over as the start does, and the
 // graphs are built as the start builds them.
@@ -46,6 +46,7 @@ public class BattleScene
 		game = gameObject.AddComponent<IgGame>();
 		game.enabled = false;
 		combat = gameObject.AddComponent<IgCombat>();
+		gameObject.AddComponent<IgAi>();
 		((GameObject)Object.Instantiate(Resources.Load("Prefabs/UI/Combat/CombatUI"))).GetComponent<IgCombatUI>().enabled = false;
 		new GameObject("SceneUI").AddComponent<IgSceneUI>().enabled = false;
 		new GameObject("Camera").AddComponent<IgCameraOutline>().enabled = false;
@@ -71,41 +72,20 @@ public class BattleScene
 		return game.graph.FindNodeIndexAt(new IgCoord(row, col));
 	}
 
-	// A unit as the combat spawns one (IgCombat.SpawnUnit: the IgUnit of the unit template, Init with its desc, team
-	// and place, then OnStart: UpdateParams, OnDefaultStart, and the body with its animator). The game data holds no
-	// stats here, so the params are those IgUnitParams.UpdateParams makes of a stat without upgrades, and the body is
-	// the bare object of an animated model (IgUnitResources.Create).
-	public IgUnit Unit(int row, int col)
-	{
-		IgUnit unit = new GameObject("Soldier").AddComponent<IgUnit>();
-		unit.Init(new IgUnitDesc { statId = "soldier" }, game.GetPlayerTeam(), grid.CalcCellCenter(new IgCoord(row, col)), 0);
-		IgDatabase.Stat stat = new IgDatabase.Stat { id = "soldier", health = 10, ap = 20, move_cost = 5, move_speed = 4, rotation_speed = 10 };
-		unit.parms = new IgUnitParams { raw = stat, maxHealth = stat.health, maxAp = stat.ap, maxMoveCost = stat.move_cost, items = new IgSkill[0] };
-		unit.OnDefaultStart();
-		unit.body = new GameObject("body");
-		unit.body.transform.parent = unit.transform;
-		unit.body.AddComponent<Animation>();
-		unit.animator = unit.body.AddComponent<IgUnitAnimator>();
-		game.UpdateMovementGraph();
-		return unit;
-	}
-
-	// A unit of the game data (Data/Gamedata.json) as the combat spawns one (IgCombat.SpawnUnit with the CHA_Template
-	// prefab, then IgUnit.OnStart: its default ammunition, the params of its stat, full points, and the body, weapons
-	// and animator IgUnitResources builds of its ammunition), but for its widgets of the combat HUD
+	// A unit of the game data (Data/Gamedata.json) as the combat spawns one from a spawn point of the level
+	// (IgCombat.SpawnUnit, on a point as BattleLevel.AddSpawn places it), named after its stat
 	public IgUnit Spawn(string statId, IgTeam team, int row, int col)
 	{
-		IgUnitDesc desc = new IgUnitDesc { statId = statId };
-		desc.ResizeItems();
-		IgUnit unit = IgUtils.InstantiatePrefab("Prefabs/CHA_Template", null, null, true).GetComponent<IgUnit>();
-		unit.Init(desc, team, grid.CalcCellCenter(new IgCoord(row, col)), 0);
-		unit.name = statId;
-		unit.SetDefaultAmmunition();
-		unit.UpdateParams();
-		unit.OnDefaultStart();
-		unit.InitComponents(false);
-		unit.ApplyAmmunition();
-		game.UpdateMovementGraph();
+		IgSpawn spawn = BattleLevel.AddSpawn(team.isPlayerTeam, statId, grid.CalcCellCenter(new IgCoord(row, col)));
+		spawn.name = statId;
+		return combat.SpawnUnit(spawn);
+	}
+
+	// A soldier of the player's team: 24 action points, 5 a step
+	public IgUnit Unit(int row, int col)
+	{
+		IgUnit unit = Spawn("CHA_Assault_1", game.GetPlayerTeam(), row, col);
+		unit.name = "Soldier";
 		return unit;
 	}
 

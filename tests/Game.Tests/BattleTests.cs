@@ -6,8 +6,8 @@ using Xunit;
 
 public class BattleTests : GameTest
 {
-	// A mission scene as BattleLevel builds it, with the combat HUD and the AI on, the player's team spawning at the
-	// first two cells and an enemy three rows ahead
+	// A mission scene as BattleLevel builds it, with the AI on, the player's team spawning at the first two cells and
+	// an enemy three rows ahead
 	internal static void BuildScene()
 	{
 		BuildScene(new[] { "PP....", "......", "......", ".H....", "......", "......" });
@@ -17,7 +17,6 @@ public class BattleTests : GameTest
 	internal static void BuildScene(string[] map)
 	{
 		BattleLevel.Build(map);
-		Object.Instantiate(Resources.Load("Prefabs/UI/Combat/CombatUI")).name = "CombatUI";
 		Object.FindObjectOfType<IgAi>().enableAi = true;
 	}
 

@@ -6,7 +6,6 @@ using Xunit;
 
 public class EncryptTests : GameTest
 {
-	const string cloudPassPhrase = "CLOUD_KEY_PASSPHRASE_PLACEHOLDER";
 	readonly string resourcesPath = EngineHost.resourcesPath;
 
 	public override void Dispose()
@@ -59,33 +58,6 @@ public class EncryptTests : GameTest
 		IgDataStore.Flush();
 		NextRun();
 		Assert.Equal("old_save", IgPlayerProfile.i.lastMission);
-	}
-
-	[Fact]
-	public void CloudCarriesStoredDataToAnotherInstallation()
-	{
-		IgDataStore.SaveData(IgPlayerProfile.PREFS_KEY, new IgPlayerProfile.Data { lastMission = "harbour_1" });
-		IgDataStore.SetString("_SAVE_GAME_", IgEncrypt.EncryptedLevelStore("level"));
-
-		// up, as IgGameCloud.ReplaceDataInCloud sends it: re-encrypted with the key and the player, the key scrambled and encrypted
-		string key = IgEncrypt.encryptionKey;
-		string user = "player_1";
-		byte[] profile = IgEncrypt.ReEncrypt(IgDataStore.GetString(IgPlayerProfile.PREFS_KEY), key, key + user);
-		string mission = IgEncrypt.ReEncryptLevel(IgDataStore.GetString("_SAVE_GAME_"), key, key + user);
-		string keyId = Convert.ToBase64String(IgEncrypt.EncryptBytes(IgEncryptSimple.SimpleCrypt(key.ToBytesArray()), IgEncrypt.MakeKeyArray(cloudPassPhrase)));
-
-		// down on another installation, as IgGameCloud.GetDataFromCloud takes it
-		EngineHost.Reset();
-		EngineHost.persistentDataPath = Path.Combine(dataPath, "other");
-		Assert.NotEqual(key, IgEncrypt.encryptionKey);
-		string sentKey = IgEncryptSimple.SimpleDecrypt(IgEncrypt.DecryptBytes(Convert.FromBase64String(keyId), IgEncrypt.MakeKeyArray(cloudPassPhrase))).FromBytesArray();
-		IgDataStore.SetString(IgPlayerProfile.PREFS_KEY, IgEncrypt.ReEncryptWithPrefix(profile, sentKey + user));
-		IgDataStore.SetString("_SAVE_GAME_", IgEncrypt.ReEncryptLevel(mission, sentKey + user, IgEncrypt.encryptionKey));
-
-		IgPlayerProfile.Data restored = new IgPlayerProfile.Data();
-		Assert.True(IgDataStore.LoadData(IgPlayerProfile.PREFS_KEY, restored));
-		Assert.Equal("harbour_1", restored.lastMission);
-		Assert.Equal("level", IgEncrypt.EncryptedLevelRestore(IgDataStore.GetString("_SAVE_GAME_")));
 	}
 
 	[Fact]

@@ -8,6 +8,13 @@ public abstract class GameTest : IDisposable
 {
 	protected readonly string dataPath = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
 
+	// the statistics' static constructor wakes the app for its log callback: it runs before any test, whose engine then
+	// starts anew (the first test would else start with that app awake)
+	static GameTest()
+	{
+		System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(IgApp).Assembly.GetType("IgStatistics").TypeHandle);
+	}
+
 	protected GameTest()
 	{
 		EngineHost.Reset();

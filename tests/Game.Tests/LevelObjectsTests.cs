@@ -235,7 +235,6 @@ public class LevelObjectsTests : GameTest
 	public void RocketTankCrushesTheUnitsOnItsTrackWhileItMoves()
 	{
 		BattleScene level = new BattleScene(new[] { ".....", "....." }, BattleScene.Fence(0, 1, 0, 2));
-		level.game.gameObject.AddComponent<IgAi>();
 		level.combat.OnStart("", 0);
 		IgUnit soldier = level.Spawn("CHA_Assault_1", level.game.GetPlayerTeam(), 0, 2);
 		// an enemy that leaves no loot (the loot's pickup shows in the combat HUD)
@@ -284,7 +283,6 @@ public class LevelObjectsTests : GameTest
 	public void FallingContainerCrushesTheUnitsUnderItAndShutsItsDoor()
 	{
 		BattleScene level = new BattleScene(new[] { "....." }, BattleScene.Fence(0, 2, 0, 3, true, IgGrid.Fence.Surface.Door));
-		level.game.gameObject.AddComponent<IgAi>();
 		level.combat.OnStart("", 0);
 		GameObject doorObj = new GameObject("ContainerDoor");
 		doorObj.AddComponent<IgZone>().cells = new[] { new IgCoord(0, 2), new IgCoord(0, 3) };

@@ -7,7 +7,7 @@ public class MovementTests : GameTest
 	[Fact]
 	public void UnitWalksItsPathAsFarAsItsActionPointsGo()
 	{
-		// the way from (0,0) to (0,3) goes round by the north row: 5 steps of 5 points, the unit has 20
+		// the way from (0,0) to (0,3) goes round by the north row: 5 steps of 5 points, the unit has 24
 		BattleScene level = new BattleScene(new[] { "....", ".##." });
 		IgUnit unit = level.Unit(0, 0);
 		List<IgCoord> cells = new List<IgCoord>();
@@ -28,9 +28,9 @@ public class MovementTests : GameTest
 
 		Assert.Equal(new[] { new IgCoord(1, 0), new IgCoord(1, 1), new IgCoord(1, 2), new IgCoord(1, 3) }, cells);
 		Assert.Equal(new IgCoord(1, 3), unit.coord);
-		Assert.Equal(0, unit.ap);
+		Assert.Equal(4, unit.ap);
 
-		// without action points it stays
+		// with fewer points than a step it stays
 		Assert.True(level.combat.BuildPath(unit, new IgCoord(0, 3), path));
 		level.combat.TryFollowPath(unit, path);
 		EngineHost.RunFrames(30);

@@ -22,7 +22,6 @@ public class SceneUITests : GameTest
 			((GameObject)Resources.Load("Prefabs/Path/" + piece)).GetComponent<MeshFilter>().sharedMesh = square;
 		}
 		level = new BattleScene(new[] { "..........", ".##.......", ".........." });
-		level.game.gameObject.AddComponent<IgAi>();
 		level.combat.OnStart("", 0);
 		ui = IgSceneUI.i;
 		ui.enabled = true;

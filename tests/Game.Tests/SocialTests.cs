@@ -6,42 +6,10 @@ public class SocialTests : GameTest
 	static void StartProfile()
 	{
 		if(!IgGUIManager.isInstantiated)
-			new GameObject("GUI").AddComponent<IgGUIManager>();
+			Views.GuiManager();
 		IgSingletonClassic<IgGameOptions>.Instantiate();
 		IgSingletonClassic<IgLocalization>.Instantiate();
 		IgSingletonClassic<IgPlayerProfile>.Instantiate();
-	}
-
-	static void Tap(UIButton button)
-	{
-		POINTER_INFO ptr = new POINTER_INFO();
-		ptr.evt = POINTER_INFO.INPUT_EVENT.TAP;
-		ptr.targetObj = button;
-		ptr.pressObject = button;
-		button.OnInput(ref ptr);
-	}
-
-	static T Child<T>(GameObject parent, string name) where T : Component
-	{
-		GameObject go = new GameObject(name);
-		go.transform.parent = parent.transform;
-		return go.AddComponent<T>();
-	}
-
-	static IgLocalized Caption(GameObject parent, string name)
-	{
-		SpriteText text = Child<SpriteText>(parent, name);
-		return text.gameObject.AddComponent<IgLocalized>();
-	}
-
-	static string Text(IgLocalized caption)
-	{
-		return caption.GetComponent<SpriteText>().Text;
-	}
-
-	static void RunSeconds(float seconds)
-	{
-		EngineHost.RunFrames((int)(seconds / EngineHost.frameTime) + 1);
 	}
 
 	// The Facebook part of the options (also the login window of the share dialog), inactive as a prefab is
@@ -50,43 +18,12 @@ public class SocialTests : GameTest
 		GameObject panel = new GameObject("OptionsFacebook");
 		panel.SetActive(false);
 		IgOptionsFacebook options = panel.AddComponent<IgOptionsFacebook>();
-		options.userName = Child<SpriteText>(panel, "Name");
-		options.message = Caption(panel, "Message");
-		options.loginButton = Child<UIButton>(panel, "Login");
-		options.loginText = Caption(options.loginButton.gameObject, "Caption");
-		options.wait = new GameObject("Wait");
-		options.wait.transform.parent = panel.transform;
+		options.userName = Views.Child<SpriteText>(panel, "Name");
+		options.message = Views.Label(panel, "Message");
+		options.loginButton = Views.Child<UIButton>(panel, "Login");
+		options.loginText = Views.Label(options.loginButton.gameObject, "Caption");
+		options.wait = Views.Child(panel, "Wait");
 		return options;
-	}
-
-	// The message box of the scene (it shows the system messages): its text, title and one pair of buttons
-	static IgMessageBoxDialog MakeMessageBox(out UIButton ok)
-	{
-		GameObject root = new GameObject("MessageBox");
-		root.SetActive(false);
-		IgMessageBoxDialog box = root.AddComponent<IgMessageBoxDialog>();
-		box.panel = Child<UIPanel>(root, "Panel");
-		box.cameraUI = root.AddComponent<Camera>();
-		box.text = Caption(root, "Text");
-		box.informationTitle = Caption(root, "Title");
-		box.nonTitleObject = new GameObject("NoTitle");
-		box.scrollList = Child<UIScrollList>(root, "List");
-		box.listSprite = Child<Sprite>(root, "ListBack");
-		ok = Child<UIButton>(root, "Yes");
-		UIButton no = Child<UIButton>(root, "No");
-		box.dialogButons = new[]
-		{
-			new IgMessageBoxDialog.DialogButtons
-			{
-				yesBtn = ok.gameObject.AddComponent<IgGUIInputHelper>(),
-				noBtn = no.gameObject.AddComponent<IgGUIInputHelper>(),
-				yesText = Caption(ok.gameObject, "Caption"),
-				noText = Caption(no.gameObject, "Caption"),
-				objects = new GameObject[0],
-			},
-		};
-		root.SetActive(true);
-		return box;
 	}
 
 	[Fact]
@@ -96,17 +33,17 @@ public class SocialTests : GameTest
 		IgOptionsFacebook options = MakeFacebookOptions();
 		options.gameObject.SetActive(true);
 		EngineHost.RunFrames(2);
-		Assert.Equal("Log in", Text(options.loginText));
+		Assert.Equal("Log in", Views.Text(options.loginText));
 
-		Tap(options.loginButton);
+		Views.Tap(options.loginButton);
 		Assert.True(IgFacebookManager.instance.isWaiting);
 		Assert.False(options.loginButton.enabled);
-		RunSeconds(1f);
+		Views.Run(1f);
 
 		Assert.False(IgFacebookManager.instance.loggedIn);
 		Assert.False(IgFacebookManager.instance.isWaiting);
-		Assert.Equal("Could not connect. Please try again later.", Text(options.message));
-		Assert.Equal("Log in", Text(options.loginText));
+		Assert.Equal("Could not connect. Please try again later.", Views.Text(options.message));
+		Assert.Equal("Log in", Views.Text(options.loginText));
 		Assert.True(options.loginButton.enabled);
 		Assert.Equal(string.Empty, options.userName.Text);
 
@@ -133,16 +70,16 @@ public class SocialTests : GameTest
 		GameObject root = new GameObject("Share");
 		root.SetActive(false);
 		IgShareDialog dialog = root.AddComponent<IgShareDialog>();
-		dialog.panels = new[] { Child<UIPanel>(root, "Panel") };
-		dialog.loginPanel = Child<UIPanel>(root, "LoginPanel");
-		dialog.picture = Child<SimpleSprite>(root, "Picture");
-		dialog.editor = Child<UITextField>(root, "Editor");
-		dialog.text = Child<SpriteText>(root, "Text");
+		dialog.panels = new[] { Views.Child<UIPanel>(root, "Panel") };
+		dialog.loginPanel = Views.Child<UIPanel>(root, "LoginPanel");
+		dialog.picture = Views.Child<SimpleSprite>(root, "Picture");
+		dialog.editor = Views.Child<UITextField>(root, "Editor");
+		dialog.text = Views.Child<SpriteText>(root, "Text");
 		dialog.pictureMaterial = new Material(Shader.Find("Diffuse"));
 		dialog.winshotMaterial = new Material(Shader.Find("Diffuse"));
-		made.share = Child<UIButton>(root, "ShareButton");
+		made.share = Views.Child<UIButton>(root, "ShareButton");
 		dialog.shareButton = made.share.gameObject.AddComponent<IgGUIInputHelper>();
-		made.back = Child<UIButton>(root, "BackButton");
+		made.back = Views.Child<UIButton>(root, "BackButton");
 		dialog.backButton = made.back.gameObject.AddComponent<IgGUIInputHelper>();
 		made.facebookLogin = MakeLoginButton(root, dialog.buttonFacebook, "Facebook");
 		dialog.buttonFacebook.loginPrefab = MakeFacebookOptions().gameObject;
@@ -155,16 +92,16 @@ public class SocialTests : GameTest
 	// returns the login button for Facebook's, the avatar button for Twitter's (the ones a test taps)
 	static UIButton MakeLoginButton(GameObject root, IgShareDialog.LoginButton button, string name)
 	{
-		button.avatar = Child<SimpleSprite>(root, name + "Avatar");
+		button.avatar = Views.Child<SimpleSprite>(root, name + "Avatar");
 		button.avatar.GetComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Diffuse"));
 		UIButton avatar = button.avatar.gameObject.AddComponent<UIButton>();
 		button.button = button.avatar.gameObject.AddComponent<IgGUIInputHelper>();
-		button.sign = Child<PackedSprite>(root, name + "Sign");
+		button.sign = Views.Child<PackedSprite>(root, name + "Sign");
 		button.signButton = button.sign.gameObject.AddComponent<IgGUIInputHelper>();
-		UIButton login = Child<UIButton>(root, name + "Login");
+		UIButton login = Views.Child<UIButton>(root, name + "Login");
 		button.loginButton = login.gameObject.AddComponent<IgGUIInputHelper>();
-		button.loginButtonText = Caption(login.gameObject, "Caption");
-		button.userName = Child<SpriteText>(root, name + "Name");
+		button.loginButtonText = Views.Label(login.gameObject, "Caption");
+		button.userName = Views.Child<SpriteText>(root, name + "Name");
 		return name == "Facebook" ? login : avatar;
 	}
 
@@ -172,8 +109,7 @@ public class SocialTests : GameTest
 	public void WithoutALoginTheShareDialogHasNothingToShareToAndItsLoginFails()
 	{
 		StartProfile();
-		UIButton ok;
-		IgMessageBoxDialog box = MakeMessageBox(out ok);
+		IgMessageBoxDialog box = MessageBoxTests.Dialog();
 		ShareDialog share = MakeShareDialog();
 		EngineHost.RunFrames(2);
 		bool closed = false;
@@ -183,28 +119,28 @@ public class SocialTests : GameTest
 		EngineHost.RunFrames(2);
 		Assert.True(share.dialog.IsShow);
 		Assert.False(share.share.controlIsEnabled);
-		Assert.Equal("Log in", Text(share.dialog.buttonFacebook.loginButtonText));
-		Tap(share.share);
+		Assert.Equal("Log in", Views.Text(share.dialog.buttonFacebook.loginButtonText));
+		Views.Tap(share.share);
 		Assert.False(closed);
 		Assert.Equal(0, IgPlayerProfile.i.SharingProgressPoints);
 
 		// logging in to Facebook from here: the device is offline, and the login window that opens fails and goes away
-		Tap(share.facebookLogin);
+		Views.Tap(share.facebookLogin);
 		EngineHost.RunFrames(2);
 		Assert.True(box.IsShow);
-		Assert.Equal("Please check your internet connection and try again.", box.text.GetComponent<SpriteText>().Text);
-		Tap(ok);
-		RunSeconds(1f);
+		Assert.Equal("Please check your internet connection and try again.", Views.Text(box.text));
+		Views.Tap(box.dialogButons[0].yesBtn);
+		Views.Run(1f);
 		IgOptionsFacebook window = share.dialog.loginPanel.GetComponentInChildren<IgOptionsFacebook>();
 		Assert.NotNull(window);
-		Assert.Equal("Could not connect. Please try again later.", Text(window.message));
+		Assert.Equal("Could not connect. Please try again later.", Views.Text(window.message));
 		Assert.False(IgFacebookManager.instance.loggedIn);
 		Assert.False(share.share.controlIsEnabled);
-		RunSeconds(6f);
+		Views.Run(6f);
 		Assert.Null(share.dialog.loginPanel.GetComponentInChildren<IgOptionsFacebook>(true));
 		Assert.False(IgUtils.waitSystemMessage);
 
-		Tap(share.back);
+		Views.Tap(share.back);
 		Assert.True(closed);
 		Assert.False(share.dialog.IsShow);
 	}
@@ -226,7 +162,7 @@ public class SocialTests : GameTest
 		int money = IgPlayerProfile.i.money;
 
 		// the first share reaches the first mark: its gems are paid (in coins, as this version pays gems)
-		Tap(share.share);
+		Views.Tap(share.share);
 		EngineHost.RunFrames(2);
 		Assert.False(share.dialog.IsShow);
 		Assert.Equal(1, IgPlayerProfile.i.SharingProgressPoints);
@@ -235,12 +171,12 @@ public class SocialTests : GameTest
 		// the avatar switches posting off and on; the same victory shared again earns nothing more
 		share.dialog.ShowSimple(IgLocTag.FB_LINK_NAME, null, IgShareDialog.ShowReason.MISSION_VICTORY);
 		EngineHost.RunFrames(2);
-		Tap(share.twitterAvatar);
+		Views.Tap(share.twitterAvatar);
 		Assert.False(IgTwitterManager.instance.post);
 		Assert.False(share.share.controlIsEnabled);
-		Tap(share.twitterAvatar);
+		Views.Tap(share.twitterAvatar);
 		Assert.True(share.share.controlIsEnabled);
-		Tap(share.share);
+		Views.Tap(share.share);
 		Assert.False(share.dialog.IsShow);
 		Assert.Equal(1, IgPlayerProfile.i.SharingProgressPoints);
 
@@ -258,16 +194,16 @@ public class SocialTests : GameTest
 		StartProfile();
 		GameObject mark = new GameObject("Mark");
 		mark.SetActive(false);
-		Child<UIPanel>(mark, "Effect");
-		Child<SpriteText>(mark, "Count");
+		Views.Child<UIPanel>(mark, "Effect");
+		Views.Child<SpriteText>(mark, "Count");
 		GameObject root = new GameObject("SocialOptions");
 		root.SetActive(false);
 		IgSocialOptions options = root.AddComponent<IgSocialOptions>();
 		options.loginButtons = new IgSocialOptions.LoginOptionButton[0];
 		options.markPrefab = mark;
-		options.slider = Child<SimpleSprite>(root, "Slider");
-		options.sliderPanel = Child<UIPanel>(root, "SliderPanel");
-		options.sliderCount = Child<SpriteText>(root, "Count");
+		options.slider = Views.Child<SimpleSprite>(root, "Slider");
+		options.sliderPanel = Views.Child<UIPanel>(root, "SliderPanel");
+		options.sliderCount = Views.Child<SpriteText>(root, "Count");
 		root.SetActive(true);
 		EngineHost.RunFrames(2);
 
@@ -282,7 +218,7 @@ public class SocialTests : GameTest
 		StartProfile();
 		IgPlayerProfile.i.SetFacebookPref("commander", "token", true);
 		IgFacebookManager facebook = IgFacebookManager.instance;
-		RunSeconds(1f);
+		Views.Run(1f);
 
 		Assert.False(facebook.loggedIn);
 		Assert.False(facebook.isWaiting);

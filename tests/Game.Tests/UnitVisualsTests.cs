@@ -37,7 +37,6 @@ public class UnitVisualsTests : GameTest
 		GiveClips(((GameObject)Resources.Load("Prefabs/Characters/CHA_Assault_Body")).GetComponent<Animation>(), clips);
 		GiveClips(((GameObject)Resources.Load("Prefabs/Characters/ENM_Bandit_Body")).GetComponent<Animation>(), clips);
 		BattleScene level = new BattleScene(new[] { "......." });
-		level.game.gameObject.AddComponent<IgAi>();
 		level.combat.OnStart("", 0);
 		IgUnit unit = level.Spawn("CHA_Assault_1", level.game.GetPlayerTeam(), 0, 0);
 		IgUnit bandit = level.Spawn("ENM_BanditHood", level.game.GetAITeam(), 0, 6);
