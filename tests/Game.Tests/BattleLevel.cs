@@ -111,6 +111,10 @@ public class BattleLevel
 		// present at every difficulty, leaving no chest
 		spawn.difficulty = IgMissionDifficulty.CASUAL;
 		spawn.dropChest = false;
+		// the fields left unset, as the scene holds them
+		spawn.team = spawn.squad = "";
+		spawn.ammunitions = spawn.statIdVariants = new string[0];
+		spawn.skillZones = new IgUnit.SkillZone[0];
 		return spawn;
 	}
 
