@@ -116,7 +116,7 @@ public partial class IgSkillSpawn : IgSwitch
 			return;
 		if(u.ap > 0)
 		{
-			u.ChangeActionPoints(-u.ap);
+			u.ChangeActionPoints(0);
 		}
 		waitToTurn = IgSingletonMonoBehaviour<IgCombat>.i.turn + turnPeriod;
 		Exec(SpawnObjects(u));

@@ -128,7 +128,7 @@ public class IgTankOperator : IgSwitch
 			return;
 		if(u.ap > 0)
 		{
-			u.ChangeActionPoints(-u.ap);
+			u.ChangeActionPoints(0);
 		}
 		Exec(FollowTank(_tank, u));
 	}

@@ -132,7 +132,7 @@ public class IgPhoneSpawn : IgSwitch
 		if (cells == null) return;
 
 		if (u.ap > 0)
-			u.ChangeActionPoints(-u.ap);
+			u.ChangeActionPoints(0);
 
 		waitToTurn = IgCombat.i.turn + turnPeriod;
 
