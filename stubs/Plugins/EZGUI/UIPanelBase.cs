@@ -16,7 +16,6 @@ public abstract class UIPanelBase : MonoBehaviour, IUIContainer
 	[NonSerialized] protected UIPanelManager.SHOW_MODE prevTransitionMode = UIPanelManager.SHOW_MODE.DismissForward;
 	[NonSerialized] protected TransitionCompleteDelegate tempTransCompleteDelegate;
 	[NonSerialized] protected EZInputDelegate inputDelegate;
-	[NonSerialized] protected EZValueChangedDelegate changeDelegate;
 	[NonSerialized] protected IUIContainer container;
 	[NonSerialized] protected bool m_started;
 	[NonSerialized] bool transitioning;
@@ -311,27 +310,5 @@ public abstract class UIPanelBase : MonoBehaviour, IUIContainer
 	public void AddInputDelegate(EZInputDelegate del)
 	{
 		inputDelegate += del;
-	}
-
-	public void AddValueChangedDelegate(EZValueChangedDelegate del)
-	{
-		changeDelegate += del;
-	}
-
-	public void RemoveValueChangedDelegate(EZValueChangedDelegate del)
-	{
-		changeDelegate -= del;
-	}
-
-	public void SetDragDropDelegate(EZDragDropDelegate del)
-	{
-	}
-
-	public void AddDragDropDelegate(EZDragDropDelegate del)
-	{
-	}
-
-	public void CancelDrag()
-	{
 	}
 }

@@ -162,24 +162,4 @@ public class UIPanelManager : MonoBehaviour, IUIContainer
 	{
 		inputDelegate += del;
 	}
-
-	public void AddValueChangedDelegate(EZValueChangedDelegate del)
-	{
-	}
-
-	public void RemoveValueChangedDelegate(EZValueChangedDelegate del)
-	{
-	}
-
-	public void SetDragDropDelegate(EZDragDropDelegate del)
-	{
-	}
-
-	public void AddDragDropDelegate(EZDragDropDelegate del)
-	{
-	}
-
-	public void CancelDrag()
-	{
-	}
 }

@@ -52,7 +52,6 @@ public class UIScrollList : MonoBehaviour, IUIObject
 	[NonSerialized] IUIListObject easeTarget;
 	[NonSerialized] ItemSnappedDelegate itemSnappedDel;
 	[NonSerialized] EZInputDelegate inputDelegate;
-	[NonSerialized] EZValueChangedDelegate changeDelegate;
 	[NonSerialized] IUIContainer container;
 
 	public event Action scrollPosChanged;
@@ -632,27 +631,5 @@ public class UIScrollList : MonoBehaviour, IUIObject
 	public void AddInputDelegate(EZInputDelegate del)
 	{
 		inputDelegate += del;
-	}
-
-	public void AddValueChangedDelegate(EZValueChangedDelegate del)
-	{
-		changeDelegate += del;
-	}
-
-	public void RemoveValueChangedDelegate(EZValueChangedDelegate del)
-	{
-		changeDelegate -= del;
-	}
-
-	public void SetDragDropDelegate(EZDragDropDelegate del)
-	{
-	}
-
-	public void AddDragDropDelegate(EZDragDropDelegate del)
-	{
-	}
-
-	public void CancelDrag()
-	{
 	}
 }
