@@ -360,12 +360,7 @@ public class LevelObjectsTests : GameTest
 			game.AddComponent<IgCombat>();
 			game.AddComponent<IgAi>();
 			game.AddComponent<IgGame>();
-			GameObject player = new GameObject("Player_1");
-			player.transform.position = grid.CalcCellCenter(0, 0);
-			IgSpawn spawn = player.AddComponent<IgSpawn>();
-			spawn.player = true;
-			spawn.statId = "*";
-			spawn.difficulty = IgMissionDifficulty.EASY;
+			BattleLevel.AddSpawn(true, "*", grid.CalcCellCenter(0, 0));
 
 			GameObject obj = new GameObject("Spawn_NorthEast");
 			obj.SetActive(false);
