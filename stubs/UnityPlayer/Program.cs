@@ -2,7 +2,7 @@
 using System;
 using UnityEngine;
 
-static class Program
+public static class Program
 {
 	static int Main(string[] args)
 	{
@@ -20,8 +20,8 @@ static class Program
 		return 0;
 	}
 
-	// The scene's one object: IgStartGame with the prefabs of its inspector, the mobile GUI's views being the same ones
-	static void StartScene()
+	// The scene's one object: IgStartGame with the prefabs of its inspector, the mobile GUI's views being the same ones (the tests play this scene too)
+	public static void StartScene()
 	{
 		IgStartGame start = new GameObject("StartGame").AddComponent<IgStartGame>();
 		start.loadingUIPrefab = Resources.Load<GameObject>("Prefabs/UI/LoadingUI");

@@ -5,22 +5,11 @@ using Xunit;
 
 public class StartTests : GameTest
 {
-	// Scene "Start" as the host plays it: its one object holds IgStartGame with the views of its inspector from Resources
-	static void StartScene()
-	{
-		IgStartGame start = new GameObject("StartGame").AddComponent<IgStartGame>();
-		start.loadingUIPrefab = Resources.Load<GameObject>("Prefabs/UI/LoadingUI");
-		start.loadingUIMobilePrefab = start.loadingUIPrefab;
-		start.messageBoxPrefab = Resources.Load<GameObject>("Prefabs/UI/MessageBox");
-		start.cloudDialogPrefab = Resources.Load<GameObject>("Prefabs/UI/CloudDialog");
-		start.cloudDialogMobilePrefab = start.cloudDialogPrefab;
-	}
-
 	[Fact]
 	public void StartStopsAtTheLicenceMessageWhoseOkQuits()
 	{
 		EngineHost.levels.Add("Start");
-		EngineHost.scenes["Start"] = StartScene;
+		EngineHost.scenes["Start"] = Program.StartScene;
 		EngineHost.LoadScene("Start");
 		IgStartGame start = Object.FindObjectOfType<IgStartGame>();
 		EngineHost.RunFrames(60);
@@ -57,7 +46,7 @@ public class StartTests : GameTest
 	{
 		EngineHost.levels.Add("Start");
 		EngineHost.levels.Add(MenuScene.name);
-		EngineHost.scenes["Start"] = StartScene;
+		EngineHost.scenes["Start"] = Program.StartScene;
 		EngineHost.scenes[MenuScene.name] = () => MenuScene.MainMenu();
 		EngineHost.LoadScene("Start");
 		IgStartGame start = Object.FindObjectOfType<IgStartGame>();
