@@ -44,17 +44,17 @@ public class ChallengesTests : GameTest
 	{
 		IgChallengePanel panel = MenuScene.ChallengePanel();
 		IgChallengeList list = panel.challengeList;
-		list.list = MenuViews.Child(list.gameObject, "List").AddComponent<UIScrollList>();
+		list.list = Views.Child(list.gameObject, "List").AddComponent<UIScrollList>();
 		list.panels = MenuViews.Panels(list.gameObject, "Panel");
 		list.challBtnPref = MenuViews.Prefab("Challenge");
 		list.challBtnPref.AddComponent<UIListItemContainer>();
-		MenuViews.Child(list.challBtnPref, "Button").AddComponent<UIStateToggleBtn>();
-		MenuViews.Label(list.challBtnPref, "Name");
+		Views.Child(list.challBtnPref, "Button").AddComponent<UIStateToggleBtn>();
+		Views.Label(list.challBtnPref, "Name");
 		MenuViews.Sprite(list.challBtnPref, "Mark", "current", "complete");
 		list.challInfoPref = MenuViews.Prefab("Description");
 		list.challInfoPref.AddComponent<UIListItemContainer>();
 		MenuViews.Panel(list.challInfoPref, "Panel");
-		MenuViews.Child(list.challInfoPref, "Button").AddComponent<UIStateToggleBtn>();
+		Views.Child(list.challInfoPref, "Button").AddComponent<UIStateToggleBtn>();
 		MenuViews.Text(list.challInfoPref, "Text");
 		list.gameObject.SetActive(true);
 		return panel;

@@ -328,40 +328,18 @@ public class LevelObjectsTests : GameTest
 		Assert.True(info.containerDoor.isClosed);
 	}
 
-	// The mission scene of ELDEDEX_1 as the level holds it (the grid, the level's camera, the overlay, the game and the
-	// player's spawn point, no combat HUD) with an auto spawn of enemy waves on the points (5,3), (5,4) and (5,5):
-	// two bandits from the first turn on, a fat bandit from the third; the mission started from the scene
+	// The mission scene of ELDEDEX_1 as BattleLevel builds it, with the player's spawn point at (0,0) and an auto spawn of
+	// enemy waves on the points (5,3), (5,4) and (5,5): two bandits from the first turn on, a fat bandit from the third;
+	// the mission started from the scene
 	static IgAutoSpawn MissionWithAutoSpawn()
 	{
 		const string scene = "ELDEDEX_Mission_1";
-		// units of earlier tests stay in the static lists when their teardown fails (the HUD's calls need its start)
-		IgUnit.units = new IgUnit[0];
-		IgUnit.nongameUnits = new IgUnit[0];
 		IgMissionLoader.Parameters = null;
 		EngineHost.levels.Add(scene);
 		EngineHost.scenes[scene] = () =>
 		{
-			IgGrid grid = new GameObject("Grid").AddComponent<IgGrid>();
-			grid.Init(2f);
-			for(int row = 0; row < 6; ++row)
-			{
-				for(int col = 0; col < 6; ++col)
-					grid.AddCellAt(row, col);
-			}
-			new GameObject("Input").AddComponent<IgInput>();
-			new GameObject("Camera").AddComponent<IgCamera>();
-			GameObject bounds = new GameObject("CameraBounds");
-			bounds.SetActive(false);
-			bounds.AddComponent<IgCameraBounds>();
-			bounds.GetComponent<IgSingletonPrefabRef>().singleton = "IgCamera";
-			bounds.SetActive(true);
-			new GameObject("SceneUI").AddComponent<IgSceneUI>();
-			GameObject game = new GameObject("Game");
-			game.AddComponent<IgCombat>();
-			game.AddComponent<IgAi>();
-			game.AddComponent<IgGame>();
-			BattleLevel.AddSpawn(true, "*", grid.CalcCellCenter(0, 0));
-
+			BattleLevel.Build(new[] { "P.....", "......", "......", "......", "......", "......" });
+			IgGrid grid = IgGrid.i;
 			GameObject obj = new GameObject("Spawn_NorthEast");
 			obj.SetActive(false);
 			obj.transform.position = grid.CalcCellCenter(5, 5);

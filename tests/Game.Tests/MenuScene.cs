@@ -46,11 +46,11 @@ public static class MenuScene
 		logic.teamLogic = Team(root);
 		logic.demoLogic = DemoMenu(root);
 		logic.noMainPanels = MenuViews.Panels(root, "NoMain");
-		GameObject ui4 = MenuViews.Child(root, "UI4");
+		GameObject ui4 = Views.Child(root, "UI4");
 		ui4.SetActive(false);
 		MenuViews.Set(logic, "menuUI4", ui4.AddComponent<QuataNor.UI.IgMainMenuUI>());
-		MenuViews.Set(logic, "camsNoUI4", MenuViews.Child(root, "Cameras"));
-		MenuViews.Set(logic, "camsUI4", MenuViews.Child(root, "CamerasUI4"));
+		MenuViews.Set(logic, "camsNoUI4", Views.Child(root, "Cameras"));
+		MenuViews.Set(logic, "camsUI4", Views.Child(root, "CamerasUI4"));
 		root.SetActive(true);
 		return logic;
 	}
@@ -60,7 +60,7 @@ public static class MenuScene
 	{
 		GameObject root = new GameObject("ChallengePanel");
 		IgChallengePanel panel = root.AddComponent<IgChallengePanel>();
-		GameObject list = MenuViews.Child(root, "ChallengeList");
+		GameObject list = Views.Child(root, "ChallengeList");
 		list.SetActive(false);
 		panel.challengeList = list.AddComponent<IgChallengeList>();
 		MenuViews.Fill(panel);
@@ -85,7 +85,7 @@ public static class MenuScene
 		menu.parentPanels = MenuViews.Panels(root, "Background");
 		UIPanel general = MenuViews.Panel(root, "General");
 		menu.generalPanels = new UIPanel[] { general };
-		menu.backBtn = MenuViews.Button(general.gameObject, "Back");
+		menu.backBtn = Views.Button(general.gameObject, "Back");
 		foreach(IgOptionsMenu.OptionTab tab in tabs)
 		{
 			tab.tabButton.transform.parent = general.transform;
@@ -103,7 +103,7 @@ public static class MenuScene
 		tab.tabButton = MenuViews.Toggle(null, "Tab " + state);
 		UIPanel panel = MenuViews.Panel(null, "Panel " + state);
 		tab.statePanels = new UIPanel[] { panel };
-		tab.stateList = MenuViews.Child(panel.gameObject, "List").AddComponent<UIScrollList>();
+		tab.stateList = Views.Child(panel.gameObject, "List").AddComponent<UIScrollList>();
 		tab.stateContainers = new List<UIListItemContainer>();
 		foreach(IgOptionsSlider.OPTIONTYPE type in rows)
 			tab.stateContainers.Add(OptionRow(type));
@@ -116,7 +116,7 @@ public static class MenuScene
 	{
 		GameObject row = MenuViews.Prefab("Row " + type);
 		UIListItemContainer container = row.AddComponent<UIListItemContainer>();
-		IgOptionsSlider option = MenuViews.Child(row, "Option").AddComponent<IgOptionsSlider>();
+		IgOptionsSlider option = Views.Child(row, "Option").AddComponent<IgOptionsSlider>();
 		option.sliderType = type;
 
 		GameObject slider = MenuViews.Prefab("Slider");
@@ -127,7 +127,7 @@ public static class MenuScene
 		option.slider_prefab = slider;
 
 		GameObject knob = MenuViews.Prefab("Knob");
-		MenuViews.Child(knob, "Icon").AddComponent<SimpleSprite>();
+		Views.Child(knob, "Icon").AddComponent<SimpleSprite>();
 		MenuViews.Text(knob, "Value");
 		option.slider_knob_prefab = knob;
 		return container;
@@ -159,26 +159,26 @@ public static class MenuScene
 
 		GameObject chest = MenuViews.Prefab("ChestButton");
 		MenuViews.Toggle(chest, "button");
-		MenuViews.Label(chest, "chestName");
+		Views.Label(chest, "chestName");
 		MenuViews.Icon(chest, "chestIcon");
 		MenuViews.Icon(chest, "currIcon");
 		MenuViews.Text(chest, "priseText");
-		MenuViews.Child(chest, "noChestObject");
+		Views.Child(chest, "noChestObject");
 		storage.chestButtonPrefab = chest;
 		storage.chestButtonsContainer = storage.chestStoragePanels[0];
 		storage.chestButtons = new IgChestStorage.ChestButton[IgPlayerProfile.LOOT_CAP];
 		for(int i = 0; i < storage.chestButtons.Length; i++)
-			storage.chestButtons[i] = new IgChestStorage.ChestButton { placement = MenuViews.Child(storage.chestStoragePanels[0].gameObject, "Place" + i) };
+			storage.chestButtons[i] = new IgChestStorage.ChestButton { placement = Views.Child(storage.chestStoragePanels[0].gameObject, "Place" + i) };
 
-		storage.openChestButton = MenuViews.Button(storage.chestStoragePanels[0].gameObject, "Open");
-		storage.removeChestButton = MenuViews.Button(storage.chestStoragePanels[0].gameObject, "Remove");
-		storage.openChestConfirmButton = MenuViews.Button(storage.chestOpenConfirmPanels[0].gameObject, "OpenConfirm");
-		storage.removeChestButtonConfirm = MenuViews.Button(storage.chestRemoveConfirmPanels[0].gameObject, "RemoveConfirm");
-		storage.stopButton = MenuViews.Button(storage.chestRandomPanels[0].gameObject, "Stop");
-		storage.closeButton = MenuViews.Button(b, "Close");
-		storage.toshopButton = MenuViews.Button(b, "ToShop");
+		storage.openChestButton = Views.Button(storage.chestStoragePanels[0].gameObject, "Open");
+		storage.removeChestButton = Views.Button(storage.chestStoragePanels[0].gameObject, "Remove");
+		storage.openChestConfirmButton = Views.Button(storage.chestOpenConfirmPanels[0].gameObject, "OpenConfirm");
+		storage.removeChestButtonConfirm = Views.Button(storage.chestRemoveConfirmPanels[0].gameObject, "RemoveConfirm");
+		storage.stopButton = Views.Button(storage.chestRandomPanels[0].gameObject, "Stop");
+		storage.closeButton = Views.Button(b, "Close");
+		storage.toshopButton = Views.Button(b, "ToShop");
 
-		GameObject slotsGo = MenuViews.Child(storage.chestRandomPanels[0].gameObject, "Slots");
+		GameObject slotsGo = Views.Child(storage.chestRandomPanels[0].gameObject, "Slots");
 		storage.slots = slotsGo.AddComponent<IgChestSlotsDialog>();
 		storage.slots.slotIcons = new IgAutoSetupIcon[] { MenuViews.Icon(slotsGo, "Slot0"), MenuViews.Icon(slotsGo, "Slot1"), MenuViews.Icon(slotsGo, "Slot2") };
 		storage.slots.slotFrames = new PackedSprite[0];
@@ -191,7 +191,7 @@ public static class MenuScene
 		chestButton.storage = storage;
 		UIPanel left = MenuViews.Panel(buttonRoot, "Left");
 		chestButton.panelsLeft = new UIPanel[] { left };
-		chestButton.buttonLeft = MenuViews.Button(left.gameObject, "Chest");
+		chestButton.buttonLeft = Views.Button(left.gameObject, "Chest");
 		chestButton.chestIconLeft = MenuViews.Icon(left.gameObject, "ChestIcon");
 		chestButton.CharacterCamera = new GameObject("CharacterCamera").AddComponent<Camera>();
 		return chestButton;
@@ -210,8 +210,8 @@ public static class MenuScene
 		GameObject buttonRoot = new GameObject("ShopItemButton");
 		IgShopItemButton shopButton = buttonRoot.AddComponent<IgShopItemButton>();
 		shopButton.panel = MenuViews.Panel(buttonRoot, "Panel");
-		shopButton.button = MenuViews.Button(shopButton.panel.gameObject, "Button");
-		shopButton.parentShop = MenuViews.Child(buttonRoot, "Shops");
+		shopButton.button = Views.Button(shopButton.panel.gameObject, "Button");
+		shopButton.parentShop = Views.Child(buttonRoot, "Shops");
 		shopButton.prefabShop = ShopPrefab();
 		MenuViews.Fill(shopButton);
 		return shopButton;
@@ -221,22 +221,22 @@ public static class MenuScene
 	{
 		GameObject root = MenuViews.Prefab("Shop");
 		IgShopListItem list = root.AddComponent<IgShopListItem>();
-		list.scrollList = MenuViews.Child(root, "Items").AddComponent<UIScrollList>();
+		list.scrollList = Views.Child(root, "Items").AddComponent<UIScrollList>();
 		list.containerPrefab = ListContainerPrefab();
 		list.buttonPrefabs = new GameObject[] { ListButtonPrefab("icon", "modificator", "green") };
 		list.buttonThree = new IgShopListItem.ButtonThree[] { BuyButton(root, "Buy0"), BuyButton(root, "Buy1"), BuyButton(root, "Buy2") };
 		list.buttonSingle = BuyButton(root, "BuySingle");
 		list.buttonCombine = BuyButton(root, "Combine");
-		list.prefabNoMoney = MenuViews.NoMoneyMessage(MenuViews.Prefab("NoMoneyPrefab")).gameObject;
+		list.prefabNoMoney = Resources.Load<GameObject>("Prefabs/UI/Combat/NoMoney");
 
-		GameObject recipesRoot = MenuViews.Child(root, "Recipes");
+		GameObject recipesRoot = Views.Child(root, "Recipes");
 		IgShopListRecipeItem recipes = recipesRoot.AddComponent<IgShopListRecipeItem>();
-		recipes.scrollList = MenuViews.Child(recipesRoot, "List").AddComponent<UIScrollList>();
+		recipes.scrollList = Views.Child(recipesRoot, "List").AddComponent<UIScrollList>();
 		recipes.containerPrefab = ListContainerPrefab();
 		GameObject recipeButton = ListButtonPrefab("itemIcon", "itemRecipeTo", "moneyRecipeToIcon");
 		foreach(string text in new string[] { "kolvoItemRecipeFrom", "kolvoItemRecipeTo", "moneyRecipeTo", "unknowItemRecipeTo", "countFromItems", "countToItems" })
 			MenuViews.Text(recipeButton, text);
-		MenuViews.Child(recipeButton, "convertArrow").AddComponent<PackedSprite>().SetSize(10f, 10f);
+		Views.Child(recipeButton, "convertArrow").AddComponent<PackedSprite>().SetSize(10f, 10f);
 		recipes.buttonPrefabs = new GameObject[] { recipeButton };
 		MenuViews.Set(list, "recipeList", recipes);
 		MenuViews.Fill(list);
@@ -247,7 +247,7 @@ public static class MenuScene
 	{
 		GameObject container = MenuViews.Prefab("Container");
 		container.AddComponent<UIListItemContainer>();
-		MenuViews.Child(container, "place_0");
+		Views.Child(container, "place_0");
 		return container;
 	}
 
@@ -266,7 +266,7 @@ public static class MenuScene
 	static IgShopListItem.ButtonThree BuyButton(GameObject root, string name)
 	{
 		IgShopListItem.ButtonThree buy = new IgShopListItem.ButtonThree();
-		MenuViews.Fill(buy, MenuViews.Child(root, name));
+		MenuViews.Fill(buy, Views.Child(root, name));
 		return buy;
 	}
 
@@ -280,9 +280,9 @@ public static class MenuScene
 	// and texts wired as the scene wires them
 	public static IgMissions_Logic Missions(GameObject parent)
 	{
-		GameObject root = MenuViews.Child(parent, "Missions");
+		GameObject root = Views.Child(parent, "Missions");
 		IgMissions_Logic missions = root.AddComponent<IgMissions_Logic>();
-		GameObject packs = MenuViews.Child(root, "Packs");
+		GameObject packs = Views.Child(root, "Packs");
 		missions.packButtons = new IgMissions_Logic.PackButton[]
 		{
 			PackButton(packs, IgDatabase.MissionPack.Ident.ELDEDEX),
@@ -298,8 +298,8 @@ public static class MenuScene
 		missions.prefabMB = mission;
 
 		missions.imaps = MenuViews.Sprite(root, "Map", "default", "CAP");
-		missions.idesc = MenuViews.ListText(root, "Description");
-		GameObject characters = MenuViews.Child(root, "Characters");
+		missions.idesc = Views.ListText(root, "Description");
+		GameObject characters = Views.Child(root, "Characters");
 		missions.characters = new IgAutoSetupIcon[] { MenuViews.Icon(characters, "0"), MenuViews.Icon(characters, "1"), MenuViews.Icon(characters, "2") };
 		missions.priceBuy = PackPrice(root, "PriceBuy");
 		missions.priceUnlock = PackPrice(root, "PriceUnlock");
@@ -311,19 +311,19 @@ public static class MenuScene
 
 	static IgMissions_Logic.PackButton PackButton(GameObject parent, IgDatabase.MissionPack.Ident id)
 	{
-		GameObject obj = MenuViews.Child(parent, id.ToString());
-		MenuViews.Button(obj, "Button");
+		GameObject obj = Views.Child(parent, id.ToString());
+		Views.Button(obj, "Button");
 		MenuViews.Icon(obj, "mod_l");
 		MenuViews.Icon(obj, "mod_r");
 		MenuViews.Icon(obj, "mod_d");
-		MenuViews.Child(obj, "tap_back").AddComponent<SimpleSprite>();
+		Views.Child(obj, "tap_back").AddComponent<SimpleSprite>();
 		return new IgMissions_Logic.PackButton { obj = obj, id = id };
 	}
 
 	static IgMissions_Logic.PackPriceInfo PackPrice(GameObject parent, string name)
 	{
 		IgMissions_Logic.PackPriceInfo price = new IgMissions_Logic.PackPriceInfo();
-		MenuViews.Fill(price, MenuViews.Child(parent, name));
+		MenuViews.Fill(price, Views.Child(parent, name));
 		return price;
 	}
 
@@ -336,25 +336,25 @@ public static class MenuScene
 	// background, and one place of menu characters (the player's assault and sniper) with its panel
 	public static IgDemoMainMenu_Logic DemoMenu(GameObject parent)
 	{
-		GameObject root = MenuViews.Child(parent, "DemoMenu");
+		GameObject root = Views.Child(parent, "DemoMenu");
 		IgDemoMainMenu_Logic demo = root.AddComponent<IgDemoMainMenu_Logic>();
 		UIPanel buttons = MenuViews.Panel(root, "Buttons");
 		MenuViews.Set(demo, "buttonsAll", new UIPanel[] { buttons });
 		GameObject b = buttons.gameObject;
-		demo.playbtn = MenuViews.Button(b, "Play");
-		demo.playHSbtn = MenuViews.Button(b, "HotSeat");
-		demo.options = MenuViews.Button(b, "Options");
-		demo.creditsBtn = MenuViews.Button(b, "Credits");
-		demo.achcenter = MenuViews.Button(b, "Achievements");
-		demo.guide = MenuViews.Button(b, "Guide");
-		demo.comics = MenuViews.Button(b, "Comics");
-		demo.exitButton = MenuViews.Button(b, "Exit");
+		demo.playbtn = Views.Button(b, "Play");
+		demo.playHSbtn = Views.Button(b, "HotSeat");
+		demo.options = Views.Button(b, "Options");
+		demo.creditsBtn = Views.Button(b, "Credits");
+		demo.achcenter = Views.Button(b, "Achievements");
+		demo.guide = Views.Button(b, "Guide");
+		demo.comics = Views.Button(b, "Comics");
+		demo.exitButton = Views.Button(b, "Exit");
 		demo.exitButton.gameObject.AddComponent<IgPlacement>();
-		demo.CharMainCam = MenuViews.Child(root, "CharacterCamera").AddComponent<Camera>();
+		demo.CharMainCam = Views.Child(root, "CharacterCamera").AddComponent<Camera>();
 
 		IgDemoMainMenu_Logic.UnitsPlace place = new IgDemoMainMenu_Logic.UnitsPlace();
-		GameObject units = MenuViews.Child(root, "Units");
-		MenuViews.Set(place, "unitsPlaces", new GameObject[] { MenuViews.Child(units, "CHA_Assault_1"), MenuViews.Child(units, "CHA_Sniper_1") });
+		GameObject units = Views.Child(root, "Units");
+		MenuViews.Set(place, "unitsPlaces", new GameObject[] { Views.Child(units, "CHA_Assault_1"), Views.Child(units, "CHA_Sniper_1") });
 		place.probability = 1;
 		place.packProp = IgDatabase.MissionPack.Ident.TUTOR;
 		demo.unitPlaces = new IgDemoMainMenu_Logic.UnitsPlace[] { place };
@@ -380,40 +380,40 @@ public static class MenuScene
 	// GO button, the message panel and the rest of its panels
 	public static IgTeam_Logic Team(GameObject parent)
 	{
-		GameObject root = MenuViews.Child(parent, "Team");
+		GameObject root = Views.Child(parent, "Team");
 		IgTeam_Logic team = root.AddComponent<IgTeam_Logic>();
-		GameObject carouselGo = MenuViews.Child(root, "Carousel");
+		GameObject carouselGo = Views.Child(root, "Carousel");
 		team.carousel = carouselGo.AddComponent<IgTeamCarousel>();
-		team.carousel.centerPoint = MenuViews.Child(carouselGo, "Center");
-		team.carousel.rightPoint = MenuViews.Child(carouselGo, "Right");
-		team.carousel.leftPoint = MenuViews.Child(carouselGo, "Left");
+		team.carousel.centerPoint = Views.Child(carouselGo, "Center");
+		team.carousel.rightPoint = Views.Child(carouselGo, "Right");
+		team.carousel.leftPoint = Views.Child(carouselGo, "Left");
 
-		GameObject iconsGo = MenuViews.Child(root, "Icons");
+		GameObject iconsGo = Views.Child(root, "Icons");
 		team.iconList = iconsGo.AddComponent<IgTeamIconList>();
 		team.iconList.parentPanel = MenuViews.Panel(iconsGo, "Panel");
 		team.iconList.rotatePanel = MenuViews.Panel(team.iconList.parentPanel.gameObject, "Rotate");
-		team.iconList.scrollList = MenuViews.Child(team.iconList.rotatePanel.gameObject, "List").AddComponent<UIScrollList>();
+		team.iconList.scrollList = Views.Child(team.iconList.rotatePanel.gameObject, "List").AddComponent<UIScrollList>();
 		team.iconList.scrollList.orientation = UIScrollList.ORIENTATION.HORIZONTAL;
 		GameObject icon = MenuViews.Prefab("TeamIcon");
 		icon.AddComponent<UIListItemContainer>();
 		GameObject iconPanel = MenuViews.Panel(icon, "IconPanel").gameObject;
-		MenuViews.Child(iconPanel, "Border").AddComponent<UIStateToggleBtn>();
+		Views.Child(iconPanel, "Border").AddComponent<UIStateToggleBtn>();
 		MenuViews.Sprite(iconPanel, "modificator", "buy", "none", "block");
 		MenuViews.Sprite(iconPanel, "is_draggable", "Default");
 		MenuViews.Text(iconPanel, "modtext");
 		MenuViews.Text(iconPanel, "modtextBig");
 		foreach(string sprite in new string[] { "back", "icon", "border_white" })
-			MenuViews.Child(iconPanel, sprite).AddComponent<SimpleSprite>().SetSize(10f, 10f);
+			Views.Child(iconPanel, sprite).AddComponent<SimpleSprite>().SetSize(10f, 10f);
 		team.iconList.prefabScroolComponent = icon;
 		MenuViews.Fill(team.iconList);
 
-		GameObject places = MenuViews.Child(root, "SlideHere");
+		GameObject places = Views.Child(root, "SlideHere");
 		team.slideHereElements = new IgSlideHereElement[3];
 		for(int i = 0; i < 3; i++)
 		{
-			GameObject place = MenuViews.Child(places, "Place" + i);
+			GameObject place = Views.Child(places, "Place" + i);
 			IgSlideHereElement element = place.AddComponent<IgSlideHereElement>();
-			element.emptyBtn = MenuViews.Child(place, "Empty").AddComponent<UIButton>();
+			element.emptyBtn = Views.Child(place, "Empty").AddComponent<UIButton>();
 			element.emptyBtn.gameObject.AddComponent<BoxCollider>();
 			MenuViews.Fill(element);
 			team.slideHereElements[i] = element;
@@ -430,7 +430,7 @@ public static class MenuScene
 	// The unit arc menu: its panels, buttons, counts and icons, the rank prefab (an IgUnitRankPrefab) and no item slots
 	static IgInfoArc InfoArc(GameObject parent)
 	{
-		GameObject root = MenuViews.Child(parent, "InfoArc");
+		GameObject root = Views.Child(parent, "InfoArc");
 		IgInfoArc arc = root.AddComponent<IgInfoArc>();
 		GameObject rank = MenuViews.Prefab("Rank");
 		MenuViews.Fill(rank.AddComponent<IgUnitRankPrefab>());
@@ -443,9 +443,9 @@ public static class MenuScene
 	// The unit info: its panels, the paged description, the stats list, the upgrade button and its no-money message
 	static IgUnitInfo UnitInfo(GameObject parent)
 	{
-		GameObject root = MenuViews.Child(parent, "UnitInfo");
+		GameObject root = Views.Child(parent, "UnitInfo");
 		IgUnitInfo info = root.AddComponent<IgUnitInfo>();
-		MenuViews.Set(info, "desc_text", MenuViews.ListText(root, "Description"));
+		MenuViews.Set(info, "desc_text", Views.ListText(root, "Description"));
 		MenuViews.Set(info, "message", MenuViews.NoMoneyMessage(root));
 		MenuViews.Fill(info);
 		return info;

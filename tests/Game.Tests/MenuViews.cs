@@ -35,25 +35,17 @@ public static class MenuViews
 			IgPlayerProfile.i.SetHint(hint);
 	}
 
-	public static GameObject Child(GameObject parent, string name)
-	{
-		GameObject child = new GameObject(name);
-		if(parent != null)
-			child.transform.parent = parent.transform;
-		return child;
-	}
-
 	// A prefab: not in the scene, it waits under an inactive holder
 	public static GameObject Prefab(string name)
 	{
 		GameObject holder = new GameObject("Prefabs");
 		holder.SetActive(false);
-		return Child(holder, name);
+		return Views.Child(holder, name);
 	}
 
 	public static UIPanel Panel(GameObject parent, string name)
 	{
-		return Child(parent, name).AddComponent<UIPanel>();
+		return Views.Child(parent, name).AddComponent<UIPanel>();
 	}
 
 	public static UIPanel[] Panels(GameObject parent, string name)
@@ -61,16 +53,9 @@ public static class MenuViews
 		return new UIPanel[] { Panel(parent, name) };
 	}
 
-	public static IgGUIInputHelper Button(GameObject parent, string name)
-	{
-		GameObject go = Child(parent, name);
-		go.AddComponent<UIButton>();
-		return go.AddComponent<IgGUIInputHelper>();
-	}
-
 	public static IgGUIInputHelper Toggle(GameObject parent, string name, params string[] states)
 	{
-		GameObject go = Child(parent, name);
+		GameObject go = Views.Child(parent, name);
 		UIStateToggleBtn toggle = go.AddComponent<UIStateToggleBtn>();
 		if(states.Length > 0)
 			toggle.states = Array.ConvertAll(states, s => new TextureAnim(s));
@@ -79,19 +64,12 @@ public static class MenuViews
 
 	public static SpriteText Text(GameObject parent, string name)
 	{
-		return Child(parent, name).AddComponent<SpriteText>();
-	}
-
-	public static IgLocalized Label(GameObject parent, string name)
-	{
-		GameObject go = Child(parent, name);
-		go.AddComponent<SpriteText>();
-		return go.AddComponent<IgLocalized>();
+		return Views.Child(parent, name).AddComponent<SpriteText>();
 	}
 
 	public static IgAutoSetupIcon Icon(GameObject parent, string name)
 	{
-		GameObject go = Child(parent, name);
+		GameObject go = Views.Child(parent, name);
 		go.AddComponent<PackedSprite>();
 		return go.AddComponent<IgAutoSetupIcon>();
 	}
@@ -99,7 +77,7 @@ public static class MenuViews
 	// An atlas sprite with a picture (one frame) for each named state
 	public static PackedSprite Sprite(GameObject parent, string name, params string[] states)
 	{
-		PackedSprite sprite = Child(parent, name).AddComponent<PackedSprite>();
+		PackedSprite sprite = Views.Child(parent, name).AddComponent<PackedSprite>();
 		sprite.States = Array.ConvertAll(states, s => new TextureAnim(s) { spriteFrames = new CSpriteFrame[] { new CSpriteFrame() } });
 		sprite.SetSize(100f, 50f);
 		return sprite;
@@ -118,37 +96,12 @@ public static class MenuViews
 		return background;
 	}
 
-	// The "not enough coins" message a screen holds (or puts up from its prefab): its panel with yes and no, the
-	// input-blocking panel and the message label
+	// The "not enough coins" message a screen holds: the shipped one, under the screen's object
 	public static IgNoMoneyMessage NoMoneyMessage(GameObject parent)
 	{
-		GameObject go = Child(parent, "NoMoney");
-		IgNoMoneyMessage message = go.AddComponent<IgNoMoneyMessage>();
-		message.COINS_tag = "MESS_NO_COINS";
-		message.GEMS_tag = "MESS_NO_GEMS";
-		message.parentPanel = Panel(go, "Panel");
-		message.yesBtn = Child(message.parentPanel.gameObject, "Yes").AddComponent<UIButton>();
-		message.noBtn = Child(message.parentPanel.gameObject, "No").AddComponent<UIButton>();
-		message.blockPanel = Child(go, "Block").AddComponent<IgFullscreenPanel>();
-		message.message = Label(message.parentPanel.gameObject, "Message");
+		IgNoMoneyMessage message = MessageBoxTests.NoMoneyMessage();
+		message.transform.parent = parent.transform;
 		return message;
-	}
-
-	// A paged text (IgListText): its scroll list, the page prefab (a list item with the "_text" text), the page dot
-	// prefab and the panel of the dots
-	public static IgListText ListText(GameObject parent, string name)
-	{
-		GameObject go = Child(parent, name);
-		IgListText text = go.AddComponent<IgListText>();
-		text.list = Child(go, "List").AddComponent<UIScrollList>();
-		GameObject page = Prefab("Page");
-		page.AddComponent<UIListItemContainer>();
-		Text(page, "_text");
-		text.prefabContainer = page;
-		text.prefabPunct = Prefab("Dot");
-		text.prefabPunct.AddComponent<UIStateToggleBtn>();
-		text.punctContainer = Panel(go, "Dots");
-		return text;
 	}
 
 	// The player's tap on a button: a press and release over its control
@@ -230,7 +183,7 @@ public static class MenuViews
 			return array;
 		}
 		if(type == typeof(GameObject))
-			return Child(root, name);
+			return Views.Child(root, name);
 		if(type == typeof(UIPanel))
 			return Panel(root, name);
 		if(type == typeof(IgGUIInputHelper))
@@ -238,11 +191,11 @@ public static class MenuViews
 		if(type == typeof(SpriteText))
 			return Text(root, name);
 		if(type == typeof(IgLocalized))
-			return Label(root, name);
+			return Views.Label(root, name);
 		if(type == typeof(IgAutoSetupIcon))
 			return Icon(root, name);
 		if(typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && type != typeof(Transform))
-			return Child(root, name).AddComponent(type);
+			return Views.Child(root, name).AddComponent(type);
 		return null;
 	}
 }

@@ -159,22 +159,10 @@ public class MessageBoxTests : GameTest
 		Assert.Equal(new[] { "yes", "no" }, answers);
 	}
 
+	// The shipped "not enough coins or gems" message
 	internal static IgNoMoneyMessage NoMoneyMessage()
 	{
-		GameObject root = new GameObject("NoMoney");
-		root.SetActive(false);
-		IgNoMoneyMessage message = root.AddComponent<IgNoMoneyMessage>();
-		message.parentPanel = Views.Child<UIPanel>(root, "Panel");
-		message.yesBtn = Views.Child<UIButton>(message.parentPanel.gameObject, "Yes");
-		message.noBtn = Views.Child<UIButton>(message.parentPanel.gameObject, "No");
-		message.message = Views.Label(message.parentPanel.gameObject, "Message");
-		message.blockPanel = Views.Child<IgFullscreenPanel>(root, "Block");
-		message.COINS_tag = "GUI_WARN_UNIT_NM";
-		message.GEMS_tag = "GUI_ATTENTION";
-		message.posCancel1 = 57;
-		message.posCancel2 = 0;
-		root.SetActive(true);
-		return message;
+		return Object.Instantiate(Resources.Load<GameObject>("Prefabs/UI/Combat/NoMoney")).GetComponent<IgNoMoneyMessage>();
 	}
 
 	// "Not enough coins or gems": the text of the currency; without a "yes" only the cancel button shows, in the middle;
@@ -190,7 +178,7 @@ public class MessageBoxTests : GameTest
 		message.ShowMessage(IgCurrency.Money, null, false, () => answers.Add("cancel"), false);
 		EngineHost.RunFrames(1);
 		Assert.True(message.IsShow);
-		Assert.Equal(IgLocalization.i.GetString(IgLocTag.GUI_WARN_UNIT_NM), Views.Text(message.message));
+		Assert.Equal(IgLocalization.i.GetString(new IgLocalizationTag("MESS_NO_COINS")), Views.Text(message.message));
 		Assert.Equal(0f, message.noBtn.transform.localPosition.x);
 		Assert.False(message.yesBtn.GetComponent<UIButton>().enabled);
 		Views.Tap(message.noBtn);
@@ -200,7 +188,7 @@ public class MessageBoxTests : GameTest
 
 		message.ShowMessage(IgCurrency.Gems, () => answers.Add("bank"), true, () => answers.Add("cancel"), false);
 		EngineHost.RunFrames(1);
-		Assert.Equal(IgLocalization.i.GetString(IgLocTag.GUI_ATTENTION), Views.Text(message.message));
+		Assert.Equal(IgLocalization.i.GetString(new IgLocalizationTag("MESS_NO_GEMS")), Views.Text(message.message));
 		Assert.Equal(57f, message.noBtn.transform.localPosition.x);
 		Views.Tap(message.yesBtn);
 		Assert.Single(answers);

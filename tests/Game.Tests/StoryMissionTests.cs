@@ -179,19 +179,6 @@ public class StoryMissionTests : GameTest
 		return wave;
 	}
 
-	// The player ends the turn; the AI plays its own and hands the turn back
-	static void AiTurn()
-	{
-		int turns = 0;
-		Action onStart = () => ++turns;
-		IgGame.i.TurnStartEvent += onStart;
-		IgGame.i.OnNextTurn();
-		for (int frame = 0; frame < 2000 && turns < 2; ++frame)
-			EngineHost.RunFrame();
-		IgGame.i.TurnStartEvent -= onStart;
-		EngineHost.RunFrames(30);
-	}
-
 	static IgUnit[] Enemies()
 	{
 		return Array.FindAll(IgUnit.units, u => u.alive && u.UnitInGame && u.team.isAITeam);
@@ -241,7 +228,7 @@ public class StoryMissionTests : GameTest
 		Assert.Equal("Stop the pirates", hud.TaskPanel.lines[0].text.Text);
 		Assert.Empty(Enemies());
 
-		AiTurn();
+		SkirmishTests.AiTurn();
 		IgUnit bandit = Assert.Single(Enemies());
 		Assert.Equal("ENM_BanditHood", bandit.statId);
 		Assert.Equal(new IgCoord(5, 4), bandit.coord);
@@ -252,7 +239,7 @@ public class StoryMissionTests : GameTest
 		Assert.Empty(Enemies());
 		Assert.Equal(IgGameState.COMBAT, game.gameState);
 
-		AiTurn();
+		SkirmishTests.AiTurn();
 		Assert.True(bandit == null);
 		IgUnit fat = Assert.Single(Enemies());
 		Assert.Equal("ENM_BanditFat", fat.statId);
