@@ -190,7 +190,7 @@ public class BossAiTests : GameTest
 
 	// The assault boss of SAM_Mission_5 once the mission activates it (here the test, as the mission's cutscene does):
 	// it evolves on its third turn (the stage the mission's cutscene hears, and its first upgrade), the next evolution
-	// due five turns later; a stab that hurts it through its full armor brings that one on at its next turn. A soldier
+	// due five turns later; its armor shot away brings that one on at its next turn. A soldier
 	// in a cell its run goes through is killed at once and left to the phoenix, unless the run does not kill (the
 	// mission's test mode).
 	[Fact]
@@ -219,11 +219,14 @@ public class BossAiTests : GameTest
 		Assert.Equal(new[] { "2: 1", "2: p_sam_boss_assault_1" }, stages);
 		Assert.Equal(1, ai.BossEvolution);
 
-		Assert.True(IgCombat.i.TryUseSkill(assault.parms.secondaryA, boss));
-		for (int frame = 0; frame < 300 && !IgGame.i.IsIdle(false); ++frame)
-			EngineHost.RunFrame();
-		Assert.Equal(40 - 4, boss.health);
-		Assert.Equal(boss.maxArmor, boss.actualArmor);
+		for (int shot = 0; shot < 3; ++shot)
+		{
+			Assert.True(IgCombat.i.TryUseSkill(assault.parms.primary, boss));
+			for (int frame = 0; frame < 300 && !IgGame.i.IsIdle(false); ++frame)
+				EngineHost.RunFrame();
+		}
+		Assert.Equal(40, boss.health);
+		Assert.Equal(0, boss.actualArmor);
 		AiTurn();
 		Assert.Equal(new[] { "2: 1", "2: p_sam_boss_assault_1", "3: 2", "3: p_sam_boss_assault_2" }, stages);
 		Assert.Equal(2, ai.BossEvolution);

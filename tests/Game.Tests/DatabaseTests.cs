@@ -22,7 +22,7 @@ public class DatabaseTests : GameTest
 		Assert.Equal(16f, db.GetStatById("ENM_BanditHood").visibility_range[(int)(IgMissionDifficultyIndex)IgMissionDifficulty.HARD]);
 
 		IgDatabase.Skill landmine = db.FindSkill("s_landmine");
-		Assert.Equal((int)IgDatabase.Skill.Target.Cell, landmine.target);
+		Assert.Equal((int)(IgDatabase.Skill.Target.Cell | IgDatabase.Skill.Target.Self), landmine.target);
 		Assert.Equal("p_mine_explosion", landmine.drop_object.on_activate.id);
 
 		IgDatabase.Mission second = db.GetMissionByIdentificator("ELDEDEX_2");

@@ -20,10 +20,11 @@ public class DeathTests : GameTest
 				pickups.Add(p);
 		});
 
-		Assert.True(level.combat.TryUseSkill(sniper.parms.primary, bandit));
-		level.RunUntilIdle();
-		Assert.True(level.combat.TryUseSkill(sniper.parms.secondaryA, bandit));
-		level.RunUntilIdle();
+		for (int shot = 0; shot < 2; ++shot)
+		{
+			Assert.True(level.combat.TryUseSkill(sniper.parms.primary, bandit));
+			level.RunUntilIdle();
+		}
 
 		Assert.True(bandit.dead);
 		Assert.Equal(bandit, deaths[0].victim);

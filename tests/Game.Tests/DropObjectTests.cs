@@ -3,19 +3,19 @@ using Xunit;
 
 public class DropObjectTests : GameTest
 {
-	// The sniper lays a mine; in the bandits' turn the armored bandit walking to him steps on it and it blows up under
-	// him, through his armor
+	// The grenadier lays a mine; in the bandits' turn the armored bandit walking to him steps on it and it blows up
+	// under him, through his armor
 	[Fact]
 	public void MineExplodesUnderAnEnemyWalkingOntoIt()
 	{
-		var level = new BattleLevel(new[] { ".P.", "...", ".F." }, new[] { "CHA_Sniper_1" });
-		IgUnit sniper = level.Unit("CHA_Sniper_1");
+		var level = new BattleLevel(new[] { ".P.", "...", ".F." }, new[] { "CHA_Grenade_1" });
+		IgUnit grenadier = level.Unit("CHA_Grenade_1");
 		IgUnit bandit = level.Unit("ENM_BanditFat");
 
-		Assert.True(level.combat.TryUseSkill(sniper.parms.secondaryB, new IgCoord(1, 1)));
+		Assert.True(level.combat.TryUseSkill(grenadier.parms.secondaryB, new IgCoord(1, 1)));
 		level.RunUntilIdle();
 		Assert.Equal(new IgCoord(1, 1), level.combat.FindDropObjectAt(new IgCoord(1, 1)).coords[0]);
-		Assert.Equal(24 - 6, sniper.ap);
+		Assert.Equal(24 - 6, grenadier.ap);
 
 		level.EndTurn();
 		level.Walk(bandit, new IgCoord(0, 0));
@@ -29,15 +29,15 @@ public class DropObjectTests : GameTest
 	[Fact]
 	public void MineSparesItsOwnTeam()
 	{
-		var level = new BattleLevel(new[] { ".P.", "...", "...", "...", "...", ".H." }, new[] { "CHA_Sniper_1" });
-		IgUnit sniper = level.Unit("CHA_Sniper_1");
+		var level = new BattleLevel(new[] { ".P.", "...", "...", "...", "...", ".H." }, new[] { "CHA_Grenade_1" });
+		IgUnit grenadier = level.Unit("CHA_Grenade_1");
 
-		Assert.True(level.combat.TryUseSkill(sniper.parms.secondaryB, new IgCoord(1, 1)));
+		Assert.True(level.combat.TryUseSkill(grenadier.parms.secondaryB, new IgCoord(1, 1)));
 		level.RunUntilIdle();
-		level.Walk(sniper, new IgCoord(1, 1));
+		level.Walk(grenadier, new IgCoord(1, 1));
 
-		Assert.Equal(new IgCoord(1, 1), sniper.coord);
-		Assert.Equal(7, sniper.health);
+		Assert.Equal(new IgCoord(1, 1), grenadier.coord);
+		Assert.Equal(9, grenadier.health);
 		Assert.Single(level.combat.GetDropObjects());
 	}
 
@@ -45,12 +45,12 @@ public class DropObjectTests : GameTest
 	[Fact]
 	public void SmokeBlocksSightUntilItClears()
 	{
-		var level = new BattleLevel(new[] { "P.P", "...", "...", ".H." }, new[] { "CHA_Assault_1", "CHA_Sniper_1" });
-		IgUnit assault = level.Unit("CHA_Assault_1");
+		var level = new BattleLevel(new[] { "P.P", "...", "...", ".H." }, new[] { "CHA_Scout_1", "CHA_Sniper_1" });
+		IgUnit scout = level.Unit("CHA_Scout_1");
 		IgUnit sniper = level.Unit("CHA_Sniper_1");
 		IgUnit bandit = level.Unit("ENM_BanditHood");
 
-		Assert.True(level.combat.TryUseSkill(assault.parms.secondaryB, new IgCoord(2, 1)));
+		Assert.True(level.combat.TryUseSkill(scout.parms.secondaryB, new IgCoord(2, 1)));
 		level.RunUntilIdle();
 		Assert.Equal(IgCombat.CantUseSkill.OutOfVisibility, level.combat.CanUseSkill(sniper.parms.primary, bandit, IgCoord.invalid));
 		Assert.False(level.combat.TryUseSkill(sniper.parms.primary, bandit));
@@ -71,7 +71,7 @@ public class DropObjectTests : GameTest
 		IgUnit sniper = level.Unit("CHA_Sniper_1");
 		IgUnit killed = level.game.FindUnitInCell(new IgCoord(1, 1));
 		IgUnit other = level.game.FindUnitInCell(new IgCoord(2, 1));
-		KillWithRifleAndKnife(level, sniper, killed);
+		KillWithRifle(level, sniper, killed);
 		Assert.IsType<IgLootBonus>(killed.loot);
 
 		// the other bandit shoots three times (one point each in a casual mission)
@@ -98,7 +98,7 @@ public class DropObjectTests : GameTest
 		IgUnit sniper = level.Unit("CHA_Sniper_1");
 		IgUnit killed = level.game.FindUnitInCell(new IgCoord(1, 1));
 		IgUnit other = level.game.FindUnitInCell(new IgCoord(2, 1));
-		KillWithRifleAndKnife(level, sniper, killed);
+		KillWithRifle(level, sniper, killed);
 		var used = new List<string>();
 		IgGameEventDispatcher.AddHandler(e => { if (e is IgGameEvent.SkillUse u) used.Add(u.skill.id); });
 
@@ -111,12 +111,13 @@ public class DropObjectTests : GameTest
 		Assert.DoesNotContain("b_health_use", used);
 	}
 
-	static void KillWithRifleAndKnife(BattleLevel level, IgUnit sniper, IgUnit bandit)
+	static void KillWithRifle(BattleLevel level, IgUnit sniper, IgUnit bandit)
 	{
-		Assert.True(level.combat.TryUseSkill(sniper.parms.primary, bandit));
-		level.RunUntilIdle();
-		Assert.True(level.combat.TryUseSkill(sniper.parms.secondaryA, bandit));
-		level.RunUntilIdle();
+		for (int shot = 0; shot < 2; ++shot)
+		{
+			Assert.True(level.combat.TryUseSkill(sniper.parms.primary, bandit));
+			level.RunUntilIdle();
+		}
 		Assert.True(bandit.dead);
 	}
 }

@@ -45,7 +45,7 @@ public class ItemTests : GameTest
 		// two steps aside leave him too few points
 		IgPlayerProfile.i.AddShopItem("i_medikit_1", 1);
 		level.Walk(sniper, new IgCoord(1, 0));
-		Assert.Equal(15 - 10, sniper.ap);
+		Assert.Equal(15 - 2 * 6, sniper.ap);
 		Assert.Equal(IgCombat.CantUseSkill.NotEnoughAP, level.combat.CanUseSkill(medikit, sniper, sniper.coord));
 		ItemButton("i_medikit_1").Click();
 		level.RunUntilIdle();

@@ -61,18 +61,7 @@ public class LevelObjectsTests : GameTest
 		new GameObject("Camera").AddComponent<IgCamera>().SetHeightMap(new IgHeightMap());
 		if(IgCombatUI.i.camera == null)
 			IgCombatUI.i.gameObject.AddComponent<Camera>();
-		GameObject button = new GameObject("UI_Switch");
-		button.AddComponent<UIPanel>();
-		GameObject toggle = new GameObject("Toggle");
-		toggle.transform.parent = button.transform;
-		foreach(TextureAnim state in toggle.AddComponent<UIStateToggleBtn>().states)
-			state.spriteFrames = new[] { new CSpriteFrame() };
-
-		GameObject obj = new GameObject("Lever");
-		obj.AddComponent<IgZone>().cells = new[] { new IgCoord(0, 2) };
-		IgSwitch lever = obj.AddComponent<IgSwitch>();
-		lever.uiPrefab = button;
-		lever.locator = obj;
+		IgSwitch lever = Switch("Lever", new IgCoord(0, 2));
 		IgGameEventDispatcher.AddHandler(e =>
 		{
 			IgGameEvent.Switch s = e as IgGameEvent.Switch;
@@ -82,10 +71,28 @@ public class LevelObjectsTests : GameTest
 		return lever;
 	}
 
-	// The player taps the lever's button in the HUD
-	static void Tap()
+	// A switch of the level on the cell, with its button's prefab (a panel with a toggle of two states)
+	internal static IgSwitch Switch(string name, IgCoord cell)
 	{
-		UIStateToggleBtn toggle = IgCombatUI.i.GetComponentInChildren<UIStateToggleBtn>();
+		GameObject button = new GameObject("UI_Switch");
+		button.AddComponent<UIPanel>();
+		GameObject toggle = new GameObject("Toggle");
+		toggle.transform.parent = button.transform;
+		foreach(TextureAnim state in toggle.AddComponent<UIStateToggleBtn>().states)
+			state.spriteFrames = new[] { new CSpriteFrame() };
+
+		GameObject obj = new GameObject(name);
+		obj.AddComponent<IgZone>().cells = new[] { cell };
+		IgSwitch lever = obj.AddComponent<IgSwitch>();
+		lever.uiPrefab = button;
+		lever.locator = obj;
+		return lever;
+	}
+
+	// The player taps the lever's button in the HUD
+	internal static void Tap()
+	{
+		UIStateToggleBtn toggle = IgCombatUI.i.transform.Find("UI_Switch(Clone)").GetComponentInChildren<UIStateToggleBtn>();
 		POINTER_INFO tap = new POINTER_INFO { evt = POINTER_INFO.INPUT_EVENT.TAP, pressObject = toggle };
 		toggle.OnInput(ref tap);
 		EngineHost.RunFrames(1);

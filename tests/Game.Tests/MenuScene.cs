@@ -286,7 +286,8 @@ public static class MenuScene
 		missions.packButtons = new IgMissions_Logic.PackButton[]
 		{
 			PackButton(packs, IgDatabase.MissionPack.Ident.ELDEDEX),
-			PackButton(packs, IgDatabase.MissionPack.Ident.KNDR)
+			PackButton(packs, IgDatabase.MissionPack.Ident.KNDR),
+			PackButton(packs, IgDatabase.MissionPack.Ident.SOMA)
 		};
 
 		GameObject mission = MenuViews.Prefab("MissionButton");

@@ -103,4 +103,27 @@ public class MissionsTests : GameTest
 		Assert.Equal("The lab", missions.ititle.Text);
 		Assert.False(missions.buyPanel.gameObject.activeSelf);
 	}
+
+	// KNDR won, the SOMA campaign opens on its first mission, new, which GO takes on; SAM_1 won, SAM_2 opens after it
+	[Fact]
+	public void SomaCampaignOpensOnItsFirstMissionOnceKndrIsWon()
+	{
+		IgPlayerProfile profile = IgPlayerProfile.i;
+		foreach (string won in new[] { "ELDEDEX_1", "ELDEDEX_2", "KNDR_1" })
+			profile.SetMissionCompleted(won, IgMissionDifficulty.EASY);
+		BuildScene();
+		Show();
+
+		MenuViews.Press(missions.packButtons[2].obj.GetComponentInChildren<IgGUIInputHelper>());
+		Assert.True(profile.IsMissionPackAvailable(IgDatabase.MissionPack.Ident.SOMA));
+		Assert.Equal("NEW_RED", MissionMark(0));
+		Assert.Equal("CAP", MissionMark(1));
+		MenuViews.Press(MissionButton(0));
+		MenuViews.Press(missions.goButton);
+		Assert.Equal("SAM_1", IgMissionLoader.Parameters.mission.ident);
+
+		profile.SetMissionCompleted("SAM_1", IgMissionDifficulty.EASY);
+		Assert.True(profile.IsMissionAvailable("SAM_2"));
+		Assert.False(profile.IsMissionAvailable("SAM_3"));
+	}
 }

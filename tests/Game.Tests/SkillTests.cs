@@ -29,22 +29,22 @@ public class SkillTests : GameTest
 	[Fact]
 	public void SkillIsRefusedOutOfSightOrOutOfRange()
 	{
-		var level = new BattleLevel(new[] { ".P.", ".#.", "...", ".H." }, new[] { "CHA_Sniper_1" });
-		IgUnit sniper = level.Unit("CHA_Sniper_1");
+		var level = new BattleLevel(new[] { ".P.", ".#.", "...", ".H." }, new[] { "CHA_Assault_1" });
+		IgUnit assault = level.Unit("CHA_Assault_1");
 		IgUnit bandit = level.Unit("ENM_BanditHood");
 
-		Assert.Equal(IgCombat.CantUseSkill.OutOfVisibility, level.combat.CanUseSkill(sniper.parms.primary, bandit, IgCoord.invalid));
-		Assert.True((level.combat.CanUseSkill(sniper.parms.secondaryA, bandit, IgCoord.invalid) & IgCombat.CantUseSkill.OutOfRange) != 0);
-		Assert.False(level.combat.TryUseSkill(sniper.parms.primary, bandit));
-		Assert.False(level.combat.TryUseSkill(sniper.parms.secondaryA, bandit));
+		Assert.Equal(IgCombat.CantUseSkill.OutOfVisibility, level.combat.CanUseSkill(assault.parms.primary, bandit, IgCoord.invalid));
+		Assert.True((level.combat.CanUseSkill(assault.parms.secondaryA, bandit, IgCoord.invalid) & IgCombat.CantUseSkill.OutOfRange) != 0);
+		Assert.False(level.combat.TryUseSkill(assault.parms.primary, bandit));
+		Assert.False(level.combat.TryUseSkill(assault.parms.secondaryA, bandit));
 		level.RunUntilIdle();
 
-		Assert.Equal(24, sniper.ap);
+		Assert.Equal(24, assault.ap);
 		Assert.Equal(6, bandit.health);
 
 		// one step aside the line is clear
-		level.Walk(sniper, new IgCoord(0, 2));
-		Assert.Equal(IgCombat.CantUseSkill.Ok, level.combat.CanUseSkill(sniper.parms.primary, bandit, IgCoord.invalid));
+		level.Walk(assault, new IgCoord(0, 2));
+		Assert.Equal(IgCombat.CantUseSkill.Ok, level.combat.CanUseSkill(assault.parms.primary, bandit, IgCoord.invalid));
 	}
 
 	// The fat bandit's armor stops the first shot, which pierces it; the second hurts; the third finds too few action points
@@ -71,20 +71,20 @@ public class SkillTests : GameTest
 		Assert.Equal(9 - 4, bandit.health);
 	}
 
-	// A step costs five points: the sniper walks three cells and still has the nine for a shot
+	// A step costs the assault five points: he walks three cells and still has the six for a shot
 	[Fact]
 	public void SoldierWalksThreeCellsAndStillShoots()
 	{
-		var level = new BattleLevel(new[] { "P.....", "......", "......", ".....H" }, new[] { "CHA_Sniper_1" });
-		IgUnit sniper = level.Unit("CHA_Sniper_1");
+		var level = new BattleLevel(new[] { "P.....", "......", "......", ".....H" }, new[] { "CHA_Assault_1" });
+		IgUnit assault = level.Unit("CHA_Assault_1");
 		IgUnit bandit = level.Unit("ENM_BanditHood");
 
-		level.Walk(sniper, new IgCoord(0, 3));
-		Assert.Equal(new IgCoord(0, 3), sniper.coord);
-		Assert.True(level.combat.TryUseSkill(sniper.parms.primary, bandit));
+		level.Walk(assault, new IgCoord(0, 3));
+		Assert.Equal(new IgCoord(0, 3), assault.coord);
+		Assert.True(level.combat.TryUseSkill(assault.parms.primary, bandit));
 		level.RunUntilIdle();
-		Assert.Equal(6 - 4, bandit.health);
-		Assert.Equal(24 - 3 * 5 - 9, sniper.ap);
+		Assert.Equal(6 - 3, bandit.health);
+		Assert.Equal(24 - 3 * 5 - 6, assault.ap);
 	}
 
 	// The bandit's pistol pierces the assault's armor with its first shot and hurts him with the second
@@ -105,28 +105,27 @@ public class SkillTests : GameTest
 		Assert.Equal(10 - 2, assault.health);
 	}
 
-	// The knife waits two turns after a stab
+	// The blinding waits two turns after it is used
 	[Fact]
 	public void UsedSkillWaitsForItsCooldown()
 	{
 		var level = new BattleLevel(new[] { ".P.", ".H." }, new[] { "CHA_Sniper_1" });
 		IgUnit sniper = level.Unit("CHA_Sniper_1");
 		IgUnit bandit = level.Unit("ENM_BanditHood");
-		IgSkill knife = sniper.parms.secondaryA;
+		IgSkill blind = sniper.parms.secondaryA;
 
-		Assert.True(level.combat.TryUseSkill(knife, bandit));
+		Assert.True(level.combat.TryUseSkill(blind, bandit));
 		level.RunUntilIdle();
-		Assert.Equal(6 - 4, bandit.health);
-		Assert.Equal(2, level.combat.CooldownTurnsLeft(knife));
-		Assert.Equal(IgCombat.CantUseSkill.Cooldown, level.combat.CanUseSkill(knife, bandit, IgCoord.invalid));
+		Assert.Equal(2, level.combat.CooldownTurnsLeft(blind));
+		Assert.Equal(IgCombat.CantUseSkill.Cooldown, level.combat.CanUseSkill(blind, bandit, IgCoord.invalid));
 
 		level.EndRound();
-		Assert.Equal(1, level.combat.CooldownTurnsLeft(knife));
-		Assert.False(level.combat.TryUseSkill(knife, bandit));
+		Assert.Equal(1, level.combat.CooldownTurnsLeft(blind));
+		Assert.False(level.combat.TryUseSkill(blind, bandit));
 
 		level.EndRound();
-		Assert.Equal(0, level.combat.CooldownTurnsLeft(knife));
-		Assert.True(level.combat.TryUseSkill(knife, bandit));
+		Assert.Equal(0, level.combat.CooldownTurnsLeft(blind));
+		Assert.True(level.combat.TryUseSkill(blind, bandit));
 	}
 
 	// No return fire from a rifle that is not made to shoot back, nor from beyond the pistol's range

@@ -54,7 +54,7 @@ public class TutorialTests : GameTest
 		}
 		Assert.Equal(new[] { "Cactus, take your position and keep them out of the fight.",
 			"Some skills take the enemy out of the fight for a while." }, said);
-		Assert.Equal(6 - 4, bandit.health);
+		Assert.Equal(0, bandit.ap);
 		Assert.Equal(cactus.maxAp, cactus.ap);
 		Assert.True(IgAi.i.enableAi);
 		Assert.False(IgTutorialHacks.blockNextTurn);
@@ -62,7 +62,8 @@ public class TutorialTests : GameTest
 		EngineHost.RunFrames(60);
 		Assert.Equal("Kill the enemy", hud.TaskPanel.lines[0].text.Text);
 
-		Assert.True(IgCombat.i.TryUseSkill(cactus.parms.primary, bandit));
+		for (int shot = 0; shot < 2; ++shot)
+			Assert.True(IgCombat.i.TryUseSkill(cactus.parms.primary, bandit));
 		for (int frame = 0; frame < 2000 && !hud.MissionEnd.gameObject.activeSelf; ++frame)
 			EngineHost.RunFrame();
 		Assert.True(bandit.dead);
@@ -72,7 +73,8 @@ public class TutorialTests : GameTest
 	}
 
 	// A lesson of the mini tutorial (Mini_Tutorial, the lesson the mission's variant) from its scene, the player's
-	// place spawning the lesson's soldier
+	// place spawning the lesson's soldier in the middle of a field of 25 by 25 cells, room for the dummies that come
+	// from 10 cells away; the scene's waypoint marks the cells the lesson sends the soldier to
 	static void LoadMiniTutorial(string mission)
 	{
 		var parameters = new IgMissionParameters();
@@ -82,11 +84,96 @@ public class TutorialTests : GameTest
 		IgMissionLoader.Parameters = parameters;
 		BattleLevel.Load(parameters.mission.scene, () =>
 		{
-			BattleTests.BuildScene(new[] { "......", "......", "......", "......", "......", "......" });
+			BattleTests.BuildScene(Array.ConvertAll(new string[25], row => new string('.', 25)));
 			Mini_Tutorial script = new GameObject("Mission").AddComponent<Mini_Tutorial>();
-			Views.Set(script, "playerPlace", Spawn(true, "*", 2, 2));
+			Views.Set(script, "playerPlace", Spawn(true, "*", 12, 12));
+			Views.Set(script, "waypoint", new GameObject("Waypoint").AddComponent<IgWaypoint>());
 		});
 		BattleLevel.SeenBonusHints();
+	}
+
+	// Frames until the lesson gives the task, and a moment after
+	static void RunUntilTask(string task)
+	{
+		IgCombatUI hud = IgCombatUI.i;
+		for (int frame = 0; frame < 3000 && !(hud.TaskPanel.gameObject.activeSelf && hud.TaskPanel.lines[0].text.Text == task && !hud.TaskPanel.lines[0].striked); ++frame)
+			EngineHost.RunFrame();
+		Assert.Equal(task, hud.TaskPanel.lines[0].text.Text);
+		EngineHost.RunFrames(30);
+	}
+
+	static IgUnit DummyAt(IgUnit soldier, int row, int col)
+	{
+		return Array.Find(IgUnit.units, u => u.team.isAITeam && u.coord == soldier.coord + new IgCoord(row, col));
+	}
+
+	// Each lesson of the mini tutorial, started as the menu starts it: the soldier does what its task says with the
+	// skill the lesson teaches, in the slot the lesson opens, and the lesson reaches its finish panel; the skill's use
+	// counts for its achievement
+	[Theory]
+	[InlineData("MT_KNIFE", "Kill the enemy with the knife", "ACH_MACHETE")]
+	[InlineData("MT_ARMOR", "Protect your comrade", "ACH_ARMORSMITH")]
+	[InlineData("MT_GRENADE", "Throw a grenade at the enemies", "ACH_BOOM")]
+	[InlineData("MT_MINE", "Lure the enemy onto the mine", "ACH_MINER")]
+	[InlineData("MT_BULLETSTORM", "Use the bullet storm", "ACH_BLOODY_MESS")]
+	[InlineData("MT_CONCENTRATION", "Use concentration", "ACH_TURRET")]
+	[InlineData("MT_SMOKE", "Cover your team with smoke", "ACH_SALVIFIC_VEIL")]
+	[InlineData("MT_ACID", "Throw acid at the enemy", "ACH_CHEMIST")]
+	[InlineData("MT_NEUTRALIZATION", "Blind the enemy", "ACH_PERSONAL_SPACE")]
+	[InlineData("MT_SPRINT", "Use the sprint", "ACH_SPRINTER")]
+	public void EachLessonIsFinishedWithItsSkill(string mission, string task, string achievement)
+	{
+		LoadMiniTutorial(mission);
+		IgCombatUI hud = IgCombatUI.i;
+		IgCombat combat = IgCombat.i;
+		if (mission == "MT_MINE")
+			RunUntilTask("Move to the marked point");
+		else
+			RunUntilTask(task);
+		IgUnit soldier = IgCombat.i.activeAlly;
+		IgUnit enemy = Array.Find(IgUnit.units, u => u.team.isAITeam);
+		switch (mission)
+		{
+			case "MT_KNIFE": Assert.True(combat.TryUseSkill(soldier.parms.secondaryA, enemy)); break;
+			case "MT_ARMOR": Assert.True(combat.TryUseSkill(soldier.parms.secondaryB, soldier)); break;
+			case "MT_GRENADE": Assert.True(combat.TryUseSkill(soldier.parms.secondaryA, DummyAt(soldier, -3, 0))); break;
+			case "MT_BULLETSTORM": Assert.True(combat.TryUseSkill(soldier.parms.secondaryA, DummyAt(soldier, -4, 0))); break;
+			case "MT_ACID": Assert.True(combat.TryUseSkill(soldier.parms.secondaryA, DummyAt(soldier, -2, 0))); break;
+			case "MT_NEUTRALIZATION": Assert.True(combat.TryUseSkill(soldier.parms.secondaryA, enemy)); break;
+			case "MT_SMOKE": Assert.True(combat.TryUseSkill(soldier.parms.secondaryB, soldier.coord + new IgCoord(-1, 0))); break;
+			case "MT_MINE":
+				IgCoord point = soldier.coord + new IgCoord(-3, 0);
+				var path = new IgCombat.PathDetails();
+				combat.BuildPath(soldier, point, path);
+				Assert.True(combat.TryFollowPath(soldier, path));
+				RunUntilTask(task);
+				Assert.True(combat.TryUseSkill(soldier.parms.secondaryB, soldier));
+				break;
+			case "MT_CONCENTRATION":
+				Assert.True(combat.TryUseSkill(soldier.parms.secondaryB, soldier));
+				RunUntilTask("Kill all enemies");
+				foreach (IgUnit dummy in Array.FindAll(IgUnit.units, u => u.team.isAITeam))
+				{
+					while (dummy.alive && combat.TryUseSkill(soldier.parms.primary, dummy))
+						for (int frame = 0; frame < 1000 && !IgGame.i.IsIdle(false); ++frame)
+							EngineHost.RunFrame();
+				}
+				break;
+			case "MT_SPRINT":
+				Assert.True(combat.TryUseSkill(soldier.parms.secondaryB, soldier));
+				RunUntilTask("Move to the marked point");
+				var run = new IgCombat.PathDetails();
+				combat.BuildPath(soldier, soldier.coord + new IgCoord(5, 0), run);
+				Assert.True(combat.TryFollowPath(soldier, run));
+				break;
+		}
+		for (int frame = 0; frame < 3000 && !hud.TutorialFinish.gameObject.activeSelf; ++frame)
+			EngineHost.RunFrame();
+		Assert.True(hud.TutorialFinish.gameObject.activeSelf);
+		Assert.True(IgPlayerProfile.i.IsMissionComplete(mission));
+		Assert.Equal(1, IgAchievementsManager.i.GetAchievementById(achievement).points);
+		if (mission == "MT_MINE")
+			Assert.Equal(100 - 4, enemy.health);
 	}
 
 	// The sprint lesson tells what the skill does on the HUD's tutorial text, for a time after the length of the text,
@@ -107,7 +194,7 @@ public class TutorialTests : GameTest
 		Assert.Equal("Use the sprint", hud.TaskPanel.lines[0].text.Text);
 	}
 
-	// A mini tutorial at its end (here one with no lesson, as every lesson's targets are of a stat the data lacks): the
+	// A mini tutorial at its end (here one whose variant is no lesson): the
 	// mission is won and the HUD brings in the tutorial's finish panel
 	[Fact]
 	public void MiniTutorialEndsOnItsFinishPanel()
