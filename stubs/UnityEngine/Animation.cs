@@ -47,6 +47,16 @@ namespace UnityEngine
 			}
 		}
 
+		// Not Unity API: the clips a prefab lists (Unity serializes them with the component), each under its own name
+		internal AnimationClip[] clips
+		{
+			set
+			{
+				foreach(AnimationClip c in value)
+					AddClip(c, c.name);
+			}
+		}
+
 		public AnimationCullingType cullingType
 		{
 			get { return culling; }

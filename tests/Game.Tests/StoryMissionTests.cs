@@ -153,6 +153,55 @@ public class StoryMissionTests : GameTest
 		Assert.True(IgInput.i.IsEnabled);
 	}
 
+	// KNDR_Mission_5 from its scene, the boss mission: Moro comes out with his intro, the team talks and the task is to
+	// defeat him. The soldiers shoot him down over two turns: his death wins the mission, he has his last word, and the
+	// mission is completed in the profile.
+	[Fact]
+	public void KndrBossMissionBringsMoroOnAndIsWonWithHisDeath()
+	{
+		BattleLevel.Load("KNDR_Mission_5", () =>
+		{
+			BattleTests.BuildScene(new[] { "P...P.", "......", "......", "......", "......", "......" });
+			// Moro's spawn with the cells he stands on, spawned by the mission
+			IgSpawn spawn = BattleLevel.AddSpawn(false, "ENM_Moro", IgGrid.i.CalcCellCenter(3, 2));
+			spawn.auto = false;
+			spawn.unitZone = new GameObject("MoroCells").AddComponent<IgZone>();
+			spawn.unitZone.cells = new[] { new IgCoord(3, 2) };
+			KNDR_Mission_5 mission = new GameObject("Mission").AddComponent<KNDR_Mission_5>();
+			SetField(mission, "moroSpawn", spawn);
+			mission.introZoom = new AnimationCurve(new Keyframe(0f, 0.6f), new Keyframe(1f, 0.9f));
+			mission.moroNovaZone = new GameObject("Nova").AddComponent<IgZone>();
+			mission.moroNovaZone.cells = new[] { new IgCoord(2, 2) };
+			mission.barrierZone = new GameObject("Barrier").AddComponent<IgZone>();
+		});
+		IgGame game = IgGame.i;
+		IgCombatUI hud = IgCombatUI.i;
+		var said = new List<string>();
+		RunWithDialog(() => game.gameState == IgGameState.COMBAT, said);
+		EngineHost.RunFrames(60);
+		Assert.Equal(new[] { "This is it. Moro's base.", "I see turrets everywhere.", "And he's got plenty of toys.", "So have I!",
+			"Let's end this." }, said);
+		Assert.Equal("Defeat Moro", hud.TaskPanel.lines[0].text.Text);
+
+		IgUnit moro = Array.Find(IgUnit.units, u => u.statId == "ENM_Moro");
+		IgUnit[] team = Array.FindAll(IgUnit.units, u => u.team.isPlayerTeam);
+		for (int turn = 0; turn < 3 && moro.alive; ++turn)
+		{
+			if (turn > 0)
+				SkirmishTests.AiTurn();
+			foreach (IgUnit soldier in team)
+				while (moro.alive && IgCombat.i.TryUseSkill(soldier.parms.primary, moro))
+					RunWithDialog(() => game.IsIdle(false), said);
+		}
+		Assert.True(moro.dead);
+		said.Clear();
+		RunWithDialog(() => hud.MissionEnd.gameObject.activeSelf, said);
+
+		Assert.Equal(IgGameState.VICTORY, game.gameState);
+		Assert.Equal("No... This cannot be...", said[0]);
+		Assert.True(IgPlayerProfile.i.IsMissionComplete("KNDR_5"));
+	}
+
 	static void SetField(object target, string name, object value)
 	{
 		target.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(target, value);
