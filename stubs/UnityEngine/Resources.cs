@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Resources (Unity engine): loads from the Resources folder next to the game's assembly. Text data (.txt, .json, .bytes, ...) loads as TextAsset, a prefab (.prefab, see Prefab.cs) as a GameObject, or as the component of its root object when a component type is asked; art is never shipped, so a texture, sound, material or other art asset loads as a blank placeholder of the asked type.
+// Stand-in for UnityEngine.Resources (Unity engine): loads from the Resources folder next to the game's assembly. Text data (.txt, .json, .bytes, ...) loads as TextAsset, a prefab (.prefab, see Prefab.cs) as a GameObject, or as the component of its root object when a component type is asked; art is never shipped, so a texture, sound, material or other art asset loads as a blank placeholder of the asked type, and an image placeholder file (.png, ...) loads untyped as a blank Texture2D.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -8,6 +8,7 @@ namespace UnityEngine
 	public static class Resources
 	{
 		static readonly string[] textExtensions = { ".txt", ".json", ".bytes", ".xml", ".csv", ".html", ".htm", ".yaml", ".fnt" };
+		static readonly string[] imageExtensions = { ".png", ".jpg", ".tga", ".psd" };
 		static readonly Dictionary<string, Object> loaded = new Dictionary<string, Object>();
 
 		internal static void Reset()
@@ -15,10 +16,10 @@ namespace UnityEngine
 			loaded.Clear();
 		}
 
-		static string FindTextFile(string path)
+		static string FindFile(string path, string[] extensions)
 		{
 			string basePath = Path.Combine(EngineHost.resourcesPath, path);
-			foreach(string extension in textExtensions)
+			foreach(string extension in extensions)
 			{
 				if(File.Exists(basePath + extension))
 					return basePath + extension;
@@ -52,7 +53,7 @@ namespace UnityEngine
 			asset = null;
 			if(systemTypeInstance.IsAssignableFrom(typeof(TextAsset)))
 			{
-				string file = FindTextFile(path);
+				string file = FindFile(path, textExtensions);
 				if(file != null)
 				{
 					TextAsset text = new TextAsset();
@@ -62,6 +63,8 @@ namespace UnityEngine
 			}
 			else if(IsArt(systemTypeInstance))
 				asset = (Object)Activator.CreateInstance(systemTypeInstance, true);
+			if(asset == null && systemTypeInstance.IsAssignableFrom(typeof(Texture2D)) && FindFile(path, imageExtensions) != null)
+				asset = new Texture2D();
 			if(asset == null && systemTypeInstance.IsAssignableFrom(typeof(GameObject)) && File.Exists(Path.Combine(EngineHost.resourcesPath, path) + Prefab.extension))
 				asset = Prefab.Read(Path.Combine(EngineHost.resourcesPath, path) + Prefab.extension, Path.GetFileName(path));
 			if(asset == null && typeof(Component).IsAssignableFrom(systemTypeInstance))

@@ -1,6 +1,7 @@
 // Stand-in for Unity's player (the host program): plays the game's first scene, "Start", whose one object holds IgStartGame with the views its inspector gives it, runs frames until Application.Quit() or --frames N, and prints the log.
 using System;
 using UnityEngine;
+using Object = UnityEngine.Object;
 
 public static class Program
 {
@@ -20,14 +21,23 @@ public static class Program
 		return 0;
 	}
 
-	// The scene's one object: IgStartGame with the prefabs of its inspector, the mobile GUI's views being the same ones (the tests play this scene too)
+	// The scene's objects: the GUI manager that wires its views' buttons, and IgStartGame with the views of its inspector,
+	// which the scene holds inactive, made from the prefabs under Resources (the mobile GUI's views being the same
+	// ones), the continue panel whose buttons call it back and its sound (the tests play this scene too)
 	public static void StartScene()
 	{
+		new GameObject("GUIManager").AddComponent<IgGUIManager>();
+		Transform views = new GameObject("Prefabs").transform;
+		views.gameObject.SetActive(false);
 		IgStartGame start = new GameObject("StartGame").AddComponent<IgStartGame>();
-		start.loadingUIPrefab = Resources.Load<GameObject>("Prefabs/UI/LoadingUI");
+		start.loadingUIPrefab = Object.Instantiate(Resources.Load<GameObject>("Prefabs/UI/LoadingUI"), views);
 		start.loadingUIMobilePrefab = start.loadingUIPrefab;
-		start.messageBoxPrefab = Resources.Load<GameObject>("Prefabs/UI/MessageBox");
-		start.cloudDialogPrefab = Resources.Load<GameObject>("Prefabs/UI/CloudDialog");
+		start.messageBoxPrefab = Object.Instantiate(Resources.Load<GameObject>("Prefabs/UI/MessageBox"), views);
+		start.cloudDialogPrefab = Object.Instantiate(Resources.Load<GameObject>("Prefabs/UI/CloudDialog"), views);
 		start.cloudDialogMobilePrefab = start.cloudDialogPrefab;
+		start.dialog = Object.Instantiate(Resources.Load<GameObject>("Prefabs/UI/ContinueDialog")).GetComponent<UIPanel>();
+		foreach(UIButton button in start.dialog.GetComponentsInChildren<UIButton>(true))
+			button.scriptWithMethodToInvoke = start;
+		start.sound = start.gameObject.AddComponent<AudioSource>();
 	}
 }

@@ -25,7 +25,10 @@ public class BattleTests : GameTest
 	[Fact]
 	public void AiPlaysItsTurnAndHandsItBack()
 	{
+		List<string> errors = StartTests.Errors();
 		BattleLevel.Load(BuildScene);
+		// the HUD's views are copied from its own objects, none from an asset
+		Assert.DoesNotContain(errors, e => e.Contains("Destroying assets"));
 
 		IgGame game = IgGame.i;
 		IgCombat combat = IgCombat.i;

@@ -188,6 +188,34 @@ public class BossAiTests : GameTest
 		Assert.True(IgCombatUI.i.MissionEnd.gameObject.activeSelf);
 	}
 
+	// ELDEDEX_Mission_P12 over the machinegun boss: his death brings its last dialog over his art (the blank placeholder
+	// shipped for it), and once the dialog is done a tap on the art hides it and the mission is won
+	[Fact]
+	public void BossArtComesWithTheLastDialogAndATapHidesIt()
+	{
+		BuildLevel(s =>
+		{
+			var mission = new GameObject("Mission").AddComponent<ELDEDEX_Mission_P12>();
+			typeof(ELDEDEX_Mission_5).GetField("desperadoSpawn", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(mission, s);
+		}, new[] { "P....P", "......", "......", "......", "......" }, "ELDEDEX_BOSS_Machinegun", new IgCoord(4, 2),
+			("primary_left", Cells(0, 2, 0, 2)), ("primary_right", Cells(0, 2, 3, 5)),
+			("secondaryb_near", Cells(3, 3, 0, 5)), ("secondaryb_far", Cells(1, 1, 0, 5)));
+		IgUnit boss = Array.Find(IgUnit.units, u => u.statId == "ELDEDEX_BOSS_Machinegun");
+		boss.Kill(IgUnit.DieReason.Unknown);
+		for (int frame = 0; frame < 600 && !IgArtScreen.i.isShown; ++frame)
+			EngineHost.RunFrame();
+		Assert.True(IgArtScreen.i.isShown);
+		Assert.Equal("Desperado02var", ((Texture)typeof(IgArtScreen).GetField("artTexture", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(IgArtScreen.i)).name);
+
+		EngineHost.RunFrames(1200);
+		Assert.True(IgArtScreen.i.isShown);
+		Assert.True(Views.Tap(IgArtScreen.i.GetComponentInChildren<IgGUIInputHelper>()));
+		for (int frame = 0; frame < 600 && !IgCombatUI.i.MissionEnd.gameObject.activeSelf; ++frame)
+			EngineHost.RunFrame();
+		Assert.False(IgArtScreen.i.isShown);
+		Assert.Equal(IgGameState.VICTORY, IgGame.i.gameState);
+	}
+
 	// The assault boss of SAM_Mission_5 once the mission activates it (here the test, as the mission's cutscene does):
 	// it evolves on its third turn (the stage the mission's cutscene hears, and its first upgrade), the next evolution
 	// due five turns later; its armor shot away brings that one on at its next turn. A soldier

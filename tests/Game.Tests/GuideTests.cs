@@ -111,53 +111,14 @@ public class GuideTests : GameTest
 		Assert.False(dialog.balloon.gameObject.activeSelf);
 	}
 
-	// The help guide of the pause menu, as the combat scene holds it: the title with its list of topics (one button
-	// prefab, whose picture has a state for each topic) and the topic pages sharing one description panel
+	// The help guide of the pause menu, the shipped prefab as the combat HUD makes it
 	static IgGuideTitle Guide()
 	{
 		// the game runs with its data and the player's profile loaded
 		IgSingletonClassic<IgDatabase>.Instantiate();
 		IgSingletonClassic<IgPlayerProfile>.Instantiate();
 		Views.GuiManager();
-		GameObject holder = new GameObject("Prefabs");
-		holder.SetActive(false);
-		GameObject topic = Views.Child(holder, "Topic");
-		topic.AddComponent<UIListItemContainer>();
-		Views.Button(topic, "bg");
-		Views.Child<PackedSprite>(topic, "picture").States = new TextureAnim[] { new TextureAnim("hud"), new TextureAnim("lustre"), new TextureAnim("info"), new TextureAnim("loot") };
-		Views.Child<SpriteText>(topic, "text");
-
-		GameObject root = new GameObject("Guide");
-		root.SetActive(false);
-		IgGuideTitle title = root.AddComponent<IgGuideTitle>();
-		title.prefab = topic;
-		title.scroll = Views.Child<UIScrollList>(root, "Scroll");
-		IgGuideDescription desc = Views.Fill(Views.Child<IgGuideDescription>(root, "Description"));
-		desc.descriptionListText = Views.ListText(desc.gameObject, "List");
-		title.desc = desc;
-		title.hud = Page<IgGuideHud>(title);
-		title.lustre = Page<IgGuideLustre>(title);
-		title.info = Page<IgGuideInfo>(title);
-		title.loot = Page<IgGuideLoot>(title);
-		// the battle screen page: the end turn button with its help
-		IgGUIInputHelper help = Views.Button(title.hud.panel.gameObject, "HelpEndTurn");
-		help.gameObject.AddComponent<BoxCollider>();
-		Views.Label(help.gameObject, "Label").tag = "HELP_HUD_ENDTURN";
-		title.hud.helpClick = new IgGuideHud.IgGuideHelpDescription[]
-		{
-			new IgGuideHud.IgGuideHelpDescription { buttonHelp = help, buttonHud = Views.Button(title.hud.panel.gameObject, "EndTurn") }
-		};
-		Views.Fill(title);
-		root.SetActive(true);
-		return title;
-	}
-
-	static T Page<T>(IgGuideTitle title) where T : MonoBehaviour
-	{
-		T page = Views.Child<T>(title.gameObject, typeof(T).Name);
-		Views.Set(page, "parent", title);
-		Views.Set(page, "desc", title.desc);
-		return Views.Fill(page);
+		return UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/UI/Combat/HelpGuide")).GetComponent<IgGuideTitle>();
 	}
 
 	static IgGUIInputHelper Topic(IgGuideTitle title, string id)

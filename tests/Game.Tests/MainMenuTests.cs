@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
@@ -77,14 +78,17 @@ public class MainMenuTests : GameTest
 		Assert.Equal(IgMainMenu_Logic.SCREEN.MAIN, menu.state);
 	}
 
-	// The back key on the main screen asks whether to quit the game; "yes" quits it
+	// The back key on the main screen asks whether to quit the game; "yes" quits it, going back to Start on the way
 	[Fact]
 	public void EscapeOnTheMainScreenAsksToQuitAndYesQuits()
 	{
+		EngineHost.levels.Add("Start");
+		EngineHost.scenes["Start"] = Program.StartScene;
 		menu = MenuScene.Load();
 		IgMessageBoxDialog box = MessageBoxTests.Dialog();
 		EngineHost.RunFrames(200);
 		Assert.False(box.IsShow);
+		List<string> errors = StartTests.Errors();
 
 		EngineHost.PressKey(KeyCode.Escape);
 		EngineHost.RunFrames(30);
@@ -95,6 +99,10 @@ public class MainMenuTests : GameTest
 		MenuViews.Press(box.dialogButons[0].yesBtn);
 		EngineHost.RunFrames(300);
 		Assert.True(EngineHost.hasQuit);
+		// the game went back to Start on its way out, which let its views go
+		Assert.Equal("Start", Application.loadedLevelName);
+		Assert.Null(Object.FindObjectOfType<IgStartGame>());
+		Assert.Empty(errors);
 	}
 
 	// Back from a mission the menu opens on the missions with that mission selected; the shop button there opens the

@@ -9,7 +9,7 @@ public class SaveGameTests : GameTest
 	// A mission (BattleTests' scene: the HUD and the AI on) in which the player's unit has walked (it stops in sight of
 	// the enemy) and the AI has played its turn, shooting; the game saved it at the start of the player's next turn (its
 	// autosave, done once the battle is idle)
-	static void PlayToSecondTurn()
+	internal static void PlayToSecondTurn()
 	{
 		BattleLevel.Load(BattleTests.BuildScene);
 		IgGame game = IgGame.i;

@@ -177,6 +177,11 @@ public class StoryMissionTests : GameTest
 		IgGame game = IgGame.i;
 		IgCombatUI hud = IgCombatUI.i;
 		var said = new List<string>();
+		// the team talks over Moro's art, which stays until tapped
+		RunWithDialog(() => said.Count == 5 && !hud.Dialog.panel.gameObject.activeSelf, said);
+		EngineHost.RunFrames(30);
+		Assert.True(IgArtScreen.i.isShown);
+		Assert.True(Views.Tap(IgArtScreen.i.GetComponentInChildren<IgGUIInputHelper>()));
 		RunWithDialog(() => game.gameState == IgGameState.COMBAT, said);
 		EngineHost.RunFrames(60);
 		Assert.Equal(new[] { "This is it. Moro's base.", "I see turrets everywhere.", "And he's got plenty of toys.", "So have I!",
