@@ -178,7 +178,7 @@ public class IgGuideTitle : IgSingletonMonoBehaviour<IgGuideTitle>
         panel.BringIn();
         panelLabel.BringIn();
         buttonBackPanel.BringIn();
-        buttonBack.Clicked += ClickBack;
+        buttonBack.Clicked = ClickBack;
         textInfo.Text = " ";
         textInfoPanel.BringIn();
 
@@ -277,7 +277,7 @@ public class IgGuideTitle : IgSingletonMonoBehaviour<IgGuideTitle>
     {
         panelLabel.BringIn();
         buttonGoPanel.BringIn();
-        buttonGo.Clicked += ClickBack;
+        buttonGo.Clicked = ClickBack;
     }
 
     public static void FlurryEvent()

@@ -97,7 +97,10 @@ public class BattleLevel
 		game.AddComponent<IgGame>();
 		game.AddComponent<IgCombat>();
 		game.AddComponent<IgAi>();
-		Object.Instantiate(Resources.Load("Prefabs/UI/Combat/CombatUI")).name = "CombatUI";
+		GameObject hud = (GameObject)Object.Instantiate(Resources.Load("Prefabs/UI/Combat/CombatUI"));
+		hud.name = "CombatUI";
+		// the scene's UIManager takes the input through the HUD's camera
+		new GameObject("UIManager").AddComponent<UIManager>().uiCameras = new[] { new EZCameraSettings { camera = hud.GetComponent<Camera>() } };
 	}
 
 	// A spawn point of the level (a map's letter, or any unit a test places)

@@ -36,6 +36,23 @@ public class CombatUITests : GameTest
 		Assert.Equal(new[] { "AI Waiting", "Player Normal" }, turns);
 	}
 
+	// The pause menu closed, the item bar eases back to its item: the end turn button takes the player's tap meanwhile
+	[Fact]
+	public void EndTurnTakesATapRightAfterThePauseMenuCloses()
+	{
+		BattleLevel.Load(BattleTests.BuildScene);
+		IgCombatUI hud = IgCombatUI.i;
+		EngineHost.RunFrames(60);
+		Assert.True(Views.Tap(hud.IngameMenuButton.button));
+		EngineHost.RunFrames(60);
+		Views.Tap(Views.Get<IgGUIInputHelper>(IgGamePauseMenu.i, "backButton"));
+		for (int frame = 0; frame < 60 && IgGame.i.isPaused; ++frame)
+			EngineHost.RunFrame();
+
+		Assert.True(Views.Tap(hud.NextTurnButton.button));
+		Assert.Equal(IgControlButtonBase.State.Waiting, hud.NextTurnButton.CurrentState);
+	}
+
 	// The unit of the player's team that holds the resurrection skill falls: the HUD puts the two resurrection FX
 	// (from their prefabs) over its body, the waiting one playing since the unit may be brought back and nobody of
 	// its team can do it now

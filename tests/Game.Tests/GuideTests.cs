@@ -209,4 +209,32 @@ public class GuideTests : GameTest
 		Assert.True(left);
 		Assert.False(title.panelLabel.gameObject.activeSelf);
 	}
+
+	// Each back from a topic returns to the list, the guide staying open: from the fourth topic opened too (the
+	// soldiers' page, turned to its enemy side, ends its dismissal at once)
+	[Fact]
+	public void BackFromTheFourthTopicReturnsToTheList()
+	{
+		IgGuideTitle title = Guide();
+		EngineHost.RunFrames(1);
+		bool left = false;
+		title.mainMenu = () => left = true;
+		title.StandartShow();
+		Views.Run(1f);
+
+		foreach (string topic in new[] { "hud", "lustre", "info", "lustre" })
+		{
+			Views.Tap(Topic(title, topic));
+			Views.Run(1f);
+			Assert.False(title.panel.gameObject.activeSelf);
+			if (topic == "lustre")
+				Views.Tap(title.lustre.butEnemy);
+			Views.Run(1f);
+			Views.Tap(title.buttonBack);
+			Views.Run(1f);
+			Assert.True(title.panel.gameObject.activeSelf);
+		}
+		Assert.False(left);
+		Assert.True(title.panelLabel.gameObject.activeSelf);
+	}
 }

@@ -85,6 +85,23 @@ public class ItemTests : GameTest
 		Assert.Equal("3", medikit.Find("count").GetComponent<SpriteText>().Text);
 	}
 
+	// The back key in the battle's shop closes it, and the battle goes on
+	[Fact]
+	public void BackKeyClosesTheBattleShop()
+	{
+		BattleLevel.Load(BattleTests.BuildScene);
+		IgShopListItem shop = IgCombatUI.i.Shop;
+		TapBar(GameObject.Find("i_medikit_1").transform);
+		Assert.True(shop.isActive);
+
+		EngineHost.PressKey(KeyCode.Escape);
+		Views.Run(1f);
+		Assert.False(shop.isActive);
+		Assert.False(IgCombatUI.i.isPaused);
+		Assert.True(Views.Tap(IgCombatUI.i.NextTurnButton.button));
+		Assert.Equal(IgControlButtonBase.State.Waiting, IgCombatUI.i.NextTurnButton.CurrentState);
+	}
+
 	static void TapBar(Transform item)
 	{
 		UIButton button = item.Find("button").GetComponent<UIButton>();

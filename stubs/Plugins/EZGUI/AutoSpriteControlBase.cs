@@ -1,4 +1,4 @@
-// Stand-in for AutoSpriteControlBase (AnBSoft EZ GUI, with the game's additions): the base of sprite controls (buttons, toggles, sliders, bars, text fields); holds its enabled state, text and delegates, follows drags and passes input on to its container.
+// Stand-in for AutoSpriteControlBase (AnBSoft EZ GUI, with the game's additions): the base of sprite controls (buttons, toggles, sliders, bars, text fields); holds its enabled state, text and delegates, carries a box collider the size of its sprite from its start, follows drags and passes input on to its container.
 using System;
 using UnityEngine;
 
@@ -119,6 +119,14 @@ public abstract class AutoSpriteControlBase : AutoSpriteBase, IUIObject
 	public virtual void OnInput(POINTER_INFO ptr)
 	{
 		OnInput(ref ptr);
+	}
+
+	// A control without a collider gets its box at its start, as EZ GUI gives it one
+	public override void Start()
+	{
+		base.Start();
+		if(collider == null)
+			AddCollider();
 	}
 
 	public void AddCollider()

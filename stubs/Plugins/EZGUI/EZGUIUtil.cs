@@ -47,10 +47,18 @@ internal static class EZGUIUtil
 		}
 	}
 
+	// A control's box collider: a sprite's is the size of its drawn rectangle
 	public static void AddCollider(Component control)
 	{
-		if(control.collider == null)
-			control.gameObject.AddComponent<BoxCollider>();
+		if(control.collider != null)
+			return;
+		BoxCollider box = control.gameObject.AddComponent<BoxCollider>();
+		SpriteRoot sprite = control as SpriteRoot;
+		if(sprite != null)
+		{
+			box.size = new Vector3(sprite.width, sprite.height, 0f);
+			box.center = (sprite.TopLeft + sprite.BottomRight) * 0.5f;
+		}
 	}
 
 	// What a fade changes on a sprite or a text: its colour, or only its mesh's tint

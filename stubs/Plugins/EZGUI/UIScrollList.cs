@@ -417,9 +417,10 @@ public class UIScrollList : MonoBehaviour, IUIObject
 		easing = true;
 	}
 
+	// A drag of the player scrolls it; a scroll the code eases it through does not count
 	public bool IsScrolling
 	{
-		get { return easing || dragging; }
+		get { return dragging; }
 	}
 
 	// The item nearest the middle of the viewable area
