@@ -118,7 +118,7 @@ public class BossAiTests : GameTest
 	}
 
 	// The soldier walks to the cell as the player's tap has him
-	static void Walk(IgUnit unit, IgCoord cell)
+	internal static void Walk(IgUnit unit, IgCoord cell)
 	{
 		var path = new IgCombat.PathDetails();
 		IgCombat.i.BuildPath(unit, cell, path);
@@ -135,6 +135,18 @@ public class BossAiTests : GameTest
 		return Array.ConvertAll(marks, m => IgGrid.i.RemapToCoord(m.transform.position));
 	}
 
+	// The level of the machinegun boss with the mission script that spawns him (its desperadoSpawn), his zones of fire
+	static void BuildDesperadoLevel<T>() where T : ELDEDEX_Mission_5
+	{
+		BuildLevel(s =>
+		{
+			var mission = new GameObject("Mission").AddComponent<T>();
+			typeof(ELDEDEX_Mission_5).GetField("desperadoSpawn", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(mission, s);
+		}, new[] { "P....P", "......", "......", "......", "......" }, "ELDEDEX_BOSS_Machinegun", new IgCoord(4, 2),
+			("primary_left", Cells(0, 2, 0, 2)), ("primary_right", Cells(0, 2, 3, 5)),
+			("secondaryb_near", Cells(3, 3, 0, 5)), ("secondaryb_far", Cells(1, 1, 0, 5)));
+	}
+
 	// The machinegun boss of ELDEDEX_Mission_5: the mission spawns him and activates him when the combat starts;
 	// then he bursts into one side's zone (drawn at random), the next turn into the other side's and marks the
 	// cell of the soldier he wants most (the sniper before the assault), and the turn after he shoots that cell: the
@@ -142,13 +154,7 @@ public class BossAiTests : GameTest
 	[Fact]
 	public void MachinegunBossBurstsTheSidesThenShootsTheMarkedCell()
 	{
-		BuildLevel(s =>
-		{
-			var mission = new GameObject("Mission").AddComponent<ELDEDEX_Mission_5>();
-			typeof(ELDEDEX_Mission_5).GetField("desperadoSpawn", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(mission, s);
-		}, new[] { "P....P", "......", "......", "......", "......" }, "ELDEDEX_BOSS_Machinegun", new IgCoord(4, 2),
-			("primary_left", Cells(0, 2, 0, 2)), ("primary_right", Cells(0, 2, 3, 5)),
-			("secondaryb_near", Cells(3, 3, 0, 5)), ("secondaryb_far", Cells(1, 1, 0, 5)));
+		BuildDesperadoLevel<ELDEDEX_Mission_5>();
 		IgUnit boss = Array.Find(IgUnit.units, u => u.statId == "ELDEDEX_BOSS_Machinegun");
 		IgUnit assault = Array.Find(IgUnit.units, u => u.statId == "CHA_Assault_1");
 		IgUnit sniper = Array.Find(IgUnit.units, u => u.statId == "CHA_Sniper_1");
@@ -193,13 +199,7 @@ public class BossAiTests : GameTest
 	[Fact]
 	public void BossArtComesWithTheLastDialogAndATapHidesIt()
 	{
-		BuildLevel(s =>
-		{
-			var mission = new GameObject("Mission").AddComponent<ELDEDEX_Mission_P12>();
-			typeof(ELDEDEX_Mission_5).GetField("desperadoSpawn", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(mission, s);
-		}, new[] { "P....P", "......", "......", "......", "......" }, "ELDEDEX_BOSS_Machinegun", new IgCoord(4, 2),
-			("primary_left", Cells(0, 2, 0, 2)), ("primary_right", Cells(0, 2, 3, 5)),
-			("secondaryb_near", Cells(3, 3, 0, 5)), ("secondaryb_far", Cells(1, 1, 0, 5)));
+		BuildDesperadoLevel<ELDEDEX_Mission_P12>();
 		IgUnit boss = Array.Find(IgUnit.units, u => u.statId == "ELDEDEX_BOSS_Machinegun");
 		boss.Kill(IgUnit.DieReason.Unknown);
 		for (int frame = 0; frame < 600 && !IgArtScreen.i.isShown; ++frame)
