@@ -111,14 +111,20 @@ public class GuideTests : GameTest
 		Assert.False(dialog.balloon.gameObject.activeSelf);
 	}
 
-	// The help guide of the pause menu, the shipped prefab as the combat HUD makes it
-	static IgGuideTitle Guide()
+	// The help guide of the pause menu, the shipped prefab as the combat HUD makes it, opened on its list of topics;
+	// leaving it calls onLeave
+	static IgGuideTitle Guide(IgGuideTitle.showLastMenu onLeave)
 	{
 		// the game runs with its data and the player's profile loaded
 		IgSingletonClassic<IgDatabase>.Instantiate();
 		IgSingletonClassic<IgPlayerProfile>.Instantiate();
 		Views.GuiManager();
-		return UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/UI/Combat/HelpGuide")).GetComponent<IgGuideTitle>();
+		IgGuideTitle title = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/UI/Combat/HelpGuide")).GetComponent<IgGuideTitle>();
+		EngineHost.RunFrames(1);
+		title.mainMenu = onLeave;
+		title.StandartShow();
+		Views.Run(1f);
+		return title;
 	}
 
 	static IgGUIInputHelper Topic(IgGuideTitle title, string id)
@@ -137,13 +143,8 @@ public class GuideTests : GameTest
 	[Fact]
 	public void HelpGuideOpensTheTopicsPages()
 	{
-		IgGuideTitle title = Guide();
-		EngineHost.RunFrames(1);
 		bool left = false;
-		title.mainMenu = () => left = true;
-
-		title.StandartShow();
-		Views.Run(1f);
+		IgGuideTitle title = Guide(() => left = true);
 		Assert.Equal(3, title.scroll.Count);
 		Assert.Null(Topic(title, "loot"));
 		Assert.NotNull(Topic(title, "hud"));
@@ -176,12 +177,8 @@ public class GuideTests : GameTest
 	[Fact]
 	public void BackFromTheFourthTopicReturnsToTheList()
 	{
-		IgGuideTitle title = Guide();
-		EngineHost.RunFrames(1);
 		bool left = false;
-		title.mainMenu = () => left = true;
-		title.StandartShow();
-		Views.Run(1f);
+		IgGuideTitle title = Guide(() => left = true);
 
 		foreach (string topic in new[] { "hud", "lustre", "info", "lustre" })
 		{
