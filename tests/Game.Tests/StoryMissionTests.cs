@@ -153,26 +153,44 @@ public class StoryMissionTests : GameTest
 		Assert.True(IgInput.i.IsEnabled);
 	}
 
-	// KNDR_Mission_5 from its scene, the boss mission: Moro comes out with his intro, the team talks and the task is to
-	// defeat him. The soldiers shoot him down over two turns: his death wins the mission, he has his last word, and the
-	// mission is completed in the profile.
+	// KNDR_Mission_5 from its scene, the boss mission, with the objects and inspector values its script holds: Moro
+	// comes out with his intro, the team talks and the task is to defeat him. The assault entering trigger1 brings the
+	// first flame turrets and Moro's rockets: the rocket fired at the cell beside him leaves a part that counts its turns
+	// down and lands on the soldier who stands on it then. The sniper entering triggerA brings the machine gun, which
+	// fires over its side's zone; the assault entering trigger2 brings the flame throwers, whose active one burns him.
+	// Shot down, Moro wins the mission; no turn logs an error.
 	[Fact]
-	public void KndrBossMissionBringsMoroOnAndIsWonWithHisDeath()
+	public void KndrBossMissionBringsMoroOnFightsAndIsWonWithHisDeath()
 	{
+		List<string> errors = StartTests.Errors();
 		BattleLevel.Load("KNDR_Mission_5", () =>
 		{
-			BattleTests.BuildScene(new[] { "P...P.", "......", "......", "......", "......", "......" });
-			// Moro's spawn with the cells he stands on, spawned by the mission
-			IgSpawn spawn = BattleLevel.AddSpawn(false, "ENM_Moro", IgGrid.i.CalcCellCenter(3, 2));
-			spawn.auto = false;
-			spawn.unitZone = new GameObject("MoroCells").AddComponent<IgZone>();
-			spawn.unitZone.cells = new[] { new IgCoord(3, 2) };
+			BattleTests.BuildScene(new[] { "P......P", "........", "........", "........", "........", "........" });
+			IgSceneUI.i.bossAttackTargetPrefab = new GameObject("BossTarget");
 			KNDR_Mission_5 mission = new GameObject("Mission").AddComponent<KNDR_Mission_5>();
-			SetField(mission, "moroSpawn", spawn);
+			SetField(mission, "moroSpawn", MissionSpawn("KOR_BOSS_Grenade", 5, 4, "unitZone"));
 			mission.introZoom = new AnimationCurve(new Keyframe(0f, 0.6f), new Keyframe(1f, 0.9f));
-			mission.moroNovaZone = new GameObject("Nova").AddComponent<IgZone>();
-			mission.moroNovaZone.cells = new[] { new IgCoord(2, 2) };
-			mission.barrierZone = new GameObject("Barrier").AddComponent<IgZone>();
+			mission.trigger1 = Trigger<IgCellTrigger>("Trigger1", new IgCoord(1, 0));
+			mission.triggerA = Trigger<IgCellTrigger>("TriggerA", new IgCoord(0, 6));
+			mission.trigger2 = Trigger<IgCellTrigger>("Trigger2", new IgCoord(3, 1));
+			mission.barrierTrigger = Trigger<IgCellTrigger>("BarrierTrigger", new IgCoord(4, 7));
+			mission.flameTurret1Left = Turret("1L", 5, 0);
+			mission.flameTurret1Right = Turret("1R", 5, 7);
+			mission.flameTurret2Left = Turret("2L", 5, 1);
+			mission.flameTurret2Right = Turret("2R", 5, 6);
+			mission.flameThrowerLeft = FlameThrower("Left", new IgCoord(3, 0), new IgCoord(3, 1));
+			mission.flameThrowerRight = FlameThrower("Right", new IgCoord(3, 1), new IgCoord(3, 2));
+			mission.machinegunZoneLeft = new[] { Zone("MgLeft", 0, 3, 0, 3), Zone("MgLeftBarrier", 0, 3, 0, 2) };
+			mission.machinegunZoneRight = new[] { Zone("MgRight", 0, 3, 4, 7), Zone("MgRightBarrier", 0, 3, 5, 7) };
+			mission.machinegunLocatorLeft = new GameObject("MgLocatorLeft");
+			mission.machinegunLocatorRight = new GameObject("MgLocatorRight");
+			GameObject barrier = new GameObject("Barrier");
+			barrier.AddComponent<Animation>().AddClip(new AnimationClip { name = "close" }, "close");
+			barrier.AddComponent<IgZone>().cells = new[] { new IgCoord(4, 6) };
+			mission.barrier = barrier.AddComponent<IgDoor>();
+			mission.barrierZone = Zone("BarrierZone", 4, 4, 6, 7);
+			mission.rocketsZone = Zone("Rockets", 2, 2, 0, 0);
+			mission.moroNovaZone = Zone("Nova", 4, 4, 3, 5);
 		});
 		IgGame game = IgGame.i;
 		IgCombatUI hud = IgCombatUI.i;
@@ -188,14 +206,57 @@ public class StoryMissionTests : GameTest
 			"Let's end this." }, said);
 		Assert.Equal("Defeat Moro", hud.TaskPanel.lines[0].text.Text);
 
-		IgUnit moro = Array.Find(IgUnit.units, u => u.statId == "ENM_Moro");
-		IgUnit[] team = Array.FindAll(IgUnit.units, u => u.team.isPlayerTeam);
-		for (int turn = 0; turn < 3 && moro.alive; ++turn)
+		IgUnit moro = Array.Find(IgUnit.units, u => u.statId == "KOR_BOSS_Grenade");
+		IgUnit assault = Array.Find(IgUnit.units, u => u.statId == "CHA_Assault_1");
+		IgUnit sniper = Array.Find(IgUnit.units, u => u.statId == "CHA_Sniper_1");
+		var hits = new List<string>();
+		IgGameEventDispatcher.AddHandler(e =>
+		{
+			if (e is IgGameEvent.SkillUse use && use.skill.id.Contains("moro"))
+				hits.Add(use.skill.id + ": " + string.Join(" ", Array.ConvertAll(use.targets, u => u.statId)));
+		});
+
+		// trigger1: the flame turrets come out and Moro marks the cell beside the assault for his rocket
+		MissionWalk(assault, new IgCoord(1, 0), said);
+		Assert.Equal(2, Array.FindAll(IgUnit.units, u => u.statId == "KOR_FlameTurret").Length);
+		Assert.Null(IgGameObjectReference.Find("Hatch1L"));
+		MissionWalk(assault, new IgCoord(0, 2), said);
+		SkirmishTests.AiTurn();
+		IgCombat.DropObject part = Array.Find(IgCombat.i.GetDropObjects(), o => o.skill == moro.parms.secondaryA);
+		Assert.Equal(new[] { "s_moro_rockets: " }, hits);
+		Assert.Equal(new IgCoord(2, 0), part.coords[0]);
+		Assert.Equal("3", Util.GetComponentInChildrenSafe<SpriteText>(part.fx).text);
+		SkirmishTests.AiTurn();
+		Assert.Equal("2", Util.GetComponentInChildrenSafe<SpriteText>(part.fx).text);
+		SkirmishTests.AiTurn();
+		Assert.Equal(1, part.turns);
+		// the assault steps on the part before it lands
+		MissionWalk(assault, new IgCoord(2, 0), said);
+		int health = assault.health;
+		SkirmishTests.AiTurn();
+		Assert.Equal(health - 4, assault.health);
+		Assert.Contains("p_moro_rocket_blast: CHA_Assault_1", hits);
+		Assert.Null(IgCombat.i.FindDropObjectAt(new IgCoord(2, 0)));
+
+		// triggerA: the machine gun fires over its side's zone
+		hits.Clear();
+		MissionWalk(sniper, new IgCoord(0, 6), said);
+		int total = assault.health + sniper.health;
+		SkirmishTests.AiTurn();
+		Assert.Contains(hits, h => h.StartsWith("p_moro_machinegun: CHA_"));
+		Assert.True(assault.health + sniper.health < total);
+
+		// trigger2: the flame throwers come out and the active one burns the assault in its zone
+		hits.Clear();
+		MissionWalk(assault, new IgCoord(3, 1), said);
+		Assert.Contains("s_moro_flamethrower: CHA_Assault_1", hits);
+
+		for (int turn = 0; turn < 6 && moro.alive; ++turn)
 		{
 			if (turn > 0)
 				SkirmishTests.AiTurn();
-			foreach (IgUnit soldier in team)
-				while (moro.alive && IgCombat.i.TryUseSkill(soldier.parms.primary, moro))
+			foreach (IgUnit soldier in new[] { assault, sniper })
+				while (moro.alive && soldier.alive && IgCombat.i.TryUseSkill(soldier.parms.primary, moro))
 					RunWithDialog(() => game.IsIdle(false), said);
 		}
 		Assert.True(moro.dead);
@@ -205,6 +266,62 @@ public class StoryMissionTests : GameTest
 		Assert.Equal(IgGameState.VICTORY, game.gameState);
 		Assert.Equal("No... This cannot be...", said[0]);
 		Assert.True(IgPlayerProfile.i.IsMissionComplete("KNDR_5"));
+		Assert.Empty(errors);
+	}
+
+	// The soldier walks as the player has him, and what his step brings plays out for half a minute (the dialogs said on the way)
+	static void MissionWalk(IgUnit unit, IgCoord cell, List<string> said)
+	{
+		BossAiTests.Walk(unit, cell);
+		int frames = 0;
+		RunWithDialog(() => ++frames > 900, said);
+	}
+
+	// A spawn of the level that the mission spawns itself, with the cells the unit stands on
+	static IgSpawn MissionSpawn(string statId, int row, int col, string zoneName)
+	{
+		IgSpawn spawn = BattleLevel.AddSpawn(false, statId, IgGrid.i.CalcCellCenter(row, col));
+		spawn.auto = false;
+		spawn.unitZone = Zone(zoneName, row, row, col, col);
+		return spawn;
+	}
+
+	// A flame turret of the mission: its spawn (its flame on the cell before it) and its hatch
+	static KNDR_Mission_5.FlameTurret Turret(string name, int row, int col)
+	{
+		IgSpawn spawn = MissionSpawn("KOR_FlameTurret", row, col, "TurretCells" + name);
+		spawn.skillZones = new[] { new IgUnit.SkillZone { skillId = "primary", zone = Zone("Flame" + name, row - 1, row - 1, col, col) } };
+		GameObject hatch = new GameObject("Hatch" + name);
+		hatch.SetActive(false);
+		Views.Set(hatch.AddComponent<IgGameObjectReference>(), "id", "Hatch" + name);
+		hatch.SetActive(true);
+		return new KNDR_Mission_5.FlameTurret { spawn = spawn, hatchRef = "Hatch" + name };
+	}
+
+	// A flame thrower of the mission: its model (found by reference) and the cells it burns
+	static KNDR_Mission_5.FlameThrower FlameThrower(string name, params IgCoord[] cells)
+	{
+		GameObject model = new GameObject("FlameThrower" + name);
+		model.SetActive(false);
+		Animation animation = model.AddComponent<Animation>();
+		animation.AddClip(new AnimationClip { name = "in" }, "in");
+		animation.AddClip(new AnimationClip { name = "primary" }, "primary");
+		Views.Set(model.AddComponent<IgGameObjectReference>(), "id", "FlameThrower" + name);
+		model.SetActive(true);
+		IgZone zone = new GameObject("FlameZone" + name).AddComponent<IgZone>();
+		zone.cells = cells;
+		return new KNDR_Mission_5.FlameThrower { modelRef = "FlameThrower" + name, zone = zone };
+	}
+
+	static IgZone Zone(string name, int rowFrom, int rowTo, int colFrom, int colTo)
+	{
+		IgZone zone = new GameObject(name).AddComponent<IgZone>();
+		var cells = new List<IgCoord>();
+		for (int row = rowFrom; row <= rowTo; ++row)
+			for (int col = colFrom; col <= colTo; ++col)
+				cells.Add(new IgCoord(row, col));
+		zone.cells = cells.ToArray();
+		return zone;
 	}
 
 	static void SetField(object target, string name, object value)

@@ -77,7 +77,7 @@ namespace LORROTEC.FendeTia.Ai.Units
 	    {
 		    if (unit.StatId == "ELDEDEX_BOSS_Machinegun")
 				return new EldedexBossMachinegunAi(unit, _locator);
-		    if (unit.StatId == "KOR_BOSS_grenade")
+		    if (unit.StatId == "KOR_BOSS_Grenade")
 			    return new KorBossGrenadeAi(unit, _locator);
 			if (unit.StatId == "KOR_FlameTurret")
 				return new KorFlameTurretAi(unit, _locator);

@@ -182,7 +182,8 @@ namespace LORROTEC.FendeTia.Ai
 				return;
 			}
 
-			if (!_turnInProgress || !IsWorldIdle())
+			// the team plays once the mission script has started its turn
+			if (!_turnInProgress || !IgSingletonMonoBehaviour<IgGame>.i.isTurnStarted || !IsWorldIdle())
 				return;
 
 			RefreshAgents(_lastUnit);

@@ -140,6 +140,12 @@ public class IgGame : IgSingletonMonoBehaviour<IgGame>
 		get { return pause.locked || pauseByMission.locked; }
 	}
 
+	// The mission script has started the turn (StartTurn): its team may play
+	public bool isTurnStarted
+	{
+		get { return turnStarted; }
+	}
+
 	public bool EnableSpawnIndication
 	{
 		get { return MissionScript != null && MissionScript.EnableSpawnIndication(); }
