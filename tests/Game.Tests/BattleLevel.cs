@@ -99,8 +99,9 @@ public class BattleLevel
 		game.AddComponent<IgAi>();
 		GameObject hud = (GameObject)Object.Instantiate(Resources.Load("Prefabs/UI/Combat/CombatUI"));
 		hud.name = "CombatUI";
-		// the scene's UIManager takes the input through the HUD's camera
-		new GameObject("UIManager").AddComponent<UIManager>().uiCameras = new[] { new EZCameraSettings { camera = hud.GetComponent<Camera>() } };
+		// the scene's UIManager takes the input through the HUD's camera, its rays on the layers the camera sees
+		Camera camera = hud.GetComponent<Camera>();
+		new GameObject("UIManager").AddComponent<UIManager>().uiCameras = new[] { new EZCameraSettings { camera = camera, mask = camera.cullingMask } };
 	}
 
 	// A spawn point of the level (a map's letter, or any unit a test places)

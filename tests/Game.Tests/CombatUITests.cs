@@ -36,19 +36,22 @@ public class CombatUITests : GameTest
 		Assert.Equal(new[] { "AI Waiting", "Player Normal" }, turns);
 	}
 
-	// The pause menu closed, the item bar eases back to its item: the end turn button takes the player's tap meanwhile
+	// In a mission started from the main menu after the game's start (its loading screen kept), the back key in the
+	// pause menu resumes the play; the item bar eases back to its item, and once it stands still the end turn button
+	// takes the player's tap
 	[Fact]
-	public void EndTurnTakesATapRightAfterThePauseMenuCloses()
+	public void BackKeyInThePauseMenuResumesThePlay()
 	{
-		BattleLevel.Load(BattleTests.BuildScene);
+		StartMissionAfterTheStart();
 		IgCombatUI hud = IgCombatUI.i;
 		EngineHost.RunFrames(60);
 		Assert.True(Views.Tap(hud.IngameMenuButton.button));
 		EngineHost.RunFrames(60);
-		Views.Tap(Views.Get<IgGUIInputHelper>(IgGamePauseMenu.i, "backButton"));
-		for (int frame = 0; frame < 60 && IgGame.i.isPaused; ++frame)
-			EngineHost.RunFrame();
+		Assert.True(IgGame.i.isPaused);
 
+		EngineHost.PressKey(KeyCode.Escape);
+		Views.Run(1f);
+		Assert.False(IgGame.i.isPaused);
 		Assert.True(Views.Tap(hud.NextTurnButton.button));
 		Assert.Equal(IgControlButtonBase.State.Waiting, hud.NextTurnButton.CurrentState);
 	}
@@ -94,6 +97,22 @@ public class CombatUITests : GameTest
 		parameters.mission = IgDatabase.i.GetMissionByIdentificator("ELDEDEX_1");
 		parameters.SetupTeam();
 		IgMissionLoader.LoadMission(parameters);
+		RunUntilCombat();
+	}
+
+	// The game's start (behind the licence check) to the main menu, where the player takes the first mission with his
+	// team (Play, GO, GO); the mission loaded through the start's loading screen, run until the combat
+	internal static void StartMissionAfterTheStart()
+	{
+		StartTests.StartBehindTheLicence();
+		for (int frame = 0; frame < 600 && Application.loadedLevelName != MenuScene.name; ++frame)
+			EngineHost.RunFrame();
+		EngineHost.RunFrames(200);
+		AddMissionLevel("ELDEDEX_Mission_1");
+		IgMainMenu_Logic menu = UnityEngine.Object.FindObjectOfType<IgMainMenu_Logic>();
+		MenuViews.Press(menu.demoLogic.playbtn);
+		MenuViews.Press(menu.missionsLogic.goButton);
+		MenuViews.Press(menu.teamLogic.goButton);
 		RunUntilCombat();
 	}
 

@@ -72,16 +72,21 @@ public class CreditsTests : GameTest
 		Assert.Equal("Thank you for playing!", RowText(credits.list, 3));
 		Assert.StartsWith("Title", credits.list.GetItem(3).gameObject.name);
 
-		// it rolls by itself to the last row (re-aimed each second, the roll being no scroll of the player), and
-		// reaching it completes the achievement for reading the credits (the flag of that achievement is static and
-		// only the credits set it: a run of the game sets it once)
+		// it rolls by itself to the last row, and reaching it completes the achievement for reading the credits (the
+		// flag of that achievement is static and only the credits set it: a run of the game sets it once); it stands
+		// there a while, then starts again from the top
 		for(int frame = 0; frame < 100 && credits.list.ScrollPosition <= 0f; frame++)
 			EngineHost.RunFrames(1);
 		EngineHost.RunFrames((int)(1.2f / EngineHost.frameTime));
 		Assert.InRange(credits.list.ScrollPosition, 0.01f, 0.45f);
 		Assert.False(IgAchievementsManager.i.GetAchievementById("ACH_CURIOUS").complete);
-		EngineHost.RunFrames((int)((credits.oneTime * 4 + 2f) / EngineHost.frameTime));
+		EngineHost.RunFrames((int)(credits.oneTime * 4 / EngineHost.frameTime));
+		Assert.Equal(1f, credits.list.ScrollPosition, 3);
 		Assert.True(IgAchievementsManager.i.GetAchievementById("ACH_CURIOUS").complete);
+		Views.Run(1.5f);
+		Assert.Equal(1f, credits.list.ScrollPosition, 3);
+		Views.Run(1.5f);
+		Assert.InRange(credits.list.ScrollPosition, 0f, 0.45f);
 
 		Tap(back);
 		EngineHost.RunFrames(30);

@@ -27,6 +27,8 @@ public abstract class GameTest : IDisposable
 
 	public virtual void Dispose()
 	{
+		// the cloud manager is static (the start sets it up): the next tests start without this cloud
+		IgCloudManager.CloseCloud();
 		EngineHost.Reset();
 		ResetSingletons();
 		if(Directory.Exists(dataPath))

@@ -85,11 +85,12 @@ public class ItemTests : GameTest
 		Assert.Equal("3", medikit.Find("count").GetComponent<SpriteText>().Text);
 	}
 
-	// The back key in the battle's shop closes it, and the battle goes on
+	// In a mission started from the main menu after the game's start (its loading screen kept), the back key in the
+	// battle's shop closes it, and the battle goes on
 	[Fact]
 	public void BackKeyClosesTheBattleShop()
 	{
-		BattleLevel.Load(BattleTests.BuildScene);
+		CombatUITests.StartMissionAfterTheStart();
 		IgShopListItem shop = IgCombatUI.i.Shop;
 		TapBar(GameObject.Find("i_medikit_1").transform);
 		Assert.True(shop.isActive);

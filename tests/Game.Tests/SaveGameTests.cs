@@ -82,7 +82,8 @@ public class SaveGameTests : GameTest
 
 		var turns = new System.Collections.Generic.List<string>();
 		game.TurnStartEvent += () => turns.Add(combat.turn + " " + combat.turnTeam.name);
-		EngineHost.RunFrames(3);
+		// the player taps once the item bar, eased to its item, stands still
+		Views.Run(0.5f);
 		Assert.True(UIManager.instance.Tap((IUIObject)IgCombatUI.i.NextTurnButton.button.Control));
 		for (int frame = 0; frame < 2000 && turns.Count < 2; ++frame)
 			EngineHost.RunFrame();

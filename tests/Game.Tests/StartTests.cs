@@ -38,18 +38,11 @@ public class StartTests : GameTest
 		Assert.False(IgUtils.waitSystemMessage);
 	}
 
-	public override void Dispose()
-	{
-		// the cloud manager is static: the next tests start without this cloud
-		IgCloudManager.CloseCloud();
-		base.Dispose();
-	}
-
 	// The Start scene played behind the licence check (which refuses, and which nothing passes): the start's own
 	// coroutine is stopped at the check's answer and the start goes on as GameStart goes on after it: the loading screen
 	// (in art mode) and the message box come, the statistics session starts, the cloud is set up, and the private
 	// LoadingResources readies the bundles and goes on (a saved battle, the main menu)
-	static IgStartGame StartBehindTheLicence()
+	internal static IgStartGame StartBehindTheLicence()
 	{
 		EngineHost.levels.Add("Start");
 		EngineHost.levels.Add(MenuScene.name);

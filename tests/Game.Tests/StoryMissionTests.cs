@@ -99,24 +99,38 @@ public class StoryMissionTests : GameTest
 		Assert.False(IgPlayerProfile.i.IsMissionComplete("KNDR_1"));
 	}
 
-	// The player owns a phoenix, given as the first tutorial gives it: the team fallen, the defeat box opens the item
-	// bar on it; a tap on the phoenix brings the fallen back to the fight with their health, the box goes and the
-	// phoenix leaves the store
+	// The player owns a phoenix, given as the first tutorial gives it, and a second medikit (the item bar holds more
+	// items than it shows): the team fallen, the defeat box opens the item bar on the phoenix, which flashes once the
+	// bar stands still; a tap on the phoenix brings the fallen back to the fight with their health, the box goes and
+	// the phoenix leaves the store
 	[Fact]
 	public void PhoenixOfTheDefeatBoxBringsTheFallenTeamBack()
 	{
 		IgPlayerProfile.i.AddShopItem(IgDatabase.ShopItem.i_phoenix, 1);
+		IgPlayerProfile.i.AddShopItem("i_medikit_2", 1);
 		LoadMission<KNDR_Mission_1>("KNDR_Mission_1");
 		IgGame game = IgGame.i;
 		IgCombatUI hud = IgCombatUI.i;
 		RunWithDialog(() => game.gameState == IgGameState.COMBAT, new List<string>());
+		Transform item = GameObject.Find(IgDatabase.ShopItem.i_phoenix).transform;
+		bool flashed = false;
+		item.Find("effect").GetComponent<UIPanel>().onBringIn += () => flashed = true;
 		IgUnit[] team = Array.FindAll(IgUnit.units, u => u.team.isPlayerTeam);
 		foreach (IgUnit unit in team)
 			unit.Kill(IgUnit.DieReason.Unknown);
-		EngineHost.RunFrames(100);
+		UIScrollList bar = hud.ItemsPanel.scroll;
+		int still = 0;
+		for (int frame = 0; frame < 100 && !flashed; ++frame)
+		{
+			float position = bar.ScrollPosition;
+			EngineHost.RunFrame();
+			still = bar.ScrollPosition == position ? still + 1 : 0;
+		}
 		Assert.True(hud.DefeatBox.IsShow);
+		Assert.Equal(1f, bar.ScrollPosition);
+		Assert.InRange(still * EngineHost.frameTime, 0.7f, 1f);
 
-		UIButton phoenix = GameObject.Find(IgDatabase.ShopItem.i_phoenix).transform.Find("button").GetComponent<UIButton>();
+		UIButton phoenix = item.Find("button").GetComponent<UIButton>();
 		Assert.True(UIManager.instance.Send(phoenix, POINTER_INFO.INPUT_EVENT.PRESS));
 		EngineHost.RunFrames(10);
 		Assert.True(UIManager.instance.Send(phoenix, POINTER_INFO.INPUT_EVENT.TAP));

@@ -417,10 +417,10 @@ public class UIScrollList : MonoBehaviour, IUIObject
 		easing = true;
 	}
 
-	// A drag of the player scrolls it; a scroll the code eases it through does not count
+	// A drag of the player scrolls it, and so does a scroll the code eases it through
 	public bool IsScrolling
 	{
-		get { return dragging; }
+		get { return easing || dragging; }
 	}
 
 	// The item nearest the middle of the viewable area
