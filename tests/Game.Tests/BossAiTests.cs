@@ -39,7 +39,7 @@ public class BossAiTests : GameTest
 		return spawn;
 	}
 
-	static IgCoord[] Cells(int rowFrom, int rowTo, int colFrom, int colTo)
+	internal static IgCoord[] Cells(int rowFrom, int rowTo, int colFrom, int colTo)
 	{
 		var cells = new List<IgCoord>();
 		for (int row = rowFrom; row <= rowTo; ++row)

@@ -330,11 +330,7 @@ public class StoryMissionTests : GameTest
 	static IgZone Zone(string name, int rowFrom, int rowTo, int colFrom, int colTo)
 	{
 		IgZone zone = new GameObject(name).AddComponent<IgZone>();
-		var cells = new List<IgCoord>();
-		for (int row = rowFrom; row <= rowTo; ++row)
-			for (int col = colFrom; col <= colTo; ++col)
-				cells.Add(new IgCoord(row, col));
-		zone.cells = cells.ToArray();
+		zone.cells = BossAiTests.Cells(rowFrom, rowTo, colFrom, colTo);
 		return zone;
 	}
 
