@@ -86,19 +86,39 @@ public class ItemTests : GameTest
 	}
 
 	// In a mission started from the main menu after the game's start (its loading screen kept), the back key in the
-	// battle's shop closes it, and the battle goes on
+	// battle's shop closes it; opened again without the coins for a pack, the back key takes the no-money message
+	// away and leaves the shop, where a pack then bought lands in the bar; the battle goes on
 	[Fact]
 	public void BackKeyClosesTheBattleShop()
 	{
 		CombatUITests.StartMissionAfterTheStart();
 		IgShopListItem shop = IgCombatUI.i.Shop;
-		TapBar(GameObject.Find("i_medikit_1").transform);
+		Transform medikit = GameObject.Find("i_medikit_1").transform;
+		TapBar(medikit);
 		Assert.True(shop.isActive);
 
 		EngineHost.PressKey(KeyCode.Escape);
 		Views.Run(1f);
 		Assert.False(shop.isActive);
 		Assert.False(IgCombatUI.i.isPaused);
+
+		IgPlayerProfile.i.SpentMoney(IgPlayerProfile.i.money, IgReasonForSpending.PurchaseItem);
+		TapBar(medikit);
+		IgNoMoneyMessage noMoney = shop.GetComponentInChildren<IgNoMoneyMessage>(true);
+		Assert.True(Views.Tap(shop.buttonThree[0].button));
+		Assert.True(noMoney.IsShow);
+		EngineHost.PressKey(KeyCode.Escape);
+		Views.Run(1f);
+		Assert.False(noMoney.IsShow);
+		Assert.True(shop.isActive);
+
+		IgPlayerProfile.i.AddMoney(1000);
+		Assert.True(Views.Tap(shop.buttonThree[1].button));
+		Assert.Equal(1000 - 800, IgPlayerProfile.i.money);
+		Views.Run(2f);
+		Assert.False(shop.isActive);
+		Assert.False(IgCombatUI.i.isPaused);
+		Assert.Equal("3", medikit.Find("count").GetComponent<SpriteText>().Text);
 		Assert.True(Views.Tap(IgCombatUI.i.NextTurnButton.button));
 		Assert.Equal(IgControlButtonBase.State.Waiting, IgCombatUI.i.NextTurnButton.CurrentState);
 	}
