@@ -73,7 +73,7 @@ namespace LORROTEC.FendeTia.Ai.Units.Behaviours
 					return null;
 				}
 
-				var moveRadius = Mathf.CeilToInt((unit.Ap - skill.actualUseCost) / (2f * unit.MoveCost));
+				var moveRadius = Mathf.FloorToInt((unit.Ap - skill.actualUseCost) / (2f * unit.MoveCost));
 				var graph = IgSingletonMonoBehaviour<IgGame>.instance.graph;
 
 				var nodes = graph.FindReachableNodes(unit.Coord, moveRadius, nodeIndex =>
