@@ -174,13 +174,13 @@ namespace LORROTEC.FendeTia.AI.Units
         /// <summary> Стоимость дополнительного навыка A </summary>
         public int SecondaryACost
         {
-            get { return _unit.parms.secondaryA.actualUseCost; }
+            get { return _unit.parms.secondaryA != null ? _unit.parms.secondaryA.actualUseCost : 0; }
         }
 
         /// <summary> Стоимость дополнительного навыка B </summary>
         public int SecondaryBCost
         {
-            get { return _unit.parms.secondaryB.actualUseCost; }
+            get { return _unit.parms.secondaryB != null ? _unit.parms.secondaryB.actualUseCost : 0; }
         }
 
         /// <summary> Дальность основного навыка </summary>
