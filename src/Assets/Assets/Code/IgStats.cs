@@ -1302,6 +1302,7 @@ public class IgStats
 
 		if (IgApp.canUse)
 		{
+			IgApp.i.AddPulse(Pulse5, 0.2f);
 			IgApp.i.AddPulse(Pulse60, 60f);
 		}
 
