@@ -382,7 +382,7 @@ public partial class IgMissionScript {
 
 	public static bool AllSquadEnemiesIsDead(string squad) {
 		return !IgUnit.units.Any((u) => {
-			return u.originalTeam.isAITeam && u.visualAlive && u.squad == squad;
+			return u != null && u.originalTeam.isAITeam && u.visualAlive && u.squad == squad;
 		});
 	}
 	
