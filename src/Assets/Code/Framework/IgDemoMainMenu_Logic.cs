@@ -486,7 +486,7 @@ public class IgDemoMainMenu_Logic : MonoBehaviour
         ShowButton(comics, showOtherButton_ && !IgApp.isDemoVersion && !NeedShowComics());
         ShowButton(playHSbtn, showOtherButton_ && !IgApp.isDemoVersion && IgSingletonClassic<IgPlayerProfile>.i.IsFirstTutorialComplete());
 
-        StartCoroutine(PlaySpecialIdle());
+        StartCoroutine("PlaySpecialIdle");
         //test ammunition icons
         IgSingletonClassic<IgDatabase>.i.CheckAmmunitionIcons();
     }
