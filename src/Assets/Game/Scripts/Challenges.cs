@@ -791,7 +791,7 @@ public static class IgChallenges
 
 		public int OnGameEvent(IgGameEvent.Death evnt)
 		{
-			if (IsPlayerUnit(evnt.victim) && evnt.skill.id == "w_kor_boss_rockets")
+			if (IsPlayerUnit(evnt.victim) && evnt.skill != null && evnt.skill.id == "w_kor_boss_rockets")
 			{
 				++count;
 				if (count > countMax)
