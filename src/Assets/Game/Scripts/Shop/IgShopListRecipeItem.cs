@@ -363,6 +363,11 @@ public class IgShopListRecipeItem
 
         public static bool CanRecipeMoney(IgDatabase.Recipe validRecipe)
         {
+            if (validRecipe == null)
+            {
+                return false;
+            }
+
             for (int i = 0; i < validRecipe.RecipeFrom.Length; i++)
             {
                 if (validRecipe.RecipeFrom[i]
