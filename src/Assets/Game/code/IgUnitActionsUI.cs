@@ -552,8 +552,7 @@ public class IgUnitActionsUI : MonoBehaviour
 					btn.SetupActionsLong(() => IgBossStuff.DesperadoSecondaryATest(ssp.skill.owner), tapAndHold, null, null);
 				} else if (ssp.skill.id == "w_eldedex_boss_machinegun_3") {
 					btn.SetupActionsLong(() => IgBossStuff.DesperadoSecondaryB(ssp.skill.owner), tapAndHold, null, null);
-				}
-				if (ssp.skill.id == "w_sam_boss_assault_3") {
+				} else if (ssp.skill.id == "w_sam_boss_assault_3") {
 					btn.SetupActionsLong(() => IgBossStuff.AdenAngerHealth(ssp.skill.owner), tapAndHold, null, null);
 				} else if (ssp.item != -1) {
 					btn.SetupActionsLong(() => {
