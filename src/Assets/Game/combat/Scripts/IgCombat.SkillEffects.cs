@@ -344,6 +344,9 @@ public partial class IgCombat
         }
     }
 
+    [DoNotSerialize]
+    Dictionary<KeyValuePair<SkillEffect, IgUnit>, int[]> ammunitionArmorGains = new Dictionary<KeyValuePair<SkillEffect, IgUnit>, int[]>();
+
     public IgCombat.SkillEffect GetSkillEffect(IgSkill skill)
     {
         foreach (var e in skillEffects)
@@ -553,8 +556,11 @@ public partial class IgCombat
             {
                 if (skillEffect.skill.pierce < 0)
                 {
+                    int oldMaxArmor = target.parms.maxArmor;
+                    int oldStateArmor = target.stateArmor;
                     target.parms.maxArmor = Mathf.Min(target.parms.maxArmor - skillEffect.skill.pierce, 9);
                     target.stateArmor = Mathf.Min(target.stateArmor - skillEffect.skill.pierce, 9);     
+                    ammunitionArmorGains[new KeyValuePair<SkillEffect, IgUnit>(skillEffect, target)] = new int[] { target.parms.maxArmor - oldMaxArmor, target.stateArmor - oldStateArmor };
                 }
             }
 
@@ -663,8 +669,19 @@ public partial class IgCombat
 
         if (skillEffect.skill.ammunitionEffect && skillEffect.skill.pierce < 0)
         {
-            target.parms.maxArmor = Mathf.Max(target.parms.maxArmor + skillEffect.skill.pierce, 0);
-            target.stateArmor = Mathf.Max(target.stateArmor + skillEffect.skill.pierce, 0);
+            var armorKey = new KeyValuePair<SkillEffect, IgUnit>(skillEffect, target);
+            int[] armorGain;
+            if (ammunitionArmorGains.TryGetValue(armorKey, out armorGain))
+            {
+                ammunitionArmorGains.Remove(armorKey);
+                target.parms.maxArmor = Mathf.Max(target.parms.maxArmor - armorGain[0], 0);
+                target.stateArmor = Mathf.Max(target.stateArmor - armorGain[1], 0);
+            }
+            else
+            {
+                target.parms.maxArmor = Mathf.Max(target.parms.maxArmor + skillEffect.skill.pierce, 0);
+                target.stateArmor = Mathf.Max(target.stateArmor + skillEffect.skill.pierce, 0);
+            }
         }
 
         target.RemoveSkillEffectChanges(skillEffect);
