@@ -108,7 +108,7 @@ public partial class IgCombat
         int change;
         if (amount > 0)
         {
-            if (!skill.isArmorRegen)
+            if (skill == null || !skill.isArmorRegen)
                 change = unit.AddAdditionalArmor(amount);
             else
             {    
@@ -136,7 +136,7 @@ public partial class IgCombat
             return;
 
         IgGameEvent.Damage evt = new IgGameEvent.Damage();
-        evt.attacker = skill.owner;
+        evt.attacker = (skill == null) ? null : skill.owner;
         evt.target = unit;
         evt.armor = -change;
         evt.returnFire = thisIsReturnFire;
