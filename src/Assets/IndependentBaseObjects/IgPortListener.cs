@@ -60,7 +60,7 @@ public static class IgPortListener
 		TcpListener listener;
 		try
 		{
-			listener = new TcpListener(IPAddress.Any, port);
+			listener = new TcpListener(IPAddress.Loopback, port);
 			listener.Start();
 		}
 		catch (SocketException e)
