@@ -1042,6 +1042,8 @@ public class IgUnitResources : MonoBehaviour
                 };
 
                 IgUtils.FindRecursively(m, onFind);
+                if (to)
+                    break;
             }
         }
 
@@ -1071,6 +1073,8 @@ public class IgUnitResources : MonoBehaviour
                 };
 
                 IgUtils.FindRecursively(m, onFind);
+                if (recoilFx)
+                    break;
             }
         }
 
@@ -1102,7 +1106,8 @@ public class IgUnitResources : MonoBehaviour
         if (skillIdx != -1 && skillsResources[skillIdx].skillModels != null)
         {
             foreach (var m in skillsResources[skillIdx].skillModels)
-                explosionFx = m.GetComponentInChildren<IgCameraFxExplosion>();
+                if (!explosionFx)
+                    explosionFx = m.GetComponentInChildren<IgCameraFxExplosion>();
         }
 
         return explosionFx;
