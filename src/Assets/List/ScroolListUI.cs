@@ -274,7 +274,7 @@ namespace UI4
                 if( bar.numberOfSteps <= 1 )
                     bar.value = 0;
                 else 
-                    bar.value = slider.value / ( bar.numberOfSteps - 1 );
+                    bar.value = mode == Mode.FLOAT ? slider.value : slider.value / ( bar.numberOfSteps - 1 );
             }
         }
         void OnChangeBar( float v )
@@ -351,7 +351,8 @@ namespace UI4
                 return;
             var et = elements[ ind ];
             elements.RemoveAt( ind );
-            et.gameObject.DestroyImmediateSafe();
+            if( dest )
+                et.gameObject.DestroyImmediateSafe();
             OrderElements();
             UpdateActivation(true);
             UpdateSlider();
