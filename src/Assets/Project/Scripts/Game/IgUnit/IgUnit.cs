@@ -3204,7 +3204,7 @@ public class IgUnit : MonoBehaviour, IgModTagged
 		if (_desc == null)
 		{
 			desc.statId = statId;
-			tempUnit.SetDefaultAmmunition();
+			desc.ammunitions = IgUtils.ArrayClone(IgSingletonClassic<IgDatabase>.instance.GetDefaultAmmunition(statId));
 		}
 		else
 		{
