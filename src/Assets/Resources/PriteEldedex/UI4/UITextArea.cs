@@ -78,7 +78,7 @@ namespace UI4
 
             while (!string.IsNullOrEmpty(s) && (index = s.IndexOf("[#")) != -1)
             {
-                int endColor = s.IndexOf(']');
+                int endColor = s.IndexOf(']', index);
 
                 if (endColor == -1)
                     break;
