@@ -78,10 +78,11 @@ namespace LORROTEC.FendeTia.Ai
                 return;
             if (cameraThread != null)
             {
-                if (cameraThread.finished && !Unit.IsDead)
+                if (cameraThread.finished)
                 {
                     cameraThread = null;
-                    Attack();
+                    if (!Unit.IsDead)
+                        Attack();
                 }
             }
             else if (!Unit.IsBusy() && Unit.IsDead)
