@@ -118,6 +118,7 @@ public class IgAiTaskFollowPath : IgAiTask
 			}
 			else
 			{
+				this.deadUnitIdx = this.nextDeadUnitIdx;
 				deadUnitOnPath.unit.BuryDeadBody(this.unit);
 			}
 		}
