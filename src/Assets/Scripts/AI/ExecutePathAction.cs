@@ -97,6 +97,7 @@ namespace LORROTEC.FendeTia.Ai.Actions
                 if (Unit.Ap < Unit.MoveCost)
                 {
                     State = AiActionState.NoMoreAp;
+                    return;
                 }
                 if (WasInterrupted())
                 {
