@@ -76,7 +76,7 @@ public class IgCameraOutline : IgSingletonMonoBehaviour<IgCameraOutline>
         bool result = false;
         for (var gi = 0; gi < _outlineGroups.Length; gi++)
         {
-            var outlineGroup = _outlineGroups[gi];
+            ref var outlineGroup = ref _outlineGroups[gi];
             if (!outlineGroup.enabled) continue;
             if (outlineGroup.fullContour != fullContour) continue;
             IgUtils.ArrayRemoveIf(ref outlineGroup.objects, i => i.obj == null);
@@ -98,7 +98,7 @@ public class IgCameraOutline : IgSingletonMonoBehaviour<IgCameraOutline>
     {
         for (var gi = 0; gi < _outlineGroups.Length; gi++)
         {
-            var outlineGroup = _outlineGroups[gi];
+            ref var outlineGroup = ref _outlineGroups[gi];
             if (!outlineGroup.enabled) continue;
             IgUtils.ArrayRemoveIf(ref outlineGroup.objects, i => i.obj == null);
             foreach (var outlineObject in outlineGroup.objects)
