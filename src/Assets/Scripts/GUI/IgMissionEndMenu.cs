@@ -1590,7 +1590,10 @@ public class IgMissionEndMenu : MonoBehaviour
 			if (!IgWWWInputHelper.CheckReachability(
 				new IgLocalizationTag(IgSingletonMonoBehaviour<IgShareDialog>.instance.err_netw_title),
 				new IgLocalizationTag(IgSingletonMonoBehaviour<IgShareDialog>.instance.err_netw_message)))
+			{
+				OnExitShare();
 				return;
+			}
 			IgSingletonMonoBehaviour<IgShareDialog>.i.ShowShot(text, OnExitShare,
 				IgShareDialog.ShowReason.MISSION_VICTORY);
 		}
