@@ -606,9 +606,10 @@ public class IgTeamIconList : MonoBehaviour
 	}
 #endregion
 
-	private void OnDisabled()
+	private void OnDisable()
 	{
-		this.RevertAllDragIconsToBasePosition();
+		if (this.wasStarted)
+			this.RevertAllDragIconsToBasePosition();
 	}
 
 	public void SetListState(IgUnit[] units)
