@@ -601,14 +601,13 @@ public class IgItemGamePlay : MonoBehaviour
 			id = scroll.SnappedItem.Index;
 
 		id = Mathf.Clamp(id + delta, 2, scroll.Count - 3);
+		storedItem = elements[id].Id;
 
 		if (id != scroll.SnappedItem.Index)
 		{
 			scroll.ScrollToItem(id, (Mathf.Abs(delta) > 1 ? Mathf.Min(0.5f, Mathf.Abs(delta) * 0.15f) : 0.15f));
 			IgGUIManager.i.PlaySoundClick(IgGUIManager.CLICKS.SLIDER1);
 		}
-		else
-			storedItem = elements[id].Id;
 	}
 
 	IEnumerator CoroutineScroll(bool isLeft)
@@ -640,7 +639,8 @@ public class IgItemGamePlay : MonoBehaviour
 		if (scroll.SnappedItem == null || scroll.AllInView)
 			return true;
 
-		ScrollToDelta(id - scroll.SnappedItem.Index);
+		int baseId = !string.IsNullOrEmpty(storedItem) ? elements.FindIndex(obj => obj.Id == storedItem) : -1;
+		ScrollToDelta(id - (baseId != -1 ? baseId : scroll.SnappedItem.Index));
 
 		return true;
 	}
