@@ -2417,7 +2417,7 @@ public class IgDatabase : IgSingletonClassic<IgDatabase>
 
 	public MissionWalkthrough FindMissionWalkthrough(string _mission, IgMissionDifficulty _difficulty, int _number)
 	{
-		return Array.Find(missionsWalkthrough, x => x.mission == _mission && x.difficulty == _difficulty && x.number > 0);
+		return Array.Find(missionsWalkthrough, x => x.mission == _mission && x.difficulty == _difficulty && x.number == _number);
 	}
 
 	public GeneralVariables GetGeneralVariables()
