@@ -1123,7 +1123,7 @@ public class IgGUIManager: IgSingletonMonoBehaviour<IgGUIManager>
 
 		public void UpdateImmediately(bool activate)
 		{
-			for (int i = 0; i < elements.Length; ++i)
+			for (int i = 0; elements != null && i < elements.Length; ++i)
 			{
 				Info e = elements[i];
 				if (e == null || !e.NeedUpdate() || e.gameObject == null)
@@ -1400,7 +1400,7 @@ public class IgGUIManager: IgSingletonMonoBehaviour<IgGUIManager>
 		{
 			var shadowArray = tex.GetPixels(x, 0, 1, height);
 			for (int y = 0; y < height && y < maxy; ++y)
-				if ((shadowArray[y].a) >= d)
+				if ((shadowArray[height - 1 - y].a) >= d)
 					maxy = y;
 		}
 		
