@@ -136,7 +136,7 @@ public class IgGoogleCloud : IDisposable, IgCloud
 					}
 					else
 					{
-						loadedData = null;
+						loadedData = GetSlot(key).loaded;
 					}
 				}
 				else
@@ -203,7 +203,7 @@ public class IgGoogleCloud : IDisposable, IgCloud
 
 		    yield return IgGoogleGameServices.SaveSnapshotToCloud(key, data, dataSlot.toSaveOwner, opResult);
 		    
-		    if (dataSlot.toSave == data)
+		    if (opResult.success && dataSlot.toSave == data)
 		        dataSlot.toSave = null;
 
 		    yield return null;
