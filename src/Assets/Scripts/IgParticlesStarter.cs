@@ -19,7 +19,7 @@ public class IgParticlesStarter : MonoBehaviour
                 }
             }
             e.Play();
-        });
+        }, true);
     }
     
     // Останавливает эффект без очищения точек.
@@ -47,7 +47,7 @@ public class IgParticlesStarter : MonoBehaviour
         });
     }
 
-    private void ProcessParticles(AnimationEvent animEvent, System.Action<ParticleSystem> action)
+    private void ProcessParticles(AnimationEvent animEvent, System.Action<ParticleSystem> action, bool spawnCopy = false)
     {
         ParticleSystem sys = null;
         if (animEvent.objectReferenceParameter != null)
@@ -66,10 +66,13 @@ public class IgParticlesStarter : MonoBehaviour
             }
             if (sys != null)
             {
-                var s = (ParticleSystem)Object.Instantiate(sys);
+                var s = spawnCopy ? (ParticleSystem)Object.Instantiate(sys) : sys;
                 if (s != null)
                 {
-                    s.Play();
+                    if (spawnCopy)
+                        s.Play();
+                    else
+                        action(s);
                 }
             }
         } 
