@@ -937,6 +937,7 @@ public class IgUnitAnimator : MonoBehaviour
             {
                 AnimationStopHook( animation );
                 AnimationCrossFade( animation, runCrossFade );
+                QueueRestoreIdleAnimation(runCrossFade);
                 ScheduleSpecialIdle(AnimationLength(animation));
                 return;
             }
