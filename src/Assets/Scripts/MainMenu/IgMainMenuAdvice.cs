@@ -191,7 +191,8 @@ public partial class IgMainMenuAdvice : MonoBehaviour
         timeLastChange = Time.time;
 
         numberTag = 0;
-		adviceTap.Add(false);
+		if (adviceTap.Count == 0)
+			adviceTap.Add(false);
 	
         adviceText.SetColor(textColor);
         adviceText.Text = IgLocalization.instance.GetString(new IgLocalizationTag(tagAdvice + numberTag));
