@@ -760,6 +760,7 @@ public class KNDR_Mission_5 : IgMissionScript
 
 	void ProcessRocketParts()
 	{
+		var decremented = new HashSet<IgCombat.DropObject>();
 		for (;;)
 		{
 			var objs = IgCombat.i.GetDropObjects();
@@ -772,6 +773,8 @@ public class KNDR_Mission_5 : IgMissionScript
 				if (o.skill != moro.parms.secondaryA)
 					continue;
 				if (o.turns == 0)
+					continue;
+				if (!decremented.Add(o))
 					continue;
 				--o.turns;
 				if (o.turns == 0)
