@@ -112,8 +112,19 @@ public class IgGUIDialog : IgSingletonMonoBehaviour<IgGUIDialog>
 
 	public void Clear()
 	{
+		bool wasActive = state != State.HIDE || phrasesQueue.Count > 0;
+		if (state != State.HIDE)
+			BlockLock--;
+		if (state == State.TONEXT && balloon.panel != null)
+			balloon.panel.AllActionsToNull();
 		phrasesQueue.Clear();
 		state = State.HIDE;
+		if (wasActive)
+		{
+			if (IgSingletonMonoBehaviour<IgNotificationUI>.isInstantiated)
+				IgSingletonMonoBehaviour<IgNotificationUI>.i.Enable(this);
+			Util.SetActiveRecursivelySafe(balloon.gameObject, false);
+		}
 	}
 
 	public bool CheckPhrase(int id)
