@@ -242,6 +242,7 @@ public class IndividualSet:Attribute
 			}
 
 			BlockAllCellsInfo(false);
+			blockUnitInfo = false;
 
 			selectableCell = null;
 			selectableUnit = null;
