@@ -76,7 +76,7 @@ public abstract class IgDragableScrollList<T> : MonoBehaviour where T : IgDragab
 		for (int i = 0; i < allButtons.Length; i++)
 		{
 			ref T b = ref allButtons[i];
-			b.SetDragable(false);
+			b.SetDragable(true);
 		}
 	}
 	//-------------------------------------------
