@@ -51,7 +51,7 @@ public class IgScreenPlacement : ScreenResizeUpdater, IUseCamera
         float ortho        = renderCamera.orthographicSize;
         float orthoByAspec = renderCamera.orthographicSize * renderCamera.aspect;
 
-        Vector3 pos = renderCamera.transform.worldToLocalMatrix * transform.position;
+        Vector3 pos = renderCamera.transform.worldToLocalMatrix.MultiplyPoint3x4( transform.position );
 
         switch ( verticalAlign )
         {
@@ -69,7 +69,7 @@ public class IgScreenPlacement : ScreenResizeUpdater, IUseCamera
             case HorizontalAlign.RIGHT  : pos.x =  orthoByAspec + x; break;
         }
 
-        transform.position = renderCamera.transform.localToWorldMatrix * pos;
+        transform.position = renderCamera.transform.localToWorldMatrix.MultiplyPoint3x4( pos );
     }
 
     void FindCamera()
