@@ -933,9 +933,11 @@ public abstract class IgTutorialScript : IgMissionScript, IgLocalize {
 		while (!IgSingletonMonoBehaviour<IgCombatUI>.i.IsUnitInfoOpen()) {
 			if (clickOther) {
 				UIManager.instance.SetInputFilter(p => CheckUIRayDialog(p));
+				DestroyTutorialPrefab(pref);
 				pref = CreateEnterUnitInfoFinger(_ally, button);
 				yield return otherClickDialog();
 				DestroyTutorialPrefab(pref);
+				pref = finger ? CreateEnterUnitInfoFinger(_ally, button) : null;
 				UIManager.instance.SetInputFilter(otherClickFilter);
 				clickOther = false;
 			}
