@@ -41,12 +41,14 @@ public class IgBlackout : IgSingletonMonoBehaviour<IgBlackout> {
 	public void Show() {
 		if(!shown) {
 			panel.BringIn();
-			panel.onBroughtIn += () => {
-				shown = true;
-				if (Complite != null)
-					Complite(true);
-			};
+			panel.onBroughtIn -= OnPanelBroughtIn;
+			panel.onBroughtIn += OnPanelBroughtIn;
 		}
+	}
+	private void OnPanelBroughtIn() {
+		shown = true;
+		if (Complite != null)
+			Complite(true);
 	}
 	public void ShowImmediate() {
 		if(!shown) {
@@ -57,12 +59,14 @@ public class IgBlackout : IgSingletonMonoBehaviour<IgBlackout> {
 	public void Hide() {
 		if(shown) {
 			panel.Dismiss();
-			panel.onDismissed += () => {
-				shown = false;
-				if (Complite != null)
-					Complite(false);
-			};
+			panel.onDismissed -= OnPanelDismissed;
+			panel.onDismissed += OnPanelDismissed;
 		}
+	}
+	private void OnPanelDismissed() {
+		shown = false;
+		if (Complite != null)
+			Complite(false);
 	}
 	
 	#endregion
