@@ -371,7 +371,7 @@ public class IgApp : IgSingletonMonoBehaviourAuto<IgApp>
         {
             bool newLevel = (i == 0 && fullLoadMode);
             bool lastID = (i == count - 1);
-            var sceneName = (lastID && fullLoadMode) ? name : geometry[i];
+            var sceneName = newLevel ? name : geometry[fullLoadMode ? i - 1 : i];
 
             all[ind++] = () => {
                 if (wasError)
@@ -400,7 +400,7 @@ public class IgApp : IgSingletonMonoBehaviourAuto<IgApp>
                 else
                     onLoadedLevel = null;
 
-                if (fullLoadMode)
+                if (newLevel)
                     lastLoadedLevel = sceneName;
 
                 return new IgAsyncOperationProgress(curLoading);
