@@ -87,7 +87,7 @@ public class IgAudioManager : IgSingletonMonoBehaviourAuto<IgAudioManager>
         smallSource.playOnAwake = false;
         smallSource.priority = 128;
         smallSource.pan = 0.0f;
-        smallSource.ignoreListenerVolume = true;
+        smallSource.ignoreListenerVolume = false;
         smallSource.volume = 1.0f;
 
         setMusicVolume(IgSingletonClassic<IgGameOptions>.instance.musicVolume);
@@ -208,7 +208,8 @@ public class IgAudioManager : IgSingletonMonoBehaviourAuto<IgAudioManager>
         else
         {
             isPlaying = true;
-            StartCoroutine(AudioCoroutine());
+            StopCoroutine("AudioCoroutine");
+            StartCoroutine("AudioCoroutine");
         }
         smallSource.Stop();
     }
@@ -317,6 +318,7 @@ public class IgAudioManager : IgSingletonMonoBehaviourAuto<IgAudioManager>
 					{
 						if (aSource.clip != null)
 							aSource.Stop();
+                        isPlaying = false;
                         yield break;
 					}
                 }
