@@ -83,7 +83,7 @@ public class IgCameraAnimator : MonoBehaviour {
 			if (thread == null) {
 				Activate();
 			}
-		} else if (thread != null) {
+		} else if (thread != null && !needDeactivate) {
 			Deactivate();
 		}
 	}
@@ -96,13 +96,13 @@ public class IgCameraAnimator : MonoBehaviour {
 			return;
 		}
 		
+		if (needDeactivate) {
+			 t -= IgUtils.RealTimeStep();
+		}
+		if (t < 0) {
+			t = 0;
+		}
 		if (animation.isPlaying) {
-			if (needDeactivate) {
-				 t -= IgUtils.RealTimeStep();
-			}
-			if (t < 0) {
-				t = 0;
-			}
 			target *= t;
 			zoom *= t;
 			pitch *= t;
