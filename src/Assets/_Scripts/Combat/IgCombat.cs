@@ -229,8 +229,7 @@ public partial class IgCombat : IgSingletonMonoBehaviour<IgCombat>
                         spawns.Add(diffSpawn);
 
                         // Count spawned units.
-                        if (!randomSpawn
-                            && (int)stat.clas < _limits.Length
+                        if ((int)stat.clas < _limits.Length
                             && _limits[(int)stat.clas] > 0
                             && !diffSpawn._ignoreSpawnLimit)
                             _limits[(int)stat.clas]--;
