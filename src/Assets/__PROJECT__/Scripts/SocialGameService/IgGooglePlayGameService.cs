@@ -205,8 +205,10 @@ public class IgGooglePlayGameService : IgSingletonMonoBehaviourAuto<IgGooglePlay
             return new IgFullProgress();
 
         if (waitingLogin == null)
+        {
             waitingLogin = new IgStepProgress(2);
-        StartCoroutine(WaitSignInResult());
+            StartCoroutine(WaitSignInResult());
+        }
         return waitingLogin;
     }
 

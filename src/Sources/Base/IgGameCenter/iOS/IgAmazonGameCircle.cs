@@ -172,8 +172,8 @@ public class IgAmazonGameCircle : IgSingletonMonoBehaviourAuto<IgAmazonGameCircl
         }
         if (waitingLogin == null) {
             waitingLogin = new IgStepProgress(3);
+            StartCoroutine(WaitSignInResult());
         }
-        StartCoroutine(WaitSignInResult());
         return waitingLogin;
     }
 
