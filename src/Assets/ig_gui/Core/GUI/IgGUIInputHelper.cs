@@ -86,7 +86,7 @@ public class IgGUIInputHelper : MonoBehaviour
 			}
 			if (control is UIStateToggleBtn)
 			{
-				return (control as UIStateToggleBtn).GetStateIndex("_state");
+				return (control as UIStateToggleBtn).GetStateIndex(_state);
 			}
 			else
 			{
