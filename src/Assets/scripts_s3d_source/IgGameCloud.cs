@@ -258,7 +258,12 @@ public static class IgGameCloud
                 }, IgLocalizationTag.empty, null);
             }
             else
+            {
+                if (needResume && IgCombatUI.isInstantiated)
+                    IgCombatUI.i.ResumeGame();
+
                 IgApp.i.InvokeAction(IgCloudManager.FinishShowSyncCloudDialog);
+            }
 
         return true;
     }
