@@ -271,7 +271,7 @@ public class IgChallengeActiveList : IgSingletonMonoBehaviour<IgChallengeActiveL
             }
         }
 
-        if (string.IsNullOrEmpty(lastChallengeId))
+        if (string.IsNullOrEmpty(lastChallengeId) || !System.Array.Exists(allbtns, b => b.Id == lastChallengeId))
         {
             ClickFunction(allbtns[0].Id);
         }
