@@ -376,7 +376,7 @@ public class IgSpawnList
 		}
 
 		if (waveSpawns.Count == 0) {
-			return false;
+			return true;
 		}
 
 		return true;
