@@ -390,7 +390,7 @@ public class IgAutoSpawn : MonoBehaviour
 		case SortParameters.FARTONEAR:
 			return -(IgCoord.ManhattanDistance(s, x.endPoint) - IgCoord.ManhattanDistance(s, y.endPoint));
 		default:
-			return UnityEngine.Random.Range(-1, 2);
+			return x.sortIndex - y.sortIndex;
 		}
 	}
 
