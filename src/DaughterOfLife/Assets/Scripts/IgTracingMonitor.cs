@@ -68,6 +68,9 @@ public class IgTracingMonitor
 
     private bool SetupSocket()
     {
+        if (socket != null)
+            socket.Close();
+
         try
         {
             socket = new TcpClient(host, port);
