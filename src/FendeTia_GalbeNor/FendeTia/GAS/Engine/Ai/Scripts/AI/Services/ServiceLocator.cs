@@ -354,7 +354,7 @@ namespace LORROTEC.FendeTia.Ai.Services
                     servicesStore.Add(reference);
                 }
 
-                servicesByType.Add(reference.GetType(), pair.Value);
+                servicesByType[reference.GetType()] = pair.Value;
             }
         }
     }
