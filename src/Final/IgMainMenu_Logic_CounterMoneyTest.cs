@@ -93,7 +93,8 @@ public class IgMainMenu_Logic_CounterMoneyTest : MonoBehaviour
 
             for (int i = 0; i < sts.Length; i++)
             {
-                if (string.Compare(sts[i].gameObject.name, newDigit.ToString()) > 0)
+                int index;
+                if (int.TryParse(sts[i].gameObject.name, out index) && index >= newDigit)
                 {
                     Destroy(sts[i].gameObject);
                 }
