@@ -126,8 +126,8 @@ public class IgIconsSet : IgIconsSetAbstract
 		if(_icons == null) return;
 		
 		foreach (UVAnimation atlasName in _icons.animations)
-			if(!iconsDictionary.ContainsKey(atlasName.name))
-				iconsDictionary.Add(atlasName.name, atlasName);
+			if(!iconsDictionary.ContainsKey(atlasName.name.ToUpper()))
+				iconsDictionary.Add(atlasName.name.ToUpper(), atlasName);
 	}
 	
 	#endregion

@@ -207,7 +207,7 @@ public class IgCharacterIconsSet : IgIconsSetAbstract {
 		}
 		for(int j = 0; j < variants.Length; ++j) {
 			for(int i = 0; i < icons.Length; ++i) {
-				string name = icons[i].name + variants[j].suffix;
+				string name = (icons[i].name + variants[j].suffix).ToUpper();
 				if(!iconsDictionary.ContainsKey(name)) {
 					iconsDictionary.Add(name, i + j * icons.Length);
 				}
