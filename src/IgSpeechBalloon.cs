@@ -533,13 +533,13 @@ public class IgSpeechBalloon : MonoBehaviour, IUseCamera
         case SpriteText.Anchor_Pos.Lower_Left:
         case SpriteText.Anchor_Pos.Lower_Center:
         case SpriteText.Anchor_Pos.Lower_Right:
-            localPosition.y = this.meshCenter.y + this.actualSize.y / 2f - this.marginBottom;
+            localPosition.y = this.meshCenter.y - this.actualSize.y / 2f + this.marginBottom;
             break;
 
         case SpriteText.Anchor_Pos.Upper_Left:
         case SpriteText.Anchor_Pos.Upper_Center:
         case SpriteText.Anchor_Pos.Upper_Right:
-            localPosition.y = this.meshCenter.y - this.actualSize.y / 2f + this.marginTop;
+            localPosition.y = this.meshCenter.y + this.actualSize.y / 2f - this.marginTop;
             break;
         }
 
