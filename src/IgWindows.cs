@@ -37,7 +37,7 @@ public class IgWindows : IgSingletonClassic<IgWindows>
         r.right = r.left + clientRect.width;
         r.bottom = r.top + clientRect.height;
 
-        SetStyle(normalStyle & ~(WS_MINIMIZE | WS_MAXIMIZE | WS_SYSMENU), r);
+        SetStyle(normalStyle & ~(WS_CAPTION | WS_THICKFRAME | WS_MINIMIZE | WS_MAXIMIZE | WS_SYSMENU), r);
     }
 
     public void RestoreFrame()
