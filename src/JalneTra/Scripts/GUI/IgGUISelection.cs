@@ -181,7 +181,7 @@ public class IgGUISelection : IgSingletonMonoBehaviourAuto<IgGUISelection>
 
     public void HideSelectionImpl(SelectionerInfo sr)
     {
-        if (!SelectionerInfo.Compare(sr, selectionSprite) || selectionSprite == null)
+        if (selectionSprite == null || (sr != null && !SelectionerInfo.Compare(sr, selectionSprite)))
             return;
         selectionSprite = null;
         needChange = true;
