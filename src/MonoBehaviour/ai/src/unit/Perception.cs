@@ -308,20 +308,20 @@ namespace LORROTEC.FendeTia.Ai.Units
         }
         private static Comparison<AttackPriority>[] easyComparison = new Comparison<AttackPriority>[]{
             (AttackPriority x, AttackPriority y) => x.ap - y.ap,
-            (AttackPriority x, AttackPriority y) => (y.pr - y.pr),
+            (AttackPriority x, AttackPriority y) => (y.pr - x.pr),
             (AttackPriority x, AttackPriority y) => x.steps - y.steps,
         };
         private static Comparison<AttackPriority>[] normalComparison = new Comparison<AttackPriority>[]{
             (AttackPriority x, AttackPriority y) => x.ar - y.ar,
             (AttackPriority x, AttackPriority y) => x.ap - y.ap,
-            (AttackPriority x, AttackPriority y) => (y.pr - y.pr),
+            (AttackPriority x, AttackPriority y) => (y.pr - x.pr),
             (AttackPriority x, AttackPriority y) => x.steps - y.steps,
         };
         private static Comparison<AttackPriority>[] hardAComparison = new Comparison<AttackPriority>[]{
             (AttackPriority x, AttackPriority y) => y.cn - x.cn,
             (AttackPriority x, AttackPriority y) => x.hp - y.hp,
             (AttackPriority x, AttackPriority y) => x.ap - y.ap,
-            (AttackPriority x, AttackPriority y) => (y.pr - y.pr),
+            (AttackPriority x, AttackPriority y) => (y.pr - x.pr),
             (AttackPriority x, AttackPriority y) => x.steps - y.steps,
         };
         private static Comparison<AttackPriority>[] hardBComparison = new Comparison<AttackPriority>[]{
@@ -330,7 +330,7 @@ namespace LORROTEC.FendeTia.Ai.Units
             (AttackPriority x, AttackPriority y) => x.ar - y.ar,
             (AttackPriority x, AttackPriority y) => x.hp - y.hp,
             (AttackPriority x, AttackPriority y) => x.ap - y.ap,
-            (AttackPriority x, AttackPriority y) => (y.pr - y.pr),
+            (AttackPriority x, AttackPriority y) => (y.pr - x.pr),
             (AttackPriority x, AttackPriority y) => x.steps - y.steps,
         };
 
