@@ -27,7 +27,7 @@ namespace QuataNor.Multiplayer {
             if (currentLevel == 0)
                 return (float)exp / (float)levels[0];
             else if (currentLevel >= levels.Length)
-                return 1.0f;
+                return (float)levels.Length;
             else
                 return currentLevel + ((float)exp - (float)levels[currentLevel - 1]) / ((float)levels[currentLevel] - (float)levels[currentLevel - 1]);
         }
