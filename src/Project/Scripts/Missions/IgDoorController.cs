@@ -49,7 +49,7 @@ public class IgDoorController : MonoBehaviour {
 			yield return IgMissionScript.OperateSwitch(_switch);
 			door.Unlock();
 			foreach (var s in switches) {
-				if (s.trigger != null && s.trigger.ConsoleWhileAnimating) {
+				if (s != null && s.trigger != null && s.trigger.ConsoleWhileAnimating) {
 					IgMissionScript.SwitchConsole(s.trigger.Console, true);
 				}
 			}
@@ -63,7 +63,7 @@ public class IgDoorController : MonoBehaviour {
 				}
 			}
 			foreach (var s in switches) {
-				if (s.trigger != null && s.trigger.ConsoleWhileAnimating) {
+				if (s != null && s.trigger != null && s.trigger.ConsoleWhileAnimating) {
 					IgMissionScript.SwitchConsole(s.trigger.Console, false);
 				}
 			}
