@@ -312,6 +312,13 @@ public class IgGrid : IgSingletonMonoBehaviour<IgGrid> {
 
 			cellCoordToIndexMap[id] = existingCell;
 
+			if ( cells.Length == 1 ) {
+				minCoord = maxCoord = new IgCoord( row, col );
+			} else {
+				minCoord = new IgCoord( Mathf.Min( minCoord.row, row ), Mathf.Min( minCoord.col, col ) );
+				maxCoord = new IgCoord( Mathf.Max( maxCoord.row, row ), Mathf.Max( maxCoord.col, col ) );
+			}
+
 			OnGridChanged();
 		}
 		return existingCell;
