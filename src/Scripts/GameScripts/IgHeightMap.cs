@@ -99,6 +99,12 @@ public class IgHeightMap
 		//no changes;
 		if (min.row >= minRow && min.col >= minCol && max.row <= maxRow && max.col <= maxCol)
 			return false;
+
+        if (heights.Length > 0)
+        {
+            min = new IgCoord(Mathf.Min(min.row, minRow), Mathf.Min(min.col, minCol));
+            max = new IgCoord(Mathf.Max(max.row, maxRow), Mathf.Max(max.col, maxCol));
+        }
         
         return Resize(min, max);            
 	}    		
