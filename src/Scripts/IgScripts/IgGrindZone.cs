@@ -487,7 +487,7 @@ public class IgGrindZone : MonoBehaviour
 
 			yield return null;
 
-			for (int i = 0; i < elements.Length; i++)
+			for (int i = 0; elements != null && i < elements.Length; i++)
 			{
 				//spawn effect
 				var effectgo = Util.InstantiateGameObject(itemPrefab);
