@@ -1521,7 +1521,7 @@ public class IgPlayerProfile : IgSingletonClassic<IgPlayerProfile>, IgModTagged 
                 return -1;
             }
             required = required - GetNumberCompletedMissions() - 1;
-            return Mathf.Max(1, required);
+            return Mathf.Max(0, required);
         }
         if (IsMissionAvailable(stat.unblock_mission)) {
             return 0;
@@ -2242,12 +2242,12 @@ public class IgPlayerProfile : IgSingletonClassic<IgPlayerProfile>, IgModTagged 
 		if(!achievements.Load(mergeAchevements))
 			return false;
 
-        LoadTeamUUIDs();
-
 		successLoaded = true;
 		isTutorialMode = false;
 		data = newdata;
 		data.mSaveTag = data.mTag;
+
+        LoadTeamUUIDs();
 
 		return true;
 	}
