@@ -121,10 +121,17 @@ namespace UI4 {
 			}
 		}
 
+		void OnEnable() {
+			if(lockInput && InTransition && UIManager.IsInstantiated)
+				UIManager.instance.LockInput(this);
+		}
+
 		void OnDisable() {
 			if(CurrentState == State.DISMISS_TO || CurrentState == State.SHOW_TO) {
 				if(lockInput && EventSystemExtensions.isInstantiated)
 					EventSystemExtensions.i.UnlockInput(this);
+				if(lockInput && UIManager.IsInstantiated)
+					UIManager.instance.UnlockInput(this);
 			}
 		}
 
