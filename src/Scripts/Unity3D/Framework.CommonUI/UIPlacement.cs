@@ -14,6 +14,7 @@ namespace UI4 {
 		}
 
 		protected override void OnScreenResize() {
+			this.storedPosition = new Vector2(3.4028235E+38f, 3.4028235E+38f);
 			this.UpdatePosition();
 		}
 
