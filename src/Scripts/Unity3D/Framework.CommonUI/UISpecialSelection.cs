@@ -54,7 +54,7 @@ namespace UI4 {
 		}
 
 		public void HideSelection(UISpecialSelection.SelectionerInfo sr) {
-			if(!UISpecialSelection.SelectionerInfo.Compare(sr, this.selectionSprite) || this.selectionSprite == null) {
+			if((sr != null && !UISpecialSelection.SelectionerInfo.Compare(sr, this.selectionSprite)) || this.selectionSprite == null) {
 				return;
 			}
 			this.selectionSprite = null;
