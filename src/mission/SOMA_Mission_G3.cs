@@ -128,7 +128,7 @@ public class SOMA_Mission_G3 : IgTutorialScript
 			yield return null;
 		}
 
-		while (IgSingletonMonoBehaviour<IgGame>.i.IsIdle(true, false)) {
+		while (!IgSingletonMonoBehaviour<IgGame>.i.IsIdle(true, false)) {
 			yield return null;
 		}
 

@@ -134,7 +134,7 @@ public class SAM_Mission_1 : IgMissionScript
 
         // ждём окончания всех параллельных рутин
         while(IgSingletonMonoBehaviour<IgGame>.i.needSaveMission) yield return null;
-        while(IgSingletonMonoBehaviour<IgGame>.i.IsIdle(true)) yield return null;
+        while(!IgSingletonMonoBehaviour<IgGame>.i.IsIdle(true)) yield return null;
 
         IgGuideDialog.ShowSpawnIndications(psps);
 
