@@ -63,6 +63,7 @@ public class IgAiTaskSpecialMove : IgAiTask
 		{
 			this.unit.SetupPosition(this.destinationPoint);
 			ChangeState(State.Finished);
+			this.unit.CheckPosition = null;
 			return;
 		}
 
@@ -128,6 +129,8 @@ public class IgAiTaskSpecialMove : IgAiTask
 	public override void OnCancel()
 	{
 		unit.animator.SwitchToIdle();
+		StopRunFX();
+		unit.CheckPosition = null;
 	}
 	
 	public override void OnDrawGizmos()
