@@ -260,7 +260,7 @@ public class IgNovell : IgSingletonClassic<IgNovell>
 			int num = 0;
 			for (int i = nodeVariant; i < length; i++)
 			{
-				DialogNode[] array2 = FindNodeVariants(array, i - num);
+				DialogNode[] array2 = FindNodeVariants(array, i);
 				if (array2 == null || array2.Length == 0)
 				{
 					num++;
@@ -340,7 +340,15 @@ public class IgNovell : IgSingletonClassic<IgNovell>
 			}
 			if (node > 0)
 			{
-				list.RemoveAll((NovellNode obj) => obj.talker == dialog[node - 1].talker);
+				DialogNode prev = null;
+				for (int p = Math.Min(node, dialog.Length) - 1; p >= 0 && prev == null; p--)
+				{
+					prev = dialog[p];
+				}
+				if (prev != null)
+				{
+					list.RemoveAll((NovellNode obj) => obj.talker == prev.talker);
+				}
 			}
 			if (list.Count == 1)
 			{
