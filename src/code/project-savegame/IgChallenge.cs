@@ -19,7 +19,7 @@ public sealed class IgChallenge
 
 	public static IgChallenge	Create( Hashtable desc )
 	{
-		var	type	= ((string)desc[ "type" ]).ToUpper();
+		var	type	= ((string)desc[ "type" ]).ToUpperInvariant();
 		var	c		= typeof( IgChallenges ).GetNestedType( type );
 		if( c == null || !c.IsSubclassOf( typeof( IgChallengeCode ) ) )
             throw new IgChallengeException( type );
