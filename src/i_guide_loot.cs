@@ -84,6 +84,7 @@ public class IgGuideLoot : MonoBehaviour
         panelLeft.Dismiss();
         panelRight.Dismiss();
         panelCentr.Dismiss();
+        textInfoPanel.Dismiss();
         if(showDesc)
             desc.StandartHide();
         isShow = false;
