@@ -1568,7 +1568,7 @@ public class IgCombatUI : IgSingletonMonoBehaviour<IgCombatUI>
     {
         Vector2 pt;
         pt.x = _sz.x*camera.orthographicSize*camera.aspect*2 / camera.pixelWidth;
-        pt.y = _sz.y*camera.orthographicSize / camera.pixelHeight;
+        pt.y = _sz.y*camera.orthographicSize*2 / camera.pixelHeight;
         return pt;
     }
 
