@@ -255,6 +255,9 @@ public class SOMA_Mission_G8 : IgMissionScript {
 
 					yield break;
 				}
+			} else {
+				door.Unlock ();
+				door.SetFencesState (false);
 			}
 		} else {
 			door.Unlock ();

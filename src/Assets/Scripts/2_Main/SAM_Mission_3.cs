@@ -259,6 +259,11 @@ public class SAM_Mission_3 : IgMissionScript
           yield break;
         }
       }
+      else
+      {
+        door.Unlock();
+        door.SetFencesState(false);
+      }
     }
     else
     {
