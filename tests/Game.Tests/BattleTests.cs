@@ -51,6 +51,29 @@ public class BattleTests : GameTest
 		Assert.Equal(1, IgStats.i.mission.turns);
 	}
 
+	// The AI's unit falls in its own turn while the camera still brings it and its target into view before its shot:
+	// its attack ends there, and the AI hands the turn back to the player
+	[Fact]
+	public void AiHandsItsTurnBackWhenItsAttackerFallsBeforeTheShot()
+	{
+		BattleLevel.Load(BuildScene);
+		IgGame game = IgGame.i;
+		IgCombat combat = IgCombat.i;
+		IgUnit enemy = Array.Find(IgUnit.units, u => u.team.isAITeam);
+		var turns = new List<string>();
+		game.TurnStartEvent += () => turns.Add(combat.turn + " " + combat.turnTeam.name);
+		game.OnNextTurn();
+		EngineHost.RunFrame();
+		Assert.Same(enemy, combat.activeAlly);
+		Assert.False(IgCamera.i.IsIdle());
+
+		enemy.Kill(IgUnit.DieReason.Unknown);
+		for (int frame = 0; frame < 600 && turns.Count < 2; ++frame)
+			EngineHost.RunFrame();
+
+		Assert.Equal(new[] { "0 AI", "1 Player" }, turns);
+	}
+
 	// The mission with the game's default mission script: its OnMissionStart starts the combat. The player targets
 	// the enemy (as a tap on it does) and shoots it with the attack button of the HUD until it dies; the script then
 	// ends the mission in victory: the combat stops, the mission counts as completed, the reward (the loot money, if
