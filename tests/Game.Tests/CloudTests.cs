@@ -173,4 +173,37 @@ public class CloudTests : GameTest
 		Assert.True(IgPlayerProfile.i.wasSuccessLoaded);
 		Assert.Equal(money, IgPlayerProfile.i.money);
 	}
+
+	// In a battle the other device's game reaches the cloud while the player is in the pause menu, so the sync
+	// dialog waits; before the player goes back to the battle the other device erases its cloud data (a blank, as
+	// IgCloudManager.EraseCloudData stores). Back in the battle the sync check finds nothing newer in the cloud:
+	// no dialog, and the battle goes on
+	[Fact]
+	public void ASyncCheckInABattleWithNothingNewerInTheCloudLeavesTheBattleRunning()
+	{
+		BattleLevel.Load(BattleTests.BuildScene);
+		IgCloudRestoreDialog restore = RestoreDialog();
+		IgFileCloud cloud = UseFileCloud();
+		RunSeconds(3.5f);
+		Assert.Null(IgCloudManager.DataInCloudIsNewestKey());
+
+		IgCombatUI hud = IgCombatUI.i;
+		Assert.True(Views.Tap(hud.IngameMenuButton.button));
+		EngineHost.RunFrames(60);
+		Assert.True(IgGame.i.isPaused);
+		IgFileCloud other = new IgFileCloud();
+		other.SaveData(cloudKey, Header(100, DateTime.UtcNow) + "other device", string.Empty);
+		EngineHost.RunFrames(5);
+		Assert.Equal(cloudKey, IgCloudManager.DataInCloudIsNewestKey());
+		other.SaveData(cloudKey, " ", string.Empty);
+		EngineHost.RunFrames(5);
+		Assert.Null(IgCloudManager.DataInCloudIsNewestKey());
+
+		Views.Tap(Views.Get<IgGUIInputHelper>(IgGamePauseMenu.i, "backButton"));
+		EngineHost.RunFrames(60);
+		Assert.False(restore.IsActivated);
+		Assert.False(hud.isPaused);
+		Assert.False(IgGame.i.isPaused);
+		Assert.True(IgInput.i.IsEnabled);
+	}
 }
