@@ -134,6 +134,26 @@ public class CameraTests : GameTest
 		Assert.True(low >= 4f + camera.common.minHeight - 0.1f, "camera at " + low);
 	}
 
+	// A camera animation of the level (as the sea's sway plays for the player's units): its animator starts with the
+	// level and holds the camera while the clip plays; when the clip of a second has run out, its sway fades out
+	// within a second and the camera is idle again
+	[Fact]
+	public void CameraAnimationEndsAfterItsClipAndLeavesTheCameraIdle()
+	{
+		EngineHost.RunFrames(1);
+		GameObject sway = new GameObject("CameraAnimation");
+		sway.AddComponent<Animation>().clip = new AnimationClip { name = "sway" };
+		sway.AddComponent<IgCameraAnimator>().autoActivate = true;
+		EngineHost.RunFrames(15);
+		Assert.True(sway.animation.isPlaying);
+		Assert.False(camera.IsIdle());
+
+		EngineHost.RunFrames(20);
+		Assert.False(sway.animation.isPlaying);
+		EngineHost.RunFrames(40);
+		Assert.True(camera.IsIdle());
+	}
+
 	// An explosion's FX object shakes the camera on its start for the length of its curve; a recoil pushes it along
 	// the shot; then the camera stands where it stood
 	[Fact]
