@@ -123,6 +123,30 @@ public class ItemTests : GameTest
 		Assert.Equal(IgControlButtonBase.State.Waiting, IgCombatUI.i.NextTurnButton.CurrentState);
 	}
 
+	// The player owns a second medikit, so the battle's item bar holds more items than it shows: a tap on its right
+	// arrow brings the next item to the middle; the bar hidden by its ear and shown again stays on that item
+	[Fact]
+	public void ItemBarShownAgainStaysOnTheItemItsArrowMovedTo()
+	{
+		IgPlayerProfile.i.AddShopItem("i_medikit_2", 1);
+		BattleLevel.Load(BattleTests.BuildScene);
+		IgItemGamePlay bar = IgCombatUI.i.ItemsPanel;
+		Views.Run(1f);
+		Assert.Equal("i_adrenaline", bar.scroll.SnappedItem.gameObject.name);
+
+		Assert.True(Views.Tap(bar.buttonRigth));
+		Views.Run(1f);
+		Assert.Equal("i_stimulator", bar.scroll.SnappedItem.gameObject.name);
+
+		Assert.True(Views.Tap(bar.leftOpenSmallButton));
+		Views.Run(1f);
+		Assert.Equal(IgItemGamePlay.PanelState.READY_TO_OPEN, bar.GetCurrentShowState());
+		Assert.True(Views.Tap(bar.leftOpenSmallButton));
+		Views.Run(1f);
+		Assert.Equal(IgItemGamePlay.PanelState.OPENED, bar.GetCurrentShowState());
+		Assert.Equal("i_stimulator", bar.scroll.SnappedItem.gameObject.name);
+	}
+
 	static void TapBar(Transform item)
 	{
 		UIButton button = item.Find("button").GetComponent<UIButton>();
