@@ -83,11 +83,13 @@ public class AppTests : GameTest
 		Assert.Equal(1, quits);
 	}
 
+	// A mission level loads with its geometry scene: the level comes first, then the geometry is added to it
 	[Fact]
 	public void LoadLevelAsyncLoadsTheLevelWithItsGeometryAndReportsProgress()
 	{
-		EngineHost.scenes["Level_1"] = () => new GameObject("Level object");
-		EngineHost.scenes["Level_1_geometry"] = () => new GameObject("Geometry object");
+		List<string> built = new List<string>();
+		EngineHost.scenes["Level_1"] = () => { built.Add("Level_1"); new GameObject("Level object"); };
+		EngineHost.scenes["Level_1_geometry"] = () => { built.Add("Level_1_geometry"); new GameObject("Geometry object"); };
 		GameObject menuObject = new GameObject("Menu object");
 		List<bool> finished = new List<bool>();
 
@@ -107,6 +109,7 @@ public class AppTests : GameTest
 		Assert.Equal(1f, progress.progress);
 		Assert.Equal(new[] { true }, finished);
 		Assert.Equal("Level_1", IgApp.i.loadedLevelName);
+		Assert.Equal(new[] { "Level_1", "Level_1_geometry" }, built);
 		Assert.NotNull(GameObject.Find("Level object"));
 		Assert.NotNull(GameObject.Find("Geometry object"));
 		Assert.True(menuObject == null);
