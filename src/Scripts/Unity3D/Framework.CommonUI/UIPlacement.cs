@@ -7,14 +7,14 @@ namespace UI4 {
 		[SerializeField]
 		private UIPlacement.Place[] places = new UIPlacement.Place[0];
 
-		private Vector2 storedPosition = new Vector2(3.4028235E+38f, 3.4028235E+38f);
+		private Vector2 storedPosition = new Vector2(float.MaxValue, float.MaxValue);
 
 		private void OnEnable() {
 			this.UpdatePosition();
 		}
 
 		protected override void OnScreenResize() {
-			this.storedPosition = new Vector2(3.4028235E+38f, 3.4028235E+38f);
+			this.storedPosition = new Vector2(float.MaxValue, float.MaxValue);
 			this.UpdatePosition();
 		}
 
