@@ -170,9 +170,13 @@ public class AchievementsTests : GameTest
 		centre.ShowAchievementCenter();
 		Views.Run(1f);
 		Assert.Equal(IgAchievementCenter.State.ACHIEVEMENTS, centre.currentState);
+		// the challenges were rolled anew a moment ago: the tab counts down to the next roll
+		IgPlayerProfile.i.SetChallengesLastRelolTime(System.DateTimeOffset.Now);
 		Views.Tap(centre.tabs[1].btn);
 		Views.Run(1f);
 		Assert.Equal(IgAchievementCenter.State.CHALLENGES, centre.currentState);
 		Assert.Equal("0 / " + IgDatabase.i.challengeMarks[0].progress, centre.challengeBulletsCount.Text);
+		Assert.True(centre.relolTimer.gameObject.activeSelf);
+		Assert.Matches(@"^29[: ]\d\d$", centre.relolTimer.Text);
 	}
 }

@@ -318,12 +318,12 @@ public class IgAchievementCenter : IgSingletonMonoBehaviour<IgAchievementCenter>
 		}
 		yield return IgGUIManager.SetStatePanelsCoroutine(panels, false, false, true);
 
-		if (st == State.CHALLENGES) StartRelolChallengesUpdate();
 		if (st == State.ACHIEVEMENTS) this.SetScrollArrows(true);
 
 		if (st != State.ACHIEVEMENTS && this.currentState != State.HIDE) this.TutorialHelperSliderMoved(null);
 
 		this._currentState = st;
+		if (st == State.CHALLENGES) StartRelolChallengesUpdate();
 		yield return null;
 		IgGUIManager.SetStatePanels(panelsActivate, true, false);
 
