@@ -228,7 +228,7 @@ public class IgAiTaskSpecialMove : IgAiTask
 		var localDestination = IgUtils.To2D(destinationPoint - startPoint).normalized;
 		var progresOld = Vector2.Dot(deltaOld, localDestination);
 		
-		if (lastCheck + 1 == runNodes.Length || (lastCheck + 1 < runNodes.Length && runNodes[lastCheck + 1].t < (progresOld + 0.05f)))
+		if ((lastCheck + 1 == runNodes.Length && !runNodes[lastCheck].check) || (lastCheck + 1 < runNodes.Length && runNodes[lastCheck + 1].t < (progresOld + 0.05f)))
 		{
 			runNodes[lastCheck].check = true;
 			ProcessNode(runNodes[lastCheck].nodeIndex);
