@@ -99,9 +99,9 @@ public class IgMainMenu_Logic_CounterMoney : MonoBehaviour
             {
                 changePos = false;
 
+                CreateDestroyNumber(numberEnd);
                 SetPosition(true, true, true, true, false);
                 Display(numberEnd);
-                CreateDestroyNumber(numberEnd);
             }
         }
     }

@@ -133,4 +133,35 @@ public class MainMenuTests : GameTest
 		Assert.Equal(IgMainMenu_Logic.SCREEN.MISSIONS, menu.state);
 		Assert.True(Shown(menu.missionsLogic.listpanel));
 	}
+	// The rolling money counter as a menu holds it, its digits left-aligned: it rolls up from 138 to 1385 on waking,
+	// and rolled down to 138 again its three digits stand where three digits go
+	[Fact]
+	public void MoneyCounterRolledDownToFewerDigitsPlacesTheDigitsLeft()
+	{
+		GameObject holder = new GameObject("Prefabs");
+		holder.SetActive(false);
+		GameObject digit = new GameObject("Digit");
+		digit.transform.SetParent(holder.transform, false);
+		digit.AddComponent<SpriteText>();
+		GameObject root = new GameObject("Counter");
+		root.SetActive(false);
+		var counter = root.AddComponent<IgMainMenu_Logic_CounterMoney>();
+		counter.alig = IgMainMenu_Logic_CounterMoney.Alignment.left;
+		counter.font = new[] { new IgMainMenu_Logic_CounterMoney.pr { prSpriteText = digit, width = 20, height = 30 } };
+		counter.parent = Views.Child(root, "Digits");
+		root.SetActive(true);
+		Views.Run(6f);
+		counter.Show(1385, 138, true);
+		Views.Run(6f);
+
+		float width = counter.font[0].width;
+		var digits = new List<string>();
+		foreach (SpriteText text in counter.parent.GetComponentsInChildren<SpriteText>())
+			if (text.name != "child")
+			{
+				digits.Add(text.name + "=" + text.Text);
+				Assert.Equal(width * (3.5f - int.Parse(text.name)), text.transform.localPosition.x, 3);
+			}
+		Assert.Equal(new[] { "0=8", "1=3", "2=1" }, digits);
+	}
 }
