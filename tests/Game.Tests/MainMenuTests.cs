@@ -133,6 +133,7 @@ public class MainMenuTests : GameTest
 		Assert.Equal(IgMainMenu_Logic.SCREEN.MISSIONS, menu.state);
 		Assert.True(Shown(menu.missionsLogic.listpanel));
 	}
+
 	// The rolling money counter as a menu holds it, its digits left-aligned: it rolls up from 138 to 1385 on waking,
 	// and rolled down to 138 again its three digits stand where three digits go
 	[Fact]
